@@ -1,0 +1,40 @@
+namespace BelraTor.Updates;
+
+/// <summary>
+/// Where the UI is in its own update cycle.
+/// </summary>
+public enum UpdatePhase
+{
+	/// <summary>
+	/// No offer, or no channel response with one.
+	/// </summary>
+	None,
+	Available,
+	Downloading,
+	Restarting,
+	/// <summary>
+	/// A download or handover failed. ErrorCode holds the reason, and the phase stays until the
+	/// offered version changes.
+	/// </summary>
+	Error,
+}
+
+/// <summary>
+/// Waits for, starts and ends the app's processes around an update.
+/// </summary>
+public interface IAppRunner
+{
+	/// <summary>Waits for the process to exit within the timeout.</summary>
+	bool WaitExit(int pid, TimeSpan timeout);
+
+	/// <summary>Starts the app and returns its process id.</summary>
+	int Start(string exe, IReadOnlyList<string> args, string readyEvent);
+
+	/// <summary>
+	/// Waits for the started copy to signal <paramref name="readyEvent"/>; true only if it did.
+	/// </summary>
+	bool WaitReady(int pid, string readyEvent, TimeSpan timeout);
+
+	/// <summary>Ends the process.</summary>
+	void Kill(int pid);
+}
