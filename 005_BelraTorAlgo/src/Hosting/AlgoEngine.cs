@@ -64,15 +64,15 @@ public sealed class AlgoEngine
             prms.Add(new ParamMeta(property.Name, attr.Name, kind, value, attr.Min, attr.Max, step));
         }
         var outputs = Outputs(type)
-            .Select(o => new OutputMeta(o.Property.Name, o.Attr.Name, o.Attr.Color, o.Attr.Style.ToString(),
-                o.Attr.Thickness)).ToArray();
+            .Select(o => new OutputMeta(o.property.Name, o.attr.Name, o.attr.Color, o.attr.Style.ToString(),
+                o.attr.Thickness)).ToArray();
         if (robot)
         {
             var rattr = type.GetCustomAttribute<RobotAttribute>();
             return new(
                 Kind: "robot",
                 TypeName: type.FullName ?? type.Name,
-                DisplayName: rattr?.Name ?? type.Name,
+                Name: rattr?.Name ?? type.Name,
                 Description: rattr?.Description ?? string.Empty,
                 Overlay: true,
                 Levels: [],
@@ -88,7 +88,7 @@ public sealed class AlgoEngine
         return new(
             Kind: "indicator",
             TypeName: type.FullName ?? type.Name,
-            DisplayName: iattr?.Name ?? type.Name,
+            Name: iattr?.Name ?? type.Name,
             Description: iattr?.Description ?? string.Empty,
             Overlay: iattr?.Overlay ?? true,
             Levels: iattr?.Levels ?? [],
