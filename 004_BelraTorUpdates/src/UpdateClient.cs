@@ -44,6 +44,16 @@ public sealed class UpdateClient(UpdateChannel channel, UpdateKeys keys, System.
         return Offer(manifest, envelope, current, UpdateState.Load(Paths.StateFile));
     }
 
+    /// <summary>
+    /// CheckAsync that never throws: no release, a refused manifest or an unreachable source all
+    /// mean no offer this time.
+    /// </summary>
+    public async System.Threading.Tasks.Task<UpdateOffer?> TryGetOfferAsync(System.Version current, System.Threading.CancellationToken ct)
+    {
+        try { return await CheckAsync(current, ct).ConfigureAwait(false); }
+        catch (System.Exception) { return null; }
+    }
+
     // fetches into a staging folder, verifies every file, re-verifies the whole set on disk, and only then writes pending.json.
     public async System.Threading.Tasks.Task<string> StageAsync(UpdateOffer offer, System.IProgress<System.ValueTuple<long, long>>? progress, System.Threading.CancellationToken ct)
     {

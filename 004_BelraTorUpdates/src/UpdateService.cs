@@ -133,11 +133,13 @@ public sealed class UpdateService : IDisposable
 		if (Interlocked.CompareExchange(ref _checking, 1, 0) != 0) return;
 		try
 		{
-			UpdateOffer? offer = await _client.TryGetOfferAsync(_stop.Token).ConfigureAwait(false);
+			UpdateOffer? offer = await _client.TryGetOfferAsync(Current, _stop.Token).ConfigureAwait(false);
 			// Runs on a timer thread; hop to the UI thread before anything touches a
 			// template, unless real work (download/restart) is already in flight.
 			Post(() =>
 			{
+				// The updater writes its verdict while the relaunched copy is already running.
+				RefreshLastResult();
 				if (Phase is UpdatePhase.Downloading or UpdatePhase.Restarting) return;
 				// A new version supersedes an older dismissal.
 				if (offer?.Version != Offer?.Version || (offer is null) != (Offer is null))
@@ -212,13 +214,16 @@ public sealed class UpdateService : IDisposable
 				Progress = p.Total == 0 ? 1 : (double)p.Done / p.Total;
 				Changed?.Invoke();
 			});
+			// Both are checked before any byte is fetched.
+			if (!CanWrite()) throw new UpdateException("no_write", _client.Paths.WorkFolder);
+			if (OtherCopies() > 0) throw new UpdateException("other_copies", _client.Paths.Live);
 			// _stop bounds the download too.
-			string version = await _client.StageAsync(offer, progress, _stop.Token).ConfigureAwait(true);
+			await _client.StageAsync(offer, progress, _stop.Token).ConfigureAwait(true);
 			// Set before the helper starts so a check posted meanwhile sees Restarting and leaves
 			// Offer alone.
 			Phase = UpdatePhase.Restarting;
 			Changed?.Invoke();
-			StartHelper(version);
+			StartHelper(offer.Version);
 			closeApp();
 		}
 		catch (Exception ex) when (ex is not OperationCanceledException)
@@ -276,6 +281,9 @@ public sealed class UpdateService : IDisposable
 		return count;
 	}
 
+	// The updater's program file: an apphost has ".exe" only on Windows.
+	private static readonly string HelperName = OperatingSystem.IsWindows() ? "BelraTor.Updater.exe" : "BelraTor.Updater";
+
 	/// <summary>
 	/// Copies the helper into a fresh work folder and starts it there to apply the
 	/// staged version and relaunch the app.
@@ -285,7 +293,7 @@ public sealed class UpdateService : IDisposable
 		// The helper is copied out of Live so the files it runs from are not inside the folder it
 		// applies to.
 		string source = Path.Combine(_client.Paths.Live, "updater");
-		string helper = Path.Combine(source, "BelraTor.Updater.exe");
+		string helper = Path.Combine(source, HelperName);
 		if (!File.Exists(helper)) throw new UpdateException("no_helper", source);
 
 		string work = _client.Paths.HelperFolder;
@@ -303,7 +311,7 @@ public sealed class UpdateService : IDisposable
 
 		// Element 0 of GetCommandLineArgs is the program itself and is not passed on.
 		string[] args = RestartArguments?.Invoke() ?? [.. Environment.GetCommandLineArgs().Skip(1)];
-		var info = new ProcessStartInfo(Path.Combine(work, "BelraTor.Updater.exe")) {
+		var info = new ProcessStartInfo(Path.Combine(work, HelperName)) {
 			UseShellExecute = false,
 			WorkingDirectory = work,
 			WindowStyle = ProcessWindowStyle.Normal,

@@ -87,10 +87,10 @@ internal static class Updater
         }
 
         var request = new ApplyRequest(
-            LiveFolder: Path.GetFullPath(Need(args, "--live")),
-            ExpectedVersion: Need(args, "--version"),
-            ParentPid: int.Parse(Need(args, "--pid"), System.Globalization.CultureInfo.InvariantCulture),
-            ProgramArgs: Arg(args, "--args") is { } argsArg ? UpdateService.DecodeArgs(argsArg) : Array.Empty<string>());
+            Live: Path.GetFullPath(Need(args, "--live")),
+            Version: Need(args, "--version"),
+            WaitPid: int.Parse(Need(args, "--pid"), System.Globalization.CultureInfo.InvariantCulture),
+            Args: Arg(args, "--args") is { } argsArg ? UpdateService.DecodeArgs(argsArg) : Array.Empty<string>());
 
         var result = new UpdateInstaller(new ProcessRunner(), UpdateKeys.BuiltIn(), Log).Apply(request);
         Log("result: " + result);
@@ -113,7 +113,7 @@ internal static class Updater
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         File.WriteAllText(path, signer.ToPem());
         Console.WriteLine("private key: " + path + " (keep it on this computer only, and a copy offline)");
-        Console.WriteLine("entry for src/BelraTor.Updates/update-public-keys.json:");
+        Console.WriteLine("entry for 004_BelraTorUpdates/src/update-public-keys.json:");
         Console.WriteLine(signer.PublicEntryJson());
         return 0;
     }
