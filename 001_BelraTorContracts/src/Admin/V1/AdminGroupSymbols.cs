@@ -99,7 +99,7 @@ public static class AdminGroupSymbols
             __Marshaller_belrator_admin_v1_CloneGroupResult);
 
     /// <summary>Service descriptor for AdminGroupSymbols.</summary>
-    public static ServiceDescriptor Descriptor => AdminReflection.Descriptor.Services[16];
+    public static ServiceDescriptor Descriptor => AdminReflection.Descriptor.Services[0];
 
     /// <summary>Server-side base class; unimplemented calls answer with StatusCode.Unimplemented.</summary>
     [BindServiceMethod(typeof(AdminGroupSymbols), "BindService")]

@@ -27,7 +27,7 @@ public sealed partial class BoOrder : pb::IMessage<BoOrder>
   public static pbr::MessageDescriptor Descriptor {
     // This is the type's position in the file's message list. It must match the generated
     // descriptor, or reflection and JSON output would describe a different message.
-    get { return global::BelraTor.Contracts.Admin.V1.AdminReflection.Descriptor.MessageTypes[142]; }
+    get { return global::BelraTor.Contracts.Admin.V1.AdminReflection.Descriptor.MessageTypes[0]; }
   }
 
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute, global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0079:Remove unnecessary suppression", Justification = "Machine generated code")]
@@ -495,7 +495,7 @@ public sealed partial class BoExposureLeg : pb::IMessage<BoExposureLeg>
   public static pbr::MessageDescriptor Descriptor {
     // Index of this type in the same message list as BoOrder. It must keep matching the generated
     // descriptor.
-    get { return global::BelraTor.Contracts.Admin.V1.AdminReflection.Descriptor.MessageTypes[143]; }
+    get { return global::BelraTor.Contracts.Admin.V1.AdminReflection.Descriptor.MessageTypes[1]; }
   }
 
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute, global::System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0079:Remove unnecessary suppression", Justification = "Machine generated code")]

@@ -100,7 +100,7 @@ namespace BelraTor.Contracts.Admin.V1 {
 
     /// <summary>Field number for the "state" field.</summary>
     public const int StateFieldNumber = 3;
-    private global::BelraTor.Contracts.Admin.V1.NoticeState state_ = global::BelraTor.Contracts.Admin.V1.NoticeState.NoticeDraft;
+    private global::BelraTor.Contracts.Admin.V1.NoticeState state_ = global::BelraTor.Contracts.Admin.V1.NoticeState.Unspecified;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute, global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public global::BelraTor.Contracts.Admin.V1.NoticeState State {
       get { return state_; }
@@ -306,7 +306,7 @@ namespace BelraTor.Contracts.Admin.V1 {
       // where defaults compare equal.
       if (Id.Length != 0) hash ^= Id.GetHashCode();
       if (draft_ != null) hash ^= Draft.GetHashCode();
-      if (State != global::BelraTor.Contracts.Admin.V1.NoticeState.NoticeDraft) hash ^= State.GetHashCode();
+      if (State != global::BelraTor.Contracts.Admin.V1.NoticeState.Unspecified) hash ^= State.GetHashCode();
       if (CreatedUs != 0L) hash ^= CreatedUs.GetHashCode();
       if (Manager != 0L) hash ^= Manager.GetHashCode();
       if (Reason.Length != 0) hash ^= Reason.GetHashCode();
@@ -341,7 +341,7 @@ namespace BelraTor.Contracts.Admin.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute, global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
       // Fields holding their default are not written at all: empty string, zero, false,
-      // NoticeDraft or a null draft. A reader therefore cannot tell an explicit zero from an unset
+      // Unspecified or a null draft. A reader therefore cannot tell an explicit zero from an unset
       // field.
       if (Id.Length != 0) {
         // Each tag is (field number << 3) | wire type. So 10 is field 1 with length-delimited type
@@ -354,9 +354,9 @@ namespace BelraTor.Contracts.Admin.V1 {
         output.WriteRawTag(18);
         output.WriteMessage(Draft);
       }
-      // NoticeDraft is the State default, so a record in that state sends no state bytes and still
-      // decodes back to NoticeDraft.
-      if (State != global::BelraTor.Contracts.Admin.V1.NoticeState.NoticeDraft) {
+      // Unspecified is the State default, so a record in that state sends no state bytes and still
+      // decodes back to Unspecified.
+      if (State != global::BelraTor.Contracts.Admin.V1.NoticeState.Unspecified) {
         output.WriteRawTag(24);
         output.WriteEnum((int) State);
       }
@@ -436,7 +436,7 @@ namespace BelraTor.Contracts.Admin.V1 {
       if (draft_ != null) {
         size += 1 + pb::CodedOutputStream.ComputeMessageSize(Draft);
       }
-      if (State != global::BelraTor.Contracts.Admin.V1.NoticeState.NoticeDraft) {
+      if (State != global::BelraTor.Contracts.Admin.V1.NoticeState.Unspecified) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) State);
       }
       if (CreatedUs != 0L) {
@@ -508,8 +508,8 @@ namespace BelraTor.Contracts.Admin.V1 {
         Draft.MergeFrom(other.Draft);
       }
       // Merging skips default values in other, so a merge can never reset a field here to zero,
-      // empty, false or NoticeDraft. Assign the property directly to do that.
-      if (other.State != global::BelraTor.Contracts.Admin.V1.NoticeState.NoticeDraft) {
+      // empty, false or Unspecified. Assign the property directly to do that.
+      if (other.State != global::BelraTor.Contracts.Admin.V1.NoticeState.Unspecified) {
         State = other.State;
       }
       if (other.CreatedUs != 0L) {

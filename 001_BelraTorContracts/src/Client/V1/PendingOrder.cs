@@ -279,7 +279,7 @@ public sealed partial class PendingOrder : pb::IMessage<PendingOrder>
     if (Tp != 0L) hash ^= Tp.GetHashCode();
     if (TimeUs != 0L) hash ^= TimeUs.GetHashCode();
     if (StopLimitPrice != 0L) hash ^= StopLimitPrice.GetHashCode();
-    if (Expiration != global::BelraTor.Contracts.Client.V1.OrderExpiration.OrderExpirationGoodTillCancel) hash ^= Expiration.GetHashCode();
+    if (Expiration != global::BelraTor.Contracts.Client.V1.OrderExpiration.Gtc) hash ^= Expiration.GetHashCode();
     if (ExpiresUs != 0L) hash ^= ExpiresUs.GetHashCode();
     if (TrailingPoints != 0L) hash ^= TrailingPoints.GetHashCode();
     if (ActivatedUs != 0L) hash ^= ActivatedUs.GetHashCode();
@@ -307,7 +307,7 @@ public sealed partial class PendingOrder : pb::IMessage<PendingOrder>
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
   [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
   void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
-    // Fields holding their default (0, Market, GoodTillCancel) are left off the wire. A reader
+    // Fields holding their default (0, Market, Gtc) are left off the wire. A reader
     // then sees them as unset and gets the same defaults back. Fields are written in ascending
     // field number, and unknown fields come last.
     if (Id != 0L) {
@@ -346,7 +346,7 @@ public sealed partial class PendingOrder : pb::IMessage<PendingOrder>
       output.WriteRawTag(72);
       output.WriteInt64(StopLimitPrice);
     }
-    if (Expiration != global::BelraTor.Contracts.Client.V1.OrderExpiration.OrderExpirationGoodTillCancel) {
+    if (Expiration != global::BelraTor.Contracts.Client.V1.OrderExpiration.Gtc) {
       output.WriteRawTag(80);
       output.WriteEnum((int) Expiration);
     }
@@ -405,7 +405,7 @@ public sealed partial class PendingOrder : pb::IMessage<PendingOrder>
     if (StopLimitPrice != 0L) {
       size += 1 + pb::CodedOutputStream.ComputeInt64Size(StopLimitPrice);
     }
-    if (Expiration != global::BelraTor.Contracts.Client.V1.OrderExpiration.OrderExpirationGoodTillCancel) {
+    if (Expiration != global::BelraTor.Contracts.Client.V1.OrderExpiration.Gtc) {
       size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Expiration);
     }
     if (ExpiresUs != 0L) {
@@ -462,7 +462,7 @@ public sealed partial class PendingOrder : pb::IMessage<PendingOrder>
     if (other.StopLimitPrice != 0L) {
       StopLimitPrice = other.StopLimitPrice;
     }
-    if (other.Expiration != global::BelraTor.Contracts.Client.V1.OrderExpiration.OrderExpirationGoodTillCancel) {
+    if (other.Expiration != global::BelraTor.Contracts.Client.V1.OrderExpiration.Gtc) {
       Expiration = other.Expiration;
     }
     if (other.ExpiresUs != 0L) {
