@@ -1,6 +1,3 @@
-using BelraTor.Trader.BackTest;
-using BelraTor.Trader.Core;
-using BelraTor.Trader.Core.Options;
 using System.Runtime.InteropServices;
 
 namespace BelraTor.Trader.Indicators;
