@@ -6,7 +6,7 @@ public sealed record TrendState(
     IReadOnlyList<TrendSignal> Signals,
     TrendStats Stats,
     AssetKind Asset,
-    IReadOnlyList<(string tf, int x, int y)> Frames,
+    IReadOnlyList<(string Name, int Direction, int y)> Frames,
     int Dominant,
     bool NoSignalsHere,
     int Digits,
