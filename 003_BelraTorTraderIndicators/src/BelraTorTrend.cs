@@ -56,7 +56,7 @@ public static partial class BelraTorTrend
         Params =
         [
             new("length",     "الطول",             "Length",                22, 2, 500, true),
-            new("multiplier", "مضاعف ATR",          "ATR multiplier",        3,  0.1, 20),
+            new("multiplier", "مضاعف ATR",          "ATR multiplier",        3,  0.1, 20, false),
             new("source", "المستويات من", "Levels from", 0, 0, 1, true)
             {
                 ChoicesAr = ["الإغلاق", "القمم والقيعان"],
@@ -115,10 +115,10 @@ public static partial class BelraTorTrend
                     "Crypto",
                 ],
             },
-            new("atrstop", "الوقف × ATR", "Stop × ATR", 1.5, 0.1, 20),
-            new("target1", "الهدف 1 × الوقف", "Target 1 × stop", 1, 0.1, 50),
-            new("target2", "الهدف 2 × الوقف", "Target 2 × stop", 2, 0.1, 50),
-            new("target3", "الهدف 3 × الوقف", "Target 3 × stop", 3, 0.1, 50),
+            new("atrstop", "الوقف × ATR", "Stop × ATR", 1.5, 0.1, 20, false),
+            new("target1", "الهدف 1 × الوقف", "Target 1 × stop", 1, 0.1, 50, false),
+            new("target2", "الهدف 2 × الوقف", "Target 2 × stop", 2, 0.1, 50, false),
+            new("target3", "الهدف 3 × الوقف", "Target 3 × stop", 3, 0.1, 50, false),
             new("breakeven", "الوقف إلى الدخول بعد الهدف 1",
                 "Stop to entry after target 1", 1, 0, 1, true)
             {
