@@ -48,16 +48,16 @@ public static class OrderExpiry {
 	}
 	public static ExpiryProblem Check(OrderExpiration kind, long expiresUs, long nowUs) => kind switch {
 		OrderExpiration.Gtc or OrderExpiration.Day => ExpiryProblem.None,
-		OrderExpiration.Time when expiresUs <= 0 => ExpiryProblem.NoTime,
-		OrderExpiration.Time when expiresUs <= nowUs => ExpiryProblem.Past,
-		OrderExpiration.Time when expiresUs - nowUs > MaxAheadUs => ExpiryProblem.TooFar,
-		OrderExpiration.Time => ExpiryProblem.None,
+		OrderExpiration.Gtd when expiresUs <= 0 => ExpiryProblem.NoTime,
+		OrderExpiration.Gtd when expiresUs <= nowUs => ExpiryProblem.Past,
+		OrderExpiration.Gtd when expiresUs - nowUs > MaxAheadUs => ExpiryProblem.TooFar,
+		OrderExpiration.Gtd => ExpiryProblem.None,
 		_ => ExpiryProblem.NoTime
 	};
 	/// <summary>
 	/// Only Time orders carry an expiry. Every other kind sends 0.
 	/// </summary>
-	public static long Sent(OrderExpiration kind, long expiresUs) => kind == OrderExpiration.Time ? expiresUs : 0;
+	public static long Sent(OrderExpiration kind, long expiresUs) => kind == OrderExpiration.Gtd ? expiresUs : 0;
 	/// <summary>Shows a time in the given zone.</summary>
 	public static string Local(long us, TimeZoneInfo zone)
 		=> TimeZoneInfo.ConvertTime(DateTimeOffset.FromUnixTimeMilliseconds(us / 1000), zone).ToString("yyyy.MM.dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);

@@ -94,7 +94,7 @@ namespace BelraTor.Trader.Core
             => Money(MarginUnits(symbol, side, volume, openPrice));
 
         public long? MarginUnits(SymbolInfo symbol, Side side, long volume,
-            long? openPrice)
+            long? openPrice = null)
         {
             var effective = EffectiveLeverage(symbol, leverage);
             if (effective <= 0)

@@ -137,13 +137,13 @@ namespace BelraTor.Trader.Core
         {
             // Live rows are merged only after a first load, into open-ended ranges (ToUs 0), and
             // never into order history.
-            if (!Started || ToUs != 0 || Kind == TradeHistoryKind.Order)
+            if (!Started || ToUs != 0 || Kind == TradeHistoryKind.TradeHistoryOrders)
                 return 0;
             // Only deals with an id above the highest held one qualify.
             var newest = Deals.Count == 0 ? long.MinValue : Deals.Max(d => d.Id);
             var fresh = recent
                 .Where(d => d.Id > newest && d.TimeUs >= FromUs
-                            && (Kind != TradeHistoryKind.Ticket || IsMoney(d))
+                            && (Kind != TradeHistoryKind.TradeHistoryTransactions || IsMoney(d))
                             && !seen.Contains(d.Id))
                 .OrderByDescending(d => d.Id)
                 .ToList();

@@ -805,7 +805,7 @@ public sealed class TradingSession
             atText += x.Expiration switch
             {
                 OrderExpiration.Day => " until the end of the day",
-                OrderExpiration.AtTime => $" until {Fixed.Time(x.ExpiresUs, true)} UTC",
+                OrderExpiration.Gtd => $" until {Fixed.Time(x.ExpiresUs, true)} UTC",
                 _ => string.Empty,
             };
             if (x.TrailingPoints > 0) atText += $" trailing {x.TrailingPoints} points";

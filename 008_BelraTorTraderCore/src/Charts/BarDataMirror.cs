@@ -17,7 +17,7 @@ public sealed class BarDataMirror
     {
         if (!ReferenceEquals(series, _series) || series.LoadRevision != _loadRevision)
         {
-            Data = belraTor.Indicators.BarData
+            Data = new Trader.Indicators.BarData
             {
                 Point = Math.Pow(10, -digits),
             };
