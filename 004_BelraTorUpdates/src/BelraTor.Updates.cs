@@ -14,7 +14,7 @@ public enum UpdatePhase
 	Restarting,
 	/// <summary>
 	/// A download or handover failed. ErrorCode holds the reason, and the phase stays until the
-	/// offered version changes.
+	/// offered version changes or UpdateService.Retry is called.
 	/// </summary>
 	Error,
 }

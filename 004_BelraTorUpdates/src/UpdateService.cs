@@ -168,6 +168,17 @@ public sealed class UpdateService : IDisposable
 	}
 
 	/// <summary>
+	/// After a failed download or handover, offers the same version again so it can be retried.
+	/// </summary>
+	public void Retry()
+	{
+		if (Phase != UpdatePhase.Error) return;
+		Phase = UpdatePhase.Available;
+		ErrorCode = string.Empty;
+		Changed?.Invoke();
+	}
+
+	/// <summary>
 	/// Called once the user has seen the result. Clears it in memory and marks it as
 	/// shown on disk so a later launch does not nag.
 	/// </summary>
