@@ -2,7 +2,11 @@ namespace BelraTor.Trader.Indicators;
 
 public enum Plot
 {
-    Line, Histogram, Dots, MarkerUp, MarkerDown, Connect
+    Line, Histogram, Dots, MarkerUp, MarkerDown, Connect,
+
+    // Older names of the same plots.
+    Arrow = Dots, ArrowUp = MarkerUp, ArrowDown = MarkerDown, DotsAtHigh = MarkerUp, DotsAtLow = MarkerDown,
+    Section = Connect, SegmentedLine = Connect,
 }
 
 public enum LabelPlace { Right, Start }

@@ -237,6 +237,7 @@ public static class RiskPosition
         Open,
         Target,
         Stop,
+        Failed = Stop,
     }
 
     /// <summary>

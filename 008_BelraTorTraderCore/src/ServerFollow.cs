@@ -21,6 +21,11 @@ public enum FollowOutcome
 
     /// <summary>The directory holds the server under changed values.</summary>
     Changed,
+
+    // Older names of the same outcomes.
+    Moved = Changed,
+    Removed = Gone,
+    Unreachable = DirectoryUnavailable,
 }
 
 /// <summary>

@@ -228,6 +228,14 @@ namespace BelraTor.Trader.Core
                && Priced(info.Id) is { } quote
                 ? (info, dividing, quote) : null;
 
+        /// <summary>Whether a quote of <paramref name="quoted"/> can move the money figures of
+        /// <paramref name="symbol"/>: its own quote, or one converting its profit or margin
+        /// currency to the account currency.</summary>
+        public static bool CanReprice(SymbolInfo quoted, SymbolInfo symbol, string accountCurrency)
+            => quoted.Id == symbol.Id
+               || symbol.ProfitCcy != accountCurrency && ConversionSide(quoted, symbol.ProfitCcy, accountCurrency) is not null
+               || symbol.MarginCcy != accountCurrency && ConversionSide(quoted, symbol.MarginCcy, accountCurrency) is not null;
+
         public string? MissingConversion(string from)
         {
             if (from == accountCurrency || string.IsNullOrEmpty(from))

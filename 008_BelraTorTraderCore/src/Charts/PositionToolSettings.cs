@@ -2,7 +2,7 @@ namespace BelraTor.Trader.Core.Charts;
 /// What the volume calculation works from.
 public enum PositionAccountSource { Live, Virtual }
 /// How the risk is given.
-public enum PositionRiskMode { PercentOfBalance, PercentOfEquity, Money, Lots }
+public enum PositionRiskMode { PercentOfBalance, PercentOfEquity, Money, Lots, FixedLots = Lots, FixedVolume = Lots }
 /// The Long/Short Position panel preferences.
 public sealed class PositionToolSettings {
   public PositionAccountSource Source { get; set; } = PositionAccountSource.Live;

@@ -1,6 +1,6 @@
 namespace BelraTor.Trader.Core.Charts;
 /// How a timeframe is built from the supplier's bars.
-public enum TimeframeKind { Fixed, Week, Month }
+public enum TimeframeKind { Fixed, Week, Month, Standard = Fixed }
 /// A chart timeframe.
 public sealed record Timeframe(string Name, int Seconds, int SourceSeconds, TimeframeKind Kind, int Months = 0) {
   public static readonly Timeframe M1 = new("M1", 60, 60, TimeframeKind.Fixed), M5 = new("M5", 300, 300, TimeframeKind.Fixed);
