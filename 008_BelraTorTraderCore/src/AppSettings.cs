@@ -12,6 +12,8 @@ public sealed class AppSettings
     static readonly JsonSerializerOptions Options = new()
     {
         WriteIndented = true,
+        // Window placement is NaN until the window was first positioned.
+        NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
         Converters = { new JsonStringEnumConverter() },
     };
 
