@@ -13,4 +13,6 @@ public enum AlgoEnd
     Error,
     Crash,
     Protocol,
+    StackOverflow = Stack,
+    IndicatorError = Error,
 }

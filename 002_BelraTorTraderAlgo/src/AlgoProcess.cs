@@ -48,7 +48,7 @@ public sealed class AlgoProcess : IAsyncDisposable
 
     /// <summary>The sandbox host, in the 'algohost' folder next to the application.</summary>
     public static string DefaultHost =>
-        Path.Combine(AppContext.BaseDirectory, "algohost", "BelraTor.AlgoHost.exe");
+        Path.Combine(AppContext.BaseDirectory, "algohost", OperatingSystem.IsWindows() ? "BelraTor.AlgoHost.exe" : "BelraTor.AlgoHost");
 
     public static async Task<AlgoProcess> LaunchAsync(CompileResult compiled, string algoId,
         SandboxLimits? limits = null, AlgoTimeouts? timeouts = null, string? hostExe = null)

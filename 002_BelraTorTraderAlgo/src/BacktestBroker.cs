@@ -174,10 +174,10 @@ public sealed class BacktestBroker : IAlgoBroker
                 ? new OrderOutcome(true, "", side == Con.Side.Buy ? ask : bid, id, 0, id, 0, 0, "")
                 : OrderOutcome.Failed(autoReason));
         }
-        // An explicit expiry time is accepted only with Time expiration. Today is resolved to the
+        // An explicit expiry time is accepted only with Gtd expiration. Day is resolved to the
         // end of the current simulated day.
         if (!Enum.IsDefined(expiration) ||
-            (expiration != Con.OrderExpiration.Time && expiresUs != 0) ||
+            (expiration != Con.OrderExpiration.Gtd && expiresUs != 0) ||
             OrderExpiry.Check(expiration, expiresUs, NowMs * 1_000) != ExpiryProblem.None)
         {
             return Task.FromResult(OrderOutcome.Failed("InvalidExpiration"));
@@ -185,7 +185,7 @@ public sealed class BacktestBroker : IAlgoBroker
         _orders[id] = new()
         {
             Expiration = expiration,
-            ExpiresUs = expiration == Con.OrderExpiration.Today
+            ExpiresUs = expiration == Con.OrderExpiration.Day
                 ? OrderExpiry.DayEndUs(NowMs * 1_000) : expiresUs,
             Id = id,
             SymbolId = Symbol.Id,

@@ -27,8 +27,8 @@ public static class Backtester
 
         var runner = await RobotRunner.StartAsync(settings.Code, "backtest", broker,
             settings.Timeframe, bars[..warmup],
-            settings.Parameters, settings.Limits, historical: true,
-            onLog: line =>
+            settings.Parameters, settings.Limits, backtest: true,
+            log: line =>
             {
                 // The log is capped at 5000 lines, and later lines are dropped.
                 if (log.Count < 5000)
@@ -85,7 +85,7 @@ public static class Backtester
 
         return new BacktestReport(settings.Balance, broker.Balance, broker.MaxDrawdown, tested, ticks,
             runner.Bridge.Refused, broker.Trades, broker.EquityCurve, log,
-            runner.Ended is { End: not EndReason.Normal } e ? e : null)
+            runner.Ended is { End: not AlgoEnd.Stopped } e ? e : null)
         {
             RejectedActivations = broker.RejectedActivations
         };

@@ -90,7 +90,7 @@ public sealed class SessionBroker : IAlgoBroker
         var cursors = new HashSet<long>();
         var request = new TradeHistoryReq
         {
-            Kind = TradeHistoryKind.OrderHistory, FromUs = fromUs,
+            Kind = TradeHistoryKind.TradeHistoryOrders, FromUs = fromUs,
             SymbolId = symbolId, Limit = 500
         };
         // The cursor starts at 0; a cursor the server has already returned ends the loop, so a
@@ -113,12 +113,12 @@ public sealed class SessionBroker : IAlgoBroker
                     {
                         // A fill counts only once it names a position. A fill without one stays
                         // unresolved, so the order is looked for again on a later read.
-                        case HistoryOrderState.Filled when completed.PositionId > 0:
+                        case HistoryOrderState.HistoryOrderFilled when completed.PositionId > 0:
                             found[completed.Id] = completed.PositionId;
                             break;
                         // Orders that ended without a position resolve to 0.
-                        case HistoryOrderState.Canceled
-                            or HistoryOrderState.Expired or HistoryOrderState.Rejected:
+                        case HistoryOrderState.HistoryOrderCancelled
+                            or HistoryOrderState.HistoryOrderExpired or HistoryOrderState.HistoryOrderRejected:
                             found[completed.Id] = 0;
                             break;
                     }
@@ -181,7 +181,7 @@ public sealed class SessionBroker : IAlgoBroker
     }
 
     public Task<OrderOutcome> PlaceAsync(OrderType type, Side side, long volume, long price,
-        long sl, long tp, OrderExpiration expiration = OrderExpiration.GoodTillCancel, long expiresUs = 0)
+        long sl, long tp, OrderExpiration expiration = OrderExpiration.Gtc, long expiresUs = 0)
         => session.PlaceOrderAsync(Ids.New(), symbolId, type, side, volume, price, sl, tp,
             new OrderExtras(0, expiration, expiresUs));
 
