@@ -1,0 +1,164 @@
+using BelraTor.Contracts.Client.V1;
+using BelraTor.Stubs;
+using BelraTor.Trader.Core;
+
+namespace BelraTor.Tests.Session;
+
+/// <summary>TradingSession's jobs against the stand-in trading server (stubs/TradingServer) and its sample accounts.</summary>
+public sealed class TradingSessionTests : IDisposable
+{
+    private const string Device = "os=Linux;model=test;name=tests;app=BelraTor";
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+    private readonly TradingServer _server = TradingServer.Start(0);
+    private readonly UiLoop _ui = new();
+
+    public void Dispose()
+    {
+        _server.Dispose();
+        _ui.Dispose();
+    }
+
+    private ServerProfile Server => new("Stand-in", _server.Url, IsDemoServer: true);
+
+    private async Task<TradingSession> SignedInAsync()
+    {
+        var session = new TradingSession(_ui, Device);
+        Assert.Null(await session.SignInAsync(Server, 1001, "demo-1001"));
+        await UntilAsync(() => session.Metrics is not null);   // the account follows the sign-in's answer
+        return session;
+    }
+
+    private static async Task UntilAsync(Func<bool> condition)
+    {
+        for (var end = DateTime.UtcNow + Wait; !condition(); await Task.Delay(50))
+            if (DateTime.UtcNow > end) throw new TimeoutException();
+    }
+
+    [Fact]
+    public Task SignIn_ChecksPasswordAndSecondFactor_AndDemoSignupSignsIn() => _ui.Run(async () =>
+    {
+        var session = new TradingSession(_ui, Device);
+        Assert.Equal("invalid_credentials", await session.SignInAsync(Server, 1001, "wrong"));
+        Assert.Equal(LinkState.Rejected, session.State);
+        Assert.Null(await session.SignInAsync(Server, 1001, "demo-1001"));
+        Assert.Equal(LinkState.Online, session.State);
+        Assert.True(session.IsDemoAccount && session.HasSessionToken);
+        await UntilAsync(() => session.Balance == 10_000_00000000);
+
+        const string secret = "JBSWY3DPEHPK3PXP";
+        var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        Assert.Equal("totp_required", await session.SignInAsync(Server, 1002, "live-1002"));
+        Assert.Equal("totp_wrong", await session.SignInAsync(Server, 1002, "live-1002", totpCode: Totp.Code(secret, now - 3600)));
+        Assert.Null(await session.SignInAsync(Server, 1002, "live-1002", totpCode: Totp.Code(secret, now)));
+        Assert.False(session.IsDemoAccount);
+
+        var demo = await session.DemoSignupAsync(Server, new DemoSignupReq { FirstName = "Sara", LastName = "Ali",
+            Email = "sara@example.com", Phone = "+9647701234567", Country = "IQ", BirthDate = "1990-05-01", Lang = "en" });
+        Assert.True(demo.Ok);
+        Assert.Equal(demo.Account!.Login, session.Login);
+        Assert.Equal(LinkState.Online, session.State);
+    });
+
+    [Fact]
+    public Task SymbolsQuotesAndHistoryBarsArrive() => _ui.Run(async () =>
+    {
+        var session = await SignedInAsync();
+        Assert.Equal(4, session.Symbols.Count);
+        Assert.All(session.SymbolOrder, id => Assert.True(session.Quotes[id].Ask > session.Quotes[id].Bid));
+        await UntilAsync(() => session.QuoteTicks.Count == 4);   // live quotes after the opening snapshot
+
+        var bars = await session.HistoryAsync(session.SymbolOrder[0], 3600, 300);
+        Assert.Equal(300, bars.Count);
+        Assert.All(bars.Zip(bars.Skip(1)), pair => Assert.Equal(pair.First.TimeSec + 3600, pair.Second.TimeSec));
+        Assert.All(bars, bar => Assert.True(bar.Low <= Math.Min(bar.Open, bar.Close) && bar.High >= Math.Max(bar.Open, bar.Close)));
+    });
+
+    [Fact]
+    public Task MarketBuyAndClose_BookTheProfitOfTheServerPrices_AndHistoryPages() => _ui.Run(async () =>
+    {
+        var session = await SignedInAsync();
+        var symbol = session.Symbols[session.SymbolOrder[0]];
+        var open = await session.PlaceOrderAsync(Ids.New(), symbol.Id, OrderType.Market, Side.Buy, 10_000, 0, 0, 0);
+        Assert.True(open.Accepted);
+        Assert.Equal(open.Price, session.Positions[open.PositionId].OpenPrice);
+
+        var close = await session.ClosePositionAsync(Ids.New(), open.PositionId, 0);
+        Assert.True(close.Accepted);
+        Assert.Empty(session.Positions);
+        var deal = session.Deals.Single(d => d.Id == close.DealId);
+        Assert.Equal(session.Calc.ProfitUnits(symbol, close.Price - open.Price, 10_000), deal.Profit);
+        Assert.Equal(10_000_00000000 + deal.Profit, session.Balance);
+
+        // Deposit, in and out, newest first, two to a page.
+        var first = (await session.TradeHistoryAsync(new TradeHistoryReq { Limit = 2 })).Response!;
+        var second = (await session.TradeHistoryAsync(new TradeHistoryReq { Limit = 2, Cursor = first.NextCursor })).Response!;
+        Assert.Equal([close.DealId, open.DealId], first.Deals.Select(d => d.Id));
+        Assert.Equal(0, second.NextCursor);
+        var sums = HistorySums.Of(first.Deals.Concat(second.Deals));
+        Assert.Equal((deal.Profit, 10_000_00000000), (sums.Profit, sums.Deposits));
+    });
+
+    [Fact]
+    public Task PendingOrder_IsPlacedModifiedAndCancelled() => _ui.Run(async () =>
+    {
+        var session = await SignedInAsync();
+        var id = session.SymbolOrder[0];
+        var price = session.Quotes[id].Ask - 500;
+        var placed = await session.PlaceOrderAsync(Ids.New(), id, OrderType.BuyLimit, Side.Buy, 10_000, price, 0, 0);
+        Assert.True(placed.Accepted);
+        Assert.Equal(price, session.Orders[placed.OrderId].Price);
+
+        Assert.True((await session.ModifyOrderAsync(placed.OrderId, price - 100, price - 600, 0)).Accepted);
+        Assert.Equal((price - 100, price - 600), (session.Orders[placed.OrderId].Price, session.Orders[placed.OrderId].Sl));
+        Assert.Equal("InvalidPrice", (await session.ModifyOrderAsync(placed.OrderId, price + 5000, 0, 0)).Reason);
+
+        Assert.True((await session.CancelOrderAsync(placed.OrderId)).Accepted);
+        Assert.Empty(session.Orders);
+    });
+
+    [Fact]
+    public Task Alert_IsSetAndDeleted() => _ui.Run(async () =>
+    {
+        var session = await SignedInAsync();
+        var id = session.SymbolOrder[0];
+        Assert.Null(await session.SetAlertAsync(id, AlertPrice.Bid, AlertCondition.Above, session.Quotes[id].Bid + 5000, "far above"));
+        var alert = Assert.Single(session.Alerts);
+        Assert.Null(await session.DeleteAlertAsync(alert.Id));
+        Assert.Empty(session.Alerts);
+        Assert.Equal("not_found", await session.DeleteAlertAsync(alert.Id));
+    });
+
+    [Fact]
+    public Task DroppedConnection_ResumesWithItsToken() => _ui.Run(async () =>
+    {
+        var session = await SignedInAsync();
+        var open = await session.PlaceOrderAsync(Ids.New(), session.SymbolOrder[0], OrderType.Market, Side.Sell, 1_000, 0, 0, 0);
+        var token = session.SessionToken;
+        var resynced = false;
+        session.Resynced += () => resynced = true;
+        session.QaDropConnection();
+        await UntilAsync(() => resynced);
+        Assert.Equal(LinkState.Online, session.State);
+        Assert.Equal(token, session.SessionToken);
+        Assert.True(session.Positions.ContainsKey(open.PositionId));
+        Assert.DoesNotContain(session.Journal, e => e.Message.Contains("token was refused"));
+    });
+
+    [Fact]
+    public Task SignOut_EndsTheSessionAndItsToken() => _ui.Run(async () =>
+    {
+        var session = await SignedInAsync();
+        var token = session.SessionToken;
+        Assert.True((await session.SignOutEverywhereAsync(false, Wait))!.Ok);
+        Assert.Equal(LinkState.Offline, session.State);
+        Assert.Equal("invalid_session", await session.SignInAsync(Server, 1001, string.Empty, token));
+
+        // A token ended from another socket ends the session that holds it.
+        session = await SignedInAsync();
+        var ended = string.Empty;
+        session.SessionEnded += (_, _, reason) => ended = reason;
+        Assert.True(await TradingSession.EndTokenAsync(Server, 1001, session.SessionToken, false, Device, Wait));
+        await UntilAsync(() => ended.Length > 0);
+        Assert.Equal(LinkState.Rejected, session.State);
+    });
+}
