@@ -448,7 +448,8 @@ public sealed class Kitchen
     {
         if (kind == OrderExpiration.Gtd) return expiresUs > nowUs ? expiresUs : -1;
         if (kind != OrderExpiration.Day) return 0;
-        var zone = TimeZoneInfo.FindSystemTimeZoneById("America/New_York");
+        var zone = TimeZoneInfo.TryFindSystemTimeZoneById("America/New_York", out var found) ? found
+            : TimeZoneInfo.CreateCustomTimeZone("New York", TimeSpan.FromHours(-5), "New York", "New York");
         var local = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UnixEpoch.AddTicks(nowUs * 10), zone);
         var end = local.Date.AddHours(17);
         if (end <= local) end = end.AddDays(1);
