@@ -10,7 +10,7 @@ public sealed class TradingSessionTests : IDisposable
     private const string Device = "os=Linux;model=test;name=tests;app=BelraTor";
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
     private readonly TradingServer _server = TradingServer.Start(0);
-    private readonly UiLoop _ui = new();
+    internal readonly UiLoop _ui = new();
 
     public void Dispose()
     {
@@ -18,9 +18,9 @@ public sealed class TradingSessionTests : IDisposable
         _ui.Dispose();
     }
 
-    private ServerProfile Server => new("Stand-in", _server.Url, IsDemoServer: true);
+    internal ServerProfile Server => new("Stand-in", _server.Url, IsDemoServer: true);
 
-    private async Task<TradingSession> SignedInAsync()
+    internal async Task<TradingSession> SignedInAsync()
     {
         var session = new TradingSession(_ui, Device);
         Assert.Null(await session.SignInAsync(Server, 1001, "demo-1001"));
@@ -28,7 +28,7 @@ public sealed class TradingSessionTests : IDisposable
         return session;
     }
 
-    private static async Task UntilAsync(Func<bool> condition)
+    internal static async Task UntilAsync(Func<bool> condition)
     {
         for (var end = DateTime.UtcNow + Wait; !condition(); await Task.Delay(50))
             if (DateTime.UtcNow > end) throw new TimeoutException();
