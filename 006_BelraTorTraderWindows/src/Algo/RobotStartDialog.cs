@@ -81,7 +81,7 @@ public static class RobotStartDialog
 			    || !int.TryParse(perMinute.Text, out var rate) || rate < 1
 			    || !int.TryParse(marginShare.Text, out var share) || share is < 1 or > 100)
 				return;
-			result = new Choice(parameters, belraTor.Algo.RobotLimits
+			result = new Choice(parameters, new Trader.Algo.RobotLimits
 			{
 				MaxVolumePerOrder = lots,
 				MaxOpen = open,

@@ -7,7 +7,6 @@ using BelraTor.Contracts.Client.V1;
 using BelraTor.Trader.Core;
 using BelraTor.Trader.Core.Charts;
 using BelraTor.Trader.Windows.Localization;
-using BelraTor.Trader.Windows.Theme;
 using BelraTor.Trader.Windows.ViewModels;
 
 namespace BelraTor.Trader.Windows.Chart;

@@ -21,7 +21,7 @@ public sealed partial class QaRunner
     /// where the account may trade now, with a volume of 0.01, one open position and a ceiling of ten
     /// requests per minute, and its deals are read back.
     /// </summary>
-    public async Task RunAsync()
+    public async Task AlgoAsync()
     {
         var server = Options.Server ?? string.Empty;
         // The local forms need the scheme and a port around the address, so a bare "localhost"

@@ -16,7 +16,7 @@ public sealed partial class QaRunner
     /// Signs in to the saved demo account and trades on it, then checks the chart's gestures, its menu and its
     /// properties dialog.
     /// </summary>
-    public async Task RunAsync()
+    public async Task ChartAsync()
     {
         var settings = AppHost.Settings;
         // The run needs an earlier sign-in and a saved account; otherwise it stops before anything

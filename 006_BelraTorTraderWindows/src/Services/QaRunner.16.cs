@@ -10,7 +10,7 @@ namespace BelraTor.Trader.Windows.Services;
 /// <summary>An end-to-end rehearsal against the real kitchen, on the demo account.</summary>
 public sealed partial class QaRunner
 {
-    public async Task RunAsync()
+    public async Task OrdersAsync()
     {
         var s = AppHost.Settings;
         // Language is Arabic, so every check against UI text compares with Loc.Get or Loc.Format

@@ -2,7 +2,6 @@ using System.Windows;
 using BelraTor.Contracts.Client.V1;
 using BelraTor.Trader.Core;
 using BelraTor.Trader.Core.Charts;
-using BelraTor.Trader.Windows.Layout;
 using BelraTor.Trader.Windows.Localization;
 using BelraTor.Trader.Windows.ViewModels;
 using BelraTor.Trader.Windows.Views;

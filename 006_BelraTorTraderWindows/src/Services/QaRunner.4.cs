@@ -16,7 +16,6 @@ using BelraTor.Contracts.Client.V1;
 using BelraTor.Trader.Core.Charts;
 using BelraTor.Trader.Windows;
 using BelraTor.Trader.Windows.Chart;
-using BelraTor.Trader.Windows.Controls;
 using BelraTor.Trader.Windows.Localization;
 using BelraTor.Trader.Windows.ViewModels;
 using BelraTor.Trader.Windows.Views;

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using BelraTor.Trader.Core.Charts;
 using BelraTor.Trader.Windows.Chart;
-using BelraTor.Trader.Windows.Controls;
 using BelraTor.Trader.Windows.Localization;
 using BelraTor.Trader.Windows.Views;
 using BelraTor.Trader.Windows.ViewModels;

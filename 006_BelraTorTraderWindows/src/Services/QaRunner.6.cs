@@ -12,15 +12,12 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using BelraTor.Trader.Core;
 using BelraTor.Trader.Core.Charts;
-using BelraTor.Trader.Core.Graphics;
 using BelraTor.Trader.Indicators;
 using BelraTor.Contracts.Client.V1;
 using BelraTor.Trader.Windows.Algo;
-using BelraTor.Trader.Windows.Markets;
 using BelraTor.Trader.Windows.Localization;
 using BelraTor.Trader.Windows.ViewModels;
 using BelraTor.Trader.Windows.Views;
-using BelraTor.Trader.Windows.Properties;
 using BelraTor.Algo.Hosting;
 
 namespace BelraTor.Trader.Windows.Services;

@@ -11,7 +11,6 @@ using BelraTor.Contracts.Client.V1;
 using BelraTor.Trader.Core;
 using BelraTor.Trader.Core.Charts;
 using BelraTor.Trader.Windows.Algo;
-using BelraTor.Trader.Windows.Controls;
 using BelraTor.Trader.Windows.Localization;
 using BelraTor.Trader.Windows.ViewModels;
 using Envelope = BelraTor.Contracts.Client.V1.Envelope;
