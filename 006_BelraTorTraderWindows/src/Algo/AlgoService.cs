@@ -217,7 +217,7 @@ public sealed class AlgoIndicatorRun : IAsyncDisposable
 					// Log lines are marshalled to the UI thread; if no application exists, the
 					// line is dropped.
 					_process.Logged += line => System.Windows.Application.Current?.Dispatcher.BeginInvoke(
-						() => _chart.Session.Log(entry.Name, line));
+						() => _chart.Session.Log(entry.Name, line, JournalLevel.Info));
 					// Saved metadata lets the Install resolver rebuild this shape without a
 					// process.
 					AlgoService.Library.SaveMeta(_libraryId, _process.Meta);

@@ -9,6 +9,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using BelraTor.Algo.Hosting;
@@ -139,6 +140,61 @@ public sealed class AlgoStudioWindow : Window
     string _id;
     readonly StudioDraft _draft;
     CompileResult _lastCompile;
+
+    /// <summary>Only ShowStudio makes one.</summary>
+    AlgoStudioWindow()
+    {
+        Title = Loc.Get("Algo_Menu");
+        Width = 1180;
+        Height = 760;
+        MinWidth = 800;
+        MinHeight = 500;
+        WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        FlowDirection = Loc.IsRtl ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+        SetResourceReference(BackgroundProperty, "ChromeBrush");
+        SetResourceReference(ForegroundProperty, "TextBrush");
+        SetResourceReference(FontFamilyProperty, "UiFont");
+        Dialogs.LatinDigits(this);
+
+        _editor = new CodeEditor();
+        _library = new ListBox();
+        _running = new ListBox();
+        _errors = new ListBox();
+        _log = new ListBox();
+        _name = new TextBox { Width = 220, VerticalContentAlignment = VerticalAlignment.Center };
+        _status = new TextBlock
+        {
+            Margin = new Thickness(8, 0, 8, 0),
+            VerticalAlignment = VerticalAlignment.Center,
+            TextTrimming = TextTrimming.CharacterEllipsis,
+        };
+        _tabs = new TabControl();
+        _backtest = new StackPanel { Margin = new Thickness(10) };
+        _draft = new StudioDraft(this, () => _name.Text, SaveAsync);
+        // Typing in the editor or renaming marks the draft as edited. New, Open and Load set the
+        // text first and then their own state, so theirs is the one that stays.
+        _editor.AddHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler((_, _) => _draft.Edited()));
+        _name.TextChanged += (_, _) => _draft.Edited();
+        Content = Build();
+
+        // The shortcuts the toolbar names.
+        InputBindings.Add(new KeyBinding(new Relay(() => _ = SaveAsync()), Key.S, ModifierKeys.Control));
+        InputBindings.Add(new KeyBinding(new Relay(() => _ = CompileAsync()), Key.F7, ModifierKeys.None));
+        InputBindings.Add(new KeyBinding(new Relay(() => _ = RunAsync()), Key.F5, ModifierKeys.None));
+        // A closed window cannot be shown again, so the next ShowStudio builds a new one.
+        Closed += (_, _) => _open = null;
+
+        // Opens on the first saved algo, or on the indicator template when the library is empty.
+        var first = AlgoService.Library.List().FirstOrDefault();
+        if (first is not null)
+        {
+            Open(first.Id);
+        }
+        else
+        {
+            New(false);
+        }
+    }
 
     /// <summary>Single instance: shows the studio, or brings the open one to the front.</summary>
     public static AlgoStudioWindow ShowStudio()

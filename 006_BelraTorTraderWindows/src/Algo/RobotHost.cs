@@ -73,7 +73,7 @@ public sealed class RobotHost : ObservableObject
         host.Status = Loc.Get("Algo_Running");
         // Subscribed once started; every stop path unsubscribes.
         chart.Session.QuotesArrived += host.OnQuotes;
-        chart.Session.Log("Robot", $"{host.Title}: {Loc.Get("Algo_Started")}");
+        chart.Session.Log("Robot", $"{host.Title}: {Loc.Get("Algo_Started")}", JournalLevel.Info);
         // Registered last, so a start that throws leaves nothing in the running list.
         AlgoService.Robots.Add(host);
         return host;
