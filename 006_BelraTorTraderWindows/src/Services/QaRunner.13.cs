@@ -16,9 +16,9 @@ public sealed partial class QaRunner
     {
         // Runs only for login 100004; any other login records a failed step and sends nothing to
         // the directory.
-        if (aia.Login != 100004)
+        if (Options.Login != 100004)
         {
-            Step("directory check only with account 100004", false, $"{aia.Login}: nothing sent");
+            Step("directory check only with account 100004", false, $"{Options.Login}: nothing sent");
             return;
         }
 
@@ -77,7 +77,7 @@ public sealed partial class QaRunner
             return;
         }
 
-        var password = AppHost.ReadPassword(aia.PasswordFile, aia.Login)!;
+        var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login)!;
         // Not awaited yet; the task finishes only when the dialog closes after the sign-in click.
         var dialogTask = AddAccountDialog.ShowAsync(Main);
         await Frames(6);
@@ -125,7 +125,7 @@ public sealed partial class QaRunner
         await Frames(4);
         // The search box from the first page is also a TextBox; only a visible one takes the
         // login.
-        Find<TextBox>(window).First(t => t.IsVisible).Text = aia.Login.ToString(CultureInfo.InvariantCulture);
+        Find<TextBox>(window).First(t => t.IsVisible).Text = Options.Login.ToString(CultureInfo.InvariantCulture);
         Find<PasswordBox>(window).First().Password = password;
         await ShotWindow(window, "directory-03-sign-in.png");
         Click(window, Loc.Get("SignInButton"));
@@ -159,17 +159,17 @@ public sealed partial class QaRunner
         // An old-style profile with a certificate fingerprint and no pins.
         var old = new ServerProfile("Demo-UAT (Server)", "wss://trade.example/ws", false,
             "8724db7a476c5f4a7f45ddbdb2ab80dd7643e3931230553a6aceaf461e885de6");
-        var second = await Main.SignInAsync(old, aia.Login, password);
+        var second = await Main.SignInAsync(old, Options.Login, password);
         await Until(() => Session.State != LinkState.Connecting, 15000);
         Step("the saved account on the old name (certificate fingerprint) still connects", second == null && Session.State == LinkState.Online && Session.Server?.Url == "wss://trade.example/ws",
             second != null ? Loc.LoginError(second) : $"{Session.Server?.Url}, {Session.Quotes.Count} prices");
         // Same URL as the listed server, so only the pin differs. A refusal comes back as a
         // non-null error.
         var wrongPin = new ServerProfile("Demo-UAT (wrong pin)", listed.Url, false, null, null, null, new[] { new string('0', 64) });
-        var refused = await Main.SignInAsync(wrongPin, aia.Login, password);
+        var refused = await Main.SignInAsync(wrongPin, Options.Login, password);
         Step("a wrong key pin is refused", refused != null, refused == null ? "connected" : Loc.LoginError(refused));
         // Ends the run signed in on the directory's profile.
-        var back = await Main.SignInAsync(profile!, aia.Login, password);
+        var back = await Main.SignInAsync(profile!, Options.Login, password);
         Step("back on the directory's server", back == null && Session.Server?.Url == listed.Url,
             back != null ? Loc.LoginError(back) : Session.Server?.Url ?? string.Empty);
     }

@@ -104,8 +104,8 @@ public sealed partial class QaRunner
             .Where(section => section.Items.Count > 0).ToList() ?? new List<Ctrl.MenuItem>();
 
         Step("Insert > Objects lists every offered tool in its sections",
-            sections.Count == DrawingCatalog.Sections.Length && sections.Sum(MenuToolCount) == DrawingCatalog.Offered.Count(),
-            string.Join(" · ", sections.Select(section => $"{section.Header} {MenuToolCount(section)}")));
+            sections.Count == DrawingCatalog.Sections.Length && sections.Sum(Drawings) == DrawingCatalog.Offered.Count(),
+            string.Join(" · ", sections.Select(section => $"{section.Header} {Drawings(section)}")));
 
         int shot = 1, placed = 0;
 

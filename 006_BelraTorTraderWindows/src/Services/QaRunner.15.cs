@@ -22,7 +22,7 @@ namespace BelraTor.Trader.Windows.Services
             var main = AppHost.Window;
             // The headers are listed before any menu opens, so the set walked is fixed at the
             // start.
-            foreach (var top in FindAll<MenuItem>(main).Where(m => m.Role == MenuItemRole.TopLevelHeader).ToList())
+            foreach (var top in Find<MenuItem>(main).Where(m => m.Role == MenuItemRole.TopLevelHeader).ToList())
             {
                 top.IsSubmenuOpen = true;
                 await Frames(3);
@@ -48,7 +48,7 @@ namespace BelraTor.Trader.Windows.Services
                 top.IsSubmenuOpen = false;
             }
 
-            var fibonacci = FindAll<WpfButton>(main).FirstOrDefault(b => b.Tag as string == "Fibonacci");
+            var fibonacci = Find<WpfButton>(main).FirstOrDefault(b => b.Tag as string == "Fibonacci");
             Step("drawing strip on the toolbar", fibonacci is not null,
                 fibonacci is null ? "no Fibonacci button" : "Fibonacci and the other groups");
             if (fibonacci is not null)
@@ -88,7 +88,7 @@ namespace BelraTor.Trader.Windows.Services
                 {
                     await ShotWindow(picker, "icons-indicators-0.png");
 
-                    var list = FindAll<ListBox>(picker).First();
+                    var list = Find<ListBox>(picker).First();
                     foreach (var id in new[] { "bbands", "ichimoku", "rsi", "macd" })
                     {
                         // Indicators are matched by Tag; an id with no item is skipped and does

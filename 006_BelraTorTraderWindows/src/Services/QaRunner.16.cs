@@ -25,9 +25,9 @@ public sealed partial class QaRunner
         if (FindNamed<System.Windows.Controls.Grid>(AppHost.Window, "Work") is { RowDefinitions: { Count: 3 } rows })
             rows[2].Height = new System.Windows.GridLength(340);
 
-        var profile = new ServerProfile("127.0.0.1", aia.Server ?? "ws://127.0.0.1:6290/ws", Secure: true);
-        string? failure = await Main.SignInAsync(profile, aia.Login, AppHost.ReadPassword(aia.PasswordFile, aia.Login));
-        Step("sign in", failure is null, failure ?? $"{profile.Url} as {aia.Login}");
+        var profile = new ServerProfile("127.0.0.1", Options.Server ?? "ws://127.0.0.1:6290/ws", Secure: true);
+        string? failure = await Main.SignInAsync(profile, Options.Login, AppHost.ReadPassword(Options.PasswordFile, Options.Login));
+        Step("sign in", failure is null, failure ?? $"{profile.Url} as {Options.Login}");
         if (failure is not null) return;
         // Symbols must be loaded first, because First on the next lines throws if EURUSD is
         // missing.
@@ -46,7 +46,7 @@ public sealed partial class QaRunner
 
         Main.OpenTicket("EURUSD");
         await Frames();
-        TradeTicketWindow ticket = Main.Ticket!;
+        OrderTicketWindow ticket = Main.Ticket!;
         var vm = ticket.ViewModel;
         vm.ExecutionIndex = 1; vm.PendingIndex = 4;              // Stop Limit, "buy above Ask limit"
         vm.PriceText = P(Q(eurusd.Id).Ask - 50);                 // stop below the Ask: refused
@@ -188,7 +188,7 @@ public sealed partial class QaRunner
         Main.Toolbox.HistoryPeriod = 5;                 // this year: everything this day produced
         Main.Toolbox.SelectedTab = 1;                   // opening the History is the reload
         Main.Toolbox.ReloadHistory();
-        HistoryPager pager = Main.Toolbox.HistoryPager;
+        TradeHistoryPager pager = Main.Toolbox.HistoryPager;
         await Until(() => pager.Done && pager.Deals.Count > 0, 10000);
         // A single page of exactly 200 deals shows that the pager stopped after the first page.
         Step("the first page only when the tab opens", pager.Pages == 1 && pager.Deals.Count == 200,
@@ -196,7 +196,7 @@ public sealed partial class QaRunner
 
         // keep scrolling the grid until its pager has loaded every page
         if (FindNamed<System.Windows.Controls.DataGrid>(AppHost.Window, "HistoryGrid") is { } historyGrid
-            && FindChild<System.Windows.Controls.ScrollViewer>(historyGrid) is { } scroll)
+            && Find<System.Windows.Controls.ScrollViewer>(historyGrid).FirstOrDefault() is { } scroll)
         {
             for (int attempt = 0; attempt < 4 && !pager.Done; attempt++)
             {

@@ -37,14 +37,14 @@ public sealed partial class QaRunner
         AppHost.Window.Width = 1600;
         AppHost.Window.Height = 960;
         // Without a server argument, the first default profile is used.
-        var server = new ServerProfile("QA kitchen", aia.Server ?? ServerProfile.Defaults[0].Url);
-        var password = AppHost.ReadPassword(aia.PasswordFile, aia.Login);
+        var server = new ServerProfile("QA kitchen", Options.Server ?? ServerProfile.Defaults[0].Url);
+        var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login);
         var clock = Stopwatch.StartNew();
-        var error = await Main.SignInAsync(server, aia.Login, password);
+        var error = await Main.SignInAsync(server, Options.Login, password);
         Step("sign in", error is null, error ?? $"{clock.ElapsedMilliseconds} ms to signed in");
         // Nothing after this works without a session.
         if (error is not null) return;
-        var acc = SavedAccount.KeyOf(server.Name, aia.Login);
+        var acc = SavedAccount.KeyOf(server.Name, Options.Login);
         Step("trading choices are this account's on this server", settings.CurrentAccountKey == acc
             && settings.AccountPrefs.ContainsKey(acc),
             $"{acc}: one click {settings.OneClickTrading}, confirm close {settings.ConfirmClose}, "
@@ -348,6 +348,6 @@ public sealed partial class QaRunner
         Step("back to Arabic (right to left)",
             AppHost.Window.FlowDirection == FlowDirection.RightToLeft);
         // N measurements
-        if (aia.PerfSeconds > 0) await PerfAsync(aia.PerfSeconds);
+        if (Options.PerfSeconds > 0) await PerfAsync(Options.PerfSeconds);
     }
 }

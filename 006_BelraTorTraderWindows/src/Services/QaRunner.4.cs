@@ -220,7 +220,7 @@ public sealed partial class QaRunner
     }
 
     /// <summary>Records a step outcome and writes it to the journal.</summary>
-    private void Step(string step, bool pass, string detail)
+    private void Step(string step, bool pass, string detail = "")
     {
         _steps.Add((step, pass, detail));
         Session.Log("QA", $"{(pass ? "OK" : "FAIL")} {step} {detail}", pass ? JournalLevel.Info : JournalLevel.Warning);
@@ -246,7 +246,7 @@ public sealed partial class QaRunner
     private async Task AddAccountAsync(SymbolInfo eurusd)
     {
         long login = Session.Login;
-        string password = AppHost.ReadPassword(aia.PasswordFile, login);
+        string password = AppHost.ReadPassword(Options.PasswordFile, login);
         // The dialog task stays pending until the dialog closes and is awaited only after sign-in.
         Task<bool> dialog = AddAccountDialog.ShowAsync(Main);
         await Frames(6);
@@ -366,26 +366,26 @@ public sealed partial class QaRunner
         int pass = _steps.Count(s => s.Pass);
         StringBuilder md = new();
         // The first set flag decides the title.
-        md.AppendLine(aia.Screens ? "# BelraTor Desktop: every screen and menu, audited (ADR-039)"
-            : aia.Signals ? "# BelraTor Desktop: the BelraTor Trend on gold and the euro"
-            : aia.AlgoImport ? "# BelraTor Desktop: indicators from cTrader and MetaTrader"
-            : aia.Bars ? "# BelraTor Desktop: dojis, the kitchen's bars and gaps"
-            : aia.Drawings ? "# BelraTor Desktop: MT5's chart objects"
-            : aia.Chart ? "# BelraTor Desktop: the chart like MT5"
-            : aia.Reopen ? "# BelraTor Desktop: the app opens on the last account"
-            : aia.Demo ? "# BelraTor Desktop: open a demo account on the parent company's server"
-            : aia.Directory ? "# BelraTor Desktop: the published directory and the server kitchen"
-            : aia.Algo ? "# BelraTor Desktop: developers' indicators and robots on a live kitchen"
-            : aia.Brand ? $"# {Loc.Get("AppTitle")}: brand shots"
-            : aia.Ux ? "# BelraTor Desktop: connection banner, quick panel, saved accounts, ticket reasons"
-            : aia.Audit ? "# BelraTor Desktop: launch audit items on the elvaVia test link"
-            : aia.Market ? "# BelraTor Desktop: market state on the elvaVia test link"
-            : aia.Uat ? "# BelraTor Desktop: UAT on the elvaVia test link"
+        md.AppendLine(Options.Screens ? "# BelraTor Desktop: every screen and menu, audited (ADR-039)"
+            : Options.Signals ? "# BelraTor Desktop: the BelraTor Trend on gold and the euro"
+            : Options.AlgoImport ? "# BelraTor Desktop: indicators from cTrader and MetaTrader"
+            : Options.Bars ? "# BelraTor Desktop: dojis, the kitchen's bars and gaps"
+            : Options.Drawings ? "# BelraTor Desktop: MT5's chart objects"
+            : Options.Chart ? "# BelraTor Desktop: the chart like MT5"
+            : Options.Reopen ? "# BelraTor Desktop: the app opens on the last account"
+            : Options.Demo ? "# BelraTor Desktop: open a demo account on the parent company's server"
+            : Options.Directory ? "# BelraTor Desktop: the published directory and the server kitchen"
+            : Options.Algo ? "# BelraTor Desktop: developers' indicators and robots on a live kitchen"
+            : Options.Brand ? $"# {Loc.Get("AppTitle")}: brand shots"
+            : Options.Ux ? "# BelraTor Desktop: connection banner, quick panel, saved accounts, ticket reasons"
+            : Options.Audit ? "# BelraTor Desktop: launch audit items on the elvaVia test link"
+            : Options.Market ? "# BelraTor Desktop: market state on the elvaVia test link"
+            : Options.Uat ? "# BelraTor Desktop: UAT on the elvaVia test link"
             : "# BelraTor Desktop: QA tour");
         md.AppendLine();
         md.AppendLine($"- Date (UTC): {DateTime.UtcNow:yyyy-MM-dd HH:mm}");
         md.AppendLine($"- App: {AppHost.Version} on {AppHost.Platform}, {Environment.ProcessorCount} logical cores, .NET {Environment.Version}");
-        md.AppendLine($"- Kitchen: {aia.Server ?? ServerProfile.Defaults[0].Url}, login {aia.Login} ({Session.Group})");
+        md.AppendLine($"- Kitchen: {Options.Server ?? ServerProfile.Defaults[0].Url}, login {Options.Login} ({Session.Group})");
         md.AppendLine($"- Result: {pass} of {_steps.Count} steps passed");
         md.AppendLine();
         md.AppendLine("| Step | Result | Detail |");
@@ -399,12 +399,12 @@ public sealed partial class QaRunner
         foreach ((string key, object value) in _numbers) md.AppendLine($"- `{key}`: {Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)}");
         // The screens prefix carries the UI language so runs in different languages write separate
         // files. Each run kind overwrites its own previous report.
-        string runPrefix = aia.Screens ? "screens-" + Loc.Language
-            : aia.Signals ? "signals" : aia.Sessions ? "sessions"
-            : aia.AlgoImport ? "algo-import" : aia.Bars ? "bars"
-            : aia.Drawings ? "drawings" : aia.Chart ? "chart"
-            : aia.Reopen ? "reopen" : aia.Demo ? "demo" : aia.Directory ? "directory" : aia.Algo ? "algo" : aia.Brand ? "brand" : aia.Ux ? "ux" : aia.Orders ? "orders"
-            : aia.Security ? "security" : aia.Audit ? "audit" : aia.Market ? "market" : aia.Uat ? "uat" : "qa";
+        string runPrefix = Options.Screens ? "screens-" + Loc.Language
+            : Options.Signals ? "signals" : Options.Sessions ? "sessions"
+            : Options.AlgoImport ? "algo-import" : Options.Bars ? "bars"
+            : Options.Drawings ? "drawings" : Options.Chart ? "chart"
+            : Options.Reopen ? "reopen" : Options.Demo ? "demo" : Options.Directory ? "directory" : Options.Algo ? "algo" : Options.Brand ? "brand" : Options.Ux ? "ux" : Options.Orders ? "orders"
+            : Options.Security ? "security" : Options.Audit ? "audit" : Options.Market ? "market" : Options.Uat ? "uat" : "qa";
         File.WriteAllText(Path.Combine(_dir, runPrefix + "-report.md"), md.ToString());
         File.WriteAllText(Path.Combine(_dir, runPrefix + "-results.json"), System.Text.Json.JsonSerializer.Serialize(new { steps = _steps.Select(s => new { step = s.Step, pass = s.Pass, detail = s.Detail }), numbers = _numbers }, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
     }

@@ -214,12 +214,12 @@ public sealed partial class QaRunner
             grid.RowDefinitions[2].Height = new GridLength(300);
         }
         var server = new ServerProfile(
-            "127.0.0.1", aia.Server ?? "ws://127.0.0.1:6290/ws", true, null, null, null, null, null, null);
-        var password = AppHost.ReadPassword(aia.PasswordFile, aia.Login);
-        var secret = File.ReadAllText(aia.TotpSecretFile).Trim();
+            "127.0.0.1", Options.Server ?? "ws://127.0.0.1:6290/ws", true, null, null, null, null, null, null);
+        var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login);
+        var secret = File.ReadAllText(Options.TotpSecretFile).Trim();
         // This is not awaited because sign-in waits on the code dialog. The task is awaited only
         // after a code has been submitted.
-        var signing = Main.SignInAsync(server, aia.Login, password, null, false);
+        var signing = Main.SignInAsync(server, Options.Login, password, null, false);
         await Until(() => TotpDialog.Current is { IsVisible: true }, 10_000);
         Step("the right password brings the code window (totp_required)", TotpDialog.Current is not null, string.Empty);
         var first = TotpDialog.Current;
@@ -251,10 +251,10 @@ public sealed partial class QaRunner
         // A buy limit below the bid should rest as a pending order rather than fill.
         var pending = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Limit, Side.Buy, 1_000, Session.Quotes[eurusd.Id].Bid - 300, 0, 0, null);
         Step("a position and a pending order as the trader", open.Accepted && pending.Accepted, $"{open.Reason} {pending.Reason}");
-        var investor = File.ReadAllText(aia.InvestorFile).Trim();
+        var investor = File.ReadAllText(Options.InvestorFile).Trim();
         // This replaces the trader session. The position and order placed above are what the
         // read-only checks expect to find.
-        error = await Main.SignInAsync(server, aia.Login, investor, null, false);
+        error = await Main.SignInAsync(server, Options.Login, investor, null, false);
         Step("the investor password signs in without a code, read only",
             error is null && Session.ReadOnly && TotpDialog.Current is null, error ?? "read only");
         // The read-only checks need positions loaded and every chart with bars.

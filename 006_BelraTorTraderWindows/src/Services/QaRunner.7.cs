@@ -11,15 +11,15 @@ public sealed partial class QaRunner
     private async Task SessionsAsync()
     {
         var settings = AppHost.Settings;
-        if (aia.Server is not { Length: > 0 } || aia.Login <= 0 || aia.PasswordFile is null
-            || !aia.Server.StartsWith("ws://127.0.0.1", StringComparison.Ordinal))
+        if (Options.Server is not { Length: > 0 } || Options.Login <= 0 || Options.PasswordFile is null
+            || !Options.Server.StartsWith("ws://127.0.0.1", StringComparison.Ordinal))
         {
             Step("the sessions check needs a local kitchen (ws://127.0.0.1...), a login and a password file", false, "nothing sent");
             return;
         }
-        var server = new ServerProfile("BelraTor-Local", aia.Server, true);
-        var login = aia.Login;
-        var password = AppHost.ReadPassword(aia.PasswordFile, login);
+        var server = new ServerProfile("BelraTor-Local", Options.Server, true);
+        var login = Options.Login;
+        var password = AppHost.ReadPassword(Options.PasswordFile, login);
         var error = await Main.SignInAsync(server, login, password, null, false);
         // The vault check in the next step reads what this call stores, so it must come before
         // that check.
@@ -131,7 +131,7 @@ public sealed partial class QaRunner
     private async Task SignalsAsync()
     {
         // --history takes precedence over NT_HISTORY.
-        var history = aia.HistoryDir ?? Environment.GetEnvironmentVariable("NT_HISTORY");
+        var history = Options.HistoryDir ?? Environment.GetEnvironmentVariable("NT_HISTORY");
         if (history is null || !System.IO.Directory.Exists(System.IO.Path.Combine(history, "XAUUSD")) || !System.IO.Directory.Exists(System.IO.Path.Combine(history, "EURUSD")))
         {
             Step("the price archive (--history or NT_HISTORY) with XAUUSD and EURUSD", false, history ?? "not given");
@@ -177,7 +177,7 @@ public sealed partial class QaRunner
         var open = await SignalChartAsync("XAUUSD", "M30", gold, "signals-01-xauusd-m30.png");
         if (open.Item1 is not null)
         {
-            await PanelShotsAsync(open.Item1);
+            await Signals(open.Item1);
         }
         var euroH1 = await SignalChartAsync("EURUSD", "M30", euro, "signals-02-eurusd-m30.png");
         // M5 is expected to show no signals; see the check in SignalChartAsync.

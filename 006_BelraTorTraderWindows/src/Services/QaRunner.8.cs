@@ -23,11 +23,11 @@ public sealed partial class QaRunner
     {
         // Runs only for account 100004 on a server address containing ":5281/". Anything else
         // records a failed step and returns before sign-in, so no request leaves the app.
-        if (aia.Login != 100004 ||
-            aia.Server?.Contains(":5281/", StringComparison.Ordinal) != true)
+        if (Options.Login != 100004 ||
+            Options.Server?.Contains(":5281/", StringComparison.Ordinal) != true)
         {
             Step("UAT only on the elvaVia UAT kitchen (5281) with account 100004",
-                false, $"{aia.Server}, {aia.Login}: nothing sent");
+                false, $"{Options.Server}, {Options.Login}: nothing sent");
             return;
         }
 
@@ -48,13 +48,13 @@ public sealed partial class QaRunner
 
         // The elvaVia server in the catalogue (not the hidden -UatHost one): visible
         // and named, so a user of the program could have chosen it.
-        var profile = new ServerProfile("elvaVia-UAT", aia.Server, false, null,
+        var profile = new ServerProfile("elvaVia-UAT", Options.Server, false, null,
             "elvavia-uat", "elvaVia");
         // The stopwatch starts before the password file is read, so the reported sign-in time
         // includes that read.
         var probe = Stopwatch.StartNew();
-        var password = AppHost.ReadPassword(aia.PasswordFile, aia.Login);
-        var error = await Main.SignInAsync(profile, aia.Login, password, null, false);
+        var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login);
+        var error = await Main.SignInAsync(profile, Options.Login, password, null, false);
         Step("sign in, and the kitchen names itself elvaVia-UAT", error is null,
             error is null
                 ? $"{probe.ElapsedMilliseconds} ms"
@@ -84,7 +84,7 @@ public sealed partial class QaRunner
         // The four chart symbols: the four majors when the kitchen has them, then the
         // first priced instruments of the server.
         var wanted = new[] { "EURUSD", "GBPUSD", "USDJPY", "XAUUSD" };
-        var symbols = wanted
+        symbols = wanted
             .Select(name => Session.Symbols.Values.FirstOrDefault(
                 s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)))
             .Where(s => s is not null).Select(s => s!).ToList();
@@ -169,18 +169,18 @@ public sealed partial class QaRunner
 
         // Order flow, the first use exactly as a user will do it: the tiles order their own
         // symbol, no one click away: the app asks the confirmation first.
-        List<(string Label, int Ms, long Shown)> latencies = [];
+        latencies = [];
         _questions.Clear();
-        var eurId = await Through(Main.Charts[0], "buy", "0.01");
+        var eurId = await OneClickAsync(Main.Charts[0], "buy", "0.01");
         // 1 % Count falls back to the first chart when only one exists.
-        var gbpId = await Through(Main.Charts[1 % Main.Charts.Count], "sell", "0.02");
+        var gbpId = await OneClickAsync(Main.Charts[1 % Main.Charts.Count], "sell", "0.02");
         Step("each chart order asked first (a live group: no one click)",
             _questions.Count >= 2, _questions.FirstOrDefault() ?? "no question");
 
         // One more position on the easy ones, so the panels carry several lines.
-        await Direct(symbols[Math.Min(2, symbols.Count - 1)], true, "0.05", 30, 60);
-        await Direct(symbols[Math.Min(3, symbols.Count - 1)], false, "0.03", 300, 600);
-        await Direct(symbols[0], false, "0.10", 25, 50);
+        await TicketAsync(symbols[Math.Min(2, symbols.Count - 1)], true, "0.05", 30, 60);
+        await TicketAsync(symbols[Math.Min(3, symbols.Count - 1)], false, "0.03", 300, 600);
+        await TicketAsync(symbols[0], false, "0.10", 25, 50);
 
         // The buy limit (charter rule 41.c): never a price already passed, so the server
         // placed it where IT is asked.

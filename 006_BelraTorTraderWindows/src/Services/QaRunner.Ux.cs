@@ -75,17 +75,17 @@ public sealed partial class QaRunner
         }
 
         Theme("Dark");
-        var server = new ServerProfile("127.0.0.1:5990", aia.Server ?? "ws://127.0.0.1:5990/ws", true);
-        var password = AppHost.ReadPassword(aia.PasswordFile, aia.Login);
-        var failed = await Main.SignInAsync(server, aia.Login, password);
-        Step("sign in", failed is null, failed ?? $"{server.Url} as {aia.Login}");
+        var server = new ServerProfile("127.0.0.1:5990", Options.Server ?? "ws://127.0.0.1:5990/ws", true);
+        var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login);
+        var failed = await Main.SignInAsync(server, Options.Login, password);
+        Step("sign in", failed is null, failed ?? $"{server.Url} as {Options.Login}");
         if (failed is not null)
         {
             // Nothing after this works without a session, so the pass ends here.
             return;
         }
 
-        Main.RememberCredentials(server, aia.Login, password, true);
+        Main.RememberCredentials(server, Options.Login, password, true);
         await Until(() => Session.Group.Length > 0 && Session.Quotes.Count > 5, 10000);
 
         // The trade below is made only on a demo account; any other group ends the pass.

@@ -43,9 +43,9 @@ public sealed partial class QaRunner
     private const int WmMouseMove = 0x0200;
     private const int WmRButtonDown = 0x0204;
     private const int WmRButtonUp = 0x0205;
-    private StartOptions opts = null!;
+    private readonly StartOptions Options;
 
-    private readonly List<(string Step, bool Ok, string Detail)> _steps = new();
+    private readonly List<(string Step, bool Pass, string Detail)> _steps = new();
     private readonly List<string> _questions = new();
     private readonly Dictionary<string, object> _numbers = new();
     private readonly string _dir;
@@ -196,9 +196,9 @@ public sealed partial class QaRunner
     {
         // Refuse anywhere but that kitchen and account: the checks below sign in again and
         // again and place a real order.
-        if (opts.Login != 100004 || opts.Server?.Contains(":5281/", StringComparison.Ordinal) != true)
+        if (Options.Login != 100004 || Options.Server?.Contains(":5281/", StringComparison.Ordinal) != true)
         {
-            Step("audit check only on the elvaVia UAT kitchen (5281) with account 100004", false, $"{opts.Server}, {opts.Login}: nothing sent");
+            Step("audit check only on the elvaVia UAT kitchen (5281) with account 100004", false, $"{Options.Server}, {Options.Login}: nothing sent");
             return;
         }
         var s = AppHost.Settings;
@@ -207,10 +207,10 @@ public sealed partial class QaRunner
         AppHost.Window.WindowState = WindowState.Normal;
         AppHost.Window.Width = 1600;
         AppHost.Window.Height = 960;
-        var server = new ServerProfile("elvaVia-UAT", opts.Server!, false, null, "elvavia-uat", "elvaVia", null, null, null);
-        var password = AppHost.ReadPassword(opts.PasswordFile, opts.Login);
+        var server = new ServerProfile("elvaVia-UAT", Options.Server!, false, null, "elvavia-uat", "elvaVia", null, null, null);
+        var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login);
         // The first sign-in, with the password: it must come back with the session token.
-        var err = await Main.SignInAsync(server, opts.Login, password);
+        var err = await Main.SignInAsync(server, Options.Login, password);
         var token = Session.SessionToken;
         var ttl = Session.SessionTokenExpiresMs;
         Step("sign in with the password gives a session token", err is null && token.Length > 0,
@@ -218,18 +218,18 @@ public sealed partial class QaRunner
         // The token steps below need both a successful sign-in and a token.
         if (err is not null || token.Length == 0) return;
         // The second sign-in WITHOUT a password: the token alone must do it.
-        err = await Main.SignInAsync(server, opts.Login, "", token);
+        err = await Main.SignInAsync(server, Options.Login, "", token);
         Step("sign in again with the token alone (no password sent)", err is null && Session.State == LinkState.Connected,
             err is null ? "a new token: " + (Session.SessionToken != token ? "yes" : "the same") : Loc.LoginError(err));
         // A refused token with a password: the client falls back to the password and carries on.
-        err = await Main.SignInAsync(server, opts.Login, password, "not-a-token");
+        err = await Main.SignInAsync(server, Options.Login, password, "not-a-token");
         Step("a refused token falls back to the password", err is null && Session.Journal.Any(j => j.Message.Contains("session token was refused")),
             err is null ? "signed in with the password" : Loc.LoginError(err));
         // A refused token without any password: the server asks for one.
-        err = await Main.SignInAsync(server, opts.Login, "", "not-a-token");
+        err = await Main.SignInAsync(server, Options.Login, "", "not-a-token");
         Step("a refused token without a password asks for it", err == "invalid_session", $"{err}: «{Loc.LoginError(err)}»");
         // Back to a signed session to keep exercising.
-        err = await Main.SignInAsync(server, opts.Login, password);
+        err = await Main.SignInAsync(server, Options.Login, password);
         if (err is not null) { Step("sign in again", false, Loc.LoginError(err)); return; }
         // Every symbol carries the effective leverage; count those at min(account, per-class max).
         await Until(() => Session.Symbols.Count > 200, 15000);
