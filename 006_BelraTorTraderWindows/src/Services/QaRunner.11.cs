@@ -69,7 +69,7 @@ public sealed partial class QaRunner
         symbol = symbol != null && Session.CanTrade(symbol.Id) ? symbol
             : Session.Symbols.Values.FirstOrDefault(s => Session.CanTrade(s.Id)) ?? symbol;
         if (symbol == null) { Step("a symbol to work on", false, "none"); return; }
-        await Until(() => Session.Bars.Count > 0, 15000);
+        await Until(() => Session.Quotes.Count > 0, 15000);
 
         var chart = Main.Charts[0];
         Main.ActiveChart = chart;
@@ -247,8 +247,8 @@ public sealed partial class QaRunner
             var deals = Session.Deals.Skip(dealsBefore).ToList();
             Step("the kitchen booked both deals (open and close)", deals.Count >= 2,
                 string.Join(" | ", deals.Select(FormatDeal)));
-            // Positions are matched by a comment equal to the robot's name.
-            Step("nothing of the robot is left open", !Session.Positions.Values.Any(p => p.Comment == "QA live robot"),
+            // The positions of the robot's deals must all be closed.
+            Step("nothing of the robot is left open", !deals.Any(d => Session.Positions.ContainsKey(d.PositionId)),
                 $"{Session.Positions.Count} positions open on the account");
             _numbers["robot_deals"] = deals.Count;
             await ShotWindow(editor, "algo-04-robot-log.png");
@@ -342,10 +342,10 @@ public sealed partial class QaRunner
     }
 
     /// <summary>
-    /// Trade deals show side and volume. For the others, the first field present names the kind,
-    /// checked in this order, and "balance" is the fallback.
+    /// Trade deals (kind 0 in, 1 out) show side and volume. Of the others, kind 5 is a dividend, and "balance" is the
+    /// fallback.
     /// </summary>
-    private static string FormatDeal(Deal d) => d.Trade is Trade t
-        ? $"{Enum.GetName(t.Side)} {Fixed.Money(t.Volume, true)}"
-        : d.Reversal != null ? "reversal" : d.Dividend != null ? "dividend" : d.Fine != null ? "fine" : "balance";
+    private static string FormatDeal(Deal d) => d.Kind is 0 or 1
+        ? $"{Enum.GetName(d.Side)} {Fixed.Lots(d.Volume)}"
+        : d.Kind == 5 ? "dividend" : "balance";
 }

@@ -33,7 +33,7 @@ public sealed partial class QaRunner
         AppHost.Window.Height = 960;
 
         var start = Main.SignInFromSavedOrAskAsync();
-        await Until(() => !Main.SignInVisible, 20000);
+        await Until(() => LoginDialog.Current is null, 20000);
         await start;
         await Until(() => Session.State == LinkState.Connected, 15000);
         Step("signed in to the last account", Session.State == LinkState.Connected,
@@ -48,8 +48,8 @@ public sealed partial class QaRunner
         var noTrade = Environment.GetEnvironmentVariable("NT_QA_NOTRADE") == null;
         if (Session.CanTrade(eurusd.Id) && noTrade)
         {
-            var buy = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, eurusd.MinVolume);
-            var sell = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Sell, eurusd.MinVolume);
+            var buy = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, eurusd.MinVolume, 0, 0, 0);
+            var sell = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Sell, eurusd.MinVolume, 0, 0, 0);
             Step("two trades of the smallest volume opened on the demo account", buy.Accepted && sell.Accepted,
                 $"buy #{buy.PositionId} at {Fixed.Price(buy.Price, eurusd.Digits)}, sell #{sell.PositionId} at {Fixed.Price(sell.Price, eurusd.Digits)} {buy.Reason}{sell.Reason}");
             // Each wait is over a minute, so the buy closes in a later M1 bar than it opened and
@@ -57,17 +57,16 @@ public sealed partial class QaRunner
             await Task.Delay(65000);
             // A rejected order is passed through as it is, so the step below reports its reason
             // rather than trying to close position 0.
-            var closedBuy = buy.Accepted ? await Session.ClosePositionAsync(Ids.New(), buy.PositionId) : buy;
+            var closedBuy = buy.Accepted ? await Session.CloseWholePositionAsync(Ids.New(), buy.PositionId) : buy;
             await Task.Delay(65000);
-            var closedSell = sell.Accepted ? await Session.ClosePositionAsync(Ids.New(), sell.PositionId) : sell;
+            var closedSell = sell.Accepted ? await Session.CloseWholePositionAsync(Ids.New(), sell.PositionId) : sell;
             Step("closed a minute and two minutes later", closedBuy.Accepted && closedSell.Accepted,
                 $"buy closed at {Fixed.Price(closedBuy.Price, eurusd.Digits)}, sell at {Fixed.Price(closedSell.Price, eurusd.Digits)}");
-            // Waits up to 10 s for both positions to show as no longer open, so the chart opened
+            // Waits up to 10 s for both positions to leave the open ones, so the chart opened
             // next can draw them as closed trades.
-            await Until(() => buy.PositionId != 0 && sell.PositionId != 0 && Session.Positions.ContainsKey(buy.PositionId)
-                             && Session.Positions[buy.PositionId].Status != PositionStatus.Open
-                             && Session.Positions.ContainsKey(sell.PositionId)
-                             && Session.Positions[sell.PositionId].Status != PositionStatus.Open, 10000);
+            await Until(() => buy.PositionId != 0 && sell.PositionId != 0
+                             && !Session.Positions.ContainsKey(buy.PositionId)
+                             && !Session.Positions.ContainsKey(sell.PositionId), 10000);
         }
         else if (noTrade)
             Step("EURUSD trades now", false, $"{Loc.Market(Session.Closed(eurusd.Id), false)}: the trade history is drawn from earlier deals only");
@@ -78,7 +77,7 @@ public sealed partial class QaRunner
         chart.ResetScale();
         Main.TileCharts = false;
         // More than 60 M1 bars and a live bid are needed before the layout can be measured.
-        await Until(() => chart.Series.Count > 60 && chart.Bid > 0, 15000);
+        await Until(() => chart.Series.Count > 60 && Session.Quotes.TryGetValue(eurusd.Id, out var live) && live.Bid > 0, 15000);
         await Frames(8);
 
         var control = Find<ChartControl>(AppHost.Window).FirstOrDefault(ch => ch.LastFrame?.Mapper != null && ch.Interaction != null);
@@ -87,7 +86,7 @@ public sealed partial class QaRunner
         var interaction = control.Interaction;
         var plot = control.LastFrame!.PlotWidth;
         // Reads LastFrame on each call, so it follows the frame drawn after every gesture.
-        double last() => control.LastFrame!.Mapper.XCenter(chart.Series.Count - 1);
+        double last() => control.LastFrame!.Mapper.X(chart.Series.Count - 1);
 
         // The newest bar keeps 12% of the width clear to its right.
         var head = plot - last() - plot * 0.12 - chart.BarSpacing / 2;
@@ -108,7 +107,7 @@ public sealed partial class QaRunner
         var spacing = chart.BarSpacing;
         for (var i = 0; i < 4; i++)
         {
-            interaction.Wheel(1, shift: false, control: false);
+            interaction.Wheel(1, shift: false, ctrl: false);
             await Frames(1);
         }
         await Frames(3);

@@ -45,7 +45,7 @@ public sealed partial class QaRunner
             // The name match is exact and case-sensitive, so a differently spelled entry leaves
             // listed null.
             var theirs = brokers.FirstOrDefault(b => b.DisplayName == "BelraTor");
-            listed = theirs == null ? null : HomeServer.Pick(theirs);
+            listed = theirs == null ? null : HomeServer.Pick(theirs)?.Profile(theirs);
             Step("the directory's signed answer lists BelraTor and its server", listed != null,
                 listed != null ? $"{theirs!.DisplayName} ({theirs.LegalName}) · {listed.Name} · {listed.Url}" : $"{brokers.Count} result(s): {string.Join(", ", brokers.Select(b => b.DisplayName))}");
 
@@ -139,8 +139,8 @@ public sealed partial class QaRunner
         // The saved account must keep exactly two pins and no fingerprint.
         Step("the connection checked the chain and the key pins (and kept them for the saved account)",
             profile is { CertSha256: null, SpkiSha256: { Count: > 0 } } && profile.SpkiSha256!.SequenceEqual(listed.SpkiSha256!)
-            && AppHost.Settings.Accounts.Any(a => a.BrokerId == "belrator" && a.Server?.Profile("x").CertSha256 == null
-                                                  && a.Server?.Profile("x").SpkiSha256 is { Count: 2 }),
+            && AppHost.Settings.Accounts.Any(a => a.BrokerId == "belrator" && a.Server?.CertSha256 == null
+                                                  && a.Server?.SpkiSha256 is { Count: 2 }),
             $"pins [{string.Join(", ", profile?.SpkiSha256?.Select(p => p[..8] + "…") ?? Array.Empty<string>())}]");
         // At least two entries are expected once the new account joins the list.
         await Until(() => Main.Accounts.Count >= 2, 15000);
@@ -148,8 +148,8 @@ public sealed partial class QaRunner
         Step("prices and the account arrive", Session.Quotes.Count > 10 && Session.Metrics != null,
             $"{Session.Symbols.Count} symbols, {Session.Quotes.Count} with prices, balance {Fixed.Money(Session.Balance)} {Session.Currency}");
         Step("the account list remembers the company", AppHost.Settings.Accounts.Any(a => a.BrokerId == "belrator"), profile?.BrokerName ?? string.Empty);
-        Step("the account shows the company's logo in the accounts list", Main.Accounts.Any(a => a.LogoSha256 == listed.LogoSha256),
-            Main.Accounts.FirstOrDefault(a => a.IsSelected)?.Account.LogoSha256 ?? "none");
+        Step("the account shows the company's logo in the accounts list", Main.Accounts.Any(a => a.Account.LogoSha256 == listed.LogoSha256),
+            Main.Accounts.FirstOrDefault(a => a.IsCurrent)?.Account.LogoSha256 ?? "none");
         _numbers["symbols"] = Session.Symbols.Count;
         _numbers["quotes"] = Session.Quotes.Count;
 

@@ -31,7 +31,7 @@ public sealed partial class QaRunner
         var start = Main.SignInFromSavedOrAskAsync();
 
         // The sign-in task is awaited only after the gate closes.
-        await Until(() => !Main.SigninGate.IsVisible, 20000);
+        await Until(() => LoginDialog.Current is null, 20000);
         await start;
         await Until(() => Session.State == LinkState.Connected, 15000);
         Step("signed in to the last account", Session.State == LinkState.Connected, $"{Session.Server?.Name} · {Session.Login}");
@@ -48,9 +48,9 @@ public sealed partial class QaRunner
         {
             var current = Main.ActiveChart;
 
-            // The chart is live once its mid matches the current quote's mid within 1e-9.
-            return current != null && QuoteService.Current(current.Symbol) != null
-                && Math.Abs(current.Mid() - QuoteService.Current(current.Symbol)!.Mid) < 1e-9;
+            // The chart is live once its newest bar closes at the current quote's bid, as each price redoes it.
+            return current?.Symbol != null && Session.Quotes.TryGetValue(current.Symbol.Id, out var quote)
+                && current.Series.Count > 0 && current.Series[^1].Close == quote.Bid;
         }
 
         await Until(live, 15000);
@@ -80,12 +80,12 @@ public sealed partial class QaRunner
             int index = Math.Clamp((int)Math.Round(mapper.IndexAt(frame().PlotWidth * x)), 0, chart.Series.Count - 1);
             var bar = chart.Series[index];
 
-            return new Point(mapper.XAt(index), mapper.ValueToY(bar.Low + (bar.High - bar.Low) * y));
+            return new Point(mapper.X(index), mapper.Y(bar.Low + (bar.High - bar.Low) * y));
         }
 
         async Task place(DrawingKind kind, Point[] points)
         {
-            chart.ActiveTool = kind;
+            chart.Tool = kind;
 
             foreach (var point in points)
             {
@@ -185,7 +185,7 @@ public sealed partial class QaRunner
         await Frames(3);
 
         var end = frame().DrawingAnchors[line.Id][1];
-        double price2 = line.Price2;
+        long price2 = line.Price2;
 
         input.Press(end, PointerButton.Left, 1);
         // Screen Y grows downward, so moving the end anchor down 60 px must lower Price2.

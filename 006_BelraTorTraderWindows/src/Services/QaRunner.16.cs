@@ -25,7 +25,7 @@ public sealed partial class QaRunner
         if (FindNamed<System.Windows.Controls.Grid>(AppHost.Window, "Work") is { RowDefinitions: { Count: 3 } rows })
             rows[2].Height = new System.Windows.GridLength(340);
 
-        var profile = new ServerProfile("127.0.0.1", Options.Server ?? "ws://127.0.0.1:6290/ws", Secure: true);
+        var profile = new ServerProfile("127.0.0.1", Options.Server ?? "ws://127.0.0.1:6290/ws", IsDemoServer: true);
         string? failure = await Main.SignInAsync(profile, Options.Login, AppHost.ReadPassword(Options.PasswordFile, Options.Login));
         Step("sign in", failure is null, failure ?? $"{profile.Url} as {Options.Login}");
         if (failure is not null) return;
@@ -75,8 +75,8 @@ public sealed partial class QaRunner
         // This mirrors the ticket case on the other side: the stop is under the Bid and its limit
         // is 30 points above it.
         OrderOutcome second = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.SellStopLimit,
-            Side.Sell, 1000, placed,
-            extras: new OrderExtras(PriceStopLimit: placed + 30, Expiration: OrderExpiration.Gtc));
+            Side.Sell, 1000, placed, 0, 0,
+            extras: new OrderExtras(StopLimit: placed + 30, Expiration: OrderExpiration.Gtc));
         Step("sell stop limit placed", second.Accepted, second.Reason);
         Main.Toolbox.SelectedTab = 0;
         await Until(() => Session.Orders.ContainsKey(second.OrderId), 3000);   // the order's own frame
@@ -105,11 +105,11 @@ public sealed partial class QaRunner
         // a GTD order the kitchen expires, and a DAY order riding the server's own day end
         OrderOutcome expiring = await Session.PlaceOrderAsync(
             Ids.New(), eurusd.Id, OrderType.BuyLimit, Side.Buy, 1000,
-            Q(eurusd.Id).Bid - 500, extras: new OrderExtras(Expiration: OrderExpiration.Specified,
-            ExpirationTime: Session.ServerNowUs + 20_000_000L));
+            Q(eurusd.Id).Bid - 500, 0, 0, extras: new OrderExtras(Expiration: OrderExpiration.Gtd,
+            ExpiresUs: Session.ServerNowUs + 20_000_000L));
         OrderOutcome day = await Session.PlaceOrderAsync(
             Ids.New(), eurusd.Id, OrderType.SellLimit, Side.Sell, 1000,
-            Q(eurusd.Id).Ask + 500, extras: new OrderExtras(Expiration: OrderExpiration.Day));
+            Q(eurusd.Id).Ask + 500, 0, 0, extras: new OrderExtras(Expiration: OrderExpiration.Day));
         Step("a GTD order and a DAY order placed", expiring.Accepted && day.Accepted, expiring.Reason + " " + day.Reason);
         await Frames();
         Step("the list shows when each one ends",
@@ -130,9 +130,8 @@ public sealed partial class QaRunner
              expired is not null ? $"#{expired.Order?.Id} {expired.Reason}" : "no order_expired in 60 s");
         Main.Toolbox.HistoryMode = HistoryMode.Orders;
         Main.Toolbox.SelectedTab = 1;                  // opening the History is the reload
-        // The history entry must have left Placed before its row is looked for.
-        await Until(() => Session.OrderHistory.TryGetValue(expiring.OrderId, out var hx)
-                          && hx.State != OrderState.Placed, 10000);
+        // The order must have reached the loaded history, where only finished orders stand, before its row is looked for.
+        await Until(() => Main.Toolbox.HistoryPager.Orders.Any(hx => hx.Id == expiring.OrderId), 10000);
         await Frames(6);
         Step("the History (orders) shows it expired with the kitchen's reason",
              Main.Toolbox.History.Any(r => r.Second == Loc.Get("OrderState_2")),
@@ -149,8 +148,8 @@ public sealed partial class QaRunner
         // before the margin step.
         for (int attempt = 0; attempt < 4 && moved <= first; attempt++)
         {
-            open = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Buy, Side.Buy,
-                1000, extras: new OrderExtras(TrailingPoints: 100));
+            open = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy,
+                1000, 0, 0, 0, extras: new OrderExtras(TrailingPoints: 100));
             await Until(() => Session.Positions.ContainsKey(open.PositionId), 3000);
             // If the position never shows up, first stays 0. The wait then accepts any stop, and
             // the step reports the missing first stop.
@@ -163,10 +162,10 @@ public sealed partial class QaRunner
         Step("a buy with a 100 point trailing stop: the kitchen set its first stop",
              first > 0 && start?.TrailingPoints == 100,
              $"#{open.PositionId} SL {P(first)}");
-        // A journal entry starting with "Modified" that names this position would mean the client
+        // A journal entry starting with "MODIFY" that names this position would mean the client
         // sent the change itself rather than the server moving the stop.
-        bool sentToServer = Session.Journal.Any(e => e.Title.StartsWith("Modified",     StringComparison.Ordinal) &&
-                                                     e.Detail.Contains(open.PositionId.ToString()));
+        bool sentToServer = Session.Journal.Any(e => e.Message.StartsWith("MODIFY",     StringComparison.Ordinal) &&
+                                                     e.Message.Contains(open.PositionId.ToString()));
         Step("the kitchen moved the stop up after the price; the app sent no change",
              moved > first && !sentToServer, $"SL {P(first)} → {P(moved)}, bid {P(Q(eurusd.Id).Bid)}");
         await Frames(6);
@@ -176,8 +175,8 @@ public sealed partial class QaRunner
         // round trips enough for more than one page of deals
         for (int attempt = 0; attempt < 110; attempt++)
         {
-            OrderOutcome trip = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Buy,
-                attempt % 2 == 0 ? Side.Buy : Side.Sell, 100);
+            OrderOutcome trip = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market,
+                attempt % 2 == 0 ? Side.Buy : Side.Sell, 100, 0, 0, 0);
             if (trip.Accepted)
                 await Session.CloseWholePositionAsync(Ids.New(), trip.PositionId);
         }
@@ -202,7 +201,7 @@ public sealed partial class QaRunner
             {
                 scroll.ScrollToEnd();
                 await Frames(3);
-                await Until(() => pager.Requests >= 0 || pager.Done, 10000);
+                await Until(() => !pager.Loading || pager.Done, 10000);
             }
             await Frames(4);
             scroll.ScrollToEnd();
@@ -250,8 +249,8 @@ public sealed partial class QaRunner
             // whole VolumeStep. For example, money 50,000, perLot 500 and percent 99 give 99 lots,
             // or 990,000. With VolumeStep 1000, a raw 995,500 becomes 995,000.
             long bigLots = (long)(money * percent / (100 * perLot) * 10_000m) / eurusd.VolumeStep * eurusd.VolumeStep;
-            OrderOutcome big = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Buy,
-                Side.Buy, bigLots);
+            OrderOutcome big = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market,
+                Side.Buy, bigLots, 0, 0, 0);
             if (!big.Accepted)
             {
                 percent -= 1;
@@ -260,9 +259,9 @@ public sealed partial class QaRunner
                 continue;
             }
             await Until(() => Session.Metrics.Equity > 0, 3000);
-            // A level between 0 and 50 means the position is large enough for the call to be
+            // A level between 0 and 50 % (5000 basis points) means the position is large enough for the call to be
             // expected.
-            await Until(() => Session.Metrics.MarginLevel is > 0 and < 50, 3000);
+            await Until(() => Session.Metrics.MarginLevelBp is > 0 and < 5000, 3000);
             // wait for the notice; a position that brought none is closed and the next size tried
             await Until(() => noticed, 90000);
             if (!noticed)

@@ -54,7 +54,7 @@ public sealed partial class QaRunner
         Rect box = frame?.Reserved.FirstOrDefault(r => r.Label == "indicator panel").Rect ?? Rect.Empty;
         // Only candles between the panel's left and right edges are tested against it.
         bool onACandle = frame != null && !box.IsEmpty
-            && ChartLabels.CandleBoxes(frame.Mapper, box.Left, box.Right).Any(c => c.Intersects(box));
+            && ChartLabels.CandleBoxes(frame.Mapper, box.Left, box.Right).Any(c => c.IntersectsWith(box));
         string state = open ? "open" : "folded";
         Step($"the panel {state}, {lang} {theme.ToLowerInvariant()}",
              !box.IsEmpty && !onACandle && (open ? box.Height > 60 : box.Height <= 24),

@@ -37,7 +37,7 @@ public sealed partial class QaRunner
         AppHost.Window.Width = 1600;
         AppHost.Window.Height = 960;
         // Without a server argument, the first default profile is used.
-        var server = new ServerProfile("QA kitchen", Options.Server ?? ServerProfile.Defaults[0].Url);
+        var server = new ServerProfile("QA kitchen", Options.Server ?? ServerProfile.Defaults[0].Url, true);
         var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login);
         var clock = Stopwatch.StartNew();
         var error = await Main.SignInAsync(server, Options.Login, password);
@@ -158,8 +158,8 @@ public sealed partial class QaRunner
         // may reach the server. The half-second delay gives a duplicate fill time to appear in the
         // position count.
         var sameId = Ids.New();
-        var first = Session.PlaceOrderAsync(sameId, eurusd.Id, OrderType.Market, Side.Sell, 1000);
-        var second = Session.PlaceOrderAsync(sameId, eurusd.Id, OrderType.Market, Side.Sell, 1000);
+        var first = Session.PlaceOrderAsync(sameId, eurusd.Id, OrderType.Market, Side.Sell, 1000, 0, 0, 0);
+        var second = Session.PlaceOrderAsync(sameId, eurusd.Id, OrderType.Market, Side.Sell, 1000, 0, 0, 0);
         await Task.WhenAll(first, second);
         await Task.Delay(500);
         Step("double click with one id sends once", ReferenceEquals(first, second)
@@ -225,7 +225,7 @@ public sealed partial class QaRunner
         var seqBefore = Session.LastSeq;
         // The order is started without awaiting, and the link is dropped right after, so the order
         // is in flight across the drop.
-        var pending = Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, 1000);
+        var pending = Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, 1000, 0, 0, 0);
         Session.QaDropConnection(0);
         await Until(() => Session.State == LinkState.Reconnecting, 3000);
         Main.Toolbox.SelectedTab = 0;

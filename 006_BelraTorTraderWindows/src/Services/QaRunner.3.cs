@@ -160,7 +160,7 @@ public sealed partial class QaRunner
 		// Seven fixed rows come first, then one row per indicator.
 		Step("data window: date, OHLC and every indicator value",
 			data.Count >= 7 + chart.Indicators.Count && data.Any(r => r.Value == newestClose),
-			string.Join("; ", data.Take(9).Select(r => $"{r.Label} {r.Value}")));
+			string.Join("; ", data.Take(9).Select(r => $"{r.Item} {r.Value}")));
 		Main.ToggleDataWindowCommand.Execute(null);
 
 		// The price ladder: a limit buy a few points under the bid

@@ -35,7 +35,7 @@ public sealed partial class QaRunner
         Random random = new(7);
         // The session's own instruments plus generated load symbols.
         SymbolList fixture = new();
-        fixture.Symbols.AddRange(session.SymbolOrder.Select(id => session.Instrument(id)));
+        fixture.Symbols.AddRange(session.SymbolOrder.Select(id => session.Symbols[id]));
         List<SymbolInfo> synthetic = AddLoadSymbols(fixture);
         List<(int Id, long Price)> quotes = [.. synthetic.Select(s => (s.Id, 100_000L))];
         // The symbol list goes in before any chart is set to a synthetic name below.
@@ -45,7 +45,7 @@ public sealed partial class QaRunner
         main.ShowMarketWatch = true;
         main.MarketWatch.Search = string.Empty;
         main.MarketWatch.FavoritesOnly = false;
-        while (main.Charts.Count < 4) main.NewChart();
+        while (main.Charts.Count < 4) main.NewChart(null);
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         // Each of the first four quotes restarts from its chart's last close, so live quotes
         // continue the loaded bars without a jump. The other symbols stay at 100000.
@@ -80,10 +80,10 @@ public sealed partial class QaRunner
                     // bid.
                     long price = quotes[i].Price + random.Next(-3, 4);
                     quotes[i] = (quotes[i].Id, price);
-                    session.QaInject(new Envelope { Quote = new Quote
+                    session.QaInject(new Envelope { QuoteBatch = new QuoteBatch { Quotes = { new Quote
                     {
-                        SymbolId = quotes[i].Id, Bid = price, Ask = price + 2, TimestampMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-                    } });
+                        SymbolId = quotes[i].Id, Bid = price, Ask = price + 2, TsUs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() * 1000,
+                    } } } });
                     quotesSent++;
                 }
         }, Dispatcher.CurrentDispatcher);

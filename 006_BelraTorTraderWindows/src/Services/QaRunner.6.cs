@@ -48,7 +48,7 @@ public sealed partial class QaRunner
             new Dialogs.ModifyInput(QaGold, true, order.Price, order.Sl, order.Tp, () => order.Price)
             {
                 Type = order.OrderType,
-                Expiration = OrderExpiration.Specified,
+                Expiration = OrderExpiration.Gtd,
                 ExpiresUs = Session.ServerNowUs + 7_200_000_000,
             }), null);
         await Modal("sign-in", () => LoginDialog.ShowAsync(settings, null, null, null), null);
@@ -249,7 +249,7 @@ public sealed partial class QaRunner
         Main.ShowTradeChart("EURUSD");
         var open = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, 1_000, 0, 0, 0, null);
         // A buy limit below the bid should rest as a pending order rather than fill.
-        var pending = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Limit, Side.Buy, 1_000, Session.Quotes[eurusd.Id].Bid - 300, 0, 0, null);
+        var pending = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.BuyLimit, Side.Buy, 1_000, Session.Quotes[eurusd.Id].Bid - 300, 0, 0, null);
         Step("a position and a pending order as the trader", open.Accepted && pending.Accepted, $"{open.Reason} {pending.Reason}");
         var investor = File.ReadAllText(Options.InvestorFile).Trim();
         // This replaces the trader session. The position and order placed above are what the

@@ -106,7 +106,7 @@ public sealed partial class QaRunner
         var eurusd = Session.Symbols.Values.FirstOrDefault(s => s.Name == "EURUSD");
         if (eurusd is not null)
         {
-            var open = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, 100);
+            var open = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, 100, 0, 0, 0);
             await Until(() => Session.Positions.Values.Any(p => p.SymbolId == eurusd.Id), 3000);
             // ToList copies the matching positions first, because closing them can change
             // Session.Positions while it is being walked.
@@ -232,8 +232,8 @@ public sealed partial class QaRunner
         snapshot.Positions.Add(new Position { Id = ++id, SymbolId = symbol.Id, Side = Side.Buy, Volume = 20, OpenPrice = bid - (38 * step), Sl = bid - (128 * step), Tp = bid + (102 * step), OpenTimeUs = now - 3_000_000_000 });
         snapshot.Positions.Add(new Position { Id = ++id, SymbolId = symbol.Id, Side = Side.Sell, Volume = 10, OpenPrice = bid - (36 * step), Sl = bid + (103 * step), Tp = bid - (131 * step), OpenTimeUs = now - 2_000_000_000 });
         snapshot.Positions.Add(new Position { Id = ++id, SymbolId = symbol.Id, Side = Side.Buy, Volume = 10, OpenPrice = bid - step, OpenTimeUs = now - 600_000_000 });
-        snapshot.Orders.Add(new PendingOrder { Id = ++id, SymbolId = symbol.Id, OrderType = OrderType.Limit, Volume = 10, Price = bid - (127 * step), TimeUs = now - 900_000_000 });
-        snapshot.Orders.Add(new PendingOrder { Id = ++id, SymbolId = symbol.Id, OrderType = OrderType.StopLimit, Volume = 10, Price = bid + (101 * step), Sl = bid + (104 * step), TimeUs = now - 800_000_000 });
+        snapshot.Orders.Add(new PendingOrder { Id = ++id, SymbolId = symbol.Id, OrderType = OrderType.BuyLimit, Volume = 10, Price = bid - (127 * step), TimeUs = now - 900_000_000 });
+        snapshot.Orders.Add(new PendingOrder { Id = ++id, SymbolId = symbol.Id, OrderType = OrderType.BuyStopLimit, Volume = 10, Price = bid + (101 * step), Sl = bid + (104 * step), TimeUs = now - 800_000_000 });
     }
 
     /// <summary>

@@ -100,7 +100,7 @@ public sealed partial class QaRunner
         AppHost.Window.Width = 1600;
         AppHost.Window.Height = 960;
         var start = Main.SignInFromSavedOrAskAsync();    // no credentials window; the one saved account reconnects
-        await Until(() => Main.IsIdle && Session.State == LinkState.Idle, 20000);
+        await Until(() => Views.LoginDialog.Current is null && Session.State == LinkState.Idle, 20000);
         await start;
         await Until(() => Session.State == LinkState.Connected, 15000);
         Step("signed in to the last account", Session.State == LinkState.Connected, $"{Session.Server?.Name} · {Session.Login}");
@@ -110,7 +110,7 @@ public sealed partial class QaRunner
         chart.SetTimeframe("M5");
         chart.Indicators.Clear();
         Main.TileCharts = false;
-        await Until(() => chart.Bars.Count > 0, 20000);
+        await Until(() => chart.Series.Count > 0, 20000);
         // The guide's examples sit in docs/algo/examples of a folder at or above the programme's.
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
         // This walks up the parents until the folder is found. dir ends null once it passes the
@@ -159,10 +159,10 @@ public sealed partial class QaRunner
         chart.AddIndicator(builtin);
         await Frames(6);
         var computed = chart.ComputedIndicators();
-        var mine = computed.First(c => c.Spec == builtin).Computed;
+        var mine = computed.First(c => c.Spec == builtin).Instance;
         foreach (var algo in computed.Where(c => c.Spec.IsAlgo).Take(2))   // the two drawn on the price pane
         {
-            var theirs = algo.Computed;
+            var theirs = algo.Instance;
             int n = 0; double worst = 0;
             // Only the bars both series have are compared.
             for (int i = 0; i < Math.Min(theirs.Count, mine.Count); i++)
@@ -183,7 +183,7 @@ public sealed partial class QaRunner
         // The MQL4 one is not a price overlay: it draws in a pane of its own.
         var second = chart.ComputedIndicators()
             .Where(c => c.Spec.IsAlgo).Skip(2).FirstOrDefault();
-        var m = second.Computed;
+        var m = second.Instance;
         Step("the MQL4 momentum draws in its own pane", m is not null && !m.Def.Overlay && Enumerable.Range(0, m.Count).Any(i => !double.IsNaN(m.Output(0)[i])),
             m is null ? "missing" : $"{m.Label}, {Enumerable.Range(0, m.Count).Count(i => !double.IsNaN(m.Output(0)[i]))} bars with a value");
         chart.RemoveIndicator(builtin);
@@ -235,7 +235,7 @@ public sealed partial class QaRunner
         await Until(() => Session.Symbols.Count > 200, 15000);
         int withLeverage = Session.Symbols.Values.Count(s => s.EffectiveLeverage > 0);
         var capped = Session.Symbols.Values.Where(symbol =>
-            symbol.EffectiveLeverage == Math.Min(Session.Leverage, symbol.MaxClassLeverage > 0 ? symbol.MaxClassLeverage : int.MaxValue)).ToList();
+            symbol.EffectiveLeverage == Math.Min(Session.Leverage, symbol.MaxLeverage > 0 ? symbol.MaxLeverage : int.MaxValue)).ToList();
         string Eff(string name) => Session.Symbols.Values.FirstOrDefault(x => x.Name == name) is { } e ? $"{e.Name} 1:{e.EffectiveLeverage}" : $"{name} none";
         // This passes only when every symbol has a leverage above 0.
         Step("the kitchen sends the effective leverage of every symbol", withLeverage == Session.Symbols.Count,
