@@ -28,7 +28,7 @@ public static class UiAudit
 
     /// <summary>
     /// Every visible element under the root: labels, buttons and tabs without an icon, icons the icon fonts do not
-    /// draw, text cut off by its box, and rows of one panel that repeat the same icon.
+    /// draw, text cut off by its box, and form rows of one panel that repeat the same icon.
     /// </summary>
     public static IEnumerable<string> Check(FrameworkElement root)
     {
@@ -55,7 +55,10 @@ public static class UiAudit
                     problems.Add($"text cut off: «{text.Text}» needs {Width(text):0} px, has {text.ActualWidth:0}");
                     break;
                 case Panel panel when !(bool)panel.GetValue(SameIconOkProperty):
-                    problems.AddRange(Repeated(panel.Children.OfType<FrameworkElement>().Select(row => (TextOf(row), IconOf(row)))));
+                    // Rows are form rows and icon + text lines; lists and toolbars may show one icon many times.
+                    problems.AddRange(Repeated(panel.Children.OfType<FrameworkElement>()
+                        .Where(row => Ui.GetFormRow(row) || Equals(row.Tag, Ui.IconTextTag))
+                        .Select(row => (TextOf(row), IconOf(row)))));
                     break;
             }
         }
