@@ -16,9 +16,9 @@ public sealed partial class QaRunner
     {
         // Runs only for login 100004; any other login records a failed step and sends nothing to
         // the directory.
-        if (aia.Login != 100004)
+        if (Options.Login != 100004)
         {
-            Step("directory check only with account 100004", false, $"{aia.Login}: nothing sent");
+            Step("directory check only with account 100004", false, $"{Options.Login}: nothing sent");
             return;
         }
 
@@ -45,7 +45,7 @@ public sealed partial class QaRunner
             // The name match is exact and case-sensitive, so a differently spelled entry leaves
             // listed null.
             var theirs = brokers.FirstOrDefault(b => b.DisplayName == "BelraTor");
-            listed = theirs == null ? null : HomeServer.Pick(theirs);
+            listed = theirs == null ? null : HomeServer.Pick(theirs)?.Profile(theirs);
             Step("the directory's signed answer lists BelraTor and its server", listed != null,
                 listed != null ? $"{theirs!.DisplayName} ({theirs.LegalName}) · {listed.Name} · {listed.Url}" : $"{brokers.Count} result(s): {string.Join(", ", brokers.Select(b => b.DisplayName))}");
 
@@ -77,7 +77,7 @@ public sealed partial class QaRunner
             return;
         }
 
-        var password = AppHost.ReadPassword(aia.PasswordFile, aia.Login)!;
+        var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login)!;
         // Not awaited yet; the task finishes only when the dialog closes after the sign-in click.
         var dialogTask = AddAccountDialog.ShowAsync(Main);
         await Frames(6);
@@ -125,7 +125,7 @@ public sealed partial class QaRunner
         await Frames(4);
         // The search box from the first page is also a TextBox; only a visible one takes the
         // login.
-        Find<TextBox>(window).First(t => t.IsVisible).Text = aia.Login.ToString(CultureInfo.InvariantCulture);
+        Find<TextBox>(window).First(t => t.IsVisible).Text = Options.Login.ToString(CultureInfo.InvariantCulture);
         Find<PasswordBox>(window).First().Password = password;
         await ShotWindow(window, "directory-03-sign-in.png");
         Click(window, Loc.Get("SignInButton"));
@@ -139,8 +139,8 @@ public sealed partial class QaRunner
         // The saved account must keep exactly two pins and no fingerprint.
         Step("the connection checked the chain and the key pins (and kept them for the saved account)",
             profile is { CertSha256: null, SpkiSha256: { Count: > 0 } } && profile.SpkiSha256!.SequenceEqual(listed.SpkiSha256!)
-            && AppHost.Settings.Accounts.Any(a => a.BrokerId == "belrator" && a.Server?.Profile("x").CertSha256 == null
-                                                  && a.Server?.Profile("x").SpkiSha256 is { Count: 2 }),
+            && AppHost.Settings.Accounts.Any(a => a.BrokerId == "belrator" && a.Server?.CertSha256 == null
+                                                  && a.Server?.SpkiSha256 is { Count: 2 }),
             $"pins [{string.Join(", ", profile?.SpkiSha256?.Select(p => p[..8] + "…") ?? Array.Empty<string>())}]");
         // At least two entries are expected once the new account joins the list.
         await Until(() => Main.Accounts.Count >= 2, 15000);
@@ -148,8 +148,8 @@ public sealed partial class QaRunner
         Step("prices and the account arrive", Session.Quotes.Count > 10 && Session.Metrics != null,
             $"{Session.Symbols.Count} symbols, {Session.Quotes.Count} with prices, balance {Fixed.Money(Session.Balance)} {Session.Currency}");
         Step("the account list remembers the company", AppHost.Settings.Accounts.Any(a => a.BrokerId == "belrator"), profile?.BrokerName ?? string.Empty);
-        Step("the account shows the company's logo in the accounts list", Main.Accounts.Any(a => a.LogoSha256 == listed.LogoSha256),
-            Main.Accounts.FirstOrDefault(a => a.IsSelected)?.Account.LogoSha256 ?? "none");
+        Step("the account shows the company's logo in the accounts list", Main.Accounts.Any(a => a.Account.LogoSha256 == listed.LogoSha256),
+            Main.Accounts.FirstOrDefault(a => a.IsCurrent)?.Account.LogoSha256 ?? "none");
         _numbers["symbols"] = Session.Symbols.Count;
         _numbers["quotes"] = Session.Quotes.Count;
 
@@ -159,17 +159,17 @@ public sealed partial class QaRunner
         // An old-style profile with a certificate fingerprint and no pins.
         var old = new ServerProfile("Demo-UAT (Server)", "wss://trade.example/ws", false,
             "8724db7a476c5f4a7f45ddbdb2ab80dd7643e3931230553a6aceaf461e885de6");
-        var second = await Main.SignInAsync(old, aia.Login, password);
+        var second = await Main.SignInAsync(old, Options.Login, password);
         await Until(() => Session.State != LinkState.Connecting, 15000);
         Step("the saved account on the old name (certificate fingerprint) still connects", second == null && Session.State == LinkState.Online && Session.Server?.Url == "wss://trade.example/ws",
             second != null ? Loc.LoginError(second) : $"{Session.Server?.Url}, {Session.Quotes.Count} prices");
         // Same URL as the listed server, so only the pin differs. A refusal comes back as a
         // non-null error.
         var wrongPin = new ServerProfile("Demo-UAT (wrong pin)", listed.Url, false, null, null, null, new[] { new string('0', 64) });
-        var refused = await Main.SignInAsync(wrongPin, aia.Login, password);
+        var refused = await Main.SignInAsync(wrongPin, Options.Login, password);
         Step("a wrong key pin is refused", refused != null, refused == null ? "connected" : Loc.LoginError(refused));
         // Ends the run signed in on the directory's profile.
-        var back = await Main.SignInAsync(profile!, aia.Login, password);
+        var back = await Main.SignInAsync(profile!, Options.Login, password);
         Step("back on the directory's server", back == null && Session.Server?.Url == listed.Url,
             back != null ? Loc.LoginError(back) : Session.Server?.Url ?? string.Empty);
     }
