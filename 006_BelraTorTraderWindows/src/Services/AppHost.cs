@@ -264,7 +264,7 @@ public static class AppHost
         // This must run before ShowMainWindow: the window gets an update bar only when Updates is
         // already set. Update log lines come from a background thread, so they are posted to the
         // UI thread before reaching the session.
-        Updates = UpdateUi.Start(IsQa || IsAssist || options.ThrowawaySettings, line => ui.BeginInvoke(() => Session.Log("Update", line)));
+        Updates = UpdateUi.Start(IsQa || IsAssist || options.ThrowawaySettings, line => ui.BeginInvoke(() => Session.Log("Update", line, JournalLevel.Info)));
 
         ShowMainWindow();
 
@@ -484,7 +484,7 @@ public static class AppHost
         if (change.HasFlag(SessionChange.State) && Session.State == LinkState.SignedIn)
         {
             Session.Changed -= OnFirstSignIn;
-            Session.Log("App", $"Signed in {SinceStartMs()} ms after the process started");
+            Session.Log("App", $"Signed in {SinceStartMs()} ms after the process started", JournalLevel.Info);
         }
     }
 

@@ -56,7 +56,7 @@ public static class AssistStart
         if (options.Server is { Length: > 0 } url)
         {
             return Known().FirstOrDefault(s => string.Equals(s.Url, url, StringComparison.OrdinalIgnoreCase))
-                ?? new ServerProfile(options.ServerName is { Length: > 0 } n ? n : url, url);
+                ?? new ServerProfile(options.ServerName is { Length: > 0 } n ? n : url, url, IsDemoServer: false);
         }
 
         // A name alone must match a remembered profile; an unknown name gives null.
@@ -108,8 +108,8 @@ public static class AssistStart
         // The automation id lets UI automation find the box and type into it.
         AutomationProperties.SetAutomationId(box, "assist-ticket");
 
-        Button ok = Dialogs.Button(Loc.Get("OK"), done: true, accent: true);
-        Button cancel = Dialogs.Button(Loc.Get("Cancel"), cancel: true);
+        Button ok = Dialogs.Button(Loc.Get("OK"), primary: true, isDefault: true);
+        Button cancel = Dialogs.Button(Loc.Get("Cancel"), isCancel: true);
         StackPanel body = new();
         body.Children.Add(Dialogs.Label(Loc.Format("Assist_TicketPrompt", login), "TextBrush"));
         body.Children.Add(box);

@@ -611,7 +611,7 @@ public sealed partial class MainViewModel : ObservableObject
 
     public async Task DeleteTemplateAsync(string name)
     {
-        if (!await Dialogs.ConfirmAsync(Loc.Format("DeleteNamed", name), danger: true)) return;
+        if (!await Dialogs.ConfirmAsync(Loc.Format("DeleteNamed", name), destructive: true)) return;
         _settings.Templates.Remove(name);
         if (_settings.DefaultTemplate == name) _settings.DefaultTemplate = null;
         _settings.Save();
@@ -667,7 +667,7 @@ public sealed partial class MainViewModel : ObservableObject
 
     public async Task DeleteProfileAsync(string name)
     {
-        if (!await Dialogs.ConfirmAsync(Loc.Format("DeleteNamed", name), danger: true)) return;
+        if (!await Dialogs.ConfirmAsync(Loc.Format("DeleteNamed", name), destructive: true)) return;
         _settings.Profiles.Remove(name);
         _settings.Save();
     }
@@ -745,7 +745,7 @@ public sealed partial class MainViewModel : ObservableObject
         if (plan.Offer.Count > 0)
         {
             var lines = string.Join("\n", plan.Offer.Select(o =>
-                Loc.Format("TrailingLegacyLine", o.Position, _session.Positions.TryGetValue(o.Position, out var p) ? _session.SymbolName(p.SymbolId) : string.Empty, o.Points)));
+                Loc.Format("TrailingLegacyLine", o.PositionId, _session.Positions.TryGetValue(o.PositionId, out var p) ? _session.SymbolName(p.SymbolId) : string.Empty, o.Points)));
             if (await Dialogs.ConfirmAsync(Loc.Format("TrailingLegacyAsk", lines), Loc.Get("TrailingStop")))
             {
                 var moved = 0;

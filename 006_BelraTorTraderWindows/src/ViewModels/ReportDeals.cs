@@ -63,7 +63,7 @@ public sealed class ReportDeals(TradingSession session, Func<bool> serverHistory
         string account = _account;
         var (_, incomplete) = await TradeHistoryPager.ScanAsync(
             _session.TradeHistoryAsync,
-            TradeHistoryKind.Deals,
+            TradeHistoryKind.TradeHistoryDeals,
             0,
             0,
             page =>

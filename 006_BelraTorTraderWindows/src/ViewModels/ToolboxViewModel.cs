@@ -226,7 +226,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
   {
     OrderExpiration.Day => expiresUs > 0
       ? Loc.Format("Expiry_DayAt", OrderExpiry.Local(expiresUs, TimeZoneInfo.Local)) : Loc.Get("Expiry_Day"),
-    OrderExpiration.Specified when expiresUs > 0 => OrderExpiry.Local(expiresUs, TimeZoneInfo.Local),
+    OrderExpiration.Gtd when expiresUs > 0 => OrderExpiry.Local(expiresUs, TimeZoneInfo.Local),
     _ => string.Empty,
   };
 
@@ -292,7 +292,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
     // yet also leaves the total as a dash, because a partial sum would understate the account.
     var all = priced == _session.Positions.Count;
     // With no positions the total is empty rather than zero.
-    FloatingText = _session.Positions.Count == 0 ? string.Empty : all ? Fixed.Money(floating, sign: true) : "—";
+    FloatingText = _session.Positions.Count == 0 ? string.Empty : all ? Fixed.Money(floating, showPlus: true) : "—";
     // Both flags stay false unless every position was priced.
     FloatingGain = all && floating > 0;
     FloatingLoss = all && floating < 0;
@@ -667,8 +667,8 @@ public sealed partial class ToolboxViewModel : ObservableObject
       + $"   {Loc.Get("Swap")}: {L(Fixed.Money(totals.Swap))}"
       + $"   {Loc.Get("Deposit")}: {L(Fixed.Money(totals.Deposits))}"
       + $"   {Loc.Get("Withdrawal")}: {L(Fixed.Money(totals.Withdrawals))}"
-      + $"   {(totals.Credit != 0 ? Loc.Get("Credit") + ": " + L(Fixed.Money(totals.Credit, sign: true)) + "   " : string.Empty)}"
-      + $"{(totals.Dividends != 0 ? Loc.Get("Dividends") + ": " + L(Fixed.Money(totals.Dividends, sign: true)) + "   " : string.Empty)}"
+      + $"   {(totals.Credit != 0 ? Loc.Get("Credit") + ": " + L(Fixed.Money(totals.Credit, showPlus: true)) + "   " : string.Empty)}"
+      + $"{(totals.Dividends != 0 ? Loc.Get("Dividends") + ": " + L(Fixed.Money(totals.Dividends, showPlus: true)) + "   " : string.Empty)}"
       + $"{Loc.Get("Balance")}: " + L(Fixed.Money(_session.Balance) + " " + _session.Currency);
   }
 
@@ -954,7 +954,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
   /// <summary>
   /// Positions are built from deals, so only Orders mode pages orders.
   /// </summary>
-  private TradeHistoryKind HistoryKind => HistoryMode == HistoryMode.Orders ? TradeHistoryKind.Orders : TradeHistoryKind.Deals;
+  private TradeHistoryKind HistoryKind => HistoryMode == HistoryMode.Orders ? TradeHistoryKind.TradeHistoryOrders : TradeHistoryKind.TradeHistoryDeals;
 
   /// <summary>Period and symbol both narrow what the server is asked for, not just what is drawn:
   /// a change that no longer matches the loaded pages reloads them.</summary>
@@ -1040,7 +1040,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
 
   private void RebuildServerHistory()
   {
-    if (_pager.Kind == TradeHistoryKind.Orders)
+    if (_pager.Kind == TradeHistoryKind.TradeHistoryOrders)
     {
       // Orders closed since the pages were loaded are not on them: reload from the top.
       if (_pager.Started && _session.ClosedOrders.Count != _closedOrdersSeen && !_pager.Loading)
@@ -1097,7 +1097,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
         Price = Fixed.Price(order.Price, digits),
         Second = Loc.Get("OrderState_" + (int)order.State),
         Third = OrderReasonText(order.Reason),
-        Profit = order.State == HistoryOrderState.Filled && order.FillPrice > 0 ? Fixed.Price(order.FillPrice, digits) : string.Empty,
+        Profit = order.State == HistoryOrderState.HistoryOrderFilled && order.FillPrice > 0 ? Fixed.Price(order.FillPrice, digits) : string.Empty,
       };
     }
   }
@@ -1125,12 +1125,12 @@ public sealed partial class ToolboxViewModel : ObservableObject
     var sums = default(HistorySums);
     var count = 0;
     // Filtered by symbol on the server and again here; the count is of deals summed.
-    var (_, error) = await TradeHistoryPager.ScanAsync(_session.TradeHistoryAsync, TradeHistoryKind.Deals, from, to, page =>
+    var (_, error) = await TradeHistoryPager.ScanAsync(_session.TradeHistoryAsync, TradeHistoryKind.TradeHistoryDeals, from, to, page =>
     {
       var deals = page.Deals.Where(d => symbol == 0 || d.SymbolId == symbol).ToList();
       count += deals.Count;
       sums += HistorySums.Of(deals);
-    }, symbol: symbol);
+    }, symbolId: symbol);
     HistoryBusy = false;
     // On error the previous totals stay, and the status reports how many deals were summed before
     // it.
@@ -1208,8 +1208,8 @@ public sealed partial class ToolboxViewModel : ObservableObject
       {
         // A position is built from all of its deals, so every page is gathered before rows are written.
         var deals = new List<Deal>();
-        (_, error) = await TradeHistoryPager.ScanAsync(_session.TradeHistoryAsync, TradeHistoryKind.Deals, from, to,
-          page => deals.AddRange(page.Deals.Where(d => d.Kind is 0 or 1 && (symbol == 0 || d.SymbolId == symbol))), symbol: symbol);
+        (_, error) = await TradeHistoryPager.ScanAsync(_session.TradeHistoryAsync, TradeHistoryKind.TradeHistoryDeals, from, to,
+          page => deals.AddRange(page.Deals.Where(d => d.Kind is 0 or 1 && (symbol == 0 || d.SymbolId == symbol))), symbolId: symbol);
         // Sorted newest first, as the grid is.
         Write(PositionHistory(deals).OrderByDescending(r => r.SortUs));
       }
@@ -1218,7 +1218,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
         (_, error) = await TradeHistoryPager.ScanAsync(_session.TradeHistoryAsync, HistoryKind, from, to, page =>
           Write(HistoryMode == HistoryMode.Orders
             ? ServerOrderHistory(page.Orders.Where(o => symbol == 0 || o.SymbolId == symbol))
-            : DealHistory(page.Deals.Where(d => symbol == 0 || d.SymbolId == symbol))), symbol: symbol);
+            : DealHistory(page.Deals.Where(d => symbol == 0 || d.SymbolId == symbol))), symbolId: symbol);
       }
     }
     catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -1263,7 +1263,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
       {
         Asset = line.Asset,
         Amount = line.Amount.ToString("+#,0.00;-#,0.00;0.00", CultureInfo.InvariantCulture),
-        InAccount = inAccount is { } value ? Fixed.Money(value, sign: true) + " " + _session.Currency : "—",
+        InAccount = inAccount is { } value ? Fixed.Money(value, showPlus: true) + " " + _session.Currency : "—",
         Positions = line.Positions.ToString(CultureInfo.InvariantCulture),
         Share = biggest > 0 && inAccount is { } v ? (double)(Math.Abs(v) / biggest) : 0,
         IsGain = line.Amount > 0,

@@ -355,7 +355,7 @@ namespace BelraTor.Trader.Windows.Views
                         shownStop,
                         shownTarget);
                     Services.AppHost.TradeOutcome(outcome, Loc.Format("DoneAt", Price(outcome.Price)));
-                    session.Log("BelraTor Trend", $"Signal trade {(signal.IsBuy ? "buy" : "sell")} {Fixed.Lots(ready.Volume)} {symbol.Name}, stop {Price(shownStop)}, target {Price(shownTarget)}: {(outcome.Accepted ? "accepted" : "refused " + outcome.Reason)}");
+                    session.Log("BelraTor Trend", $"Signal trade {(signal.IsBuy ? "buy" : "sell")} {Fixed.Lots(ready.Volume)} {symbol.Name}, stop {Price(shownStop)}, target {Price(shownTarget)}: {(outcome.Accepted ? "accepted" : "refused " + outcome.Reason)}", JournalLevel.Info);
                     // An order awaiting the dealer also closes the dialog. Only a refusal keeps it
                     // open with the reason.
                     if (outcome.Accepted || outcome.AwaitingDealer)

@@ -227,7 +227,7 @@ public static class DemoSignupDialog
         if (opened && LastOpened is { } created)
             await CredentialsAsync(created, main.Home);
         else if (toSignIn)
-            await main.SignInWithDialogAsync(main.Home);
+            await main.SignInWithDialogAsync(main.Home, null);
         return opened;
     }
 

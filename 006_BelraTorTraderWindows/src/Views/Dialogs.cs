@@ -295,7 +295,7 @@ public static class Dialogs
                 SelectedIndex = (int)kind is >= 0 and <= 2 ? (int)kind : 0 };
             // Microseconds divided by 1000 give milliseconds. Without a stored date the editor
             // starts two hours ahead of now.
-            var moment = expiresUs > 0 && kind == OrderExpiration.TillDate
+            var moment = expiresUs > 0 && kind == OrderExpiration.Gtd
                 ? TimeZoneInfo.ConvertTime(DateTimeOffset.FromUnixTimeMilliseconds(expiresUs / 1000),
                     TimeZoneInfo.Local).DateTime
                 : DateTime.Now.AddHours(2);
@@ -311,7 +311,7 @@ public static class Dialogs
             DockPanel.SetDock(Time, Dock.Right);
             var when = new DockPanel { Margin = new Thickness(0, 6, 0, 0), Children = { Time, Date } };
             Panel = new StackPanel { Children = { Kind, when } };
-            void UpdateVisibility() => when.Visibility = Kind.SelectedIndex == (int)OrderExpiration.TillDate
+            void UpdateVisibility() => when.Visibility = Kind.SelectedIndex == (int)OrderExpiration.Gtd
                 ? Visibility.Visible : Visibility.Collapsed;
             Kind.SelectionChanged += (_, _) => UpdateVisibility();
             UpdateVisibility();
@@ -439,13 +439,13 @@ public static class Dialogs
                 var chosen = expiry.Chosen;
                 // For GTC and day this is 0 and always has a value. Only an unreadable typed date
                 // or time gives null, and that is rejected even when the expiry is unchanged.
-                var until = chosen == OrderExpiration.TillDate ? expiry.GtdUs : 0;
+                var until = chosen == OrderExpiration.Gtd ? expiry.GtdUs : 0;
                 // Checked and sent only when the expiry changes — an untouched one keeps what it holds.
                 if (!until.HasValue) { error.Text = Loc.Get("Invalid_ExpiryTime"); return; }
                 // Compared in whole minutes (60_000_000 µs), because the time box shows only
                 // HH:mm. A stored expiry of 12:30:45 reads back as 12:30, and both fall in the
                 // same minute, so it counts as unchanged and is not sent.
-                if (chosen != input.Expiration || (chosen == OrderExpiration.TillDate
+                if (chosen != input.Expiration || (chosen == OrderExpiration.Gtd
                         && until.Value / 60_000_000 != input.ExpiresUs / 60_000_000))
                 {
                     switch (BelraTor.Trader.Core.OrderExpiry.Check(chosen, until.Value, input.NowUs()))

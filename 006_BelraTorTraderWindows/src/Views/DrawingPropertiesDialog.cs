@@ -510,7 +510,7 @@ public static class DrawingPropertiesDialog
             // comparison is order-sensitive, so the defaults in a different order count as custom
             // levels.
             drawing.Levels = valuesForLevels != null && !valuesForLevels.SequenceEqual(DrawingCatalog.DefaultLevels(kind))
-                ? valuesForLevels : null;
+                ? valuesForLevels.ToArray() : null;
             // The content was set from Timeframe names, so the cast holds for every box.
             List<string> chosen = boxes.Where(m => m.IsChecked == true).Select(o => (string)o.Content!).ToList();
             // Checking every timeframe stores null rather than the full list. Clearing all of them

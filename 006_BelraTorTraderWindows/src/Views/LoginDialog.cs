@@ -31,7 +31,7 @@ public static class LoginDialog {
     if (matches.Count > 1)
       return null;
     return matches.FirstOrDefault() ?? new ServerProfile(address.Host + ":" + address.Port + (address.AbsolutePath == "/" ? string.Empty
-      : address.AbsolutePath), url);
+      : address.AbsolutePath), url, IsDemoServer: false);
   }
 
   // Changing the server, the address or the login reloads the password saved for that server and number, and reports whether
@@ -47,7 +47,7 @@ public static class LoginDialog {
       // matches no account.
       long number = 0;
       // Passwords live in a vault per server and number, so the same number on two servers never gives up the wrong password.
-      SavedAccount? account = server != null && long.TryParse(login.Text.AsciiNumber(), NumberStyles.None, CultureInfo.InvariantCulture, out number) && number > 0
+      SavedAccount? account = server != null && long.TryParse(Fixed.AsciiNumber(login.Text), NumberStyles.None, CultureInfo.InvariantCulture, out number) && number > 0
         ? settings.SavedCredentialOwner(server, number) : null;
       // Only accounts kept connected get their password back, and an empty stored value leaves the
       // box empty.
@@ -158,7 +158,7 @@ public static class LoginDialog {
     };
     window = Dialogs.Make(Loc.Get("LoginTitle"), content, 480);
     ok.Click += (s, e) => {
-      if (!long.TryParse((loginBox.Text ?? string.Empty).AsciiNumber(), NumberStyles.None, CultureInfo.InvariantCulture, out long number) || number <= 0) {
+      if (!long.TryParse(Fixed.AsciiNumber(loginBox.Text ?? string.Empty), NumberStyles.None, CultureInfo.InvariantCulture, out long number) || number <= 0) {
         errorText.Text = Loc.Get("Login_invalid_credentials");
         return;
       }

@@ -73,7 +73,7 @@ public partial class MainWindow : Window
         // If any group in the section offers leading tools, the section is laid out as galleries.
         // Groups with no leading tools then collapse into one submenu row each. If no group offers
         // leading tools, every tool is listed under its group heading.
-        bool oneGlyphPerGroup = groups.Any(g => DrawingCatalog.Offer(g).Head.Count > 0);
+        bool oneGlyphPerGroup = groups.Any(g => DrawingCatalog.Offer(g).Basic.Count > 0);
         var first = true;
         foreach (var group in groups)
         {

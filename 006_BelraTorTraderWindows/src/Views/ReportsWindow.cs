@@ -123,7 +123,7 @@ public static class ReportsWindow
             _from.SelectedDateChanged += (_, _) => Rebuild();
             _to.SelectedDateChanged += (_, _) => Rebuild();
 
-            var done = Dialogs.Button(Loc.Get("Close"), primary: false, cancel: false, escape: true);
+            var done = Dialogs.Button(Loc.Get("Close"), primary: false, isCancel: true);
             // Window stays null until Show assigns it, and the null check makes the button do
             // nothing before then.
             done.Click += (_, _) => Window?.Close();
@@ -334,7 +334,7 @@ public static class ReportsWindow
         {
             // The sign of the net picks one colour for both the hero figure and the curve.
             string brush = ProfitBrush(report.Net);
-            var figure = Number(Fixed.Money(report.Net, signed: true), 30, FontWeights.SemiBold, brush);
+            var figure = Number(Fixed.Money(report.Net, showPlus: true), 30, FontWeights.SemiBold, brush);
             var currency = Number(_session.Currency, 13, FontWeights.Medium, "MutedBrush");
             currency.Margin = new Thickness(8, 0, 0, 5);
             currency.VerticalAlignment = VerticalAlignment.Bottom;
@@ -368,15 +368,15 @@ public static class ReportsWindow
             // figure must stay exactly five places after its profit counterpart.
             const int perRow = 5; // the profit figures on one row, their loss counterparts under them
             return Cells(perRow,
-                Stat(Glyph.GrossProfit, Loc.Get("Report_GrossProfit"), Fixed.Money(r.GrossProfit, signed: true), "UpBrush"),
-                Stat(Glyph.AverageWin, Loc.Get("Report_AverageWin"), r.AverageWin is { } aw ? Fixed.Money(aw, signed: true) : "—", "UpBrush"),
-                Stat(Glyph.Best, Loc.Get("Report_Best"), r.Best is { } b ? Fixed.Money(b.Result, signed: true) : "—", "UpBrush"),
+                Stat(Glyph.GrossProfit, Loc.Get("Report_GrossProfit"), Fixed.Money(r.GrossProfit, showPlus: true), "UpBrush"),
+                Stat(Glyph.AverageWin, Loc.Get("Report_AverageWin"), r.AverageWin is { } aw ? Fixed.Money(aw, showPlus: true) : "—", "UpBrush"),
+                Stat(Glyph.Best, Loc.Get("Report_Best"), r.Best is { } b ? Fixed.Money(b.Result, showPlus: true) : "—", "UpBrush"),
                 Stat(Glyph.ProfitFactor, Loc.Get("Report_ProfitFactor"), r.ProfitFactorText, "TextBrush"),
                 Stat(Glyph.Commission, Loc.Get("Commission"), Fixed.Money(r.Commission), "TextBrush"),
                 Stat(Glyph.GrossLoss, Loc.Get("Report_GrossLoss"), Fixed.Money(r.GrossLoss), "DownBrush"),
                 Stat(Glyph.AverageLoss, Loc.Get("Report_AverageLoss"), r.AverageLoss is { } al ? Fixed.Money(al) : "—", "DownBrush"),
                 Stat(Glyph.Worst, Loc.Get("Report_Worst"), r.Worst is { } w ? Fixed.Money(w.Result) : "—", "DownBrush"),
-                Stat(Glyph.AverageTrade, Loc.Get("Report_AverageTrade"), Fixed.Money(r.AverageTrade, signed: true), ProfitBrush(r.Net)),
+                Stat(Glyph.AverageTrade, Loc.Get("Report_AverageTrade"), Fixed.Money(r.AverageTrade, showPlus: true), ProfitBrush(r.Net)),
                 Stat(Glyph.Swap, Loc.Get("Swap"), Fixed.Money(r.Swap), "TextBrush"));
         }
 
@@ -433,7 +433,7 @@ public static class ReportsWindow
             name.Children.Add(title);
             if (tag is not null) name.Children.Add(Tag(tag, row.Net > 0 ? "UpBrush" : "DownBrush"));
 
-            var net = Number(Fixed.Money(row.Net, signed: true), 14, FontWeights.SemiBold, brush);
+            var net = Number(Fixed.Money(row.Net, showPlus: true), 14, FontWeights.SemiBold, brush);
             net.VerticalAlignment = VerticalAlignment.Center;
             System.Windows.Controls.Grid.SetColumn(net, 2);
 
@@ -517,7 +517,7 @@ public static class ReportsWindow
             var win = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center, Children = { winLabel, winValue } };
             System.Windows.Controls.Grid.SetColumn(win, 2);
 
-            var net = Number(Fixed.Money(group.Net, signed: true), 14, FontWeights.SemiBold, ProfitBrush(group.Net));
+            var net = Number(Fixed.Money(group.Net, showPlus: true), 14, FontWeights.SemiBold, ProfitBrush(group.Net));
             net.HorizontalAlignment = HorizontalAlignment.Right;
             net.VerticalAlignment = VerticalAlignment.Center;
             System.Windows.Controls.Grid.SetColumn(net, 3);
