@@ -52,7 +52,7 @@ public static class RobotStartDialog
 			session.IsDemoAccount ? "TextBrush" : "DownBrush", 12);
 		var note = Views.Dialogs.Label(Loc.Get("Algo_StartNote"), "MutedBrush", 12);
 		var start = Views.Dialogs.Button(Loc.Get("Algo_Start"), true, true);
-		var cancel = Views.Dialogs.Button(Loc.Get("Cancel"), cancel: true);
+		var cancel = Views.Dialogs.Button(Loc.Get("Cancel"), isCancel: true);
 		// Parameters are added to fields first, so only the first meta.Params.Length rows get the
 		// icon and the four limit rows get none.
 		var form = Views.Dialogs.Form(fields.Select((f, i) => (i < meta.Params.Length ? "\uE8EF" : null!, f.Label, f.Input)).ToArray());
