@@ -92,12 +92,14 @@ public List<System.Windows.Point> Handles { get; } = new();
 public List<TradeMarkShape> TradeMarks { get; } = new();
 public TooltipShape? Tooltip { get; set; }
 public List<(System.Windows.Rect Rect, string Action)> PositionButtons { get; } = new();
-public List<(string Id, System.Windows.Rect Rect)> Reserved { get; } = new();
-public List<(System.Windows.Rect Rect, string Detail)> Details { get; } = new();
+public List<(string Who, System.Windows.Rect Rect)> Reserved { get; } = new();
+public List<(System.Windows.Rect Rect, string Text)> Details { get; } = new();
 public List<ImageShape> Images { get; } = new();
 public List<PathShape> Paths { get; } = new();
 public List<DrawingHit> DrawingHits { get; } = new();
 public Dictionary<string, System.Windows.Point[]> DrawingAnchors { get; } = new();
-public List<(double X1, double Y1, double X2, double Y2, string Id)> TradeLines { get; } = new();
+public List<(double X1, double Y1, double X2, double Y2, string Tip)> TradeLines { get; } = new();
 public ChartMapper? Mapper { get; init; }
+/// <summary>The plot, above the time axis and left of the price axis.</summary>
+public Rect PlotArea => new(0, 0, PlotWidth, Math.Max(0, Height - 18));
 }

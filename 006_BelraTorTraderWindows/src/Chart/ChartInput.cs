@@ -8,3 +8,9 @@ public enum ChartArea { None, Plot, PriceAxis, TimeAxis }
 
 /// <summary>The shape of a mark drawn at a bar.</summary>
 public enum MarkKind { Up, Down, Dot }
+
+/// <summary>What a press leaves for the element hosting the chart to do.</summary>
+public enum PressResult { None, EditDrawing, EditLine }
+
+/// <summary>What a trade line on the chart belongs to.</summary>
+public enum LineKind { Position, Order }

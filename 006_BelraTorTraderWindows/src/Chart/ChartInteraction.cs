@@ -82,6 +82,174 @@ public sealed class ChartInteraction(ChartViewModel vm, Func<ChartFrame?> frame)
     public bool IsDragging => _mode != Mode.None;
     public (LineTarget Target, long Price)? PressedLevel { get; private set; }
 
+    /// <summary>A button goes down. Left: on the price axis it starts scaling the prices (a double click fits
+    /// them again), on the time axis it starts scaling the bars; in the plot it places the armed tool, presses a
+    /// panel's button, grabs a drawing's handle, a trade line or a drawing, and otherwise pans. Middle: the
+    /// crosshair while the button is held. Right: notes the line or drawing under the pointer for the menu that
+    /// the release opens.</summary>
+    public PressResult Press(Point point, PointerButton button, int clicks = 1)
+    {
+        Mouse = point;
+        PressedDrawing = null;
+        PressedLevel = null;
+        if (button == PointerButton.Middle)
+        {
+            if (!vm.Crosshair) { vm.Crosshair = true; _middleCrosshair = true; }
+            return PressResult.None;
+        }
+        var current = frame();
+        if (current?.Mapper is not { } mapper) return PressResult.None;
+        _start = point;
+        var area = AreaAt(point);
+        if (button == PointerButton.Right)
+        {
+            if (area != ChartArea.Plot) return PressResult.None;
+            if (HitLevel(current, point) is { } line)
+                PressedLevel = (line.Target, mapper.PriceAt(line.Y));
+            else if (DrawingAt(current, point).Id is { } pressed)
+            {
+                PressedDrawing = vm.SelectedDrawingId = pressed;
+                vm.Invalidate();
+            }
+            return PressResult.None;
+        }
+
+        if (area == ChartArea.PriceAxis)
+        {
+            if (clicks >= 2) { vm.AutoPriceScale(); return PressResult.None; }
+            _mode = Mode.PriceScale;
+            _startScale = vm.PriceScale ?? (mapper.MinP, mapper.MaxP);
+            return PressResult.None;
+        }
+        if (area == ChartArea.TimeAxis)
+        {
+            _mode = Mode.TimeScale;
+            _startSpacing = vm.BarSpacing;
+            return PressResult.None;
+        }
+        if (area != ChartArea.Plot) return PressResult.None;
+
+        if (Preview is { } placing) return PlaceNext(placing, point, mapper, clicks);
+        if (vm.Tool is { } tool) return StartPlacing(tool, point, mapper, current.Palette.Background);
+
+        if (current.PositionButtons.FirstOrDefault(b => b.Rect.Contains(point)) is { Action: { } tradeTool })
+        {
+            _ = vm.PlacePositionAsync(tradeTool);
+            return PressResult.None;
+        }
+        if (current.ActionHits.LastOrDefault(h => h.Box.Contains(point)) is { } action)
+        {
+            vm.IndicatorAction(action.Indicator, action.Action);
+            return PressResult.None;
+        }
+
+        // A drawing's handle comes before a trade line, and a trade line before a drawing's body.
+        var (id, handle) = DrawingAt(current, point);
+        var level = HitLevel(current, point);
+        if (id is not null && (handle >= 0 || level is null))
+        {
+            PressedDrawing = vm.SelectedDrawingId = id;
+            vm.Invalidate();
+            if (clicks >= 2) return PressResult.EditDrawing;
+            if (vm.Drawings.FirstOrDefault(d => d.Id == id) is not { } drawing || vm.IsLocked(drawing)) return PressResult.None;
+            _dragDrawing = drawing;
+            _dragDrawingStart = drawing.Copy(true);
+            _dragBefore = vm.CopyOfDrawings();
+            _dragAnchor = handle;
+            _dragStartTime = mapper.TimeAt(point.X);
+            _dragStartPrice = mapper.PriceAt(point.Y);
+            _mode = handle >= 0 ? Mode.Anchor : Mode.MoveDrawing;
+            return PressResult.None;
+        }
+        if (level is not null)
+        {
+            PressedLevel = (level.Target, mapper.PriceAt(level.Y));
+            if (clicks >= 2) return PressResult.EditLine;
+            Ghost = new DragGhost(level.Target, level.Id, mapper.PriceAt(point.Y));
+            _mode = Mode.Line;
+            vm.Invalidate();
+            return PressResult.None;
+        }
+
+        // Nothing under the pointer: the selection goes and the chart pans, the prices with it once they are
+        // scaled by hand.
+        if (vm.SelectedDrawingId is not null) { vm.SelectedDrawingId = null; vm.Invalidate(); }
+        _mode = Mode.Pan;
+        _startOffset = vm.Offset;
+        _startFixed = vm.PriceScale is not null;
+        _startScale = vm.PriceScale ?? (mapper.MinP, mapper.MaxP);
+        return PressResult.None;
+    }
+
+    /// <summary>Arms the drawing the tool places: a freehand stroke starts recording, an open path gets its
+    /// first point and one that follows the cursor, any other shape puts all its anchors here and follows the
+    /// cursor from the second (a drag places the second where the button goes up).</summary>
+    PressResult StartPlacing(DrawingKind tool, Point point, ChartMapper mapper, System.Windows.Media.Color background)
+    {
+        var light = background.R * 0.299 + background.G * 0.587 + background.B * 0.114 > 150;
+        var placing = vm.NewDrawing(tool, light);
+        var (t, p) = DrawingPoint(mapper, point);
+        vm.SelectedDrawingId = null;
+        Preview = placing;
+        switch (DrawingCatalog.Placement(tool))
+        {
+            case DrawingPlacement.FreeHand:
+                placing.TrimPoints(0);
+                placing.AddPoint(mapper.TimeAtExact(point.X), mapper.PriceAt(point.Y));
+                _lastFree = point;
+                _mode = Mode.Freehand;
+                break;
+            case DrawingPlacement.OpenPath:
+                placing.TrimPoints(0);
+                placing.AddPoint(t, p);
+                placing.AddPoint(t, p);
+                break;
+            default:
+                for (var i = 0; i < placing.AnchorCount; i++) placing.SetAnchor(i, t, p);
+                _placeIndex = 1;
+                if (placing.AnchorCount <= 1) return Finish(placing);
+                if (DrawingCatalog.Placement(tool) == DrawingPlacement.Drag) _mode = Mode.PlaceDrawing;
+                break;
+        }
+        vm.Invalidate();
+        return PressResult.None;
+    }
+
+    /// <summary>A click while placing: an open path fixes the point that followed the cursor and starts the
+    /// next (a double click ends it); any other shape fixes its next anchor and is finished with its last.</summary>
+    PressResult PlaceNext(DrawingObject placing, Point point, ChartMapper mapper, int clicks)
+    {
+        var (t, p) = DrawingPoint(mapper, point);
+        if (DrawingCatalog.Placement(placing.Kind) == DrawingPlacement.OpenPath)
+        {
+            if (clicks >= 2) return FinishOpen() && DrawingCatalog.HasText(placing.Kind) ? Edit(placing) : PressResult.None;
+            placing.SetAnchor(placing.PointCount - 1, t, p);
+            placing.AddPoint(t, p);
+            vm.Invalidate();
+            return PressResult.None;
+        }
+        (t, p) = Constrain(placing, _placeIndex, point, mapper) ?? (t, p);
+        Follow(placing, t, p);
+        _placeIndex++;
+        if (_placeIndex >= placing.AnchorCount) return Finish(placing);
+        vm.Invalidate();
+        return PressResult.None;
+    }
+
+    PressResult Finish(DrawingObject placing)
+    {
+        _mode = Mode.None;
+        FinishPlacing();
+        return DrawingCatalog.HasText(placing.Kind) ? Edit(placing) : PressResult.None;
+    }
+
+    /// <summary>A drawing that carries a text asks for it once it is placed.</summary>
+    PressResult Edit(DrawingObject placed)
+    {
+        PressedDrawing = placed.Id;
+        return PressResult.EditDrawing;
+    }
+
     public void Move(Point point)
     {
         Mouse = point;
@@ -394,7 +562,7 @@ public sealed class ChartInteraction(ChartViewModel vm, Func<ChartFrame?> frame)
     }
 
     /// <summary>The nearest grabbable price line within 5px of the pointer, left of the price axis.</summary>
-    static LevelShape? HitLevel(ChartFrame current, Point point)
+    internal static LevelShape? HitLevel(ChartFrame current, Point point)
     {
         if (point.X > current.PlotWidth) return null;
         LevelShape? best = null;

@@ -107,7 +107,7 @@ public static class ChartLabels
         // Left-aligned text reaches 600px further left because it extends rightward from X.
         foreach (var t in frame.Texts.Where(t => t.RightAligned ? t.X >= near : t.X >= near - 600))
         {
-            var w = Width(t.Text, t.Size, t.Bold, t.Font);
+            var w = Width(t.Text, t.Size, t.Bold, t.FontFamily);
             // The box is padded 2px on each side and sized from the font size. For size 10 it is
             // 15.5px tall.
             blocks.Add((t.Text, new Rect((t.RightAligned ? t.X - w : t.X) - 2, t.Y - t.Size - 1, w + 4, t.Size * 1.35 + 2)));

@@ -84,7 +84,7 @@ public static partial class ChartRenderer
             // target and 230 otherwise.
             var c = line.Ghost
                 ? line.Color
-                : ChartColors.WithAlpha(line.Color, line.Target == LevelTarget.Main ? (byte)170 : (byte)230);
+                : ChartColors.WithAlpha(line.Color, line.Target == ViewModels.LineTarget.None ? (byte)170 : (byte)230);
             crisp.DrawLine(Pen(c, line.Width, line.Dashed),
                 new Point(0, line.Y), new Point(frame.PlotWidth, line.Y));
         }
@@ -154,11 +154,11 @@ public static partial class ChartRenderer
         // a formatted text drawn on the crisp (non-AA) context comes out with jagged glyph edges.
         foreach (var label in frame.Texts)
         {
-            var text = Text(label.Text, label.Size, label.Bold, label.Color, pixelsPerDip, label.Font, IsRightToLeft(label.Text));
+            var text = Text(label.Text, label.Size, label.Bold, label.Color, pixelsPerDip, label.FontFamily, IsRightToLeft(label.Text));
             // Converts the baseline Y to the top-left origin that DrawText takes.
             double y = label.Y - text.Baseline; // Y is the text's baseline
             double x = label.RightAligned ? label.X - text.Width : label.X;
-            if (label.Background is { } backing)
+            if (label.Backdrop is { } backing)
                 smooth.DrawRectangle(Brush(backing), null, new Rect(x - 2, y - 1, text.Width + 4, text.Height + 2));
             // An RTL run is drawn from its right edge, so its origin moves over by its width.
             smooth.DrawText(text, new Point(text.FlowDirection == FlowDirection.RightToLeft ? x + text.Width : x, y));

@@ -138,7 +138,7 @@ public static partial class DrawingShapes
             ];
             frame.Paths.Add(new PathShape(pts, true, palette.Background, 1, LineStyle.Solid, _color));
             frame.Texts.Add(new TextShape(p.X + 8, p.Y + (buy ? 14 : -4),
-                Loc.Get(buy ? "Buy" : "Sell"), _color, 10.5, BoldWeight: true));
+                Loc.Get(buy ? "Buy" : "Sell"), _color, 10.5, Bold: true));
             // Covers the arrow plus about 40 px of label. Rect normalises the flipped corners for
             // sell.
             _box = new Rect(new Point(p.X - 7, p.Y), new Point(p.X + 40, p.Y + sign * 15));
@@ -156,7 +156,7 @@ public static partial class DrawingShapes
             // Starting at π/8 gives the octagon flat top, bottom and sides.
             Point[] badge = Enumerable.Range(0, 8).Select(k => k * Math.PI / 4 + Math.PI / 8).Select(a =>
                 new Point(p.X + PanelIcon * Math.Cos(a), p.Y + PanelIcon * Math.Sin(a))).ToArray();
-            frame.Paths.Add(new PathShape(badge, true, Colors.White, 1.2, fill: _color));
+            frame.Paths.Add(new PathShape(badge, true, Colors.White, 1.2, Fill: _color));
             frame.Paths.Add(new PathShape([new(p.X - 6, p.Y), new(p.X + 6, p.Y)], false, Colors.White, 3));
             _box = new Rect(p.X - PanelIcon - 1, p.Y - PanelIcon - 1, 2 * PanelIcon + 2, 2 * PanelIcon + 2);
         }
@@ -176,7 +176,7 @@ public static partial class DrawingShapes
             // Tip sits 8 px from p and the body runs w further. Left mirrors it outward.
             double tip = p.X + sign * 8, tail = tip + sign * w;
             Point[] body = [p, new(tip, p.Y - 8), new(tail, p.Y - 8), new(tail, p.Y + 8), new(tip, p.Y + 8)];
-            frame.Paths.Add(new PathShape(body, true, _color, 1, fill: _color));
+            frame.Paths.Add(new PathShape(body, true, _color, 1, Fill: _color));
             // Text starts 5 px inside whichever end is leftmost.
             frame.Texts.Add(new TextShape(Math.Min(tip, tail) + 5, p.Y + 4, text, Contrast(_color), PanelIcon));
             _box = new Rect(new Point(p.X, p.Y - 8), new Point(tail, p.Y + 8));

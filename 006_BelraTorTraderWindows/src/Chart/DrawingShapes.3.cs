@@ -312,7 +312,7 @@ public static partial class DrawingShapes
                 long pct = bars == 0 ? 0 : Fixed.DivRound((Int128)move * 100, Math.Abs(bars));
                 double labelY = Math.Min(a.Y, b.Y) - 8;
                 // pct is never negative here, so only a leading '+' is removed.
-                ForecastLabel(Math.Min(a.X, b.X), labelY, ForecastText("Gann_Ranges", Math.Abs(bars), move, DrawingMeasure.Signed(pct, 100).TrimStart('+')), _color);
+                ForecastLabel(Math.Min(a.X, b.X), labelY, ForecastText("Gann_Ranges", Math.Abs(bars), move, DrawingMeasure.Signed(pct, 100, 2).TrimStart('+')), _color);
             }
         }
 

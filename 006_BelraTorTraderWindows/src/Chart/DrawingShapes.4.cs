@@ -69,8 +69,8 @@ public static partial class DrawingShapes
                 // Only obstacles within 260 px above or below the zone can push a card or the
                 // panel. The zoom buttons never do.
                 taken.AddRange(ChartLabels.Obstacles(frame, true)
-                    .Where(o => o.Name != "zoom buttons" && o.Box.Bottom >= zoneTop - 260 && o.Box.Top <= zoneBottom + 260)
-                    .Select(o => o.Box));
+                    .Where(o => o.Who != "zoom buttons" && o.Rect.Bottom >= zoneTop - 260 && o.Rect.Top <= zoneBottom + 260)
+                    .Select(o => o.Rect));
                 var targetCard = Rect.Empty;
                 var stopCard = Rect.Empty;
                 if (!settings.Compact)
@@ -79,15 +79,15 @@ public static partial class DrawingShapes
                     // moves down. A short reverses both. The target card is placed first, so the
                     // stop card also avoids it through taken.
                     targetCard = EdgeCard(middle, yTarget, isLong ? -1 : 1, ForecastText("Position_TargetShort", Price(d.Price2),
-                        "(" + DrawingMeasure.Signed(r.TargetPercent) + "%)", Fixed.Money(r.RewardAtTarget, true)), up, taken, main, "target");
+                        "(" + DrawingMeasure.Signed(r.TargetPercent, 100, 2) + "%)", Fixed.Money(r.RewardAtTarget, true)), up, taken, main, "target");
                     stopCard = EdgeCard(middle, yStop, isLong ? 1 : -1, ForecastText("Position_StopShort", Price(d.Price3),
-                        "(" + DrawingMeasure.Signed(-Math.Abs(r.StopPercent)) + "%)", Fixed.Money(-r.RiskAtStop, true)), down, taken, main, "stop");
+                        "(" + DrawingMeasure.Signed(-Math.Abs(r.StopPercent), 100, 2) + "%)", Fixed.Money(-r.RiskAtStop, true)), down, taken, main, "stop");
                 }
                 ForecastPanel(middle, yEntry, yTarget, yStop, isLong, [
-                    [("ratio", Loc.Get("Position_RatioLabel"), DrawingMeasure.Signed(r.Ratio).TrimStart('+')), ("lots", Loc.Get("Position_LotsLabel"), lots)]],
+                    [("ratio", Loc.Get("Position_RatioLabel"), DrawingMeasure.Signed(r.Ratio, 100, 2).TrimStart('+')), ("lots", Loc.Get("Position_LotsLabel"), lots)]],
                     figures is not null ? PositionFigures.LimitText(figures) : "",
                     figures is { Live: true } && r.Volume is { } sendVolume && !vm.Session.ReadOnly && d.Option("sent") != ChartViewModel.SentKey(d, sendVolume) ? Fixed.Lots(sendVolume) : null, targetCard, stopCard, taken, main,
-                    $"{Loc.Get("Position_RiskLabel")}: {Money(r.RiskAtStop, false)} ({DrawingMeasure.Signed(r.RiskPercent).TrimStart('+')}%)\n" +
+                    $"{Loc.Get("Position_RiskLabel")}: {Money(r.RiskAtStop, false)} ({DrawingMeasure.Signed(r.RiskPercent, 100, 2).TrimStart('+')}%)\n" +
                     $"{Loc.Get("Position_MarginLabel")}: {Money(r.Margin, false)}\n" +
                     $"{Loc.Get("Position_TargetWord")}: {Price(d.Price2)} · {r.TargetPoints} · {Money(r.RewardAtTarget, true)}\n" +
                     $"{Loc.Get("Position_StopWord")}: {Price(d.Price3)} · {r.StopPoints} · {Money(-r.RiskAtStop, true)}");

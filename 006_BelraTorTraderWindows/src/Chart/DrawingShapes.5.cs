@@ -15,7 +15,7 @@ public static partial class DrawingShapes
         /// flag as its rtl argument. Outside RTL the whole formatted line is one piece flagged
         /// false, so it is measured left-to-right.
         /// </summary>
-        private static List<(string Text, bool Ltr)> CardPieces(string template, object[] args)
+        private static List<(string Text, bool Ltr)> CardPieces(string template, params object[] args)
         {
             if (!Loc.IsRtl) return [(string.Format(CultureInfo.InvariantCulture, template, args), false)];
 
@@ -39,12 +39,12 @@ public static partial class DrawingShapes
         }
 
         /// <summary>Ширина строки карточки: сумма ширин кусков и промежутков по 4 px между ними.</summary>
-        private static double CardWidth(List<(string Text, bool Ltr)> pieces, double size)
+        private static double CardWidth(List<(string Text, bool Ltr)> pieces, double size = 10.5)
         {
             return pieces.Sum(p => CardSize(p.Text, size, p.Ltr).Width) + 4 * Math.Max(0, pieces.Count - 1);
         }
 
-        private static (double Width, double Height, double Baseline) CardSize(string text, double size, bool rtl)
+        private static (double Width, double Height, double Baseline) CardSize(string text, double size = 10.5, bool rtl = false)
         {
             var piece = new FormattedText(text, CultureInfo.InvariantCulture,
                 rtl ? FlowDirection.RightToLeft : FlowDirection.LeftToRight,
@@ -53,7 +53,7 @@ public static partial class DrawingShapes
         }
 
         private double CardLine(double left, double y, List<(string Text, bool Ltr)> pieces, Color color,
-            Color? background, double size = 10.5)
+            Color? background = null, double size = 10.5)
         {
             var sizes = pieces.Select(p => CardSize(p.Text, size, p.Ltr)).ToList();
             var width = sizes.Sum(s => s.Width) + 4 * Math.Max(0, pieces.Count - 1);

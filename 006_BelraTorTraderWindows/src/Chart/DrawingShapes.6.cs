@@ -346,7 +346,7 @@ public static partial class DrawingShapes
         /// </summary>
         private Point[] TrendRegression(Point[] anchors)
         {
-            var fit = DrawingShapes.Builder.TrendFit(d.Time1, d.Time2);
+            var fit = TrendFit(d.Time1, d.Time2);
             if (fit is null)
             {
                 Line(anchors[0], anchors[1]);

@@ -90,9 +90,9 @@ public static partial class DrawingShapes
         /// <summary>A stroked path that also joins the hit model; closed
         /// paths get their closing edge added.</summary>
         private void Path(Point[] points, bool closed = false, Color? fill = null,
-            LineStyle? style = null, Color? color = null, double? width = null)
+            LineStyle? style = null, Color? stroke = null, double? width = null)
         {
-            frame.Paths.Add(new PathShape(points, closed, color ?? _color,
+            frame.Paths.Add(new PathShape(points, closed, stroke ?? _color,
                 width ?? _width, style ?? d.Style, fill));
             // A closed two-point path is already its own edge, so only longer closed paths get the
             // first point appended.
@@ -107,10 +107,10 @@ public static partial class DrawingShapes
         }
 
         /// <summary>A path that is drawn only, without hit geometry.</summary>
-        private void Paint(Point[] points, bool closed, Color stroke, double width,
+        private void Paint(Point[] points, bool closed = false, Color? color = null, double width = 1,
             Color? fill = null, LineStyle style = LineStyle.Solid)
         {
-            frame.Paths.Add(new PathShape(points, closed, stroke, width, style, fill));
+            frame.Paths.Add(new PathShape(points, closed, color ?? _color, width, style, fill));
         }
 
         private void Line(Point a, Point b, LineStyle? style = null,
@@ -145,17 +145,17 @@ public static partial class DrawingShapes
             _box = _box.IsEmpty ? box : Rect.Union(_box, box);
         }
 
-        private void GrabInside(Point[] polygon)
+        private void GrabInside(params Point[] polygon)
         {
             // Replaces any earlier interior polygon, so only the last one is hit-tested.
             _closed = polygon;
         }
 
         /// <summary>Core fill opacity 1-100 (line 238 --line-fill-opacity).</summary>
-        private Color FillOf(byte alpha = 38, Color? color = null) =>
+        private Color FillOf(int alpha = 38, Color? color = null) =>
             ChartColors.WithAlpha(color ?? _color,
                 d.FillOpacity is > 0 and <= 100
-                    ? (byte)Math.Round(d.FillOpacity * 2.55) : alpha);
+                    ? (byte)Math.Round(d.FillOpacity * 2.55) : (byte)alpha);
 
         private void Trend(Point a, Point b, LineStyle? style = null,
             Color? color = null)

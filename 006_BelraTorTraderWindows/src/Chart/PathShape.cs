@@ -13,5 +13,5 @@ public sealed record PathShape(
     bool Closed,
     Color Stroke,
     double Width,
-    LineStyle Dash,
+    LineStyle Dash = LineStyle.Solid,
     Color? Fill = null);

@@ -12,6 +12,6 @@ public sealed record TextShape(
     Color Color,
     double Size = 11,
     bool Bold = false,
-    Color? Background = null,
+    Color? Backdrop = null,
     bool RightAligned = false,
-    string? Font = null);
+    string? FontFamily = null);

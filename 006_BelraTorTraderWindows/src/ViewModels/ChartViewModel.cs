@@ -375,13 +375,13 @@ public sealed partial class ChartViewModel : ObservableObject
                 // also need the frame source unchanged; the main series does not, as it is tied to
                 // the load generation instead.
                 var (replaced, added) = await HistoryCorrection.ApplyAsync(series, change, _session.ServerNowUs / 1_000_000,
-                    current: () => generation == _loadGeneration
+                    stillCurrent: () => generation == _loadGeneration
                         && connection == _session.ConnectionGeneration
                         && ReferenceEquals(server, _session.Server)
                         && Symbol?.Id == change.SymbolId
                         && _session.State == LinkState.Online
                         && (main || frameKey == _framesFor),
-                    page: (count, end) => _session.HistoryPageAsync(change.SymbolId, change.TimeframeSec, count, end),
+                    read: (count, end) => _session.HistoryPageAsync(change.SymbolId, change.TimeframeSec, count, end, false),
                     defer: (from, to, due, open) =>
                     {
                         // One deferred correction per series and open flag. A pending entry from
@@ -418,7 +418,7 @@ public sealed partial class ChartViewModel : ObservableObject
         // are discarded.
         if (!ReferenceEquals(series, Series) || bars.Count == 0)
             return;
-        var (replaced, added) = series.Merge(bars, authoritative: false);
+        var (replaced, added) = series.Merge(bars);
         KitchenBarsReplaced += replaced;
         KitchenBarsAdded += added;
         if (replaced + added > 0)
@@ -809,7 +809,7 @@ public sealed partial class ChartViewModel : ObservableObject
             if (full)
                 series.Load(loaded);
             else
-                series.Merge(loaded, authoritative: false);
+                series.Merge(loaded);
             frame.ConfirmedPeriod = requestedPeriod;
             frame.RetrySeconds = 5;
             frame.RetryAfterTicks = 0;
@@ -1267,7 +1267,7 @@ public sealed partial class ChartViewModel : ObservableObject
         OneClickBusy = true;
         try
         {
-            var outcome = await _session.PlaceOrderAsync(Ids.New(), symbol.Id, OrderType.Market, buy ? Side.Buy : Side.Sell, volume.Value, 0);
+            var outcome = await _session.PlaceOrderAsync(Ids.New(), symbol.Id, OrderType.Market, buy ? Side.Buy : Side.Sell, volume.Value, 0, 0, 0);
             AppHost.TradeOutcome(outcome, Loc.Format("DoneAt", Fixed.Price(outcome.Price, symbol.Digits)), false);
         }
         finally { OneClickBusy = false; }
@@ -1299,7 +1299,7 @@ public sealed partial class ChartViewModel : ObservableObject
         OneClickBusy = true;
         try
         {
-            var outcome = await _session.PlaceOrderAsync(Ids.New(), symbol.Id, type, OrderRules.SideOf(type), volume, price);
+            var outcome = await _session.PlaceOrderAsync(Ids.New(), symbol.Id, type, OrderRules.SideOf(type), volume, price, 0, 0);
             AppHost.Outcome(outcome.Accepted, outcome.Accepted ? Loc.Get("Done_Placed") + " " + priceText : Loc.OrderFailure(outcome.Reason), true);
         }
         finally { OneClickBusy = false; }
@@ -1404,7 +1404,7 @@ public sealed partial class ChartViewModel : ObservableObject
     public void SaveDrawingDefault(string id)
     {
         if (Drawings.FirstOrDefault(d => d.Id == id) is { } drawing)
-            DrawingTemplateBook.Save(_settings.DrawingTemplates, drawing);
+            DrawingTemplateBook.Save(_settings.DrawingTemplates, drawing, string.Empty);
     }
 
     public void SaveDrawingTemplate(string id, string name)
