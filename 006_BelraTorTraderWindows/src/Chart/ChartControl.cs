@@ -446,7 +446,7 @@ public sealed partial class ChartControl : FrameworkElement
             var trailing = IconKit.Item(Loc.Get("TrailingStop"));
             var current = AppHost.Main.TrailingPoints(hit.Id);
             foreach (var points in new long[] { 0, 100, 150, 200, 300, 500, 1000 })
-                trailing.Items.Add(IconKit.ValueItem(points == 0 ? Loc.Get("TrailingNone") : Fixed.Points(points), points == current,
+                trailing.Items.Add(IconKit.ValueItem(points == 0 ? Loc.Get("NoneDefault") : Fixed.Points(points), points == current,
                     () => AppHost.Main.SetTrailing(hit.Id, points)));
             menu.Items.Add(trailing);
         }

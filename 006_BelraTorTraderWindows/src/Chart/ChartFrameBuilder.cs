@@ -205,7 +205,7 @@ public static class ChartFrameBuilder
 
         frame.Boxes.Add(new BoxShape(box, ChartColors.WithAlpha(palette.Background,
             source.Folded ? (byte)225 : (byte)240), palette.Axis, source.Folded ? 11 : 6));
-        frame.Reserved.Add((Name: "indicator panel", Rect: box));
+        frame.Reserved.Add((Who: "indicator panel", Rect: box));
         Line(header, box.Top + ChartFrameBuilder.PanelText + 4, 6);
         // The fold glyph goes on the opposite side from where the text starts.
         double glyphX = arabic ? box.Left + 8 - 2 : box.Right - 8 - 16 + 2;

@@ -17,9 +17,14 @@ public partial class ChartHost : UserControl
     public ChartHost()
     {
         InitializeComponent();
+        // A letter or digit typed on the chart opens the symbol and timeframe box.
+        Chart.TextInput += OnChartTyping;
     }
 
     private ChartViewModel? Vm => DataContext as ChartViewModel;
+
+    /// <summary>The chart this host shows.</summary>
+    public ChartViewModel? ActiveChart => Vm;
 
 
     private void OnHeaderPressed(object sender, MouseButtonEventArgs e)
