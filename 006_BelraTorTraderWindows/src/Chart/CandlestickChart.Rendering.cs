@@ -39,8 +39,8 @@ public sealed partial class ChartControl
     protected override Visual GetVisualChild(int index) => index == 0 ? _crisp : _smooth;
 
     /// <summary>The whole element takes the mouse, drawn or not.</summary>
-    protected override HitTestResult HitTestCore(PointHitTestParameters hitTestParameters) =>
-        new PointHitTestResult(this, hitTestParameters.HitPoint);
+    protected override HitTestResult? HitTestCore(PointHitTestParameters hitTestParameters) =>
+        new Rect(RenderSize).Contains(hitTestParameters.HitPoint) ? new PointHitTestResult(this, hitTestParameters.HitPoint) : null;
 
     /// <summary>Asks for a redraw; any number of asks before the next frame draw once.</summary>
     private void Invalidate()
