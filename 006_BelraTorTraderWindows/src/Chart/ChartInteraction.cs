@@ -423,7 +423,7 @@ public sealed class ChartInteraction(ChartViewModel vm, Func<ChartFrame?> frame)
     }
 
     /// <summary>Mouse wheel zooms, around the pointer when it is over the plot; shift scrolls instead.</summary>
-    public void Wheel(double notches, bool control, bool shift = false)
+    public void Wheel(double notches, bool ctrl, bool shift = false)
     {
         if (shift)
         {
