@@ -11,7 +11,6 @@ using BelraTor.Contracts.Client.V1;
 using BelraTor.Trader.Core;
 using BelraTor.Trader.Core.Charts;
 using BelraTor.Trader.Windows.Algo;
-using BelraTor.Trader.Windows.Controls;
 using BelraTor.Trader.Windows.Localization;
 using BelraTor.Trader.Windows.ViewModels;
 using Envelope = BelraTor.Contracts.Client.V1.Envelope;
@@ -44,9 +43,9 @@ public sealed partial class QaRunner
     private const int WmMouseMove = 0x0200;
     private const int WmRButtonDown = 0x0204;
     private const int WmRButtonUp = 0x0205;
-    private StartOptions opts = null!;
+    private readonly StartOptions Options;
 
-    private readonly List<(string Step, bool Ok, string Detail)> _steps = new();
+    private readonly List<(string Step, bool Pass, string Detail)> _steps = new();
     private readonly List<string> _questions = new();
     private readonly Dictionary<string, object> _numbers = new();
     private readonly string _dir;
@@ -101,7 +100,7 @@ public sealed partial class QaRunner
         AppHost.Window.Width = 1600;
         AppHost.Window.Height = 960;
         var start = Main.SignInFromSavedOrAskAsync();    // no credentials window; the one saved account reconnects
-        await Until(() => Main.IsIdle && Session.State == LinkState.Idle, 20000);
+        await Until(() => Views.LoginDialog.Current is null && Session.State == LinkState.Idle, 20000);
         await start;
         await Until(() => Session.State == LinkState.Connected, 15000);
         Step("signed in to the last account", Session.State == LinkState.Connected, $"{Session.Server?.Name} · {Session.Login}");
@@ -111,7 +110,7 @@ public sealed partial class QaRunner
         chart.SetTimeframe("M5");
         chart.Indicators.Clear();
         Main.TileCharts = false;
-        await Until(() => chart.Bars.Count > 0, 20000);
+        await Until(() => chart.Series.Count > 0, 20000);
         // The guide's examples sit in docs/algo/examples of a folder at or above the programme's.
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
         // This walks up the parents until the folder is found. dir ends null once it passes the
@@ -160,10 +159,10 @@ public sealed partial class QaRunner
         chart.AddIndicator(builtin);
         await Frames(6);
         var computed = chart.ComputedIndicators();
-        var mine = computed.First(c => c.Spec == builtin).Computed;
+        var mine = computed.First(c => c.Spec == builtin).Instance;
         foreach (var algo in computed.Where(c => c.Spec.IsAlgo).Take(2))   // the two drawn on the price pane
         {
-            var theirs = algo.Computed;
+            var theirs = algo.Instance;
             int n = 0; double worst = 0;
             // Only the bars both series have are compared.
             for (int i = 0; i < Math.Min(theirs.Count, mine.Count); i++)
@@ -184,7 +183,7 @@ public sealed partial class QaRunner
         // The MQL4 one is not a price overlay: it draws in a pane of its own.
         var second = chart.ComputedIndicators()
             .Where(c => c.Spec.IsAlgo).Skip(2).FirstOrDefault();
-        var m = second.Computed;
+        var m = second.Instance;
         Step("the MQL4 momentum draws in its own pane", m is not null && !m.Def.Overlay && Enumerable.Range(0, m.Count).Any(i => !double.IsNaN(m.Output(0)[i])),
             m is null ? "missing" : $"{m.Label}, {Enumerable.Range(0, m.Count).Count(i => !double.IsNaN(m.Output(0)[i]))} bars with a value");
         chart.RemoveIndicator(builtin);
@@ -197,9 +196,9 @@ public sealed partial class QaRunner
     {
         // Refuse anywhere but that kitchen and account: the checks below sign in again and
         // again and place a real order.
-        if (opts.Login != 100004 || opts.Server?.Contains(":5281/", StringComparison.Ordinal) != true)
+        if (Options.Login != 100004 || Options.Server?.Contains(":5281/", StringComparison.Ordinal) != true)
         {
-            Step("audit check only on the elvaVia UAT kitchen (5281) with account 100004", false, $"{opts.Server}, {opts.Login}: nothing sent");
+            Step("audit check only on the elvaVia UAT kitchen (5281) with account 100004", false, $"{Options.Server}, {Options.Login}: nothing sent");
             return;
         }
         var s = AppHost.Settings;
@@ -208,10 +207,10 @@ public sealed partial class QaRunner
         AppHost.Window.WindowState = WindowState.Normal;
         AppHost.Window.Width = 1600;
         AppHost.Window.Height = 960;
-        var server = new ServerProfile("elvaVia-UAT", opts.Server!, false, null, "elvavia-uat", "elvaVia", null, null, null);
-        var password = AppHost.ReadPassword(opts.PasswordFile, opts.Login);
+        var server = new ServerProfile("elvaVia-UAT", Options.Server!, false, null, "elvavia-uat", "elvaVia", null, null, null);
+        var password = AppHost.ReadPassword(Options.PasswordFile, Options.Login);
         // The first sign-in, with the password: it must come back with the session token.
-        var err = await Main.SignInAsync(server, opts.Login, password);
+        var err = await Main.SignInAsync(server, Options.Login, password);
         var token = Session.SessionToken;
         var ttl = Session.SessionTokenExpiresMs;
         Step("sign in with the password gives a session token", err is null && token.Length > 0,
@@ -219,24 +218,24 @@ public sealed partial class QaRunner
         // The token steps below need both a successful sign-in and a token.
         if (err is not null || token.Length == 0) return;
         // The second sign-in WITHOUT a password: the token alone must do it.
-        err = await Main.SignInAsync(server, opts.Login, "", token);
+        err = await Main.SignInAsync(server, Options.Login, "", token);
         Step("sign in again with the token alone (no password sent)", err is null && Session.State == LinkState.Connected,
             err is null ? "a new token: " + (Session.SessionToken != token ? "yes" : "the same") : Loc.LoginError(err));
         // A refused token with a password: the client falls back to the password and carries on.
-        err = await Main.SignInAsync(server, opts.Login, password, "not-a-token");
+        err = await Main.SignInAsync(server, Options.Login, password, "not-a-token");
         Step("a refused token falls back to the password", err is null && Session.Journal.Any(j => j.Message.Contains("session token was refused")),
             err is null ? "signed in with the password" : Loc.LoginError(err));
         // A refused token without any password: the server asks for one.
-        err = await Main.SignInAsync(server, opts.Login, "", "not-a-token");
+        err = await Main.SignInAsync(server, Options.Login, "", "not-a-token");
         Step("a refused token without a password asks for it", err == "invalid_session", $"{err}: «{Loc.LoginError(err)}»");
         // Back to a signed session to keep exercising.
-        err = await Main.SignInAsync(server, opts.Login, password);
+        err = await Main.SignInAsync(server, Options.Login, password);
         if (err is not null) { Step("sign in again", false, Loc.LoginError(err)); return; }
         // Every symbol carries the effective leverage; count those at min(account, per-class max).
         await Until(() => Session.Symbols.Count > 200, 15000);
         int withLeverage = Session.Symbols.Values.Count(s => s.EffectiveLeverage > 0);
         var capped = Session.Symbols.Values.Where(symbol =>
-            symbol.EffectiveLeverage == Math.Min(Session.Leverage, symbol.MaxClassLeverage > 0 ? symbol.MaxClassLeverage : int.MaxValue)).ToList();
+            symbol.EffectiveLeverage == Math.Min(Session.Leverage, symbol.MaxLeverage > 0 ? symbol.MaxLeverage : int.MaxValue)).ToList();
         string Eff(string name) => Session.Symbols.Values.FirstOrDefault(x => x.Name == name) is { } e ? $"{e.Name} 1:{e.EffectiveLeverage}" : $"{name} none";
         // This passes only when every symbol has a leverage above 0.
         Step("the kitchen sends the effective leverage of every symbol", withLeverage == Session.Symbols.Count,
