@@ -197,13 +197,15 @@ public sealed class Kitchen
             link.Send(new Envelope { ClientMsgId = id, AuthResp = new AuthResp { Ok = false, Error = error } });
             return;
         }
-        var token = request.SessionToken;
-        if (token.Length == 0)
-        {
-            token = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(24));
-            _tokens[token] = (account.Login, nowMs + 30L * 24 * 3600 * 1000);
-        }
-        SignIn(link, id, account, token);
+        SignIn(link, id, account, request.SessionToken.Length > 0 ? request.SessionToken : NewToken(account));
+    }
+
+    /// <summary>A session token for the account, good for 30 days.</summary>
+    private string NewToken(Account account)
+    {
+        var token = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(24));
+        _tokens[token] = (account.Login, NowUs() / 1000 + 30L * 24 * 3600 * 1000);
+        return token;
     }
 
     /// <summary>The answer to a sign-in, then, unasked, everything the client shows.</summary>
@@ -258,11 +260,9 @@ public sealed class Kitchen
         Deposit(account, 10_000 * Money, NowUs());
         _accounts[account.Login] = account;
         link.Send(new Envelope { ClientMsgId = id, DemoSignupResp = new DemoSignupResp { Ok = true, Login = account.Login,
-            Password = account.Password, Group = account.Group, Balance = "10000.00", Currency = account.Currency,
-            Leverage = account.Leverage, Message = $"Demo account {account.Login} opened" } });
-        var token = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(24));
-        _tokens[token] = (account.Login, NowUs() / 1000 + 30L * 24 * 3600 * 1000);
-        SignIn(link, string.Empty, account, token);
+            Password = account.Password, Group = account.Group, Currency = account.Currency, Leverage = account.Leverage,
+            Balance = (account.Balance / (decimal)Money).ToString("0.00", CultureInfo.InvariantCulture), Message = $"Demo account {account.Login} opened" } });
+        SignIn(link, string.Empty, account, NewToken(account));
     }
 
     /// <summary>On a signed-in socket: ends this device's token, or every token of the login. On a fresh

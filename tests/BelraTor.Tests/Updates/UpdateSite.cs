@@ -92,8 +92,8 @@ internal sealed class UpdateSite : IDisposable
         await client.StageAsync((await client.CheckAsync(new Version(1, 0, 0), default))!, null, default);
     }
 
-    /// <summary>Runs the built updater program; Pid is that of the process, gone once this returns.</summary>
-    public static (int Code, string Out, string Error, int Pid) Updater(params string[] args)
+    /// <summary>Runs the built updater program.</summary>
+    public static (int Code, string Out, string Error) Updater(params string[] args)
     {
         var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
         {
@@ -106,7 +106,15 @@ internal sealed class UpdateSite : IDisposable
         var output = process.StandardOutput.ReadToEndAsync();
         var error = process.StandardError.ReadToEnd();
         process.WaitForExit();
-        return (process.ExitCode, output.Result, error, process.Id);
+        return (process.ExitCode, output.Result, error);
+    }
+
+    /// <summary>The id of a process that has exited: the app the updater waits for.</summary>
+    public static int GonePid()
+    {
+        using var process = Process.Start("true")!;
+        process.WaitForExit();
+        return process.Id;
     }
 
     public static async Task<string> WaitForText(string file)

@@ -74,9 +74,9 @@ public class UpdateTests
         using var site = new UpdateSite();
         site.Release();
         await site.StageAsync();
-        var gone = UpdateSite.Updater("verify", "--root", site.Served, "--product", UpdateSite.Product).Pid;
+        var gone = UpdateSite.GonePid();
 
-        var (code, _, error, _) = UpdateSite.Updater("apply", "--live", site.Live, "--version", "2.0.0", "--pid", gone.ToString());
+        var (code, _, error) = UpdateSite.Updater("apply", "--live", site.Live, "--version", "2.0.0", "--pid", gone.ToString());
         Assert.True(code == 0, error + File.ReadAllText(site.Paths.LogFile));
         Assert.Equal("2.0.0", File.ReadAllText(Path.Combine(site.Live, "lib", "data.txt")));
         var previous = Assert.Single(Directory.GetDirectories(site.Root, "trader-prev-*"));
@@ -91,7 +91,7 @@ public class UpdateTests
         using var site = new UpdateSite();
         site.Release(ready: false);
         await site.StageAsync();
-        var gone = UpdateSite.Updater("verify", "--root", site.Served, "--product", UpdateSite.Product).Pid;
+        var gone = UpdateSite.GonePid();
 
         Assert.Equal(1, UpdateSite.Updater("apply", "--live", site.Live, "--version", "2.0.0", "--pid", gone.ToString()).Code);
         Assert.Equal("1.0.0", File.ReadAllText(Path.Combine(site.Live, "lib", "data.txt")));
@@ -110,7 +110,7 @@ public class UpdateTests
     {
         using var site = new UpdateSite();
         site.Release();
-        var (code, output, _, _) = UpdateSite.Updater("verify", "--root", site.Served, "--product", UpdateSite.Product, "--version", "2.0.0");
+        var (code, output, _) = UpdateSite.Updater("verify", "--root", site.Served, "--product", UpdateSite.Product, "--version", "2.0.0");
         Assert.Equal(0, code);
         Assert.Contains("\"Product\":\"trader\",\"Version\":\"2.0.0\",\"Mandatory\":false,\"MinVersion\":\"\",\"files\":3", output);
 
@@ -123,7 +123,7 @@ public class UpdateTests
     {
         using var site = new UpdateSite();
         var key = Path.Combine(site.Root, "publisher.pem");
-        var (code, output, _, _) = UpdateSite.Updater("key-new", "--out", key);
+        var (code, output, _) = UpdateSite.Updater("key-new", "--out", key);
         Assert.Equal(0, code);
         Assert.Equal(1, UpdateSite.Updater("key-new", "--out", key).Code);
         var entry = UpdateSite.Updater("key-public", "--key", key).Out.Trim();
