@@ -48,12 +48,11 @@ public static class AlgoCompiler
     public static SyntaxTree ParseUser(string source) =>
         CSharpSyntaxTree.ParseText(SourceText.From(source ?? string.Empty, Encoding.UTF8), Parse, path: "Algo.cs");
 
-    public static Compilation CompilationFor(SyntaxTree tree) => CompilationFor(tree, "BelraTorAlgo");
-
-    private static CSharpCompilation CompilationFor(SyntaxTree tree, string assemblyName) =>
+    /// <summary>Unoptimised, so that an exception's stack frame names the user's line it came from.</summary>
+    public static CSharpCompilation CompilationFor(SyntaxTree tree, string assemblyName = "BelraTorAlgo") =>
         CSharpCompilation.Create(assemblyName, [Usings, tree], References.Value,
             new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary,
-                optimizationLevel: OptimizationLevel.Release, allowUnsafe: false,
+                optimizationLevel: OptimizationLevel.Debug, allowUnsafe: false,
                 nullableContextOptions: NullableContextOptions.Disable));
 
     public static CompileResult Compile(string source, string assemblyName)

@@ -49,7 +49,7 @@ catch (Exception caught)
     {
         case OutOfMemoryException: return 3;
         case InsufficientExecutionStackException: return 4;
-        case InvalidDataException or JsonException or FormatException: return 5;
+        case InvalidDataException or JsonException: return 5;
     }
     // The line is the first stack frame in the user's code; the platform then ends the process.
     int line = new StackTrace(ex, true).GetFrames()

@@ -29,7 +29,7 @@ public class SandboxTests
     public async Task ExceptionEndsTheAlgoWithItsLine()
     {
         await using var algo = await AlgoProcess.LaunchAsync(
-            Fixtures.Compile(AlgoCompilerTests.Lines("var zero = index - index;", "var x = 1 / zero;")), "throws");
+            Fixtures.Compile(AlgoCompilerTests.Lines("var text = \"x\" + index;", "var x = int.Parse(text);")), "throws");
         var ended = await Assert.ThrowsAsync<AlgoStoppedException>(() => algo.StartAsync(Start(Fixtures.Rising(5, 10))));
         Assert.Equal((AlgoEnd.Error, 6), (ended.End, ended.Line));
     }
