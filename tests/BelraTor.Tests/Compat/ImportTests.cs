@@ -166,6 +166,8 @@ public class ImportTests
         Assert.False(plain.Success);
         Assert.Equal("cTrader", plain.From);
         Assert.Contains("[Robot]", plain.Notes.Single());
+
+        Assert.False(AlgoImport.Translate(new string(' ', AlgoImport.MaxChars + 1), "big.mq5").Success);
     }
 
     /// <summary>Fills every market order at its request and keeps the positions it opened until they are closed.</summary>

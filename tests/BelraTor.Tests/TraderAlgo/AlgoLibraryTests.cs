@@ -1,5 +1,4 @@
 using BelraTor.Trader.Algo;
-using BelraTor.Trader.Algo.Compat;
 
 namespace BelraTor.Tests.TraderAlgo;
 
@@ -38,18 +37,5 @@ public sealed class AlgoLibraryTests : IDisposable
         Assert.Equal(SignatureState.Invalid, imported.Signature);
         Assert.Null(imported.Entry);
         Assert.Empty(library.List());
-    }
-
-    [Fact]
-    public void ImportPicksTheTranslatorAndRefusesOversizedText()
-    {
-        Assert.False(AlgoImport.Translate(new string(' ', 2 * 1024 * 1024 + 1), "big.mq5").Success);
-        var cTrader = AlgoImport.Translate("""
-            using cAlgo.API;
-            [Indicator(IsOverlay = true)]
-            public class Mid : Indicator { public override void Calculate(int index) { } }
-            """, "mid.cs");
-        Assert.Equal("cTrader", cTrader.From);
-        Assert.Equal("MQL5", AlgoImport.Translate("int OnInit() { return 0; }\nvoid OnTick() { }\n", "ea.mq5").From);
     }
 }
