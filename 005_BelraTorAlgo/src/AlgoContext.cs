@@ -253,7 +253,7 @@ internal sealed class AlgoContext
         };
     }
 
-    private static TradeResult Refused(string error) => new() { IsSuccessful = false, Error = error };
+    internal static TradeResult Refused(string error) => new() { IsSuccessful = false, Error = error };
     private static int Side(TradeType type) => type == TradeType.Buy ? 0 : 1;
     /// <summary>
     /// A null label becomes empty, and a longer one is cut to 64 characters.

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Globalization;
 using BelraTor.Algo;
 using cAlgo.API.Indicators;
@@ -6,23 +5,17 @@ using cAlgo.API.Indicators;
 namespace cAlgo.API;
 
 // cTrader's names for a file CTraderImport brought over: it puts `using cAlgo.API;` inside the file's
-// namespace, so Indicator, Robot, Bars, DataSeries and Symbol below hide the SDK's own, which do
-// the work. Positions, TradeType and TradeResult are the SDK's.
+// namespace, so Indicator, Robot, Bars, DataSeries, Symbol and Positions below hide the SDK's own,
+// which do the work. TradeType and TradeResult are the SDK's.
 
 /// <summary>cTrader's indicator: Initialize and Calculate(index) as in the SDK.</summary>
 public abstract class Indicator : BelraTor.Algo.Indicator
 {
     private Bars _bars;
-    private Symbol _symbol;
     private IndicatorsAccessor _indicators;
 
     protected new Bars Bars => _bars ??= new Bars(Context.Bars);
-    protected new Symbol Symbol => _symbol ??= new Symbol(Context.Symbol);
     protected new IndicatorsAccessor Indicators => _indicators ??= new IndicatorsAccessor(Context.Indicators);
-    protected string SymbolName => Context.Symbol.Name;
-
-    /// <summary>With parameters the message is a format, as string.Format reads it.</summary>
-    protected void Print(string message, params object[] parameters) => base.Print(Symbol.Format(message, parameters));
 }
 
 /// <summary>cTrader's robot: OnStart, OnTick, OnBar and OnStop as in the SDK, with cTrader's
@@ -41,6 +34,7 @@ public abstract class Robot : BelraTor.Algo.Robot
     /// <summary>The robot's own positions: the only ones it may change.</summary>
     protected new Positions Positions => _positions ??= new Positions(Context.MyPositions);
 
+    /// <summary>With parameters the message is a format, as string.Format reads it.</summary>
     protected void Print(string message, params object[] parameters) => base.Print(Symbol.Format(message, parameters));
 
     /// <summary>volume in units of the base currency; stop loss and take profit in pips from the
@@ -82,24 +76,11 @@ public sealed class IndicatorDataSeries(OutputSeries output) : DataSeries
     protected override double Get(int index) => output[index];
 }
 
-/// <summary>cTrader's bars: the prices as series.</summary>
+/// <summary>cTrader's bars: the closes as a series.</summary>
 public sealed class Bars
 {
-    private readonly BelraTor.Algo.Bars _bars;
+    internal Bars(BelraTor.Algo.Bars bars) => ClosePrices = DataSeries.Of(bars.Close);
 
-    internal Bars(BelraTor.Algo.Bars bars)
-    {
-        _bars = bars;
-        OpenPrices = DataSeries.Of(bars.Open);
-        HighPrices = DataSeries.Of(bars.High);
-        LowPrices = DataSeries.Of(bars.Low);
-        ClosePrices = DataSeries.Of(bars.Close);
-    }
-
-    public int Count => _bars.Count;
-    public DataSeries OpenPrices { get; }
-    public DataSeries HighPrices { get; }
-    public DataSeries LowPrices { get; }
     public DataSeries ClosePrices { get; }
 }
 
@@ -110,10 +91,6 @@ public sealed class Symbol
 
     internal Symbol(SymbolInfo info) => _info = info;
 
-    public string Name => _info.Name;
-    public double Bid => _info.Bid;
-    public double Ask => _info.Ask;
-    public int Digits => _info.Digits;
     /// <summary>A pip is ten points on a symbol quoted to 3 or 5 decimals, else one point.</summary>
     public double PipSize => _info.Digits is 3 or 5 ? _info.PointSize * 10 : _info.PointSize;
 
@@ -122,19 +99,11 @@ public sealed class Symbol
 }
 
 /// <summary>The robot's positions, found by label as cTrader finds them.</summary>
-public sealed class Positions(IReadOnlyList<Position> mine) : IEnumerable<Position>
+public sealed class Positions(IReadOnlyList<Position> mine)
 {
-    public int Count => mine.Count;
-
-    public Position Find(string label, string symbolName = null, TradeType? tradeType = null) =>
-        FindAll(label, symbolName, tradeType).FirstOrDefault();
-
     public Position[] FindAll(string label, string symbolName = null, TradeType? tradeType = null) =>
         mine.Where(p => p.Label == label && (symbolName is null || p.SymbolName == symbolName)
             && (tradeType is null || p.TradeType == tradeType)).ToArray();
-
-    public IEnumerator<Position> GetEnumerator() => mine.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
 /// <summary>cTrader's Indicators: the SDK's average, with its Result.</summary>

@@ -11,16 +11,14 @@ public static class MqlConstants
     public const double EMPTY_VALUE = double.MaxValue;
 
     public const int INDICATOR_DATA = 0, INDICATOR_COLOR_INDEX = 1, INDICATOR_CALCULATIONS = 2;
-    public const int INDICATOR_SHORTNAME = 0, PLOT_DRAW_BEGIN = 0, PLOT_EMPTY_VALUE = 1;
+    public const int INDICATOR_SHORTNAME = 0, PLOT_DRAW_BEGIN = 0;
     public const int DRAW_NONE = 0, DRAW_LINE = 1, DRAW_SECTION = 2, DRAW_HISTOGRAM = 3, DRAW_HISTOGRAM2 = 4,
         DRAW_ARROW = 5, DRAW_ZIGZAG = 6, DRAW_COLOR_LINE = 10, DRAW_COLOR_HISTOGRAM = 12, DRAW_COLOR_ARROW = 14;
 
     public const int MODE_SMA = 0, MODE_EMA = 1, MODE_SMMA = 2, MODE_LWMA = 3;
 
     public const int SYMBOL_BID = 0, SYMBOL_ASK = 1, SYMBOL_POINT = 2;
-    public const int POSITION_TYPE = 0, POSITION_TICKET = 1, POSITION_TYPE_BUY = 0, POSITION_TYPE_SELL = 1;
     public const int ORDER_TYPE_BUY = 0, ORDER_TYPE_SELL = 1;
-    public const int OP_BUY = 0, OP_SELL = 1, OP_BUYLIMIT = 2, OP_SELLLIMIT = 3, OP_BUYSTOP = 4, OP_SELLSTOP = 5;
     public const int TRADE_ACTION_DEAL = 1;
     public const uint TRADE_RETCODE_REJECT = 10006, TRADE_RETCODE_DONE = 10009;
 

@@ -44,14 +44,6 @@ public static class MqlFunctions
         return Program.Bars.Count;
     }
 
-    public static long TimeCurrent() => (long)(Program.Context.Time - DateTime.UnixEpoch).TotalSeconds;
-
-    // ---- Maths ----
-
-    public static double MathAbs(double value) => Math.Abs(value);
-    public static double MathMax(double a, double b) => Math.Max(a, b);
-    public static double MathMin(double a, double b) => Math.Min(a, b);
-
     // ---- Indicator buffers and plots ----
 
     /// <summary>Binds an array to a buffer; the first data buffers are the plots, in order. In MQL4 a
@@ -65,17 +57,11 @@ public static class MqlFunctions
 
     public static bool PlotIndexSetInteger(int plot, int property, int value)
     {
-        if (property == PLOT_DRAW_BEGIN) Program.SetPlot(plot, drawBegin: value);
+        if (property == PLOT_DRAW_BEGIN) Program.DrawBegin[plot] = value;
         return true;
     }
 
-    public static bool PlotIndexSetDouble(int plot, int property, double value)
-    {
-        if (property == PLOT_EMPTY_VALUE) Program.SetPlot(plot, empty: value);
-        return true;
-    }
-
-    public static void SetIndexDrawBegin(int index, int begin) => Program.SetPlot(index, drawBegin: begin);
+    public static void SetIndexDrawBegin(int index, int begin) => Program.DrawBegin[index] = begin;
 
     // The import read the style, label and name into the indicator's attributes; nothing changes them later.
     public static void SetIndexStyle(int index, int type, int style = EMPTY, int width = EMPTY, int colour = clrNONE) { }
@@ -94,14 +80,6 @@ public static class MqlFunctions
         return true;
     }
 
-    public static int ArraySize<T>(MqlArray<T> array) => array.Count;
-
-    public static int ArrayResize<T>(MqlArray<T> array, int size)
-    {
-        array.Resize(size, default!);
-        return size;
-    }
-
     // ---- Moving averages ----
 
     /// <summary>An iMA handle for CopyBuffer (MQL5).</summary>
@@ -110,13 +88,6 @@ public static class MqlFunctions
         Program.Check(symbol, timeframe);
         Program.Handles.Add((Average(Program.Price(applied_price), period, ma_method), ma_shift));
         return Program.Handles.Count - 1;
-    }
-
-    /// <summary>The average at a bar counted back from the newest (MQL4).</summary>
-    public static double iMA(string symbol, int timeframe, int period, int ma_shift, int ma_method, int applied_price, int shift)
-    {
-        Program.Check(symbol, timeframe);
-        return Average(Program.Price(applied_price), period, ma_method)[Program.Bars.Count - 1 - shift - ma_shift];
     }
 
     /// <summary>Copies count values of a handle, the newest start_pos bars back; oldest first unless the
@@ -151,13 +122,6 @@ public static class MqlFunctions
         return sum / period;
     }
 
-    public static double ExponentialMA(int position, int period, double prev_value, MqlArray<double> price)
-    {
-        if (period <= 0) return 0;
-        double alpha = 2.0 / (period + 1.0);
-        return price[position] * alpha + prev_value * (1 - alpha);
-    }
-
     // ---- The chart's symbol ----
 
     public static double SymbolInfoDouble(string symbol, int property)
@@ -173,61 +137,9 @@ public static class MqlFunctions
         };
     }
 
-    public static bool SymbolInfoTick(string symbol, MqlTick tick)
-    {
-        Program.Check(symbol, PERIOD_CURRENT);
-        (tick.time, tick.bid, tick.ask) = (TimeCurrent(), Program.Context.Symbol.Bid, Program.Context.Symbol.Ask);
-        return true;
-    }
-
-    /// <summary>count bars, the newest start_pos bars back, oldest first unless the array is a series.</summary>
-    public static int CopyRates(string symbol, int timeframe, int start_pos, int count, MqlArray<MqlRates> rates)
-    {
-        Program.Check(symbol, timeframe);
-        var bars = Program.Bars;
-        int last = bars.Count - 1 - start_pos;
-        int copied = Math.Min(count, last + 1);
-        if (copied <= 0) return -1;
-        rates.Resize(copied, null!);
-        for (int k = 0; k < copied; k++)
-        {
-            int i = last - (copied - 1 - k);
-            rates.SetRaw(k, new MqlRates
-            {
-                time = bars.TimeMs(i) / 1000, open = bars.Open[i], high = bars.High[i], low = bars.Low[i],
-                close = bars.Close[i], tick_volume = (long)bars.Volume[i],
-            });
-        }
-        return copied;
-    }
-
-    public static bool TimeToStruct(long time, MqlDateTime parts)
-    {
-        var t = DateTime.UnixEpoch.AddSeconds(time);
-        (parts.year, parts.mon, parts.day, parts.hour, parts.min, parts.sec) = (t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second);
-        (parts.day_of_week, parts.day_of_year) = ((int)t.DayOfWeek, t.DayOfYear - 1);
-        return true;
-    }
-
     // ---- Trading: the script's own positions on the chart's symbol ----
 
-    public static int PositionsTotal() => Program.Context.MyPositions.Count;
-
-    /// <summary>MQL4: the script's open positions and pending orders.</summary>
-    public static int OrdersTotal() => Program.Context.MyPositions.Count + Program.Context.MyOrders.Count;
-
-    public static bool PositionSelect(string symbol)
-    {
-        Program.Selected = Program.Context.MyPositions.FirstOrDefault(p => p.SymbolName == symbol);
-        return Program.Selected is not null;
-    }
-
-    public static long PositionGetInteger(int property) => Program.Selected is not { } p ? 0 : property switch
-    {
-        POSITION_TYPE => p.TradeType == TradeType.Buy ? POSITION_TYPE_BUY : POSITION_TYPE_SELL,
-        POSITION_TICKET => p.Id,
-        _ => throw new NotSupportedException($"Position property {property} is not available."),
-    };
+    public static bool PositionSelect(string symbol) => Program.Context.MyPositions.Any(p => p.SymbolName == symbol);
 
     /// <summary>MQL5: a market deal, or with request.position the close of that position.</summary>
     public static bool OrderSend(MqlTradeRequest request, MqlTradeResult result)
@@ -235,14 +147,14 @@ public static class MqlFunctions
         var context = Program.Context;
         Program.Check(request.symbol, PERIOD_CURRENT);
         TradeResult done;
-        if (request.action != TRADE_ACTION_DEAL) done = Refused($"Trade action {request.action} is not available.");
+        if (request.action != TRADE_ACTION_DEAL) done = AlgoContext.Refused($"Trade action {request.action} is not available.");
         else if (request.position != 0)
             done = context.MyPositions.FirstOrDefault(p => p.Id == (long)request.position) is { } position
-                ? context.Close(position) : Refused($"No position {request.position}.");
+                ? context.Close(position) : AlgoContext.Refused($"No position {request.position}.");
         else if (request.type is ORDER_TYPE_BUY or ORDER_TYPE_SELL)
             done = context.Market(request.type == ORDER_TYPE_BUY ? TradeType.Buy : TradeType.Sell, request.volume,
                 request.sl > 0 ? request.sl : null, request.tp > 0 ? request.tp : null, request.comment);
-        else done = Refused($"Order type {request.type} is not available for a deal.");
+        else done = AlgoContext.Refused($"Order type {request.type} is not available for a deal.");
         result.retcode = done.IsSuccessful ? TRADE_RETCODE_DONE : TRADE_RETCODE_REJECT;
         result.comment = done.Error;
         result.order = result.deal = (ulong)(done.Position?.Id ?? 0);
@@ -250,25 +162,4 @@ public static class MqlFunctions
         result.price = done.Position?.EntryPrice ?? 0;
         return done.IsSuccessful;
     }
-
-    /// <summary>MQL4: a market (OP_BUY, OP_SELL) or pending order; the ticket, or -1 when refused.</summary>
-    public static int OrderSend(string symbol, int cmd, double volume, double price, int slippage, double stoploss,
-        double takeprofit, string comment = null, int magic = 0, long expiration = 0, int arrow_color = clrNONE)
-    {
-        var context = Program.Context;
-        Program.Check(symbol, PERIOD_CURRENT);
-        var type = cmd % 2 == 0 ? TradeType.Buy : TradeType.Sell;
-        double? sl = stoploss > 0 ? stoploss : null, tp = takeprofit > 0 ? takeprofit : null;
-        var done = cmd switch
-        {
-            OP_BUY or OP_SELL => context.Market(type, volume, sl, tp, comment),
-            OP_BUYLIMIT or OP_SELLLIMIT => context.Pending(type, OrderKind.Limit, volume, price, sl, tp, comment),
-            OP_BUYSTOP or OP_SELLSTOP => context.Pending(type, OrderKind.Stop, volume, price, sl, tp, comment),
-            _ => Refused($"Order command {cmd} is not available."),
-        };
-        if (!done.IsSuccessful) context.Print("OrderSend refused: " + done.Error);
-        return done.IsSuccessful ? (int)(done.Position?.Id ?? done.Order?.Id ?? 0) : -1;
-    }
-
-    private static TradeResult Refused(string error) => new() { IsSuccessful = false, Error = error };
 }

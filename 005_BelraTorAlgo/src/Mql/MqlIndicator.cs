@@ -39,12 +39,8 @@ public abstract class MqlIndicator : Indicator
         MqlArray<long> volume, MqlArray<int> spread)
         => OnCalculate(rates_total, prev_calculated, 0, close);
 
-    // MQL's own names, which would otherwise reach the SDK's members of the same name.
+    /// <summary>MQL4's Bars, which would otherwise reach the SDK's member of the same name.</summary>
     protected new int Bars => Context.Bars.Count;
-    protected new MqlArray<long> Time => _mql.Time;
-    protected new string Symbol() => Context.Symbol.Name;
-    /// <summary>MQL prints its arguments one after the other.</summary>
-    protected void Print(params object[] args) => base.Print(string.Concat(args.Select(MqlFunctions.MqlToString)));
 
     protected override void Initialize()
     {
@@ -89,11 +85,6 @@ public abstract class MqlExpert : Robot
     protected virtual int deinit() => 0;
     protected virtual int start() => 0;
 
-    protected new int Bars => Context.Bars.Count;
-    protected new MqlArray<long> Time => _mql.Time;
-    protected new string Symbol() => Context.Symbol.Name;
-    protected void Print(params object[] args) => base.Print(string.Concat(args.Select(MqlFunctions.MqlToString)));
-
     protected override void OnStart()
     {
         _mql.Enter(Mql4);
@@ -108,8 +99,6 @@ public abstract class MqlExpert : Robot
         _mql.Enter(Mql4);
         start();
     }
-
-    protected override void OnBar() => _mql.Enter(Mql4);
 
     protected override void OnStop()
     {

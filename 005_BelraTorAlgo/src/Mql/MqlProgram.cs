@@ -4,7 +4,7 @@ namespace BelraTor.Algo.Mql;
 
 /// <summary>
 /// What one running MQL program keeps for MqlFunctions and the price classes, which MQL calls
-/// without an object: its algo, its indicator buffers and handles, the position it selected. Each
+/// without an object: its algo, its indicator buffers and handles. Each
 /// event of MqlIndicator and MqlExpert makes it the current one on its thread; the sandbox runs every
 /// event of one algo on one thread.
 /// </summary>
@@ -22,8 +22,8 @@ internal sealed class MqlProgram(Algo algo)
     /// <summary>SetIndexBuffer's arrays by buffer index, with their kind (INDICATOR_DATA...).</summary>
     public SortedDictionary<int, (MqlArray<double> Array, int Kind)> Buffers { get; } = [];
 
-    /// <summary>Per plot: the bars left undrawn at the start and the value that draws nothing.</summary>
-    public Dictionary<int, (int DrawBegin, double Empty)> Plots { get; } = [];
+    /// <summary>Per plot: the bars left undrawn at the start.</summary>
+    public Dictionary<int, int> DrawBegin { get; } = [];
 
     /// <summary>iMA and the like: a series over the bars and the bars it is shifted forward by.</summary>
     public List<(DataSeries Series, int Shift)> Handles { get; } = [];
@@ -31,10 +31,7 @@ internal sealed class MqlProgram(Algo algo)
     /// <summary>prev_calculated of the running OnCalculate, read back by IndicatorCounted.</summary>
     public int Calculated { get; set; }
 
-    public Position? Selected { get; set; }
-
-    private MqlArray<double>? _open, _high, _low, _close;
-    private MqlArray<long>? _time;
+    private MqlArray<double>? _close;
 
     public void Enter(bool mql4)
     {
@@ -44,11 +41,7 @@ internal sealed class MqlProgram(Algo algo)
 
     // ---- The bars as MQL arrays ----
 
-    public MqlArray<double> Open => _open ??= Prices(b => b.Open, true);
-    public MqlArray<double> High => _high ??= Prices(b => b.High, true);
-    public MqlArray<double> Low => _low ??= Prices(b => b.Low, true);
     public MqlArray<double> Close => _close ??= Prices(b => b.Close, true);
-    public MqlArray<long> Time => _time ??= Times(true);
 
     public MqlArray<double> Prices(Func<Bars, DataSeries> pick, bool series)
     {
@@ -63,8 +56,8 @@ internal sealed class MqlProgram(Algo algo)
     public MqlArray<long> Volumes(bool series) =>
         new(() => Bars.Count, i => i >= 0 && i < Bars.Count ? (long)Bars.Volume[i] : 0, series);
 
-    /// <summary>MQL's applied price, in the numbering of the program's language.</summary>
-    public DataSeries Price(int applied) => (Mql4 ? applied + 1 : applied) switch
+    /// <summary>MQL5's applied price.</summary>
+    public DataSeries Price(int applied) => applied switch
     {
         1 => Bars.Close,
         2 => Bars.Open,
@@ -112,18 +105,12 @@ internal sealed class MqlProgram(Algo algo)
         for (int p = 0; p < plots.Length && p < data.Count; p++)
         {
             if (plots[p] is not { } output) continue;
-            var (begin, empty) = Plots.GetValueOrDefault(p, (0, EMPTY_VALUE));
+            var begin = DrawBegin.GetValueOrDefault(p);
             for (int i = from; i < count; i++)
             {
                 var value = data[p].Raw(i);
-                output[i] = i < begin || value == empty || value == EMPTY_VALUE ? double.NaN : value;
+                output[i] = i < begin || value == EMPTY_VALUE ? double.NaN : value;
             }
         }
-    }
-
-    public void SetPlot(int plot, int? drawBegin = null, double? empty = null)
-    {
-        var (begin, value) = Plots.GetValueOrDefault(plot, (0, EMPTY_VALUE));
-        Plots[plot] = (drawBegin ?? begin, empty ?? value);
     }
 }

@@ -59,8 +59,6 @@ public sealed class CTrade
         return closed;
     }
 
-    public uint ResultRetcode() => _result.retcode;
-
     private bool Deal(int type, double volume, string symbol, double sl, double tp, string comment) =>
         MqlFunctions.OrderSend(new MqlTradeRequest
         {
