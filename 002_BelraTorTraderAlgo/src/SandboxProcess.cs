@@ -34,20 +34,16 @@ public sealed class SandboxProcess : IDisposable
         _monitor = new Timer(_ => Sample(), null, 0, 100);
     }
 
-    /// <summary>Starts the host; a path ending in .dll is run by the dotnet host.</summary>
     public static SandboxProcess Start(string hostExe, SandboxLimits limits)
     {
-        var dll = hostExe.EndsWith(".dll", StringComparison.OrdinalIgnoreCase);
-        var info = new ProcessStartInfo(dll ? Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet" : hostExe)
+        var info = new ProcessStartInfo(hostExe)
         {
             UseShellExecute = false,
             CreateNoWindow = true,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(hostExe)) ?? string.Empty,
         };
-        if (dll) info.ArgumentList.Add(hostExe);
         info.Environment["DOTNET_GCHeapHardLimit"] = "0x" + limits.HeapBytes.ToString("X");
         var process = Process.Start(info) ?? throw new IOException("The sandbox did not start: " + hostExe);
         return new SandboxProcess(process, limits);
