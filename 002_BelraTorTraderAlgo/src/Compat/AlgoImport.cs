@@ -8,10 +8,9 @@ public static class AlgoImport
 
     public static ImportResult Translate(string text, string path)
     {
-        text ??= string.Empty;
         if (text.Length > MaxChars)
             return new ImportResult(false, string.Empty, "unknown", [$"The file is larger than {MaxChars / (1024 * 1024)} MiB."]);
-        if (MqlImport.Looks(text, path ?? string.Empty)) return MqlImport.Translate(text, path ?? string.Empty);
+        if (MqlImport.Looks(text, path)) return MqlImport.Translate(text, path);
         if (CTraderImport.Looks(text)) return CTraderImport.Translate(text);
         return new ImportResult(false, text, "unknown", ["Neither cTrader (cAlgo.API) nor MQL4/MQL5 source."]);
     }
