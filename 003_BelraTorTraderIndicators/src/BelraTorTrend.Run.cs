@@ -106,7 +106,8 @@ public static partial class BelraTorTrend
                 up[i] = Math.Max(up[i], up[i - 1]);
             if (cl[i - 1] < down[i - 1])
                 down[i] = Math.Min(down[i], down[i - 1]);
-            dir[i] = cl[i] > down[i - 1] ? 1 : cl[i] < up[i - 1] ? -1 : dir[i - 1];
+            // The summary's two ifs in their order: a close under Up[-1] overrides one above Down[-1].
+            dir[i] = cl[i] < up[i - 1] ? -1 : cl[i] > down[i - 1] ? 1 : dir[i - 1];
         }
     }
 

@@ -12,14 +12,15 @@ public class TrendTests
     // Trend: 0 until 106 > Down 102 at bar 3 (up, not a turn), 98 < Up 101.5 at bar 5 (sell), 99 > Down 95 at bar 8 (buy).
     static readonly double[] Closes = [100, 100, 100, 106, 106, 98, 98, 89, 99];
 
-    static (IndicatorInstance Trend, BarData Bars) Chart(int count)
+    static (IndicatorInstance Trend, BarData Bars) Chart(int count, int length = 2, double[]? closes = null)
     {
         var def = Catalog.Find("nt_trend")!;
         var p = def.Defaults;
-        (p[0], p[1], p[6]) = (2, 1, 2);
+        (p[0], p[1], p[6]) = (length, 1, 2);
+        closes ??= Closes;
         var bars = new BarData();
         for (var i = 0; i < count; i++)
-            bars.Add(i * 3600L, Closes[i], Closes[i] + 1, Closes[i] - 1, Closes[i], 1);
+            bars.Add(i * 3600L, closes[i], closes[i] + 1, closes[i] - 1, closes[i], 1);
         var trend = new IndicatorInstance(def, p);
         trend.Update(bars);
         return (trend, bars);
@@ -55,6 +56,14 @@ public class TrendTests
         Assert.Equal("trade", Assert.Single(marks.Buttons).Action);
         var panel = Assert.Single(marks.Panels);
         Assert.Equal((true, "panel:open", "panel:fold"), (panel.Folded, panel.OpenAction, panel.CloseAction));
+    }
+
+    [Fact]
+    public void A_close_under_Up_and_above_Down_turns_the_trend_down()
+    {
+        // Length 3: at the last bar Up[-1] = 112 and Down[-1] = 108, so 110 meets both ifs; the second one wins.
+        var (trend, _) = Chart(6, 3, [100, 100, 100, 110, 120, 110]);
+        Assert.Equal((double.NaN, 121), (trend.Output(0)[5], trend.Output(1)[5]));
     }
 
     [Fact]
