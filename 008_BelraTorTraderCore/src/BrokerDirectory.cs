@@ -1,8 +1,6 @@
 using System.Net.Http;
 using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace BelraTor.Trader.Core;
 
@@ -99,10 +97,7 @@ public sealed class DirectoryKeys
 /// </summary>
 public sealed class BrokerDirectory
 {
-    internal static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web)
-    {
-        DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
-    };
+    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
 
     private readonly HttpClient _http;
     private readonly DirectoryKeys _keys;
