@@ -90,10 +90,10 @@ public static class Ta
     /// </summary>
     public static int BarsSince(double[] src, int i, int p, bool max) { var b = i; for (var k = i; k >= i - p; k--) if (max ? src[k] > src[b] : src[k] < src[b]) b = k; return i - b; }
     /// <summary>
-    /// x runs 0..p-1, so value is the fitted line at bar i. r2 is 0 for a flat window, and dev uses
+    /// x runs 0..p-1, so b is the fitted line at bar i. r2 is 0 for a flat window, and se uses
     /// p-2 degrees of freedom.
     /// </summary>
-    public static (double slope, double value, double r2, double dev) Regression(double[] src, int i, int p) { double sx = 0, sy = 0, sxy = 0, sxx = 0, syy = 0; for (var k = 0; k < p; k++) { var y = src[i - p + 1 + k]; sx += k; sy += y; sxy += k * y; sxx += (double)k * k; syy += y * y; } var d = p * sxx - sx * sx; var slope = d == 0 ? 0.0 : (p * sxy - sx * sy) / d; var inter = (sy - slope * sx) / p; var vd = p * syy - sy * sy; var r = d == 0 || vd <= 0 ? 0.0 : (p * sxy - sx * sy) / Math.Sqrt(d * vd); double q = 0; for (var k = 0; k < p; k++) { var e = src[i - p + 1 + k] - (inter + slope * k); q += e * e; } var dev = p > 2 ? Math.Sqrt(q / (p - 2)) : 0.0; return (slope, inter + slope * (p - 1), r * r, dev); }
+    public static (double m, double b, double r2, double se) Regression(double[] src, int i, int p) { double sx = 0, sy = 0, sxy = 0, sxx = 0, syy = 0; for (var k = 0; k < p; k++) { var y = src[i - p + 1 + k]; sx += k; sy += y; sxy += k * y; sxx += (double)k * k; syy += y * y; } var d = p * sxx - sx * sx; var slope = d == 0 ? 0.0 : (p * sxy - sx * sy) / d; var inter = (sy - slope * sx) / p; var vd = p * syy - sy * sy; var r = d == 0 || vd <= 0 ? 0.0 : (p * sxy - sx * sy) / Math.Sqrt(d * vd); double q = 0; for (var k = 0; k < p; k++) { var e = src[i - p + 1 + k] - (inter + slope * k); q += e * e; } var dev = p > 2 ? Math.Sqrt(q / (p - 2)) : 0.0; return (slope, inter + slope * (p - 1), r * r, dev); }
     public static void TrueRange(Calc c, double[] dst, int from) { for (var i = from; i < c.N; i++) dst[i] = i == 0 ? double.NaN : Math.Max(c.H[i] - c.L[i], Math.Max(Math.Abs(c.H[i] - c.C[i - 1]), Math.Abs(c.L[i] - c.C[i - 1]))); }
     /// <summary>
     /// Bar 0 has no previous close, so the first ATR value lands at index p.

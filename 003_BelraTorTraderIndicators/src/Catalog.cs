@@ -417,7 +417,7 @@ public static class Catalog
 
         yield return Average("lsma", "LSMA", "متوسط الانحدار الخطي", "Least Squares Moving Average", 25,
                              "End point of the least-squares line through the last p closes.",
-                             (c, f) => Ta.Map(c.Out[0], f, c.N, i => i < c.I(0) - 1 ? double.NaN : Ta.Regression(c.C, i, c.I(0)).value), Green);
+                             (c, f) => Ta.Map(c.Out[0], f, c.N, i => i < c.I(0) - 1 ? double.NaN : Ta.Regression(c.C, i, c.I(0)).b), Green);
 
         yield return Catalog.Bbi();
 
@@ -1031,7 +1031,7 @@ public static class Catalog
         yield return Pane("linregslope", "Slope", IndicatorGroup.Trend, "ميل الانحدار الخطي", "Linear Regression Slope",
                           [Period(14)], [Line("Slope", Teal)],
                           "Slope of the least-squares line through the last p closes, per bar.",
-                          (c, f) => Ta.Map(c.Out[0], f, c.N, i => i < c.I(0) - 1 ? double.NaN : Ta.Regression(c.C, i, c.I(0)).slope),
+                          (c, f) => Ta.Map(c.Out[0], f, c.N, i => i < c.I(0) - 1 ? double.NaN : Ta.Regression(c.C, i, c.I(0)).m),
                           [0]);
 
         yield return Pane("rsquared", "R²", IndicatorGroup.Trend, "معامل التحديد R²", "R-Squared",
@@ -2340,7 +2340,7 @@ public static class Catalog
                 (c, f) => Ta.Map(c.Out[0], f, c.N,
                                  i => i < c.I(0) - 1 || c.C[i] == 0
                                           ? double.NaN
-                                          : 100 * (c.C[i] - Ta.Regression(c.C, i, c.I(0)).value) / c.C[i]),
+                                          : 100 * (c.C[i] - Ta.Regression(c.C, i, c.I(0)).b) / c.C[i]),
                 [0]);
 
     private static IndicatorDef Er()
@@ -2688,7 +2688,7 @@ public static class Catalog
                           "Standard Error",
                           [Period(20)], [Line("StdErr", Purple)],
                           "Standard error of the least-squares line through the last p closes: sqrt(sum of squared residuals / (p - 2)).",
-                          (c, f) => Ta.Map(c.Out[0], f, c.N, i => i < c.I(0) - 1 ? double.NaN : Ta.Regression(c.C, i, c.I(0)).dev));
+                          (c, f) => Ta.Map(c.Out[0], f, c.N, i => i < c.I(0) - 1 ? double.NaN : Ta.Regression(c.C, i, c.I(0)).se));
     }
 
     /// <summary>STARC Bands: an SMA of the closes with the ATR on either side.</summary>
