@@ -17,8 +17,6 @@ public partial class ChartHost : UserControl
     public ChartHost()
     {
         InitializeComponent();
-        // A letter or digit typed on the chart opens the symbol and timeframe box.
-        Chart.TextInput += OnChartTyping;
     }
 
     private ChartViewModel? Vm => DataContext as ChartViewModel;
