@@ -43,7 +43,6 @@ public partial class App : Application
     public static void ApplyTheme(string theme)
     {
         var brushes = ThemeKit.Build(theme, AppHost.Settings.Accent, AppHost.Settings.CandleColors);
-        brushes["ChartBackBrush"] = brushes["ChartBackgroundBrush"];
         var merged = Current.Resources.MergedDictionaries;
         if (_theme is not null) merged.Remove(_theme);
         merged.Add(_theme = brushes);

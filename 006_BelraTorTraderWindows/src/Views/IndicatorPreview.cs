@@ -72,7 +72,7 @@ public sealed class IndicatorPreview : FrameworkElement
             return;
         }
 
-        Brush back = TryFindResource("ChartBackBrush") as Brush ?? TryFindResource("RowBrush") as Brush ?? Brushes.Black;
+        Brush back = TryFindResource("ChartBackgroundBrush") as Brush ?? TryFindResource("RowBrush") as Brush ?? Brushes.Black;
         Brush line = TryFindResource("LineBrush") as Brush ?? Brushes.Gray;
         Brush faint = TryFindResource("FaintBrush") as Brush ?? Brushes.Gray;
         Brush up = TryFindResource("UpBrush") as Brush ?? Brushes.SeaGreen;
