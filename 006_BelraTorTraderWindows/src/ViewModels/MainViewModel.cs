@@ -1755,7 +1755,7 @@ public sealed partial class MainViewModel : ObservableObject
     // --- charts ------------------------------------------------------------
 
     [RelayCommand]
-    public void NewChart(string? symbol = null)
+    public void NewChart(string? symbol)
     {
         var layout = new ChartLayout
         {
