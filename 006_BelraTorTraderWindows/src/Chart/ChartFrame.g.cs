@@ -101,5 +101,5 @@ public Dictionary<string, System.Windows.Point[]> DrawingAnchors { get; } = new(
 public List<(double X1, double Y1, double X2, double Y2, string Tip)> TradeLines { get; } = new();
 public ChartMapper? Mapper { get; init; }
 /// <summary>The plot, above the time axis and left of the price axis.</summary>
-public Rect PlotArea => new(0, 0, PlotWidth, Math.Max(0, Height - 18));
+public Rect PlotArea => new(0, 0, PlotWidth, Math.Max(0, Height - ChartFrameBuilder.TimeAxisHeight));
 }
