@@ -218,12 +218,17 @@ public sealed partial class ChartControl : FrameworkElement
             case Key.Escape: input.CancelTool(); break;
             case Key.Enter: input.FinishDrawing(); break;
             case Key.Delete: vm.DeleteSelectedDrawing(); break;
+            case Key.Back: vm.DeleteLastDrawing(); break;
             case Key.Z when ctrl: vm.Undo(); break;
             case Key.Y when ctrl: vm.Redo(); break;
             case Key.C when ctrl: vm.CopySelectedDrawing(); break;
             case Key.V when ctrl: vm.PasteDrawing(); break;
             case Key.Left: vm.Scroll(1); break;
             case Key.Right: vm.Scroll(-1); break;
+            // A screen's worth of bars back or forward; F12 steps one bar forward, Shift+F12 one back.
+            case Key.PageUp: vm.Scroll(vm.PlotWidth / vm.BarSpacing); break;
+            case Key.PageDown: vm.Scroll(-vm.PlotWidth / vm.BarSpacing); break;
+            case Key.F12: vm.Scroll(Keyboard.Modifiers.HasFlag(ModifierKeys.Shift) ? 1 : -1); break;
             case Key.Home: vm.ScrollToStart(); break;
             case Key.End: vm.ScrollToEnd(); break;
             case Key.Add or Key.OemPlus: vm.Zoom(1.25); break;
