@@ -10,7 +10,7 @@ namespace BelraTor.Trader.Windows.Algo;
 /// The Algo Studio's code editor: a plain text box beside a gutter of line numbers, in which the
 /// lines with compile errors are marked.
 /// </summary>
-public sealed partial class CodeEditor : Grid
+public sealed class CodeEditor : Grid
 {
     private readonly TextBox _text;
     private readonly Gutter _gutter;

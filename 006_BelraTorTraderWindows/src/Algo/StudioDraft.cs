@@ -9,7 +9,7 @@ namespace BelraTor.Trader.Windows.Algo;
 /// <param name="owner">The studio, over which the question opens.</param>
 /// <param name="name">The algo's name as the studio shows it.</param>
 /// <param name="save">Saves the editor's text to the library.</param>
-public sealed partial class StudioDraft(Window owner, Func<string> name, Func<Task> save)
+public sealed class StudioDraft(Window owner, Func<string> name, Func<Task> save)
 {
     private bool _edited;
 

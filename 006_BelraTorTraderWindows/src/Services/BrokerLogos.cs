@@ -4,7 +4,7 @@ using BelraTor.Trader.Core;
 namespace BelraTor.Trader.Windows.Services;
 
 /// <summary>The brokers' logos, fetched from the directory and kept by their SHA-256 in a folder.</summary>
-public sealed partial class BrokerLogos(string folder)
+public sealed class BrokerLogos(string folder)
 {
     public string Folder { get; } = folder;
 

@@ -3,7 +3,7 @@ using System.Globalization;
 namespace BelraTor.Trader.Windows.ViewModels;
 
 /// <summary>An account's closed trades summed up for a report.</summary>
-public sealed partial class AccountReport
+public sealed class AccountReport
 {
     public AccountReport(IEnumerable<ClosedTrade> trades)
     {
@@ -59,7 +59,7 @@ public sealed partial class AccountReport
     public Group Sells { get; }
 
     /// <summary>The trades of one symbol (or one side) summed up.</summary>
-    public sealed partial class Group
+    public sealed class Group
     {
         public Group(int symbolId, IEnumerable<ClosedTrade> trades)
         {
