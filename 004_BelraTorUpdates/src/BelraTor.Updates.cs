@@ -27,6 +27,9 @@ public interface IAppRunner
 	/// <summary>Waits for the process to exit within the timeout.</summary>
 	bool WaitExit(int pid, TimeSpan timeout);
 
+	/// <summary>The program file the process runs; null once it has exited.</summary>
+	string? ProgramOf(int pid);
+
 	/// <summary>Starts the app and returns its process id.</summary>
 	int Start(string exe, IReadOnlyList<string> args, string readyEvent);
 

@@ -15,6 +15,9 @@ public sealed class UpdateInstaller(IAppRunner runner, UpdateKeys keys, Action<s
         var paths = new UpdatePaths(request.Live);
         var pending = Path.Combine(paths.WorkFolder, "pending.json");
         var staged = paths.Staged(request.Version);
+        // the program that is closing for the update, read while it still runs: it is what starts
+        // again when no manifest can be read.
+        var program = runner.ProgramOf(request.WaitPid) is { } running && running.StartsWith(paths.Live + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) ? running : null;
         log("apply " + request.Version + " to " + paths.Live);
         // the old copy still holds its files while it runs, and it is not restarted: it never went.
         if (!runner.WaitExit(request.WaitPid, request.MoveTimeout)) return Finish(paths, "failed", request.Version, "the app did not exit");
@@ -35,17 +38,17 @@ public sealed class UpdateInstaller(IAppRunner runner, UpdateKeys keys, Action<s
         catch (Exception ex) when (ex is UpdateException or IOException or UnauthorizedAccessException)
         {
             log("refused: " + ex.Message);
-            return Restart(paths, manifest, request, Finish(paths, "failed", request.Version, ex.Message));
+            return Restart(manifest is null ? program : Exe(paths, manifest), request, Finish(paths, "failed", request.Version, ex.Message));
         }
 
         var stamp = DateTime.UtcNow.ToString("yyyyMMdd-HHmmss", System.Globalization.CultureInfo.InvariantCulture);
         var previous = paths.Previous(stamp);
         if (!Move(paths.Live, previous, request.MoveTimeout))
-            return Restart(paths, manifest, request, Finish(paths, "failed", request.Version, "the live folder is locked"));
+            return Restart(Exe(paths, manifest), request, Finish(paths, "failed", request.Version, "the live folder is locked"));
         if (!Move(staged, paths.Live, request.MoveTimeout))
         {
             Move(previous, paths.Live, request.MoveTimeout);
-            return Restart(paths, manifest, request, Finish(paths, "failed", request.Version, "the staged folder could not be moved"));
+            return Restart(Exe(paths, manifest), request, Finish(paths, "failed", request.Version, "the staged folder could not be moved"));
         }
 
         var ready = ReadyName(paths);
@@ -82,7 +85,7 @@ public sealed class UpdateInstaller(IAppRunner runner, UpdateKeys keys, Action<s
         if (pid != 0) runner.Kill(pid);
         Move(paths.Live, paths.Failed(request.Version, stamp), request.MoveTimeout);
         Move(previous, paths.Live, request.MoveTimeout);
-        return Restart(paths, manifest, request, Finish(paths, "rolled_back", request.Version, "no ready signal"));
+        return Restart(Exe(paths, manifest), request, Finish(paths, "rolled_back", request.Version, "no ready signal"));
     }
 
     /// <summary>The staged folder must hold exactly the manifest's files, each of its size and hash.</summary>
@@ -112,11 +115,11 @@ public sealed class UpdateInstaller(IAppRunner runner, UpdateKeys keys, Action<s
     }
 
     // starts the copy now in the live folder again, with no ready file to write; its program is the
-    // release's, as the name does not change between versions.
-    private string Restart(UpdatePaths paths, UpdateManifest? manifest, ApplyRequest request, string result)
+    // release's, as the name does not change between versions, or without a manifest the one that closed.
+    private string Restart(string? exe, ApplyRequest request, string result)
     {
-        if (manifest is null) return result;
-        try { runner.Start(Exe(paths, manifest), request.Args, string.Empty); }
+        if (exe is null) return result;
+        try { runner.Start(exe, request.Args, string.Empty); }
         catch (Exception ex) when (ex is Win32Exception or IOException or InvalidOperationException) { log("restart failed: " + ex.Message); }
         return result;
     }

@@ -25,6 +25,19 @@ internal sealed class ProcessRunner : IAppRunner
         }
     }
 
+    public string? ProgramOf(int pid)
+    {
+        try
+        {
+            using var process = Process.GetProcessById(pid);
+            return process.MainModule?.FileName;
+        }
+        catch (Exception ex) when (ex is ArgumentException or InvalidOperationException or System.ComponentModel.Win32Exception)
+        {
+            return null;
+        }
+    }
+
     public int Start(string exe, IReadOnlyList<string> args, string readyEvent)
     {
         var info = new ProcessStartInfo(exe) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(exe)! };

@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using BelraTor.Updates;
 
@@ -103,6 +105,45 @@ public class UpdateTests
         Assert.Equal("rolled_back", service.LastResult?.Result);
         await service.CheckNowAsync();
         Assert.Null(service.Offer);
+    }
+
+    [Fact]
+    public async Task ApplyWithABadPendingFileFailsAndStartsTheProgramThatClosedAgain()
+    {
+        using var site = new UpdateSite();
+        site.Release();
+        await site.StageAsync();
+        var pending = Path.Combine(site.Paths.WorkFolder, "pending.json");
+        var envelope = JsonNode.Parse(File.ReadAllBytes(pending))!;
+        envelope["signature"] = Convert.ToBase64String(new byte[64]);
+        File.WriteAllText(pending, envelope.ToJsonString());
+        // the live program is a shell in the app folder; the updater starts it again with the app's arguments.
+        var shell = Path.Combine(site.Live, "shell");
+        File.Copy("/bin/sh", shell);
+        using var app = Process.Start(shell, ["-c", "sleep 30; true"]);
+        var again = Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(new[] { "-c", "echo again >> ../ran.txt" }));
+        var apply = Task.Run(() => UpdateSite.Updater("apply", "--live", site.Live, "--version", "2.0.0", "--pid", app.Id.ToString(), "--args", again));
+        // the updater logs its start once it has read what the app runs; then the app closes.
+        for (var i = 0; i < 100 && !(File.Exists(site.Paths.LogFile) && File.ReadAllText(site.Paths.LogFile).Contains("apply")); i++) await Task.Delay(100);
+        app.Kill(entireProcessTree: true);
+
+        Assert.Equal(1, (await apply).Code);
+        Assert.StartsWith("signature_invalid", UpdateState.Load(site.Paths.StateFile).LastDetail);
+        Assert.Equal("again\n", await UpdateSite.WaitForText(Path.Combine(site.Root, "ran.txt")));
+    }
+
+    [Fact]
+    public async Task ApplyRefusesATamperedStagedFileAndStartsTheOldProgramAgain()
+    {
+        using var site = new UpdateSite();
+        site.Release();
+        await site.StageAsync();
+        File.AppendAllText(Path.Combine(site.Paths.Staged("2.0.0"), "lib", "data.txt"), "x");
+
+        Assert.Equal(1, UpdateSite.Updater("apply", "--live", site.Live, "--version", "2.0.0", "--pid", UpdateSite.GonePid().ToString()).Code);
+        Assert.StartsWith("size_mismatch", UpdateState.Load(site.Paths.StateFile).LastDetail);
+        Assert.Equal("1.0.0", File.ReadAllText(Path.Combine(site.Live, "lib", "data.txt")));
+        Assert.Equal("1.0.0\n", await UpdateSite.WaitForText(Path.Combine(site.Root, "ran.txt")));
     }
 
     [Fact]
