@@ -33,12 +33,28 @@ public class CatalogTests
     public void Every_catalog_indicator_computes_over_history()
     {
         var bars = Bars(600);
+        var instances = new Dictionary<string, IndicatorInstance>();
         foreach (var def in Catalog.All)
         {
-            var instance = new IndicatorInstance(def);
+            var instance = instances[def.Id] = new IndicatorInstance(def);
             instance.Update(bars);
             Assert.Equal(600, instance.Count);
-            Assert.Contains(Enumerable.Range(0, def.Outputs.Length), k => instance.Output(k).Take(600).Any(double.IsFinite));
+            // every warm-up ends before bar 300; after it each output has values (a few for fractals
+            // and the zigzag) and none is constant.
+            for (var k = 0; k < def.Outputs.Length; k++)
+                Assert.True(instance.Output(k).Skip(300).Take(300).Where(double.IsFinite).Distinct().Count() > 1, def.Id + " output " + k);
         }
+
+        // bar 100 worked out from the formulas: SMA(20); Bollinger's upper line (20, 2, population
+        // deviation); RSI(14) with Wilder's averages seeded by the mean of the first 14 moves; ATR(14)
+        // seeded by the mean of TR[1..14], then rolled; MACD(12, 26, 9) with EMAs from bar 0 and an
+        // SMA signal; Stochastic %K and %D (5, 3, 3).
+        (string Id, int Output, double Value)[] byHand =
+        [
+            ("sma", 0, 106.982377), ("bbands", 1, 120.242447), ("rsi", 0, 84.723374), ("atr", 0, 3.519312),
+            ("macd", 1, 3.955479), ("macd", 2, 3.186011), ("stoch", 0, 52.770011), ("stoch", 1, 59.894065),
+        ];
+        foreach (var (id, output, value) in byHand)
+            Assert.Equal(value, instances[id].Output(output)[100], 6);
     }
 }
