@@ -10,8 +10,8 @@ public static class AlgoImport
     {
         if (text.Length > MaxChars)
             return new ImportResult(false, string.Empty, "unknown", [$"The file is larger than {MaxChars / (1024 * 1024)} MiB."]);
-        if (MqlImport.Looks(text, path)) return MqlImport.Translate(text, path);
         if (CTraderImport.Looks(text)) return CTraderImport.Translate(text);
+        if (MqlImport.Looks(text, path)) return MqlImport.Translate(text, path);
         return new ImportResult(false, text, "unknown", ["Neither cTrader (cAlgo.API) nor MQL4/MQL5 source."]);
     }
 }
