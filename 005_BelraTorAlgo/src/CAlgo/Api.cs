@@ -1,20 +1,22 @@
-using System.Globalization;
 using BelraTor.Algo;
 using cAlgo.API.Indicators;
+using cAlgo.API.Internals;
 
 namespace cAlgo.API;
 
 // cTrader's names for a file CTraderImport brought over: it puts `using cAlgo.API;` inside the file's
-// namespace, so Indicator, Robot, Bars, DataSeries, Symbol and Positions below hide the SDK's own,
-// which do the work. TradeType and TradeResult are the SDK's.
+// namespace, so Indicator, Robot, Bars, DataSeries, Symbol and Positions hide the SDK's own, which do
+// the work; Symbol is in cAlgo.API.Internals, as in cTrader. TradeType and TradeResult are the SDK's.
 
 /// <summary>cTrader's indicator: Initialize and Calculate(index) as in the SDK.</summary>
 public abstract class Indicator : BelraTor.Algo.Indicator
 {
     private Bars _bars;
+    private Symbol _symbol;
     private IndicatorsAccessor _indicators;
 
     protected new Bars Bars => _bars ??= new Bars(Context.Bars);
+    protected new Symbol Symbol => _symbol ??= new Symbol(Context.Symbol);
     protected new IndicatorsAccessor Indicators => _indicators ??= new IndicatorsAccessor(Context.Indicators);
 }
 
@@ -82,20 +84,6 @@ public sealed class Bars
     internal Bars(BelraTor.Algo.Bars bars) => ClosePrices = DataSeries.Of(bars.Close);
 
     public DataSeries ClosePrices { get; }
-}
-
-/// <summary>The chart's symbol as cTrader describes it.</summary>
-public sealed class Symbol
-{
-    private readonly SymbolInfo _info;
-
-    internal Symbol(SymbolInfo info) => _info = info;
-
-    /// <summary>A pip is ten points on a symbol quoted to 3 or 5 decimals, else one point.</summary>
-    public double PipSize => _info.Digits is 3 or 5 ? _info.PointSize * 10 : _info.PointSize;
-
-    internal static string Format(string message, object[] parameters) =>
-        parameters.Length == 0 ? message : string.Format(CultureInfo.InvariantCulture, message, parameters);
 }
 
 /// <summary>The robot's positions, found by label as cTrader finds them.</summary>
