@@ -39,8 +39,9 @@ public abstract class MqlIndicator : Indicator
         MqlArray<long> volume, MqlArray<int> spread)
         => OnCalculate(rates_total, prev_calculated, 0, close);
 
-    /// <summary>MQL4's Bars, which would otherwise reach the SDK's member of the same name.</summary>
+    /// <summary>MQL4's Bars and Time, which would otherwise reach the SDK's members of the same names.</summary>
     protected new int Bars => Context.Bars.Count;
+    protected new MqlArray<long> Time => _mql.Time;
 
     protected override void Initialize()
     {
@@ -84,6 +85,9 @@ public abstract class MqlExpert : Robot
     protected virtual int init() => 0;
     protected virtual int deinit() => 0;
     protected virtual int start() => 0;
+
+    /// <summary>MQL4's Time, which would otherwise reach the SDK's member of the same name.</summary>
+    protected new MqlArray<long> Time => _mql.Time;
 
     protected override void OnStart()
     {

@@ -1,12 +1,19 @@
 namespace BelraTor.Algo.Mql;
 
-/// <summary>MQL4's predefined variables: the closes as a series (index 0 the newest) and the chart's
-/// symbol. Bars is a member of MqlIndicator.</summary>
+/// <summary>MQL4's predefined variables: the bars' prices, times and volumes as series (index 0 the
+/// newest) and the chart's symbol. Bars is a member of MqlIndicator, Time of MqlIndicator and MqlExpert,
+/// where the SDK's Time would otherwise be found first.</summary>
 public static class Mql4Prices
 {
+    public static MqlArray<double> Open => MqlProgram.Current.Open;
+    public static MqlArray<double> High => MqlProgram.Current.High;
+    public static MqlArray<double> Low => MqlProgram.Current.Low;
     public static MqlArray<double> Close => MqlProgram.Current.Close;
+    public static MqlArray<long> Volume => MqlProgram.Current.Volume;
     public static double _Point => MqlProgram.Current.Context.Symbol.PointSize;
     public static int _Digits => MqlProgram.Current.Context.Symbol.Digits;
+    public static double Point => _Point;
+    public static int Digits => _Digits;
 }
 
 /// <summary>MQL5's predefined variables and its numbering of the applied prices.</summary>

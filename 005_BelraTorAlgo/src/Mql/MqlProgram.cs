@@ -31,7 +31,8 @@ internal sealed class MqlProgram(Algo algo)
     /// <summary>prev_calculated of the running OnCalculate, read back by IndicatorCounted.</summary>
     public int Calculated { get; set; }
 
-    private MqlArray<double>? _close;
+    private MqlArray<double>? _open, _high, _low, _close;
+    private MqlArray<long>? _time, _volume;
 
     public void Enter(bool mql4)
     {
@@ -41,7 +42,12 @@ internal sealed class MqlProgram(Algo algo)
 
     // ---- The bars as MQL arrays ----
 
+    public MqlArray<double> Open => _open ??= Prices(b => b.Open, true);
+    public MqlArray<double> High => _high ??= Prices(b => b.High, true);
+    public MqlArray<double> Low => _low ??= Prices(b => b.Low, true);
     public MqlArray<double> Close => _close ??= Prices(b => b.Close, true);
+    public MqlArray<long> Time => _time ??= Times(true);
+    public MqlArray<long> Volume => _volume ??= Volumes(true);
 
     public MqlArray<double> Prices(Func<Bars, DataSeries> pick, bool series)
     {
