@@ -703,7 +703,8 @@ public static class MqlImport
                     ? $"MqlArray<{type}> {name} = new MqlArray<{type}> {Code(initializer, refs)}"
                     : $"MqlArray<{type}> {name} = new MqlArray<{type}>({size})");
             }
-            else if (initializer.Count > 0)
+            // An empty `{}` reads as no initialiser: MQL's structures and classes get their instance.
+            else if (initializer.Count > 0 && initializer is not [{ Text: "{" }, { Text: "}" }])
                 results.Add($"{type} {name} = {Code(initializer, refs).Trim()}");
             else if (MqlClasses.Contains(type) || userTypes.Contains(type))
                 results.Add($"{type} {name} = new {type}()");

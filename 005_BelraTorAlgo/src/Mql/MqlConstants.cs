@@ -7,7 +7,7 @@ namespace BelraTor.Algo.Mql;
 public static class MqlConstants
 {
     public const int INIT_SUCCEEDED = 0, INIT_FAILED = 1;
-    public const int REASON_REMOVE = 1, EMPTY = -1, PERIOD_CURRENT = 0;
+    public const int REASON_REMOVE = 1, EMPTY = -1, PERIOD_CURRENT = 0, INVALID_HANDLE = -1;
     public const double EMPTY_VALUE = double.MaxValue;
 
     public const int INDICATOR_DATA = 0, INDICATOR_COLOR_INDEX = 1, INDICATOR_CALCULATIONS = 2;

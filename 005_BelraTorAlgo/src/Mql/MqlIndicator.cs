@@ -43,6 +43,9 @@ public abstract class MqlIndicator : Indicator
     protected new int Bars => Context.Bars.Count;
     protected new MqlArray<long> Time => _mql.Time;
 
+    /// <summary>MQL's Print: its arguments one after another, numbers as string(x) writes them.</summary>
+    protected static void Print(params object[] values) => MqlProgram.Current.Context.Print(string.Concat(values.Select(MqlFunctions.MqlToString)));
+
     protected override void Initialize()
     {
         _mql.Enter(Mql4);
@@ -88,6 +91,9 @@ public abstract class MqlExpert : Robot
 
     /// <summary>MQL4's Time, which would otherwise reach the SDK's member of the same name.</summary>
     protected new MqlArray<long> Time => _mql.Time;
+
+    /// <summary>MQL's Print: its arguments one after another, numbers as string(x) writes them.</summary>
+    protected static void Print(params object[] values) => MqlProgram.Current.Context.Print(string.Concat(values.Select(MqlFunctions.MqlToString)));
 
     protected override void OnStart()
     {
