@@ -97,5 +97,8 @@ sealed class FileStorage(string algoId) : IAlgoStorage
         catch (Exception e) when (e is IOException or UnauthorizedAccessException) { return false; }
     }
 
-    public void Delete(string name) => File.Delete(PathOf(name));
+    public void Delete(string name)
+    {
+        if (File.Exists(PathOf(name))) File.Delete(PathOf(name));
+    }
 }

@@ -26,6 +26,15 @@ public class SandboxTests
     }
 
     [Fact]
+    public async Task DeletingFromStorageBeforeAnySaveDoesNothing()
+    {
+        var robot = "[Robot(\"Tidy\")]\npublic class Tidy : Robot\n{\n    protected override void OnStart() => Storage.Delete(\"state\");\n}\n";
+        await using var algo = await AlgoProcess.LaunchAsync(Fixtures.Compile(robot), "never-saved-" + Guid.NewGuid().ToString("N"));
+        await algo.StartAsync(Start(Fixtures.Rising(5, 10)));
+        Assert.Null(algo.Ended);
+    }
+
+    [Fact]
     public async Task ExceptionEndsTheAlgoWithItsLine()
     {
         await using var algo = await AlgoProcess.LaunchAsync(
