@@ -188,10 +188,10 @@ public sealed class AlgoLibrary
     }
 
     /// <summary>
-    /// The kind a class is, decided from whether it derives from <c>Robot</c>.
+    /// The kind a class is, decided from whether it derives from <c>Robot</c> or, imported from MQL, <c>MqlExpert</c>.
     /// </summary>
     public static string KindOf(string source) =>
-        System.Text.RegularExpressions.Regex.IsMatch(source, @":\s*Robot\b") ? "robot" : "indicator";
+        System.Text.RegularExpressions.Regex.IsMatch(source, @":\s*(Robot|MqlExpert)\b") ? "robot" : "indicator";
 
     private static (SignatureState, string) Verify(AlgoFile file)
     {

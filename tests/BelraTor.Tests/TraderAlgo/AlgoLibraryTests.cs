@@ -1,4 +1,5 @@
 using BelraTor.Trader.Algo;
+using BelraTor.Trader.Algo.Compat;
 
 namespace BelraTor.Tests.TraderAlgo;
 
@@ -22,6 +23,13 @@ public sealed class AlgoLibraryTests : IDisposable
         Assert.NotEqual(saved.Id, imported.Entry!.Id);
         Assert.Equal(AlgoTemplates.Robot, library.Load(imported.Entry.Id));
         Assert.Equal(2, library.List().Count);
+    }
+
+    [Fact]
+    public void ImportedMqlExpertIsKeptAsARobot()
+    {
+        var expert = AlgoImport.Translate("void OnTick() { }\n", "Tick.mq5");
+        Assert.Equal("robot", new AlgoLibrary(_root).Save(null, "Tick", expert.Source).Kind);
     }
 
     [Fact]
