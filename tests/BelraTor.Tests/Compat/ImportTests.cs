@@ -156,6 +156,93 @@ public class ImportTests
     }
 
     [Fact]
+    public void A_cTrader_robot_on_OnTick_with_Internals_and_an_indicator_reading_Symbol_run_as_cTrader()
+    {
+        const string usings = "using cAlgo.API;\nusing cAlgo.API.Indicators;\nusing cAlgo.API.Internals;\n";
+        var broker = new Broker();
+        var robot = Load(usings + """
+            namespace cAlgo.Robots
+            {
+                [Robot(AccessRights = AccessRights.None)]
+                public class OnePosition : Robot
+                {
+                    protected override void OnTick()
+                    {
+                        if (Positions.FindAll("one").Length == 0) ExecuteMarketOrder(TradeType.Buy, SymbolName, 1000, "one", 10, 20);
+                    }
+                }
+            }
+            """, "OnePosition.cs", "cTrader", out _, broker);
+        robot.Start(Start(Bars([110_000, 110_000]), broker.Account()));
+        foreach (var hour in new[] { 2, 3 }) robot.Tick(new TickMsg(hour * 3_600_000L, 110_000, 110_010, broker.Account()));
+        Assert.Equal(("market", 100L, 109_910L, 110_210L), Assert.Single(broker.Requests) is var r ? (r.Op, r.Volume, r.Sl, r.Tp) : default);
+
+        var indicator = Load(usings + """
+            namespace cAlgo
+            {
+                [Indicator(IsOverlay = false, AccessRights = AccessRights.None)]
+                public class InPips : Indicator
+                {
+                    [Output("Pips")]
+                    public IndicatorDataSeries Result { get; set; }
+
+                    public override void Calculate(int index) => Result[index] = Bars.ClosePrices[index] / Symbol.PipSize;
+                }
+            }
+            """, "InPips.cs", "cTrader", out _);
+        Assert.Equal([11_000, 11_001], indicator.Start(Start(Bars([110_000, 110_010]), new Broker().Account())).Values[0], (a, b) => Math.Abs(a - b) < 1e-9);
+    }
+
+    [Fact]
+    public void Mql4_indicator_reads_High_Low_and_Point()
+    {
+        var engine = Load("""
+            #property indicator_separate_window
+            #property indicator_buffers 1
+            double Range[];
+            int init() { SetIndexBuffer(0, Range); return(0); }
+            int start()
+            {
+               for (int i = Bars - IndicatorCounted() - 1; i >= 0; i--) Range[i] = (High[i] - Low[i]) / Point;
+               return(0);
+            }
+            """, "range.mq4", "MQL4", out _);
+        // The bar at hour i spans 5 + i points.
+        var bars = Enumerable.Range(0, 6).Select(i => new BarDto(i * 3_600_000L, 110_000, 110_000 + i, 109_995, 110_000, 1)).ToArray();
+        Assert.Equal([5, 6, 7, 8, 9, 10], engine.Start(Start(bars, new Broker().Account())).Values[0], (a, b) => Math.Abs(a - b) < 1e-9);
+    }
+
+    [Fact]
+    public void Mql5_expert_fills_an_empty_MqlTradeRequest_and_prints_its_deal()
+    {
+        var broker = new Broker();
+        var engine = Load("""
+            int ma;
+            int OnInit()
+            {
+               ma = iMA(_Symbol, _Period, 2, 0, MODE_SMA, PRICE_CLOSE);
+               return(ma == INVALID_HANDLE ? INIT_FAILED : INIT_SUCCEEDED);
+            }
+            void OnTick()
+            {
+               if (PositionSelect(_Symbol)) return;
+               MqlTradeRequest request={};
+               MqlTradeResult result={};
+               request.action = TRADE_ACTION_DEAL;
+               request.symbol = _Symbol;
+               request.volume = 0.1;
+               request.type = ORDER_TYPE_BUY;
+               request.sl = SymbolInfoDouble(_Symbol, SYMBOL_ASK) - 100 * _Point;
+               if (OrderSend(request, result)) Print("Bought ", result.volume, " at ", result.price);
+            }
+            """, "deal.mq5", "MQL5", out _, broker);
+        engine.Start(Start(Bars([110_000, 110_000]), broker.Account()));
+        foreach (var hour in new[] { 2, 3 }) engine.Tick(new TickMsg(hour * 3_600_000L, 110_000, 110_010, broker.Account()));
+        Assert.Equal(("market", 1000L, 109_910L), Assert.Single(broker.Requests) is var r ? (r.Op, r.Volume, r.Sl) : default);
+        Assert.Equal("Bought 0.1 at 1.1", Assert.Single(broker.Logs));
+    }
+
+    [Fact]
     public void A_source_the_importers_cannot_take_is_refused_with_its_reason()
     {
         var dll = AlgoImport.Translate("#import \"user32.dll\"\nint MessageBoxW(int a, string b, string c, int d);\n#import\nvoid OnTick() { }\n", "alert.mq5");
@@ -178,7 +265,9 @@ public class ImportTests
 
         public AccountDto Account() => new(1_000_000_000_000, 1_000_000_000_000, 0, 1_000_000_000_000, "USD", 100, [.. _open], []);
 
-        public void Log(string text) { }
+        public List<string> Logs { get; } = [];
+
+        public void Log(string text) => Logs.Add(text);
 
         public TradeReplyMsg Trade(TradeRequestMsg request)
         {
