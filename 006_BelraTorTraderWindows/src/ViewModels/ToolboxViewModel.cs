@@ -810,8 +810,8 @@ public sealed partial class ToolboxViewModel : ObservableObject
     row ??= SelectedAlert;
     if (row is null) return;
     var changed = await _session.DeleteAlertAsync(row.Id);
-    // A null result means success; any string returned is the message to show.
-    AppHostNotice(changed is null ? Loc.Get("Done") : changed);
+    // A null result means success; any string returned is the refusal's code.
+    AppHostNotice(changed is null ? Loc.Get("Done") : Loc.Reject(changed));
   }
 
   [RelayCommand]
