@@ -406,6 +406,7 @@ public sealed partial class QaRunner
             : Options.Reopen ? "reopen" : Options.Demo ? "demo" : Options.Directory ? "directory" : Options.Algo ? "algo" : Options.Brand ? "brand" : Options.Ux ? "ux" : Options.Orders ? "orders"
             : Options.Security ? "security" : Options.Audit ? "audit" : Options.Market ? "market" : Options.Uat ? "uat" : "qa";
         File.WriteAllText(Path.Combine(_dir, runPrefix + "-report.md"), md.ToString());
-        File.WriteAllText(Path.Combine(_dir, runPrefix + "-results.json"), System.Text.Json.JsonSerializer.Serialize(new { steps = _steps.Select(s => new { step = s.Step, pass = s.Pass, detail = s.Detail }), numbers = _numbers }, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+        File.WriteAllText(Path.Combine(_dir, runPrefix + "-results.json"), System.Text.Json.JsonSerializer.Serialize(new { steps = _steps.Select(s => new { step = s.Step, pass = s.Pass, detail = s.Detail }), numbers = _numbers,
+            screens = _screens.Select(s => new { name = s.Name, theme = s.Theme, language = s.Language, file = s.File, problems = s.Problems }) }, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
     }
 }

@@ -7,6 +7,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using BelraTor.Contracts.Client.V1;
 using BelraTor.Trader.Core.Charts;
 using BelraTor.Trader.Windows.Chart;
 using BelraTor.Trader.Windows.Localization;
@@ -24,6 +25,58 @@ namespace BelraTor.Trader.Windows.Services;
 /// </summary>
 public sealed partial class QaRunner
 {
+    /// <summary>
+    /// Every screen and menu, audited, on a sample account with no server: a gold chart with a trend, a Fibonacci
+    /// and a text, walked in every theme, then the icons once.
+    /// </summary>
+    private async Task ScreensAsync()
+    {
+        // The dialogs are opened to be seen, so none of them is answered for the user.
+        Dialogs.AutoAnswer = null;
+        AppHost.Window.WindowState = WindowState.Normal;
+        AppHost.Window.Width = 1600;
+        AppHost.Window.Height = 960;
+        Main.TileCharts = false;
+        Main.ShowMarketWatch = true;
+        Main.ShowToolbox = true;
+        Session.QaInject(new Envelope { SymbolList = new SymbolList { Symbols = { QaEuro, QaGold } } });
+        Main.ShowTradeChart(QaGold.Name);
+        var chart = Main.ActiveChart!;
+        var bid = PrepareLoadChart(chart, QaGold.Name, 235_000, DateTimeOffset.UtcNow.ToUnixTimeSeconds(), new Random(7));
+        var now = Session.ServerNowUs;
+        Session.QaInject(new Envelope { QuoteBatch = new QuoteBatch { Quotes =
+        {
+            new Quote { SymbolId = QaGold.Id, Bid = bid, Ask = bid + 30, TsUs = now },
+            new Quote { SymbolId = QaEuro.Id, Bid = 108_250, Ask = 108_262, TsUs = now },
+        } } });
+        // The account DialogsAsync reads: gold positions from #5001, then a second set whose buy limit is #6001.
+        var snapshot = Snapshot();
+        long id = 5000;
+        Add(QaGold, bid, 10, ref snapshot, ref id, now);
+        id = 5996;
+        Add(QaGold, bid, 20, ref snapshot, ref id, now);
+        Session.QaInject(new Envelope { AccountSnapshot = snapshot });
+        Session.QaInject(new Envelope { AccountMetrics = new AccountMetrics { Balance = snapshot.Balance, Equity = snapshot.Balance, FreeMargin = snapshot.Balance } });
+        var (early, last) = (chart.Series[chart.Series.Count - 60], chart.Series[^1]);
+        var trend = new DrawingObject { Kind = DrawingKind.TrendLine, Time1 = early.Time, Price1 = early.Low, Time2 = last.Time, Price2 = last.High, Color = "#E6E8EB" };
+        var fib = new DrawingObject { Kind = DrawingKind.FibRetracement, Time1 = early.Time, Price1 = early.High, Time2 = last.Time, Price2 = last.Low, Color = "#F5A623" };
+        var text = new DrawingObject { Kind = DrawingKind.Text, Text = "BelraTor", Time1 = last.Time, Price1 = last.High, Color = "#4AA3EF" };
+        chart.Drawings.AddRange([trend, fib, text]);
+        chart.Invalidate();
+        foreach (var theme in ThemeKit.Bases)
+        {
+            _theme = theme;
+            Theme(theme);
+            await Frames(6);
+            await MenuBarAsync();
+            await MenusAsync();
+            await ChartMenusAsync(chart, trend);
+            await PanelMenusAsync();
+            await DialogsAsync(chart, trend, fib, text);
+        }
+        await IconsAsync();
+    }
+
     /// <summary>
     /// The counter is incremented before use and padded to two digits, e.g. _screenNo 4 gives
     /// "-05-". Past 99 it grows to three digits.

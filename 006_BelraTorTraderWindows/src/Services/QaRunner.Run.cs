@@ -52,7 +52,7 @@ public sealed partial class QaRunner
             // Screens, bars, reopen, demo, brand and market have no scenario in this build: their report has no steps.
             await (Options switch
             {
-                { Screens: true } => Task.CompletedTask,
+                { Screens: true } => ScreensAsync(),
                 { Signals: true } => SignalsAsync(),
                 { Sessions: true } => SessionsAsync(),
                 { AlgoImport: true } => AlgoImportAsync(),
