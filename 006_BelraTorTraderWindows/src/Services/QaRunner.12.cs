@@ -304,4 +304,37 @@ public sealed partial class QaRunner
             && saved.View.Colors.Background == "#FFFFFF", saved == null ? "not found" : $"volumes {saved.View.Volumes}, background {saved.View.Colors.Background}, bar width {saved.View.BarSpacing}");
         chart.SetView(v => { v.Colors = new ChartColorSet(); v.Volumes = false; v.Grid = null; });
     }
+
+    /// <summary>
+    /// The kitchen's bars on a chart and its dojis, then the gap a dropped link leaves: back online, the chart asks
+    /// the kitchen for the bars since its last one.
+    /// </summary>
+    private async Task BarsAsync()
+    {
+        var server = new ServerProfile("QA kitchen", Options.Server ?? ServerProfile.Defaults[0].Url, true);
+        var error = await Main.SignInAsync(server, Options.Login, AppHost.ReadPassword(Options.PasswordFile, Options.Login));
+        Step("sign in", error is null, error ?? $"{server.Url} as {Options.Login}");
+        if (error is not null) return;
+        await Until(() => Session.Symbols.Count > 0, 10000);
+        Main.ShowTradeChart("EURUSD");
+        var chart = Main.ActiveChart!;
+        chart.SetTimeframe("M1");
+        await Until(() => !chart.IsLoading && chart.Series.Count > 0, 15000);
+        var dojis = chart.Series.Bars.Count(b => b.Open == b.Close);
+        Step("the chart shows the kitchen's bars", chart.Series.Count > 0, $"EURUSD M1: {chart.Series.Count} bars, {dojis} dojis");
+        _numbers["bars"] = chart.Series.Count;
+        _numbers["dojis"] = dojis;
+
+        // Two minutes without the link leave at least one whole minute with no price on the chart.
+        var added = chart.KitchenBarsAdded;
+        Session.QaDropConnection(120_000);
+        await Until(() => Session.State != LinkState.Online, 3000);
+        await Until(() => Session.State == LinkState.Online, 150_000);
+        await Until(() => chart.KitchenBarsAdded > added, 15000);
+        Step("back online, the minutes missed come from the kitchen", chart.KitchenBarsAdded > added,
+            $"{chart.KitchenBarsAdded - added} bars added, {chart.KitchenBarsReplaced} replaced in all, {chart.KitchenRefreshes} refreshes of the newest bars");
+        _numbers["kitchen_bars_added"] = chart.KitchenBarsAdded;
+        _numbers["kitchen_bars_replaced"] = chart.KitchenBarsReplaced;
+        _numbers["kitchen_refreshes"] = chart.KitchenRefreshes;
+    }
 }

@@ -56,7 +56,7 @@ public sealed partial class QaRunner
                 { Signals: true } => SignalsAsync(),
                 { Sessions: true } => SessionsAsync(),
                 { AlgoImport: true } => AlgoImportAsync(),
-                { Bars: true } => Task.CompletedTask,
+                { Bars: true } => BarsAsync(),
                 { Drawings: true } => Drawings(),
                 { Chart: true } => ChartAsync(),
                 { Reopen: true } or { Demo: true } => Task.CompletedTask,
