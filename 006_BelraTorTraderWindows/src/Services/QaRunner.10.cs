@@ -2,15 +2,44 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using BelraTor.Contracts.Client.V1;
+using BelraTor.Trader.Core;
 using BelraTor.Trader.Core.Charts;
 using BelraTor.Trader.Windows.Chart;
+using BelraTor.Trader.Windows.Localization;
 using BelraTor.Trader.Windows.ViewModels;
+using BelraTor.Trader.Windows.Views;
 
 namespace BelraTor.Trader.Windows.Services;
 
 public sealed partial class QaRunner
 {
     #region symbols
+
+    /// <summary>The symbols counted by market state, whether the majors trade now and at what leverage, and the margin level.</summary>
+    private async Task MarketAsync()
+    {
+        var server = new ServerProfile("QA kitchen", Options.Server ?? ServerProfile.Defaults[0].Url, true);
+        var error = await Main.SignInAsync(server, Options.Login, AppHost.ReadPassword(Options.PasswordFile, Options.Login));
+        Step("sign in", error is null, error ?? $"{server.Url} as {Options.Login}");
+        if (error is not null) return;
+        await Until(() => Session.Symbols.Count > 0 && Session.Market.Count > 0 && Session.Metrics is not null, 15000);
+        // A symbol the kitchen gave no state counts as unknown.
+        var byState = Session.Symbols.Keys.GroupBy(id => Session.Market.TryGetValue(id, out var m) ? m.State : MarketState.Unknown)
+            .ToDictionary(g => g.Key, g => g.Count());
+        RecordMarketStates(byState);
+        Step("the kitchen gives every symbol its market state", !byState.ContainsKey(MarketState.Unknown),
+            string.Join(", ", byState.Select(s => $"{s.Key} {s.Value}")));
+        foreach (var name in new[] { "EURUSD", "XAUUSD" })
+        {
+            var symbol = SymbolNamed(name);
+            Step($"{name}: its market state and leverage", symbol is not null,
+                $"{(Tradable(symbol) ? "trades now" : "not now")} {Loc.Market(Session.Closed(symbol?.Id ?? 0))}; {DescribeLeverage(name)}");
+        }
+        _numbers["tradable_now"] = Session.Symbols.Values.Count(Tradable);
+        _numbers["reduced_leverage"] = Session.Symbols.Values.Count(HasReducedLeverage);
+        Step("the margin level is not near the call (110 %)", !MarginCallNear(),
+            $"margin level {Fixed.Percent(Session.Metrics?.MarginLevelBp ?? 0)}, margin {Fixed.Money(Session.Metrics?.Margin ?? 0)}");
+    }
 
     private bool HasReducedLeverage(SymbolInfo s) =>
         s.EffectiveLeverage > 0 &&

@@ -67,7 +67,7 @@ public sealed partial class QaRunner
                 { Orders: true } => OrdersAsync(),
                 { Security: true } => SecurityAsync(),
                 { Audit: true } => AuditAsync(),
-                { Market: true } => Task.CompletedTask,
+                { Market: true } => MarketAsync(),
                 { Uat: true } => UatAsync(),
                 _ => TourAsync(),
             });
