@@ -156,6 +156,20 @@ public sealed partial class QaRunner
 
     #region windows
 
+    /// <summary>The brand mark on each window that shows it: the sign-in, the demo sign-up and About, in both themes.</summary>
+    private async Task BrandAsync()
+    {
+        // The windows are opened to be seen, so none of them is answered for the user.
+        Dialogs.AutoAnswer = null;
+        foreach (var theme in new[] { "Dark", "Light" })
+        {
+            Theme(theme);
+            await OpenAndShot(() => LoginDialog.ShowAsync(AppHost.Settings, null, null, null), $"brand-{Key(theme)}-sign-in");
+            await OpenAndShot(() => DemoSignupDialog.ShowAsync(Main), $"brand-{Key(theme)}-demo-sign-up");
+            await OpenAndShot(Dialogs.AboutAsync, $"brand-{Key(theme)}-about");
+        }
+    }
+
     private async Task OpenAndShot(Func<Task> open, string name)
     {
         // The windows open beforehand are captured so the new one can be found by difference.

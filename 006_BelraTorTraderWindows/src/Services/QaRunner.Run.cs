@@ -62,7 +62,7 @@ public sealed partial class QaRunner
                 { Reopen: true } or { Demo: true } => Task.CompletedTask,
                 { Directory: true } => DirectoryAsync(),
                 { Algo: true } => AlgoAsync(),
-                { Brand: true } => Task.CompletedTask,
+                { Brand: true } => BrandAsync(),
                 { Ux: true } => UxAsync(),
                 { Orders: true } => OrdersAsync(),
                 { Security: true } => SecurityAsync(),
