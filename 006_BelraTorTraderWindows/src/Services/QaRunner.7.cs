@@ -107,6 +107,61 @@ public sealed partial class QaRunner
         return error;
     }
 
+    /// <summary>Opens as the app does at start, on the last account from what this computer kept, with no sign-in window.</summary>
+    private async Task ReopenAsync()
+    {
+        var settings = AppHost.Settings;
+        // The sessions run leaves such a folder behind.
+        if (settings.LastLogin <= 0 || settings.Accounts.Count == 0)
+        {
+            Step("reopen check needs a settings folder with an account signed in before", false, "none here: nothing sent");
+            return;
+        }
+        var (server, login) = (settings.LastServer, settings.LastLogin);
+        var shownBefore = Views.LoginDialog.Shown;
+        var start = Main.SignInFromSavedOrAskAsync();
+        // A sign-in window means the saved account did not open: it is closed, so the run ends.
+        await Until(() => Session.State == LinkState.Connected || Views.LoginDialog.Current is not null, 20000);
+        Views.LoginDialog.Current?.Close();
+        await start;
+        Step("the app opens on the last account, with no sign-in window",
+            Session.State == LinkState.Connected && Session.Server?.Name == server && Session.Login == login && Views.LoginDialog.Shown == shownBefore,
+            $"{Session.Server?.Name} · {Session.Login} (last {server} · {login}) · sign-in windows {Views.LoginDialog.Shown - shownBefore}");
+    }
+
+    /// <summary>Opens a demo account through the sign-up window on the home server (this run's own) and checks it is signed in.</summary>
+    private async Task DemoAsync()
+    {
+        if (Options.Server is not null) Main.UseHome(new ServerProfile(ServerProfile.HomeName, Options.Server, true));
+        var signup = Views.DemoSignupDialog.ShowAsync(Main);
+        await Until(() => Views.DemoSignupDialog.Current is { IsVisible: true }, 10000);
+        if (Views.DemoSignupDialog.Current is not { } window)
+        {
+            Step("the sign-up window opens", false, "no window");
+            return;
+        }
+        await Frames(4);
+        // The boxes one types in, in the window's order: first name, last name, e-mail, phone.
+        foreach (var (box, text) in Find<System.Windows.Controls.TextBox>(window).Where(b => b.IsVisible && !b.IsReadOnly)
+                     .Zip(new[] { "Qa", "Tester", "qa@example.com", "+9647701234567" }))
+            box.Text = text;
+        Find<System.Windows.Controls.DatePicker>(window).First().SelectedDate = new DateTime(1990, 1, 1);
+        await ShotWindow(window, "demo-01-sign-up.png");
+        Click(window, Localization.Loc.Get("Demo_Open"));
+        await Until(() => Views.DemoSignupDialog.CredentialsWindow is not null, 20000);
+        if (Views.DemoSignupDialog.CredentialsWindow is { } credentials)
+        {
+            await Frames(4);
+            await ShotWindow(credentials, "demo-02-credentials.png");
+            credentials.Close();
+        }
+        else window.Close();
+        var opened = await signup;
+        Step("a demo account opens and is signed in",
+            opened && Session.State == LinkState.Connected && Session.Login == Views.DemoSignupDialog.LastOpened?.Login && Session.IsDemoAccount,
+            $"{Session.Server?.Name} · {Session.Login} · {Session.Group}");
+    }
+
     private static System.Collections.Generic.List<Bar> ArchiveBars(string file, int digits, int count)
     {
         // Skips empty lines, '#' lines and a "time" header. TakeLast keeps the newest count bars.

@@ -49,7 +49,6 @@ public sealed partial class QaRunner
         };
         try
         {
-            // Screens, bars, reopen, demo, brand and market have no scenario in this build: their report has no steps.
             await (Options switch
             {
                 { Screens: true } => ScreensAsync(),
@@ -59,7 +58,8 @@ public sealed partial class QaRunner
                 { Bars: true } => BarsAsync(),
                 { Drawings: true } => Drawings(),
                 { Chart: true } => ChartAsync(),
-                { Reopen: true } or { Demo: true } => Task.CompletedTask,
+                { Reopen: true } => ReopenAsync(),
+                { Demo: true } => DemoAsync(),
                 { Directory: true } => DirectoryAsync(),
                 { Algo: true } => AlgoAsync(),
                 { Brand: true } => BrandAsync(),
