@@ -49,25 +49,25 @@ public sealed partial class QaRunner
         };
         try
         {
-            // Screens, bars, reopen, demo, brand and market have no scenario in this build: their report has no steps.
             await (Options switch
             {
-                { Screens: true } => Task.CompletedTask,
+                { Screens: true } => ScreensAsync(),
                 { Signals: true } => SignalsAsync(),
                 { Sessions: true } => SessionsAsync(),
                 { AlgoImport: true } => AlgoImportAsync(),
-                { Bars: true } => Task.CompletedTask,
+                { Bars: true } => BarsAsync(),
                 { Drawings: true } => Drawings(),
                 { Chart: true } => ChartAsync(),
-                { Reopen: true } or { Demo: true } => Task.CompletedTask,
+                { Reopen: true } => ReopenAsync(),
+                { Demo: true } => DemoAsync(),
                 { Directory: true } => DirectoryAsync(),
                 { Algo: true } => AlgoAsync(),
-                { Brand: true } => Task.CompletedTask,
+                { Brand: true } => BrandAsync(),
                 { Ux: true } => UxAsync(),
                 { Orders: true } => OrdersAsync(),
                 { Security: true } => SecurityAsync(),
                 { Audit: true } => AuditAsync(),
-                { Market: true } => Task.CompletedTask,
+                { Market: true } => MarketAsync(),
                 { Uat: true } => UatAsync(),
                 _ => TourAsync(),
             });
