@@ -571,7 +571,8 @@ public partial class MainWindow : Window
     /// </summary>
     protected override void OnPreviewKeyDown(KeyEventArgs e)
     {
-        if (e.Key == Key.X && Keyboard.Modifiers == ModifierKeys.Alt)
+        // With Alt held WPF reports Key.System and puts the letter in SystemKey.
+        if (e.SystemKey == Key.X && Keyboard.Modifiers == ModifierKeys.Alt)
         {
             OpenAccountsMenu();
             e.Handled = true;
