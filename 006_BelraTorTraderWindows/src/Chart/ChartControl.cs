@@ -37,9 +37,17 @@ public sealed partial class ChartControl : FrameworkElement
             if (_vm is null) return;
             _vm.Invalidated -= Invalidate;
             _vm.Invalidated += Invalidate;
+            _vm.PropertyChanged -= OnChartChanged;
+            _vm.PropertyChanged += OnChartChanged;
             Invalidate();
         };
-        Unloaded += (_, _) => { if (_vm is not null) _vm.Invalidated -= Invalidate; };
+        Unloaded += (_, _) => { if (_vm is not null) { _vm.Invalidated -= Invalidate; _vm.PropertyChanged -= OnChartChanged; } };
+    }
+
+    /// <summary>Another tool ends the drawing still being placed, so the next click starts afresh.</summary>
+    private void OnChartChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == nameof(ChartViewModel.Tool)) Interaction?.AbortGesture();
     }
 
     /// <summary>The chart shown.</summary>
@@ -58,13 +66,14 @@ public sealed partial class ChartControl : FrameworkElement
 
     private void Attach(ChartViewModel? vm)
     {
-        if (_vm is not null) _vm.Invalidated -= Invalidate;
+        if (_vm is not null) { _vm.Invalidated -= Invalidate; _vm.PropertyChanged -= OnChartChanged; }
         _vm = vm;
         LastFrame = null;
         _editBar.Hide();
         Interaction = vm is null ? null : new ChartInteraction(vm, () => LastFrame);
         if (vm is null) return;
         vm.Invalidated += Invalidate;
+        vm.PropertyChanged += OnChartChanged;
         Invalidate();
     }
 
