@@ -61,6 +61,8 @@ public static class IndicatorsDialog
         {
             form.Children.Clear();
             var readers = new List<Func<double>>();
+            // Every change of a number, a choice or the colour shows the preview again on the new values.
+            void Again() => preview.Show(def, chart.PreviewBars(), values!(), color?.Hex);
             for (var i = 0; i < def.Params.Length; i++)
             {
                 var param = def.Params[i];
@@ -70,6 +72,7 @@ public static class IndicatorsDialog
                 {
                     var box = new ComboBox { ItemsSource = choices, SelectedIndex = Math.Clamp((int)value, 0, choices.Length - 1) };
                     readers.Add(() => Math.Max(0, box.SelectedIndex));
+                    box.SelectionChanged += (_, _) => Again();
                     form.Children.Add(Ui.Row(label, box, "\uE8EF"));
                 }
                 else
@@ -82,12 +85,14 @@ public static class IndicatorsDialog
                         read = Math.Clamp(read, param.Min, param.Max);
                         return param.Integer ? Math.Round(read) : read;
                     });
+                    box.TextChanged += (_, _) => Again();
                     form.Children.Add(Ui.Row(label, box, "\uE8EF"));
                 }
             }
             values = () => [.. readers.Select(read => read())];
             var theme = def.Outputs.Length > 0 ? ChartColors.TryParse(def.Outputs[0].Color) : null;
             color = ColorPicker.Button(chosenColor, theme, true);
+            color.Changed += _ => Again();
             form.Children.Add(Ui.Row(Loc.Get("Color"), color, "\uE790"));
             Ui.Align(form);
             preview.Show(def, chart.PreviewBars(), parameters, chosenColor);
