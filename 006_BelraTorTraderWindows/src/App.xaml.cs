@@ -1,5 +1,6 @@
 using System.Windows;
 using BelraTor.Trader.Windows.Services;
+using BelraTor.Trader.Windows.Views;
 
 namespace BelraTor.Trader.Windows;
 
@@ -34,6 +35,8 @@ public partial class App : Application
     protected override void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
+        // A menu item that names a symbol shows that symbol's icon.
+        IconKit.SymbolIcon = name => AppHost.Session.Symbols.Values.FirstOrDefault(s => s.Name == name) is { } info ? AssetIcons.For(info) : null;
         // Start reads Application.Current, so the application exists before it runs.
         AppHost.Start(_options);
         SingleInstance.ListenForShow(() => Dispatcher.InvokeAsync(AppHost.BringToFront));

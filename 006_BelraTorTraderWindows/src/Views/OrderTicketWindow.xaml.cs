@@ -10,6 +10,8 @@ public partial class OrderTicketWindow : Window
     public OrderTicketWindow()
     {
         InitializeComponent();
+        // Numbers in Latin digits, as in every window Dialogs.Make builds.
+        Dialogs.LatinDigits(this);
         // The date picker always formats dates as en-GB, whatever the UI culture.
         ExpiryDate.Language = XmlLanguage.GetLanguage("en-GB");
         DemoSignupDialog.Themed(ExpiryDate);
