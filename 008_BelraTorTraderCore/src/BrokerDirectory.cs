@@ -75,7 +75,11 @@ public sealed class DirectoryKeys
     {
         var spki = Convert.FromBase64String(publicKey);
         using (var check = ECDsa.Create())
+        {
             check.ImportSubjectPublicKeyInfo(spki, out _);
+            if (check.ExportParameters(false).Curve.Oid.Value != ECCurve.NamedCurves.nistP256.Oid.Value)
+                throw new CryptographicException("The directory key is not a P-256 key.");
+        }
         _keys[id] = spki;
     }
 

@@ -37,6 +37,11 @@ public sealed class Account
     /// <see cref="OrderLookupReq"/> reads it.</summary>
     public Dictionary<string, OrderResult> Results { get; } = new();
 
+    /// <summary>Market orders go through a dealer: answered pending first, decided a moment later.</summary>
+    public bool Dealer { get; init; }
+    /// <summary>The market orders waiting for the dealer, with their pending answer.</summary>
+    public List<(PlaceOrderReq Request, OrderResult Pending)> Dealing { get; } = new();
+
     public bool IsDemo => Group.StartsWith("Demo", StringComparison.OrdinalIgnoreCase);
 }
 

@@ -3,7 +3,8 @@ using BelraTor.Contracts.Client.V1;
 
 namespace BelraTor.Stubs;
 
-/// <summary>One symbol of the stand-in: a seeded random-walk price and the minute bars built from it.</summary>
+/// <summary>One symbol of the stand-in: a seeded random-walk price and the minute bars built from it, and the
+/// hours its market is open.</summary>
 public sealed class Instrument
 {
     /// <summary>Minutes of history made at start: sixty days.</summary>
@@ -11,10 +12,12 @@ public sealed class Instrument
     private readonly Random _random;
     private readonly long _floor;
 
-    public Instrument(SymbolInfo info, long price, long spread, long nowUs)
+    public Instrument(SymbolInfo info, long price, long spread, long nowUs, bool[]? hours = null)
     {
         Info = info;
         Spread = spread;
+        Hours = hours;
+        Open = IsOpenAt(nowUs);
         _random = new Random(info.Id);
         _floor = Math.Max(1, price / 10);
         // The past is a walk of four steps a minute that ends at the start price.
@@ -45,8 +48,54 @@ public sealed class Instrument
     public long Ask => Bid + Spread;
     public long TsUs { get; private set; }
     public List<Bar> Minutes { get; } = new();
+    /// <summary>The minutes of the week (from Sunday 00:00 UTC) the market is open; null: always open.</summary>
+    public bool[]? Hours { get; }
+    /// <summary>Whether the market was open at the last tick; a closed market's price stands still.</summary>
+    public bool Open { get; set; }
 
     public Quote Quote => new() { SymbolId = Info.Id, Bid = Bid, Ask = Ask, TsUs = TsUs };
+
+    /// <summary>Reads trading hours: windows <c>days/HH:MM-HH:MM</c> joined by commas, UTC, the days one (0 Sunday
+    /// to 6 Saturday) or a range (<c>1-5</c>); a window whose end is not after its start runs into the next day.</summary>
+    public static bool[] ParseHours(string text)
+    {
+        var week = new bool[7 * 1440];
+        static int Minute(string time) => int.Parse(time[..2]) * 60 + int.Parse(time[3..]);
+        foreach (var window in text.Split(','))
+        {
+            var (days, times) = (window.Split('/')[0].Split('-'), window.Split('/')[1].Split('-'));
+            var (from, to) = (Minute(times[0]), Minute(times[1]));
+            if (to <= from) to += 1440;
+            for (var day = int.Parse(days[0]); day <= int.Parse(days[^1]); day++)
+                for (var m = from; m < to; m++) week[(day * 1440 + m) % week.Length] = true;
+        }
+        return week;
+    }
+
+    private static int MinuteOfWeek(long us)
+    {
+        var time = DateTime.UnixEpoch.AddTicks(us * 10);
+        return (int)time.DayOfWeek * 1440 + time.Hour * 60 + time.Minute;
+    }
+
+    public bool IsOpenAt(long nowUs) => Hours is null || Hours[MinuteOfWeek(nowUs)];
+
+    /// <summary>The market's status: open or closed, and when that next changes.</summary>
+    public MarketStatus Status(long nowUs)
+    {
+        var status = new MarketStatus { SymbolId = Info.Id, Tradable = Open, State = Open ? MarketState.Open : MarketState.Closed };
+        if (Hours is null) return status;
+        var start = MinuteOfWeek(nowUs);
+        for (var m = 1; m <= Hours.Length; m++)
+        {
+            if (Hours[(start + m) % Hours.Length] == Open) continue;
+            var atMs = (nowUs / 60_000_000 + m) * 60_000;
+            if (Open) status.NextCloseMs = atMs;
+            else status.NextOpenMs = atMs;
+            break;
+        }
+        return status;
+    }
 
     private long Step() => _random.Next(-(int)Spread, (int)Spread + 1);
 

@@ -16,15 +16,23 @@ public sealed class Kitchen
     private readonly Dictionary<int, Instrument> _instruments = new();
     private readonly Dictionary<long, Account> _accounts = new();
     private readonly Dictionary<string, (long Login, long ExpiresMs)> _tokens = new();
+    /// <summary>Assist tickets: the one-shot ones of the accounts file, then the resume ticket of each session begun.</summary>
+    private readonly Dictionary<string, (long Login, AssistSessionInfo Session)> _tickets = new();
     private readonly List<Link> _links = new();
     private long _nextId = 1;
 
     public string ServerName { get; private set; } = "BelraTor-Stand-in";
-    public string ServerId => Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(ServerName)))[..32];
+    public string ServerId => IdOf(ServerName);
+    /// <summary>The brokers the directory lists, from the accounts file.</summary>
+    public List<DirectoryBroker> Brokers { get; } = new();
+
+    /// <summary>A server's id: 32 hex digits of its name's hash.</summary>
+    public static string IdOf(string serverName) => Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(serverName)))[..32];
 
     public static long NowUs() => (DateTime.UtcNow.Ticks - DateTime.UnixEpoch.Ticks) / 10;
 
-    /// <summary>Reads the accounts file: <c>server</c>, <c>account</c> and <c>symbol</c> lines (see accounts.txt).</summary>
+    /// <summary>Reads the accounts file: <c>broker</c>, <c>server</c>, <c>account</c>, <c>assist</c> and <c>symbol</c>
+    /// lines (see accounts.txt).</summary>
     public static Kitchen Load(string text)
     {
         var kitchen = new Kitchen();
@@ -35,14 +43,24 @@ public sealed class Kitchen
             if (f.Length == 0 || f[0].StartsWith('#')) continue;
             switch (f[0])
             {
+                case "broker":
+                    kitchen.Brokers.Add(new DirectoryBroker(f[1], string.Join(' ', f[2..]), new()));
+                    break;
                 case "server":
-                    kitchen.ServerName = f[1];
+                    // A server with no address is this one; either way the broker line above lists it.
+                    var url = f.Skip(2).FirstOrDefault(x => x.Contains("://"));
+                    if (url is null) kitchen.ServerName = f[1];
+                    kitchen.Brokers.LastOrDefault()?.Servers.Add(new DirectoryServer(f[1], url, f.Skip(2).Contains("demo")));
                     break;
                 case "account":
                     var account = new Account { Login = long.Parse(f[1]), Password = f[2], Currency = f[3], Leverage = int.Parse(f[4]),
-                        Group = f[6], Name = $"Account {f[1]}", TotpSecret = f.Length > 7 ? f[7] : string.Empty };
+                        Group = f[6], Name = $"Account {f[1]}", TotpSecret = f.Skip(7).FirstOrDefault(x => x != "dealer") ?? string.Empty,
+                        Dealer = f.Skip(7).Contains("dealer") };
                     kitchen.Deposit(account, Scaled(f[5], 8), now);
                     kitchen._accounts[account.Login] = account;
+                    break;
+                case "assist":
+                    kitchen._tickets[f[1]] = (long.Parse(f[2]), new AssistSessionInfo { ManagerLogin = long.Parse(f[3]), ManagerName = string.Join(' ', f[4..]) });
                     break;
                 case "symbol":
                     var digits = int.Parse(f[3]);
@@ -50,7 +68,8 @@ public sealed class Kitchen
                     var info = new SymbolInfo { Id = kitchen._instruments.Count + 1, Name = f[1], Path = $"{f[2]}\\{f[1]}", Digits = digits,
                         ContractSize = long.Parse(f[4]), BaseCcy = f[5], ProfitCcy = f[6], MarginCcy = mode == 1 ? f[6] : f[5], CalcMode = mode,
                         MinVolume = 100, MaxVolume = 1_000_000, VolumeStep = 100, TickSize = 1 };
-                    kitchen._instruments[info.Id] = new Instrument(info, Scaled(f[7], digits), long.Parse(f[8]), now);
+                    kitchen._instruments[info.Id] = new Instrument(info, Scaled(f[7], digits), long.Parse(f[8]), now,
+                        f.Length > 10 ? Instrument.ParseHours(f[10]) : null);
                     break;
                 default:
                     throw new FormatException($"Unknown line in the accounts file: {raw.Trim()}");
@@ -86,6 +105,7 @@ public sealed class Kitchen
         var id = request.ClientMsgId;
         lock (_gate)
         {
+            if (request.BodyCase != Envelope.BodyOneofCase.PingReq) link.ActiveUs = received;
             switch (request.BodyCase)
             {
                 case Envelope.BodyOneofCase.PingReq:
@@ -136,7 +156,7 @@ public sealed class Kitchen
                 case Envelope.BodyOneofCase.OrderLookupReq:
                     var key = request.OrderLookupReq.ClientOrderId;
                     link.Send(new Envelope { ClientMsgId = id, OrderLookupResp = new OrderLookupResp { ClientOrderId = key,
-                        Result = account.Results.TryGetValue(key, out var known) ? known.Clone() : null } });
+                        Result = account.Results.TryGetValue(key, out var known) ? Sent(known) : null } });
                     break;
                 case Envelope.BodyOneofCase.SetAlertReq:
                     var set = request.SetAlertReq;
@@ -176,6 +196,7 @@ public sealed class Kitchen
     private void Auth(Link link, string id, AuthReq request)
     {
         Account? account = null;
+        AssistSessionInfo? assist = null;
         string error;
         var nowMs = NowUs() / 1000;
         if (request.SessionToken.Length > 0)
@@ -185,7 +206,10 @@ public sealed class Kitchen
                 account = _accounts[held.Login];
         }
         else if (request.AssistTicket.Length > 0)
-            error = "invalid_ticket";   // no manager here issues assist tickets
+        {
+            error = "invalid_ticket";
+            if ((assist = Assist(request.AssistTicket, request.Login, nowMs)) is not null) account = _accounts[request.Login];
+        }
         else if (_accounts.TryGetValue(request.Login, out var named) && named.Password == request.Password)
         {
             error = request.TotpCode.Length == 0 ? "totp_required" : "totp_wrong";
@@ -197,7 +221,35 @@ public sealed class Kitchen
             link.Send(new Envelope { ClientMsgId = id, AuthResp = new AuthResp { Ok = false, Error = error } });
             return;
         }
-        SignIn(link, id, account, request.SessionToken.Length > 0 ? request.SessionToken : NewToken(account));
+        SignIn(link, id, account, assist?.ResumeTicket ?? (request.SessionToken.Length > 0 ? request.SessionToken : NewToken(account)), assist);
+    }
+
+    /// <summary>The assist session a ticket opens on the login, or null. A ticket of the accounts file is spent on
+    /// its first use, which starts the session (an hour long, ended after 15 idle minutes); the session's resume
+    /// ticket rejoins it while it lasts.</summary>
+    private AssistSessionInfo? Assist(string ticket, long login, long nowMs)
+    {
+        if (!_tickets.TryGetValue(ticket, out var held) || held.Login != login || !_accounts.ContainsKey(login)) return null;
+        var session = held.Session;
+        if (session.SessionId.Length == 0)
+        {
+            _tickets.Remove(ticket);
+            session.SessionId = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(8));
+            session.EndsMs = nowMs + 3_600_000;
+            session.IdleSeconds = 900;
+            session.ResumeTicket = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(24));
+            _tickets[session.ResumeTicket] = held;
+        }
+        return session.EndsMs > nowMs ? session : null;
+    }
+
+    /// <summary>Ends the link's assist session: its resume ticket is spent and the link signed out.</summary>
+    private void EndAssist(Link link, string id, SignOutResp answer)
+    {
+        _tickets.Remove(link.Assist!.ResumeTicket);
+        link.Account = null;
+        link.Assist = null;
+        link.Send(new Envelope { ClientMsgId = id, SignOutResp = answer });
     }
 
     /// <summary>A session token for the account, good for 30 days.</summary>
@@ -208,17 +260,18 @@ public sealed class Kitchen
         return token;
     }
 
-    /// <summary>The answer to a sign-in, then, unasked, everything the client shows.</summary>
-    private void SignIn(Link link, string id, Account account, string token)
+    /// <summary>The answer to a sign-in, then, unasked, everything the client shows. An assist session's token is
+    /// its resume ticket, which the answer carries instead of a session token.</summary>
+    private void SignIn(Link link, string id, Account account, string token, AssistSessionInfo? assist = null)
     {
         link.Account = account;
         link.Token = token;
+        link.Assist = assist;
         link.Send(new Envelope { ClientMsgId = id, AuthResp = new AuthResp { Ok = true, ServerName = ServerName, ServerId = ServerId,
-            SessionToken = token, SessionExpiresMs = _tokens[token].ExpiresMs, Environment = account.IsDemo ? "DEMO" : "LIVE",
-            SupportsMarketIntent = true, SupportsRiskSizing = true } });
+            SessionToken = assist is null ? token : string.Empty, SessionExpiresMs = assist is null ? _tokens[token].ExpiresMs : 0,
+            Assist = assist?.Clone(), Environment = account.IsDemo ? "DEMO" : "LIVE", SupportsMarketIntent = true, SupportsRiskSizing = true } });
         link.Send(new Envelope { SymbolList = new SymbolList { Symbols = { _instruments.Values.Select(i => i.Info) } } });
-        link.Send(new Envelope { MarketStatus = new MarketStatusList { Full = true,
-            Statuses = { _instruments.Keys.Select(i => new MarketStatus { SymbolId = i, Tradable = true, State = MarketState.Open }) } } });
+        link.Send(new Envelope { MarketStatus = new MarketStatusList { Full = true, Statuses = { _instruments.Values.Select(i => i.Status(NowUs())) } } });
         link.Send(new Envelope { AccountSnapshot = Snapshot(account) });
         link.Send(new Envelope { QuoteBatch = new QuoteBatch { IsSnapshot = true, Quotes = { _instruments.Values.Select(i => i.Quote) } } });
         link.Send(new Envelope { AccountMetrics = Metrics(account) });
@@ -265,10 +318,15 @@ public sealed class Kitchen
         SignIn(link, string.Empty, account, NewToken(account));
     }
 
-    /// <summary>On a signed-in socket: ends this device's token, or every token of the login. On a fresh
-    /// socket: ends the stored token it names.</summary>
+    /// <summary>On a signed-in socket: ends this device's token, or every token of the login, or its assist
+    /// session. On a fresh socket: ends the stored token it names.</summary>
     private void SignOut(Link link, string id, SignOutReq request)
     {
+        if (link.Assist is not null)
+        {
+            EndAssist(link, id, new SignOutResp { Ok = true, AllDevices = request.AllDevices });
+            return;
+        }
         var login = link.Account?.Login ?? request.Login;
         var token = link.Account is null ? request.SessionToken : link.Token;
         if (!_tokens.TryGetValue(token, out var held) || held.Login != login)
@@ -333,15 +391,17 @@ public sealed class Kitchen
     private static long Pow10(int digits) => (long)Math.Pow(10, digits);
 
     /// <summary>Money (1e-8) in <paramref name="from"/> converted to <paramref name="to"/> through a symbol
-    /// that quotes the pair; null when none does.</summary>
-    private long? InCurrency(long amount, string from, string to)
+    /// that quotes the pair; null when none does. An amount goes at the rate against it (a gain at the lower
+    /// value, a loss at the larger); a margin at the rate of its trade's <paramref name="side"/>, as TradeCalc does.</summary>
+    private long? InCurrency(long amount, string from, string to, Side? side = null)
     {
         if (from == to) return amount;
+        var low = side is { } s ? s == Side.Sell : amount >= 0;
         foreach (var i in _instruments.Values.OrderBy(i => i.Info.Id))
         {
             var unit = Pow10(i.Info.Digits);
-            if (i.Info.BaseCcy == from && i.Info.ProfitCcy == to) return DivRound(amount * (Int128)(amount >= 0 ? i.Bid : i.Ask), unit);
-            if (i.Info.BaseCcy == to && i.Info.ProfitCcy == from) return DivRound(amount * (Int128)unit, amount >= 0 ? i.Ask : i.Bid);
+            if (i.Info.BaseCcy == from && i.Info.ProfitCcy == to) return DivRound(amount * (Int128)(low ? i.Bid : i.Ask), unit);
+            if (i.Info.BaseCcy == to && i.Info.ProfitCcy == from) return DivRound(amount * (Int128)unit, low ? i.Ask : i.Bid);
         }
         return null;
     }
@@ -365,7 +425,7 @@ public sealed class Kitchen
         units = info.CalcMode == 1
             ? DivRound(units * (side == Side.Buy ? instrument.Ask : instrument.Bid), 10_000 * (Int128)leverage * Pow10(info.Digits))
             : DivRound(units, 10_000 * (Int128)leverage);
-        return InCurrency((long)units, info.MarginCcy, account.Currency);
+        return InCurrency((long)units, info.MarginCcy, account.Currency, side);
     }
 
     private AccountMetrics Metrics(Account account)
@@ -379,8 +439,8 @@ public sealed class Kitchen
             MarginLevelBp = margin > 0 ? (long)((Int128)equity * 10_000 / margin) : 0 };
     }
 
-    /// <summary>Sends the metrics when they changed; raises and clears the margin call, and stops out the
-    /// worst position while the margin level is under the stop-out level.</summary>
+    /// <summary>Sends the metrics when they changed; raises (with its notice) and clears the margin call, and
+    /// stops out the worst position while the margin level is under the stop-out level.</summary>
     private void Publish(Account account)
     {
         var metrics = Metrics(account);
@@ -396,6 +456,10 @@ public sealed class Kitchen
         {
             account.MarginCall = call;
             Emit(account, new AccountEvent { MarginCall = call });
+            if (call)
+                Emit(account, new AccountEvent { MarginCallNotice = new MarginCallNotice { Equity = metrics.Equity, Margin = metrics.Margin,
+                    FreeMargin = metrics.FreeMargin, MarginLevelBp = metrics.MarginLevelBp, MarginCallLevel = account.MarginCallLevel,
+                    StopOutLevel = account.StopOutLevel, TimeUs = NowUs() } });
         }
         if (metrics.Equals(account.LastMetrics)) return;
         account.LastMetrics = metrics;
@@ -415,9 +479,15 @@ public sealed class Kitchen
             if (id.Length > 0) account.Results[id] = result;
             Publish(account);
         }
+        link.Send(new Envelope { ClientMsgId = id, OrderResult = Sent(result) });
+    }
+
+    /// <summary>A copy of a stored answer stamped with the time it leaves.</summary>
+    private static OrderResult Sent(OrderResult result)
+    {
         var answer = result.Clone();
         answer.Timings.GatewaySentUs = NowUs();
-        link.Send(new Envelope { ClientMsgId = id, OrderResult = answer });
+        return answer;
     }
 
     private static OrderResult Reject(string reason) => new() { Accepted = false, RejectReason = reason };
@@ -456,15 +526,25 @@ public sealed class Kitchen
         return (TimeZoneInfo.ConvertTimeToUtc(end, zone).Ticks - DateTime.UnixEpoch.Ticks) / 10;
     }
 
-    private OrderResult Place(Account account, PlaceOrderReq request)
+    /// <summary>Places an order. A dealer account's market order is answered pending and queued for the dealer,
+    /// who places it again, <paramref name="dealt"/>, a moment later.</summary>
+    private OrderResult Place(Account account, PlaceOrderReq request, bool dealt = false)
     {
         if (!_instruments.TryGetValue(request.SymbolId, out var instrument)) return Reject("UnknownSymbol");
+        if (!instrument.Open) return Reject("MarketClosed");
         if (!VolumeValid(instrument.Info, request.Volume)) return Reject("InvalidVolume");
+        // A position whose profit can't be turned into the account currency could be neither valued nor closed.
+        if (Profit(account, instrument, 0, request.Volume) is null) return Reject("NoQuote");
         if (request.OrderType == OrderType.Market)
         {
             var buy = request.Side == Side.Buy;
             if (!StopsValid(buy, buy ? instrument.Bid : instrument.Ask, request.Sl, request.Tp)) return Reject("InvalidStops");
-            return Open(account, instrument, buy, request.Volume, request.Sl, request.Tp, request.TrailingPoints, 0, NextId(), request.ClientOrderId);
+            if (!account.Dealer || dealt)
+                return Open(account, instrument, buy, request.Volume, request.Sl, request.Tp, request.TrailingPoints, 0, NextId(), request.ClientOrderId);
+            var pending = new OrderResult { Accepted = true, Status = "pending_dealer", Price = buy ? instrument.Ask : instrument.Bid,
+                DealingRequestId = NextId(), DealingDeadlineUs = NowUs() + 10_000_000 };
+            account.Dealing.Add((request, pending));
+            return pending;
         }
         var stopLimit = IsStopLimit(request.OrderType);
         if (!PriceValid(request.OrderType, request.Price, instrument) || stopLimit && request.StopLimitPrice <= 0) return Reject("InvalidPrice");
@@ -482,15 +562,17 @@ public sealed class Kitchen
         return new OrderResult { Accepted = true, OrderId = order.Id, Price = order.Price };
     }
 
-    /// <summary>Opens a position at the market price, if the free margin holds it.</summary>
+    /// <summary>Opens a position at the market price, if the free margin holds it: the margin it adds is no more
+    /// than the free margin before it.</summary>
     private OrderResult Open(Account account, Instrument instrument, bool buy, long volume, long sl, long tp, long trailing, int reason,
         long orderId, string key)
     {
         var price = buy ? instrument.Ask : instrument.Bid;
         var position = new Position { Id = NextId(), SymbolId = instrument.Info.Id, Side = buy ? Side.Buy : Side.Sell, Volume = volume,
             OpenPrice = price, OpenTimeUs = NowUs(), Sl = sl, Tp = tp, TrailingPoints = trailing };
+        var equity = Metrics(account).Equity;
         account.Positions[position.Id] = position;
-        if (Margin(account, instrument, position.Side, volume) is null || Metrics(account).FreeMargin < 0)
+        if (Margin(account, instrument, position.Side, volume) is null || Metrics(account).Margin > equity)
         {
             account.Positions.Remove(position.Id);
             return Reject("NoMoney");
@@ -514,6 +596,7 @@ public sealed class Kitchen
     {
         if (!account.Positions.TryGetValue(positionId, out var position)) return Reject("PositionNotFound");
         var instrument = _instruments[position.SymbolId];
+        if (!instrument.Open) return Reject("MarketClosed");
         if (volume == 0) volume = position.Volume;
         var rest = position.Volume - volume;
         if (volume < 0 || rest < 0 || volume % instrument.Info.VolumeStep != 0 || rest > 0 && rest < instrument.Info.MinVolume)
@@ -641,23 +724,57 @@ public sealed class Kitchen
     }
 
     // ---- the price tick ------------------------------------------------------------------
-    /// <summary>Moves every price one step, sends the quotes, then per account expires and triggers
-    /// pending orders, closes at stop-loss or take-profit, trails stops and fires alerts.</summary>
+    /// <summary>Opens and closes markets by their hours and sends the changes, moves every open market's price
+    /// one step and sends the quotes, ends assist sessions past their end or idle time, then per account lets
+    /// the dealer decide, expires and triggers pending orders, closes at stop-loss or take-profit, trails stops
+    /// and fires alerts.</summary>
     public void Tick()
     {
         lock (_gate)
         {
             var now = NowUs();
-            foreach (var instrument in _instruments.Values) instrument.Tick(now);
-            var quotes = Stamped(new Envelope { QuoteBatch = new QuoteBatch { Quotes = { _instruments.Values.Select(i => i.Quote) } } });
-            foreach (var link in _links.Where(l => l.Account is not null)) link.Send(quotes);
+            var changed = new MarketStatusList();
+            foreach (var instrument in _instruments.Values)
+            {
+                if (instrument.IsOpenAt(now) != instrument.Open)
+                {
+                    instrument.Open = !instrument.Open;
+                    changed.Statuses.Add(instrument.Status(now));
+                }
+                if (instrument.Open) instrument.Tick(now);
+            }
+            var signedIn = _links.Where(l => l.Account is not null).ToList();
+            var status = Stamped(new Envelope { MarketStatus = changed });
+            if (changed.Statuses.Count > 0) foreach (var link in signedIn) link.Send(status);
+            var quotes = Stamped(new Envelope { QuoteBatch = new QuoteBatch { Quotes = { _instruments.Values.Where(i => i.Open).Select(i => i.Quote) } } });
+            foreach (var link in signedIn) link.Send(quotes);
+            foreach (var link in signedIn.Where(l => l.Assist is { } a && (now / 1000 >= a.EndsMs || now - l.ActiveUs > a.IdleSeconds * 1_000_000L)))
+                EndAssist(link, string.Empty, new SignOutResp { Ended = true, Reason = now / 1000 >= link.Assist!.EndsMs ? "expired" : "idle" });
             foreach (var account in _accounts.Values)
             {
+                DealerDecides(account, now);
                 WatchOrders(account, now);
                 WatchPositions(account);
                 WatchAlerts(account, now);
                 Publish(account);
             }
+        }
+    }
+
+    /// <summary>The dealer's decision on the market orders that waited a second: placed again at the price of now,
+    /// filled or rejected, told through the account's events.</summary>
+    private void DealerDecides(Account account, long now)
+    {
+        foreach (var (request, pending) in account.Dealing.Where(d => now - d.Pending.Timings.GatewayReceivedUs >= 1_000_000).ToList())
+        {
+            account.Dealing.Remove((request, pending));
+            var result = Place(account, request, dealt: true);
+            result.Status = result.Accepted ? "filled" : "rejected";
+            result.ClientOrderId = pending.ClientOrderId;
+            result.DealingRequestId = pending.DealingRequestId;
+            result.Timings = new OrderTimings { GatewayReceivedUs = pending.Timings.GatewayReceivedUs, CoreDoneUs = now, GatewaySentUs = now };
+            if (result.ClientOrderId.Length > 0) account.Results[result.ClientOrderId] = result;
+            Emit(account, new AccountEvent { OrderResult = result.Clone() });
         }
     }
 

@@ -10,7 +10,8 @@ using Google.Protobuf;
 
 namespace BelraTor.Stubs;
 
-/// <summary>Listens on 127.0.0.1 and upgrades <c>GET /ws</c> to a WebSocket; moves the prices twice a second.</summary>
+/// <summary>Listens on 127.0.0.1, upgrades <c>GET /ws</c> to a WebSocket and answers the broker directory's
+/// <c>GET /v1/...</c> over plain HTTP; moves the prices twice a second.</summary>
 public sealed class TradingServer : IDisposable
 {
     private readonly TcpListener _listener;
@@ -21,6 +22,7 @@ public sealed class TradingServer : IDisposable
         Kitchen = kitchen;
         _listener = new TcpListener(IPAddress.Loopback, port);
         _listener.Start();
+        Directory = new DirectoryAnswers(kitchen.Brokers, Url, DirectoryAnswers.LoadKey());
         _ = AcceptAsync();
         _ = TickAsync();
     }
@@ -28,6 +30,9 @@ public sealed class TradingServer : IDisposable
     public Kitchen Kitchen { get; }
     public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
     public string Url => $"ws://127.0.0.1:{Port}/ws";
+    /// <summary>The broker directory's address: the settings' DirectoryUrl.</summary>
+    public string DirectoryUrl => $"http://127.0.0.1:{Port}/";
+    public DirectoryAnswers Directory { get; }
 
     /// <summary>Starts on <paramref name="port"/> (0 = any free port) with the accounts file, by default the
     /// sample accounts.txt beside the program.</summary>
@@ -73,6 +78,14 @@ public sealed class TradingServer : IDisposable
                 header.Append((char)one[0]);
             }
             var lines = header.ToString().Split("\r\n");
+            if (lines[0].Split(' ') is ["GET", var path, _] && path.StartsWith("/v1/", StringComparison.Ordinal))
+            {
+                var (status, body) = Directory.Answer(path);
+                await stream.WriteAsync(Encoding.ASCII.GetBytes(
+                    $"HTTP/1.1 {(int)status} {status}\r\nContent-Type: application/json\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n"), _stop.Token);
+                await stream.WriteAsync(body, _stop.Token);
+                return;
+            }
             var key = lines.Select(l => l.Split(':', 2)).FirstOrDefault(p => p.Length == 2 &&
                 p[0].Trim().Equals("Sec-WebSocket-Key", StringComparison.OrdinalIgnoreCase))?[1].Trim();
             if (!lines[0].StartsWith("GET /ws ", StringComparison.Ordinal) || key is null)
@@ -105,6 +118,10 @@ public sealed class Link(WebSocket socket)
     /// <summary>The signed-in account, or null.</summary>
     public Account? Account { get; set; }
     public string Token { get; set; } = string.Empty;
+    /// <summary>The assist session the link is signed in to, or null.</summary>
+    public AssistSessionInfo? Assist { get; set; }
+    /// <summary>When the client last asked for something other than a ping.</summary>
+    public long ActiveUs { get; set; } = Kitchen.NowUs();
 
     /// <summary>Queues a frame; one without a server time gets it now.</summary>
     public void Send(Envelope envelope)

@@ -74,6 +74,24 @@ public class DirectoryTests
     }
 
     [Fact]
+    public async Task The_stand_in_directory_lists_its_server_signed_with_the_shipped_key()
+    {
+        using var server = BelraTor.Stubs.TradingServer.Start(0);
+        var folder = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(folder, "BelraTor.slnx"))) folder = Path.GetDirectoryName(folder)!;
+        var keys = DirectoryKeys.Parse(File.ReadAllText(Path.Combine(folder, "006_BelraTorTraderWindows", "Assets", "directory-public-keys.json")));
+        var directory = new BrokerDirectory(new Uri(server.DirectoryUrl), keys);
+        var home = (await HomeServer.WithBrokerAsync(directory))!.Value;
+        Assert.Equal((server.Url, server.Kitchen.ServerId, true), (home.Server.Url, home.Server.ServerId, home.Server.FromDirectory));
+        Assert.Equal(home.Broker.Id, Assert.Single(await directory.SearchAsync("bel")).Id);
+        Assert.Equal(home.Broker.Id, (await directory.GetByServerAsync(server.Kitchen.ServerId))!.Id);
+        Assert.Equal("not_found", (await Assert.ThrowsAsync<DirectoryException>(() => directory.GetAsync("nobody"))).Code);
+
+        using var p384 = ECDsa.Create(ECCurve.NamedCurves.nistP384);
+        Assert.ThrowsAny<CryptographicException>(() => keys.Add("p384", Convert.ToBase64String(p384.ExportSubjectPublicKeyInfo())));
+    }
+
+    [Fact]
     public void Server_addresses_must_be_secure_or_local()
     {
         Assert.True(ServerProfile.IsAllowedUrl("wss://trade.test/ws"));

@@ -62,7 +62,8 @@ public sealed class TradingSessionTests : IDisposable
         var session = await SignedInAsync();
         Assert.Equal(4, session.Symbols.Count);
         Assert.All(session.SymbolOrder, id => Assert.True(session.Quotes[id].Ask > session.Quotes[id].Bid));
-        await UntilAsync(() => session.QuoteTicks.Count == 4);   // live quotes after the opening snapshot
+        // Live quotes after the opening snapshot, from every open market.
+        await UntilAsync(() => session.QuoteTicks.Count == session.Market.Values.Count(m => m.Tradable));
 
         var bars = await session.HistoryAsync(session.SymbolOrder[0], 3600, 300);
         Assert.Equal(300, bars.Count);
@@ -156,5 +157,76 @@ public sealed class TradingSessionTests : IDisposable
         Assert.True(await TradingSession.EndTokenAsync(Server, 1001, session.SessionToken, false, Device, Wait));
         await UntilAsync(() => ended.Length > 0);
         Assert.Equal(LinkState.Rejected, session.State);
+    });
+
+    [Fact]
+    public Task MarginCall_IsNoticed_AndTheMarginIsTradeCalcs() => _ui.Run(async () =>
+    {
+        var session = await SignedInAsync();
+        var bar = new MarginCallBar();
+        session.MarginCallNoticed += bar.OnNotice;
+        // A buy whose margin is nearly all the free margin: the spread it pays takes the level under the call level.
+        var eurusd = session.Symbols[session.SymbolOrder[0]];
+        var volume = session.Metrics!.FreeMargin * 9_950 / session.Calc.MarginUnits(eurusd, Side.Buy, 10_000)!.Value / eurusd.VolumeStep * eurusd.VolumeStep;
+        Assert.True((await session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, volume, 0, 0, 0)).Accepted);
+        await UntilAsync(() => bar.Visible);
+        Assert.True(bar.Notice!.MarginLevelBp < 10_000 && bar.Notice.Margin > bar.Notice.Equity);
+        Assert.Equal((100, 50), (bar.Notice.MarginCallLevel, bar.Notice.StopOutLevel));
+        await UntilAsync(() => session.Metrics.Margin == session.Calc.AccountMarginUnits(session.Positions.Values));
+    });
+
+    [Fact]
+    public async Task Orders_AreRefusedOnAClosedMarket_AndWithoutARateForTheirProfit()
+    {
+        // EURUSD opens three days on; a EUR account has no rate for the francs USDCHF pays.
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, $"""
+            account 2001 demo-2001 EUR 100 1000.00 Demo\Standard
+            symbol EURUSD Forex 5 100000 EUR USD 1.08500 12 0 {((int)DateTime.UtcNow.DayOfWeek + 3) % 7}/00:00-24:00
+            symbol USDCHF Forex 5 100000 USD CHF 0.90000 12
+            """);
+        using var server = TradingServer.Start(0, file);
+        await _ui.Run(async () =>
+        {
+            var session = new TradingSession(_ui, Device);
+            Assert.Null(await session.SignInAsync(new ServerProfile("Hours", server.Url, IsDemoServer: true), 2001, "demo-2001"));
+            await UntilAsync(() => session.Metrics is not null);
+            var (eurusd, usdchf) = (session.SymbolOrder[0], session.SymbolOrder[1]);
+            Assert.Equal((MarketState.Closed, new DateTimeOffset(DateTime.UtcNow.Date.AddDays(3)).ToUnixTimeMilliseconds()),
+                (session.Closed(eurusd)!.State, session.Closed(eurusd)!.NextOpenMs));
+            Assert.True(session.CanTrade(usdchf));
+            Assert.Equal("MarketClosed", (await session.PlaceOrderAsync(Ids.New(), eurusd, OrderType.Market, Side.Buy, 10_000, 0, 0, 0)).Reason);
+            Assert.Equal("NoQuote", (await session.PlaceOrderAsync(Ids.New(), usdchf, OrderType.Market, Side.Buy, 10_000, 0, 0, 0)).Reason);
+        });
+    }
+
+    [Fact]
+    public Task AssistTicket_OpensItsSessionOnce_AndItsResumeTicketRejoins() => _ui.Run(async () =>
+    {
+        var session = new TradingSession(_ui, Device);
+        Assert.Null(await session.AssistSignInAsync(Server, 1001, "4F7Q-9KXD"));
+        Assert.Equal((9001L, "Support Desk", false), (session.Assist!.ManagerLogin, session.Assist.ManagerName, session.HasSessionToken));
+        Assert.True(session.Assist.EndsMs > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() && session.Assist.ResumeTicket.Length > 0);
+        var resynced = false;
+        session.Resynced += () => resynced = true;
+        session.QaDropConnection();
+        await UntilAsync(() => resynced);
+        Assert.Equal("invalid_ticket", await new TradingSession(_ui, Device).AssistSignInAsync(Server, 1001, "4F7Q-9KXD"));
+    });
+
+    [Fact]
+    public Task DealerAccount_MarketOrderWaits_ThenIsFilledOrRejected() => _ui.Run(async () =>
+    {
+        var session = new TradingSession(_ui, Device);
+        Assert.Null(await session.SignInAsync(Server, 1003, "demo-1003"));
+        await UntilAsync(() => session.Metrics is not null);
+        var decided = new List<DealerRequest>();
+        session.DealerChanged += request => { if (!request.IsPending) decided.Add(request); };
+        var id = session.SymbolOrder[0];
+        Assert.True((await session.PlaceOrderAsync(Ids.New(), id, OrderType.Market, Side.Buy, 10_000, 0, 0, 0)).AwaitingDealer);
+        Assert.True((await session.PlaceOrderAsync(Ids.New(), id, OrderType.Market, Side.Buy, 1_000_000, 0, 0, 0)).AwaitingDealer);
+        await UntilAsync(() => decided.Count == 2);
+        Assert.Equal(decided[0].FillPrice, session.Positions[decided[0].PositionId].OpenPrice);
+        Assert.Equal((DealerRequest.Filled, DealerRequest.Rejected, "NoMoney"), (decided[0].Status, decided[1].Status, decided[1].Reason));
     });
 }
