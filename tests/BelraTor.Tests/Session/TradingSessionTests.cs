@@ -186,6 +186,7 @@ public sealed class TradingSessionTests : IDisposable
             symbol USDCHF Forex 5 100000 USD CHF 0.90000 12
             """);
         using var server = TradingServer.Start(0, file);
+        File.Delete(file);
         await _ui.Run(async () =>
         {
             var session = new TradingSession(_ui, Device);
