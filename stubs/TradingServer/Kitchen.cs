@@ -67,9 +67,9 @@ public sealed class Kitchen
                     var mode = f.Length > 9 ? int.Parse(f[9]) : 0;
                     var info = new SymbolInfo { Id = kitchen._instruments.Count + 1, Name = f[1], Path = $"{f[2]}\\{f[1]}", Digits = digits,
                         ContractSize = long.Parse(f[4]), BaseCcy = f[5], ProfitCcy = f[6], MarginCcy = mode == 1 ? f[6] : f[5], CalcMode = mode,
-                        MinVolume = 100, MaxVolume = 1_000_000, VolumeStep = 100, TickSize = 1 };
+                        MinVolume = 100, MaxVolume = 1_000_000, VolumeStep = 100, TickSize = 1, MaxLeverage = f.Length > 11 ? int.Parse(f[11]) : 0 };
                     kitchen._instruments[info.Id] = new Instrument(info, Scaled(f[7], digits), long.Parse(f[8]), now,
-                        f.Length > 10 ? Instrument.ParseHours(f[10]) : null);
+                        f.Length > 10 && f[10] != "-" ? Instrument.ParseHours(f[10]) : null);
                     break;
                 default:
                     throw new FormatException($"Unknown line in the accounts file: {raw.Trim()}");
@@ -270,7 +270,12 @@ public sealed class Kitchen
         link.Send(new Envelope { ClientMsgId = id, AuthResp = new AuthResp { Ok = true, ServerName = ServerName, ServerId = ServerId,
             SessionToken = assist is null ? token : string.Empty, SessionExpiresMs = assist is null ? _tokens[token].ExpiresMs : 0,
             Assist = assist?.Clone(), Environment = account.IsDemo ? "DEMO" : "LIVE", SupportsMarketIntent = true, SupportsRiskSizing = true } });
-        link.Send(new Envelope { SymbolList = new SymbolList { Symbols = { _instruments.Values.Select(i => i.Info) } } });
+        link.Send(new Envelope { SymbolList = new SymbolList { Symbols = { _instruments.Values.Select(i =>
+        {
+            var symbol = i.Info.Clone();
+            symbol.EffectiveLeverage = Leverage(account, symbol);
+            return symbol;
+        }) } } });
         link.Send(new Envelope { MarketStatus = new MarketStatusList { Full = true, Statuses = { _instruments.Values.Select(i => i.Status(NowUs())) } } });
         link.Send(new Envelope { AccountSnapshot = Snapshot(account) });
         link.Send(new Envelope { QuoteBatch = new QuoteBatch { IsSnapshot = true, Quotes = { _instruments.Values.Select(i => i.Quote) } } });
@@ -417,10 +422,14 @@ public sealed class Kitchen
         return Profit(account, instrument, diff, position.Volume);
     }
 
+    /// <summary>The account's leverage, capped by the symbol's own where it has one.</summary>
+    private static int Leverage(Account account, SymbolInfo info) =>
+        info.MaxLeverage > 0 ? Math.Min(account.Leverage, info.MaxLeverage) : account.Leverage;
+
     private long? Margin(Account account, Instrument instrument, Side side, long volume)
     {
         var info = instrument.Info;
-        var leverage = info.MaxLeverage > 0 ? Math.Min(account.Leverage, info.MaxLeverage) : account.Leverage;
+        var leverage = Leverage(account, info);
         var units = volume * (Int128)info.ContractSize * Money;
         units = info.CalcMode == 1
             ? DivRound(units * (side == Side.Buy ? instrument.Ask : instrument.Bid), 10_000 * (Int128)leverage * Pow10(info.Digits))

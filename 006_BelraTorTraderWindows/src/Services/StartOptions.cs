@@ -14,7 +14,7 @@ public sealed class StartOptions
     /// <summary>--throwaway-settings: the settings folder is removed when the run ends.</summary>
     public bool ThrowawaySettings { get; private set; }
 
-    /// <summary>--lang: the language of this run (ar, en).</summary>
+    /// <summary>--lang: the language (ar, en), saved into the settings for later runs too.</summary>
     public string? Language { get; private set; }
 
     /// <summary>--server: the trading server's address; --server-name: its name.</summary>

@@ -160,20 +160,37 @@ public sealed class TradingSessionTests : IDisposable
     });
 
     [Fact]
-    public Task MarginCall_IsNoticed_AndTheMarginIsTradeCalcs() => _ui.Run(async () =>
+    public async Task MarginCall_IsNoticed_AndTheMarginIsTradeCalcs_AtTheSymbolsCap()
     {
-        var session = await SignedInAsync();
-        var bar = new MarginCallBar();
-        session.MarginCallNoticed += bar.OnNotice;
-        // A buy whose margin is nearly all the free margin: the spread it pays takes the level under the call level.
-        var eurusd = session.Symbols[session.SymbolOrder[0]];
-        var volume = session.Metrics!.FreeMargin * 9_950 / session.Calc.MarginUnits(eurusd, Side.Buy, 10_000)!.Value / eurusd.VolumeStep * eurusd.VolumeStep;
-        Assert.True((await session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, volume, 0, 0, 0)).Accepted);
-        await UntilAsync(() => bar.Visible);
-        Assert.True(bar.Notice!.MarginLevelBp < 10_000 && bar.Notice.Margin > bar.Notice.Equity);
-        Assert.Equal((100, 50), (bar.Notice.MarginCallLevel, bar.Notice.StopOutLevel));
-        await UntilAsync(() => session.Metrics.Margin == session.Calc.AccountMarginUnits(session.Positions.Values));
-    });
+        // Gold is capped at 1:20 under the account's 1:100 and, unlike the sample's, always open.
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, """
+            account 2001 demo-2001 USD 100 10000.00 Demo\Standard
+            symbol EURUSD Forex 5 100000 EUR USD 1.08500 12
+            symbol XAUUSD Metals 2 100 XAU USD 2350.00 30 1 - 20
+            """);
+        using var server = TradingServer.Start(0, file);
+        File.Delete(file);
+        await _ui.Run(async () =>
+        {
+            var session = new TradingSession(_ui, Device);
+            Assert.Null(await session.SignInAsync(new ServerProfile("Cap", server.Url, IsDemoServer: true), 2001, "demo-2001"));
+            await UntilAsync(() => session.Metrics is not null);
+            var bar = new MarginCallBar();
+            session.MarginCallNoticed += bar.OnNotice;
+            var (eurusd, xauusd) = (session.Symbols[session.SymbolOrder[0]], session.Symbols[session.SymbolOrder[1]]);
+            Assert.Equal((100, 20), (eurusd.EffectiveLeverage, xauusd.EffectiveLeverage));
+            Assert.True((await session.PlaceOrderAsync(Ids.New(), xauusd.Id, OrderType.Market, Side.Buy, 1_000, 0, 0, 0)).Accepted);
+            await UntilAsync(() => session.Metrics.Margin == session.Calc.MarginUnits(xauusd, Side.Buy, 1_000));
+            // A buy whose margin is nearly all the free margin: the spread it pays takes the level under the call level.
+            var volume = session.Metrics.FreeMargin * 9_950 / session.Calc.MarginUnits(eurusd, Side.Buy, 10_000)!.Value / eurusd.VolumeStep * eurusd.VolumeStep;
+            Assert.True((await session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, volume, 0, 0, 0)).Accepted);
+            await UntilAsync(() => bar.Visible);
+            Assert.True(bar.Notice!.MarginLevelBp < 10_000 && bar.Notice.Margin > bar.Notice.Equity);
+            Assert.Equal((100, 50), (bar.Notice.MarginCallLevel, bar.Notice.StopOutLevel));
+            await UntilAsync(() => session.Metrics.Margin == session.Calc.AccountMarginUnits(session.Positions.Values));
+        });
+    }
 
     [Fact]
     public async Task Orders_AreRefusedOnAClosedMarket_AndWithoutARateForTheirProfit()
