@@ -169,7 +169,7 @@ public static class MqlImport
         foreach (var constant in enumConstants)
             usings.Append("using ").Append(constant).Append(" = System.Int32;\n");
         usings.Append("using BelraTor.Algo.Mql;\nusing static BelraTor.Algo.Mql.MqlConstants;\nusing static BelraTor.Algo.Mql.MqlFunctions;\n");
-        usings.Append(mql4 ? "using static BelraTor.Algo.Mql.Mql4Prices;\n" : "using static BelraTor.Algo.Mql.Mql5Prices;\n");
+        usings.Append(mql4 ? "using static BelraTor.Algo.Mql.Mql4Prices;\nusing static BelraTor.Algo.Mql.Mql4Orders;\n" : "using static BelraTor.Algo.Mql.Mql5Prices;\n");
 
         var host = new StringBuilder();
         host.Append("namespace BelraTor.Imported\n{\n");

@@ -90,6 +90,16 @@ public static class MqlFunctions
         return Program.Handles.Count - 1;
     }
 
+    /// <summary>MQL4's iMA: the average's value shift bars back, NaN where it has none. MQL4 numbers the
+    /// applied prices from 0 (Mql4Prices), MQL5 from 1. One series per average serves every call.</summary>
+    public static double iMA(string symbol, int timeframe, int period, int ma_shift, int ma_method, int applied_price, int shift)
+    {
+        Program.Check(symbol, timeframe);
+        if (!Program.Averages.TryGetValue((period, ma_method, applied_price), out var series))
+            Program.Averages[(period, ma_method, applied_price)] = series = Average(Program.Price(applied_price + 1), period, ma_method);
+        return series[Program.Bars.Count - 1 - shift - ma_shift];
+    }
+
     /// <summary>Copies count values of a handle, the newest start_pos bars back; oldest first unless the
     /// array is a series. A bar the average has no value for reads NaN.</summary>
     public static int CopyBuffer(int handle, int buffer_num, int start_pos, int count, MqlArray<double> buffer)

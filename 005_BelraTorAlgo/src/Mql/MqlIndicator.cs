@@ -89,7 +89,8 @@ public abstract class MqlExpert : Robot
     protected virtual int deinit() => 0;
     protected virtual int start() => 0;
 
-    /// <summary>MQL4's Time, which would otherwise reach the SDK's member of the same name.</summary>
+    /// <summary>MQL4's Bars and Time, which would otherwise reach the SDK's members of the same names.</summary>
+    protected new int Bars => Context.Bars.Count;
     protected new MqlArray<long> Time => _mql.Time;
 
     /// <summary>MQL's Print: its arguments one after another, numbers as string(x) writes them.</summary>

@@ -1,10 +1,12 @@
 namespace BelraTor.Algo.Mql;
 
 /// <summary>MQL4's predefined variables: the bars' prices, times and volumes as series (index 0 the
-/// newest) and the chart's symbol. Bars is a member of MqlIndicator, Time of MqlIndicator and MqlExpert,
-/// where the SDK's Time would otherwise be found first.</summary>
+/// newest) and the chart's symbol and offers; and its numbering of the applied prices. Bars and Time are
+/// members of MqlIndicator and MqlExpert, where the SDK's would otherwise be found first.</summary>
 public static class Mql4Prices
 {
+    public const int PRICE_CLOSE = 0, PRICE_OPEN = 1, PRICE_HIGH = 2, PRICE_LOW = 3, PRICE_MEDIAN = 4, PRICE_TYPICAL = 5;
+
     public static MqlArray<double> Open => MqlProgram.Current.Open;
     public static MqlArray<double> High => MqlProgram.Current.High;
     public static MqlArray<double> Low => MqlProgram.Current.Low;
@@ -14,6 +16,9 @@ public static class Mql4Prices
     public static int _Digits => MqlProgram.Current.Context.Symbol.Digits;
     public static double Point => _Point;
     public static int Digits => _Digits;
+    public static double Ask => MqlProgram.Current.Context.Symbol.Ask;
+    public static double Bid => MqlProgram.Current.Context.Symbol.Bid;
+    public static string Symbol() => MqlProgram.Current.Context.Symbol.Name;
 }
 
 /// <summary>MQL5's predefined variables and its numbering of the applied prices.</summary>

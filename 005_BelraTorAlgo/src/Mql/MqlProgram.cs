@@ -28,6 +28,14 @@ internal sealed class MqlProgram(Algo algo)
     /// <summary>iMA and the like: a series over the bars and the bars it is shifted forward by.</summary>
     public List<(DataSeries Series, int Shift)> Handles { get; } = [];
 
+    /// <summary>MQL4's iMA: the series of each (period, method, applied price) asked for.</summary>
+    public Dictionary<(int, int, int), DataSeries> Averages { get; } = [];
+
+    /// <summary>MQL4: the position OrderSelect chose, and the magic number each of the program's orders
+    /// was sent with.</summary>
+    public Position? Selected { get; set; }
+    public Dictionary<long, int> Magic { get; } = [];
+
     /// <summary>prev_calculated of the running OnCalculate, read back by IndicatorCounted.</summary>
     public int Calculated { get; set; }
 

@@ -50,9 +50,37 @@ public class ImportTests
         }
         """;
 
+    const string Mql4Expert = """
+        extern int Fast = 2;
+        extern int Slow = 4;
+        extern double Lots = 0.01;
+        int Magic = 7;
+
+        int start()
+        {
+           static int bars = 0;
+           if (Bars < Slow + 2 || Bars == bars) return(0);
+           bars = Bars;
+           double fast1 = iMA(Symbol(), 0, Fast, 0, MODE_SMA, PRICE_CLOSE, 1), fast2 = iMA(NULL, 0, Fast, 0, MODE_SMA, PRICE_CLOSE, 2);
+           double slow1 = iMA(Symbol(), 0, Slow, 0, MODE_SMA, PRICE_CLOSE, 1), slow2 = iMA(NULL, 0, Slow, 0, MODE_SMA, PRICE_CLOSE, 2);
+           bool up = fast1 > slow1 && fast2 <= slow2;
+           bool down = fast1 < slow1 && fast2 >= slow2;
+           if (!up && !down) return(0);
+           for (int i = OrdersTotal() - 1; i >= 0; i--)
+              if (OrderSelect(i, SELECT_BY_POS, MODE_TRADES) && OrderSymbol() == Symbol() && OrderMagicNumber() == Magic)
+                 OrderClose(OrderTicket(), OrderLots(), OrderType() == OP_BUY ? Bid : Ask, 3, clrNONE);
+           if (up) OrderSend(Symbol(), OP_BUY, Lots, Ask, 3, Ask - 200 * Point, Ask + 400 * Point, "cross", Magic, 0, clrGreen);
+           else OrderSend(Symbol(), OP_SELL, Lots, Bid, 3, Bid + 200 * Point, Bid - 400 * Point, "cross", Magic, 0, clrRed);
+           return(0);
+        }
+        """;
+
+    // The usings of cTrader's own template.
     const string CTraderRobot = """
         using cAlgo.API;
+        using cAlgo.API.Collections;
         using cAlgo.API.Indicators;
+        using cAlgo.API.Internals;
 
         namespace cAlgo.Robots
         {
@@ -139,12 +167,13 @@ public class ImportTests
     }
 
     [Theory]
-    [InlineData("cross.mq5")]
-    [InlineData("Crossing.cs")]
-    public void Experts_from_MQL5_and_cTrader_buy_on_the_cross_up_then_close_and_sell_on_the_cross_down(string path)
+    [InlineData("cross.mq5", Mql5Expert, "MQL5")]
+    [InlineData("cross.mq4", Mql4Expert, "MQL4")]
+    [InlineData("Crossing.cs", CTraderRobot, "cTrader")]
+    public void Experts_from_MQL5_MQL4_and_cTrader_buy_on_the_cross_up_then_close_and_sell_on_the_cross_down(string path, string source, string from)
     {
         var broker = new Broker();
-        var engine = Load(path.EndsWith(".mq5") ? Mql5Expert : CTraderRobot, path, path.EndsWith(".mq5") ? "MQL5" : "cTrader", out _, broker);
+        var engine = Load(source, path, from, out _, broker);
         // The averages of 2 and 4 closes cross up at hour 6 and down at hour 8.
         engine.Start(Start(Bars([110_100, 110_090, 110_080, 110_070, 110_060, 110_050, 110_090]), broker.Account()));
         foreach (var (hour, bid) in new[] { (7, 110_130L), (8, 110_000L), (9, 110_000L) })
@@ -194,8 +223,9 @@ public class ImportTests
     }
 
     [Fact]
-    public void Mql4_indicator_reads_High_Low_and_Point()
+    public void Mql4_indicator_reads_the_bars_Point_and_Digits_and_prints_them()
     {
+        var broker = new Broker();
         var engine = Load("""
             #property indicator_separate_window
             #property indicator_buffers 1
@@ -204,12 +234,14 @@ public class ImportTests
             int start()
             {
                for (int i = Bars - IndicatorCounted() - 1; i >= 0; i--) Range[i] = (High[i] - Low[i]) / Point;
+               Print("Bars ", Bars, " from ", Time[Bars - 1], " to ", Time[0], ", last ", Open[0], " ", Volume[0], ", digits ", Digits);
                return(0);
             }
-            """, "range.mq4", "MQL4", out _);
-        // The bar at hour i spans 5 + i points.
-        var bars = Enumerable.Range(0, 6).Select(i => new BarDto(i * 3_600_000L, 110_000, 110_000 + i, 109_995, 110_000, 1)).ToArray();
-        Assert.Equal([5, 6, 7, 8, 9, 10], engine.Start(Start(bars, new Broker().Account())).Values[0], (a, b) => Math.Abs(a - b) < 1e-9);
+            """, "range.mq4", "MQL4", out _, broker);
+        // The bar at hour i spans 5 + i points and has a volume of i + 1.
+        var bars = Enumerable.Range(0, 6).Select(i => new BarDto(i * 3_600_000L, 109_998, 110_000 + i, 109_995, 110_000, i + 1)).ToArray();
+        Assert.Equal([5, 6, 7, 8, 9, 10], engine.Start(Start(bars, broker.Account())).Values[0], (a, b) => Math.Abs(a - b) < 1e-9);
+        Assert.Equal("Bars 6 from 0 to 18000, last 1.09998 6, digits 5", Assert.Single(broker.Logs));
     }
 
     [Fact]
