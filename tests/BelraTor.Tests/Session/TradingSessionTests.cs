@@ -20,12 +20,21 @@ public sealed class TradingSessionTests : IDisposable
 
     internal ServerProfile Server => new("Stand-in", _server.Url, IsDemoServer: true);
 
-    internal async Task<TradingSession> SignedInAsync()
+    internal async Task<TradingSession> SignedInAsync(TradingServer? server = null, long login = 1001)
     {
         var session = new TradingSession(_ui, Device);
-        Assert.Null(await session.SignInAsync(Server, 1001, "demo-1001"));
+        Assert.Null(await session.SignInAsync(server is null ? Server : Server with { Url = server.Url }, login, $"demo-{login}"));
         await UntilAsync(() => session.Metrics is not null);   // the account follows the sign-in's answer
         return session;
+    }
+
+    /// <summary>A stand-in of its own on these lines of an accounts file.</summary>
+    private static TradingServer ServerOf(string accounts)
+    {
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, accounts);
+        try { return TradingServer.Start(0, file); }
+        finally { File.Delete(file); }
     }
 
     internal static async Task UntilAsync(Func<bool> condition)
@@ -163,19 +172,14 @@ public sealed class TradingSessionTests : IDisposable
     public async Task MarginCall_IsNoticed_AndTheMarginIsTradeCalcs_AtTheSymbolsCap()
     {
         // Gold is capped at 1:20 under the account's 1:100 and, unlike the sample's, always open.
-        var file = Path.GetTempFileName();
-        File.WriteAllText(file, """
+        using var server = ServerOf("""
             account 2001 demo-2001 USD 100 10000.00 Demo\Standard
             symbol EURUSD Forex 5 100000 EUR USD 1.08500 12
             symbol XAUUSD Metals 2 100 XAU USD 2350.00 30 1 - 20
             """);
-        using var server = TradingServer.Start(0, file);
-        File.Delete(file);
         await _ui.Run(async () =>
         {
-            var session = new TradingSession(_ui, Device);
-            Assert.Null(await session.SignInAsync(new ServerProfile("Cap", server.Url, IsDemoServer: true), 2001, "demo-2001"));
-            await UntilAsync(() => session.Metrics is not null);
+            var session = await SignedInAsync(server, 2001);
             var bar = new MarginCallBar();
             session.MarginCallNoticed += bar.OnNotice;
             var (eurusd, xauusd) = (session.Symbols[session.SymbolOrder[0]], session.Symbols[session.SymbolOrder[1]]);
@@ -196,19 +200,14 @@ public sealed class TradingSessionTests : IDisposable
     public async Task Orders_AreRefusedOnAClosedMarket_AndWithoutARateForTheirProfit()
     {
         // EURUSD opens three days on; a EUR account has no rate for the francs USDCHF pays.
-        var file = Path.GetTempFileName();
-        File.WriteAllText(file, $"""
+        using var server = ServerOf($"""
             account 2001 demo-2001 EUR 100 1000.00 Demo\Standard
             symbol EURUSD Forex 5 100000 EUR USD 1.08500 12 0 {((int)DateTime.UtcNow.DayOfWeek + 3) % 7}/00:00-24:00
             symbol USDCHF Forex 5 100000 USD CHF 0.90000 12
             """);
-        using var server = TradingServer.Start(0, file);
-        File.Delete(file);
         await _ui.Run(async () =>
         {
-            var session = new TradingSession(_ui, Device);
-            Assert.Null(await session.SignInAsync(new ServerProfile("Hours", server.Url, IsDemoServer: true), 2001, "demo-2001"));
-            await UntilAsync(() => session.Metrics is not null);
+            var session = await SignedInAsync(server, 2001);
             var (eurusd, usdchf) = (session.SymbolOrder[0], session.SymbolOrder[1]);
             Assert.Equal((MarketState.Closed, new DateTimeOffset(DateTime.UtcNow.Date.AddDays(3)).ToUnixTimeMilliseconds()),
                 (session.Closed(eurusd)!.State, session.Closed(eurusd)!.NextOpenMs));
