@@ -14,6 +14,8 @@ public static class PlatformSignIn
     // Authenticator secret and last used time step, per login and password hash. Held in
     // process memory only, so a restart forgets them.
     static readonly ConcurrentDictionary<string, (byte[] Secret, long LastStep)> Keys = new(StringComparer.Ordinal);
+    // One gate per key, so logins for the same key take their time steps one after another.
+    static readonly ConcurrentDictionary<string, SemaphoreSlim> Gates = new(StringComparer.Ordinal);
 
     /// <summary>
     /// Signs in with an existing operator's current code; spaces in the code are ignored.
@@ -42,26 +44,32 @@ public static class PlatformSignIn
         // The login together with a SHA-256 of the password, so a changed password starts
         // over and the password itself is not held.
         var key = login.ToString(System.Globalization.CultureInfo.InvariantCulture) + "#" + Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(password)));
-        // A login already in the map skips the plain login and goes straight to a coded one.
-        if (!Keys.TryGetValue(key, out var known)) {
-            var first = await auth.LoginAsync(new PlatformLoginRequest { Login = login, Password = password }, deadline: deadline);
-            // Nothing is stored on this path, so the next call for the same login sends another
-            // plain login.
-            if (first.TotpSetup == null || first.Token.Length > 0) {
-                return first; // no enrolment offered
+        var gate = Gates.GetOrAdd(key, _ => new SemaphoreSlim(1, 1));
+        await gate.WaitAsync();
+        try {
+            // A login already in the map skips the plain login and goes straight to a coded one.
+            if (!Keys.TryGetValue(key, out var known)) {
+                var first = await auth.LoginAsync(new PlatformLoginRequest { Login = login, Password = password }, deadline: deadline);
+                // Nothing is stored on this path, so the next call for the same login sends another
+                // plain login.
+                if (first.TotpSetup == null || first.Token.Length > 0) {
+                    return first; // no enrolment offered
+                }
+                // No step used yet.
+                known = (Base32Decode(first.TotpSetup.Secret), -1L);
             }
-            // No step used yet.
-            known = (Base32Decode(first.TotpSetup.Secret), -1L);
+            // The first use passes -1, which any current step exceeds, so it returns at once. A repeat
+            // within the same 30 s window waits for the next step.
+            var step = await NextStepAsync(known.LastStep);
+            var response = await auth.LoginAsync(new PlatformLoginRequest
+            { Login = login, Password = password, TotpCode = Code(known.Secret, step) }, deadline: deadline);
+            // The step is stored whatever the server answers, so a rejected code is never retried
+            // within its window.
+            Keys[key] = (known.Secret, step);
+            return response;
+        } finally {
+            gate.Release();
         }
-        // The first use passes -1, which any current step exceeds, so it returns at once. A repeat
-        // within the same 30 s window waits for the next step.
-        var step = await NextStepAsync(known.LastStep);
-        var response = await auth.LoginAsync(new PlatformLoginRequest
-        { Login = login, Password = password, TotpCode = Code(known.Secret, step) }, deadline: deadline);
-        // The step is stored whatever the server answers, so a rejected code is never retried
-        // within its window.
-        Keys[key] = (known.Secret, step);
-        return response;
     }
 
     // Six decimal digits of HMAC-SHA1 over the eight-byte big-endian step count, reading
