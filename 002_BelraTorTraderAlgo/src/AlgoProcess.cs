@@ -70,10 +70,11 @@ public sealed class AlgoProcess : IAsyncDisposable
         catch (IOException)
         {
             // The sandbox died while loading: report the observed reason if there is one.
+            var observed = process._ended;
             await process.DisposeAsync().ConfigureAwait(false);
             // A reason already recorded by the reader path, such as memory or recursion, takes
             // priority over a generic crash.
-            throw process._ended ?? new AlgoStoppedException(AlgoEnd.Crash, "The sandbox ended while loading.", 0);
+            throw observed ?? new AlgoStoppedException(AlgoEnd.Crash, "The sandbox ended while loading.", 0);
         }
         catch { await process.DisposeAsync().ConfigureAwait(false); throw; } // a cancelled load must not leave a sandbox with no handle
     }
