@@ -859,7 +859,7 @@ public static class MqlImport
             return "public " + Concat(tokens.SkipWhile(t => t.Blank).ToList()).TrimEnd(';', ' ', '\n') + "\n";
         var open = tokens.FindIndex(t => t.Text == "{");
         var close = Matching(tokens, open);
-        var head = Concat(tokens.Take(open).ToList()).Trim();
+        var head = Concat(tokens.Take(open).SkipWhile(t => t.Blank).ToList()).Trim();
         // A struct is written as a C# class.
         head = Regex.Replace(head, @"^(struct|class)\b", "public class");
         var members = new StringBuilder();
@@ -884,7 +884,7 @@ public static class MqlImport
                 var isCtor = name == part.Name;
                 var params_ = Parameters(member.GetRange(call + 1, Matching(member, call) - call - 1));
                 var ps = string.Join(", ", params_.Select(p => p.Array ? "MqlArray<" + p.Type + "> " + p.Name
-                    : (p.ByRef ? "ref " : string.Empty) + p.Type + " " + p.Name + (p.Default.Length > 0 ? " = " + p.Default : string.Empty)));
+                    : (p.ByRef && !MqlClasses.Contains(p.Type) ? "ref " : string.Empty) + p.Type + " " + p.Name + (p.Default.Length > 0 ? " = " + p.Default : string.Empty)));
                 var specifiers = member.Take(Previous(member, call)).Where(t => !t.Blank).Select(t => t.Text).Where(w => w is not ("static" or "const")).ToList();
                 members.Append("    ").Append(access).Append(' ').Append(isCtor ? string.Empty : string.Join(" ", specifiers) + " ")
                     .Append(name).Append('(').Append(ps).Append(")\n    ").Append(Body(member.GetRange(body, Matching(member, body) - body + 1), userTypes, refs)).Append('\n');
