@@ -309,6 +309,9 @@ public sealed class IndicatorInstance
         // result all restart from bar 0.
         if (Def.Incremental && ReferenceEquals(bars, _calc.Bars) && bars.LoadRevision == _loadRevision && _done > 0)
             from = Math.Max(0, Math.Min(_done, n) - 1 - Def.Lookahead);
+        if (from == 0)
+            foreach (var o in _calc.Out)
+                Array.Fill(o, double.NaN);
         _calc.Bars = bars;
         // Grow the outputs to cover N before Run writes up to N - 1. New cells are NaN.
         _calc.EnsureOutputs();
