@@ -145,9 +145,10 @@ public sealed class AlgoEngine
         context.BeginEvent();
         context.SetPrices(bars.Bid, bars.Ask);
         context.Time = DateTime.UnixEpoch.AddMilliseconds(bars.TimeMs);
+        // Replace clamps From to the Count before the update, and the calculation restarts at the same index.
+        int from = Math.Min(bars.From, context.Bars.Count);
         context.Bars.Replace(bars.From, bars.Bars.Select(ToBar).ToList());
-        // Replace clamped From to Count, and the calculation restarts at the same index.
-        return Calculate(indicator, Math.Min(bars.From, context.Bars.Count));
+        return Calculate(indicator, from);
     }
 
     public void Tick(TickMsg tick)
