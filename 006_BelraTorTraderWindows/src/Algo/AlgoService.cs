@@ -214,6 +214,7 @@ public sealed class AlgoIndicatorRun : IAsyncDisposable
 					if (!compiled.Success)
 						throw new InvalidOperationException(Localization.Loc.Get("Algo_DoesNotCompile") + " " + compiled.Errors.FirstOrDefault());
 					_process = await AlgoProcess.LaunchAsync(compiled, _libraryId);
+					if (_disposed) { await _process.DisposeAsync(); return; }
 					// Log lines are marshalled to the UI thread; if no application exists, the
 					// line is dropped.
 					_process.Logged += line => System.Windows.Application.Current?.Dispatcher.BeginInvoke(
