@@ -255,7 +255,7 @@ public static partial class DrawingShapes
             h = Math.Max(h, 4);
             // One grid cell per axis: each side is split into five.
             double ux = w / 5d, uy = h / 5d;
-            Point GridPoint(double i, double j) => new(a.X + (sx * ((i * ux) - (j * uy))), a.Y + (sy * ((i * uy) + (j * ux))));
+            Point GridPoint(double i, double j) => new(a.X + (sx * i * ux), a.Y + (sy * j * uy));
             // Six lines per axis bound the five cells. Their colours follow levels 0, 20, …, 100.
             for (int i = 0; i <= 5; i++)
             {
