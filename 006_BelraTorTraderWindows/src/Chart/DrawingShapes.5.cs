@@ -202,7 +202,7 @@ public static partial class DrawingShapes
                 // The start bar is skipped, so only bars after the anchor can count as reaching
                 // the target. A rising target needs a High at or above Price2, a falling one a Low
                 // at or below it.
-                for (int i = from + 1; i <= to && i >= 0; i++) reached |= up ? horizon[i].High >= d.Price2 : horizon[i].Low <= d.Price2;
+                for (int i = from + 1; i <= to && from >= 0; i++) reached |= up ? horizon[i].High >= d.Price2 : horizon[i].Low <= d.Price2;
                 (status, tag) = reached ? (Loc.Get("Forecast_Success"), palette.Up) : (Loc.Get("Forecast_Failure"), palette.Down);
             }
             ForecastCard(b.X, b.Y + (d.Price2 >= d.Price1 ? -10 : 22),
