@@ -107,7 +107,7 @@ internal sealed class BarView(BarSeries series) : IReadOnlyList<(long High, long
     public int Count => series.Count;
 
     public (long High, long Low, long Volume) this[int index] =>
-        (series[index].High, series[index].Low, series[index].Close);
+        (series[index].High, series[index].Low, series[index].Volume);
 
     public IEnumerator<(long High, long Low, long Volume)> GetEnumerator()
     {
