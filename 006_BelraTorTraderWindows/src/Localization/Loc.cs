@@ -88,7 +88,7 @@ public static class Loc
     /// start. Unchanged in a left-to-right language.
     /// </summary>
     public static string Bidi(string text) =>
-        !IsRtl ? text : LeadingNeutral.Replace(text, "\u200E$1");
+        !IsRtl ? text : LeadingNeutral.Replace(text, "\u200E$0");
 
     /// <summary>A translated sentence that fills in some values.</summary>
     public static string Format(string key, params object[] args) =>
