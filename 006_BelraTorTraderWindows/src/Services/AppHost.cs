@@ -73,6 +73,7 @@ public static class AppHost
 
         // INI shape: login <number> server <host> password <password>
         var marker = "login " + login.ToString(CultureInfo.InvariantCulture);
+        var listed = false;
         foreach (var line in text.Split('\n'))
         {
             // Splitting on '\r' as well lets files with Windows line endings parse the same way.
@@ -82,8 +83,10 @@ public static class AppHost
             // is the field after "password", so a line ending in "password" is skipped.
             if (line.TrimStart().StartsWith(marker + " ", StringComparison.Ordinal) && i >= 0 && i + 1 < fields.Length)
                 return fields[i + 1];
+            if (fields.Length > 0 && fields[0] == "login" && i >= 0) listed = true;
         }
 
+        if (listed) return string.Empty;  // the file lists accounts, but not this one: no password
         return text.Trim();  // a file holding just the password
     }
 
