@@ -90,7 +90,7 @@ public sealed partial class QaRunner
         Stopwatch probeClock = Stopwatch.StartNew();
         // The probe runs at Background priority, below the feed's Normal priority, so its ticks
         // are held back by any higher-priority work still queued.
-        DispatcherTimer probe = new(TimeSpan.FromMilliseconds(50), DispatcherPriority.Background, (_, _) => lags.Add(probeClock.Elapsed.TotalMilliseconds - 50.0), Dispatcher.CurrentDispatcher);
+        DispatcherTimer probe = new(TimeSpan.FromMilliseconds(50), DispatcherPriority.Background, (_, _) => { lags.Add(probeClock.Elapsed.TotalMilliseconds - 50.0); probeClock.Restart(); }, Dispatcher.CurrentDispatcher);
         feed.Start();
         probe.Start();
         List<long> memorySamples = [];
