@@ -167,7 +167,7 @@ public sealed partial class QaRunner
         // element is not captured.
         menu.ApplyTemplate();
         menu.UpdateLayout();
-        await ShotElement(menu, NextFile(name), $"{Loc.Language} {_theme}: {name}");
+        await ShotElement(menu is MenuItem top && Popup(top) is { } drop ? drop : menu, NextFile(name), $"{Loc.Language} {_theme}: {name}");
 
         foreach (var item in menu.Items.OfType<MenuItem>())
         {
@@ -225,7 +225,7 @@ public sealed partial class QaRunner
     {
         // Only top-level items directly under a Menu whose automation peer reports a menu item.
         var menus = Find<MenuItem>(AppHost.Window).Where(m => m.Parent is Menu)
-            .Where(m => System.Windows.Automation.Peers.UIElementAutomationPeer.FromElement(m).GetAutomationControlType() == System.Windows.Automation.Peers.AutomationControlType.MenuItem)
+            .Where(m => System.Windows.Automation.Peers.UIElementAutomationPeer.CreatePeerForElement(m)?.GetAutomationControlType() == System.Windows.Automation.Peers.AutomationControlType.MenuItem)
             .ToList();
 
         foreach (var menu in menus)
