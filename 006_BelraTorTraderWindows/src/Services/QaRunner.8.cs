@@ -87,11 +87,11 @@ public sealed partial class QaRunner
         symbols = wanted
             .Select(name => Session.Symbols.Values.FirstOrDefault(
                 s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)))
-            .Where(s => s is not null).Select(s => s!).ToList();
-        // Fills the list up to four with symbols that have both a bid and an ask, in the order the
-        // symbol table gives them.
+            .Where(s => s is not null && Session.Quotes.ContainsKey(s.Id)).Select(s => s!).ToList();
+        // Fills the list up to four with other symbols that have both a bid and an ask, in the order
+        // the symbol table gives them.
         foreach (var s in Session.Symbols.Values
-                     .Where(s => Session.Quotes.TryGetValue(s.Id, out var q)
+                     .Where(s => !symbols.Contains(s) && Session.Quotes.TryGetValue(s.Id, out var q)
                                  && q.Bid > 0 && q.Ask > 0))
         {
             if (symbols.Count >= 4)
@@ -111,7 +111,7 @@ public sealed partial class QaRunner
 
         // Charts: four leaves, each on its own symbol, M1: the live candle must be redone
         // on every price.
-        var moves = symbols.ToDictionary(s => s.Id, _ => new List<long>());
+        var moves = symbols.ToDictionary(s => s.Id, _ => new List<(long Bid, long Ms)>());
         var watch = Stopwatch.StartNew();
         // Stores a bid only when it differs from the last stored one, so the count is price
         // changes, not frames.
@@ -120,9 +120,9 @@ public sealed partial class QaRunner
             foreach (var quote in frame)
             {
                 if (moves.TryGetValue(quote.SymbolId, out var seen)
-                    && (seen.Count == 0 || seen[^1] != quote.Bid))
+                    && (seen.Count == 0 || seen[^1].Bid != quote.Bid))
                 {
-                    seen.Add(quote.Bid);
+                    seen.Add((quote.Bid, watch.ElapsedMilliseconds));
                 }
             }
         };
@@ -142,7 +142,7 @@ public sealed partial class QaRunner
         foreach (var symbol in symbols)
         {
             var seen = moves[symbol.Id];
-            var gaps = seen.Zip(seen.Skip(1), (a, b) => b - a).ToList();
+            var gaps = seen.Zip(seen.Skip(1), (a, b) => b.Ms - a.Ms).ToList();
             // Rate is changes over the fixed 20 s, e.g. 50 changes give 2.5/s.
             Step($"prices of {symbol.Name} move", seen.Count > 0,
                 $"{seen.Count} updates in 20 s ({seen.Count / 20.0:F1}/s), longest pause " +
