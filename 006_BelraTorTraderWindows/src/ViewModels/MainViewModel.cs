@@ -652,6 +652,8 @@ public sealed partial class MainViewModel : ObservableObject
         // Every chart is built before the list is cleared, so a failure while building leaves the
         // current charts in place.
         var loaded = profile.Charts.Select(l => new ChartViewModel(_session, _settings, l.Clone())).ToList();
+        // The replaced charts release their algos before they leave the collection.
+        foreach (var old in Charts) old.DisposeAlgos();
         Charts.Clear();
         foreach (var chart in loaded)
         {
