@@ -904,6 +904,8 @@ public sealed partial class ToolboxViewModel : ObservableObject
     OnPropertyChanged(nameof(TicketHeader));
     OnPropertyChanged(nameof(SecondHeader));
     OnPropertyChanged(nameof(ThirdHeader));
+    OnPropertyChanged(nameof(DirectionHeader));
+    OnPropertyChanged(nameof(ProfitHeader));
     OnHistoryViewChanged();
   }
   private bool MatchesSymbol(HistoryRow row) => HistorySymbolId == 0 || row.SymbolId == HistorySymbolId;
