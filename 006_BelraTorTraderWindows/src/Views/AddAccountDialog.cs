@@ -37,6 +37,7 @@ public static class AddAccountDialog
         Broker? broker = null;
         ServerProfile? server = null;
         bool signedIn = false;
+        bool closed = false;
 
         var search = new TextBox { Height = 30, VerticalContentAlignment = VerticalAlignment.Center, Padding = new Thickness(8, 0, 8, 0) };
         var results = new ListBox { Height = 300, BorderThickness = new Thickness(1), Margin = new Thickness(0, 10, 0, 0) };
@@ -266,7 +267,7 @@ public static class AddAccountDialog
                 main.RememberCredentials(server, number, remember.IsChecked == true ? password.Password : null, remember.IsChecked == true);
                 main.Settings.Save();
                 signedIn = true;
-                window.DialogResult = true;
+                if (!closed) window.DialogResult = true;
             }
             else error.Text = result == "server_mismatch"
                 ? Loc.Format("Login_server_mismatch_named", AppHost.Session.ServerNameReported, server.Name)
@@ -278,7 +279,7 @@ public static class AddAccountDialog
         window.Loaded += async (_, _) => { ShowPage(0); await RunSearch(); };
         // Stops the timer and cancels any running search so nothing updates a closed window; also
         // clears Current.
-        window.Closed += (_, _) => { pause.Stop(); running?.Cancel(); Current = null; };
+        window.Closed += (_, _) => { closed = true; pause.Stop(); running?.Cancel(); Current = null; };
         window.ShowDialog();
         return signedIn;
     }
