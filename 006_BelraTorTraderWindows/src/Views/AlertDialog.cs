@@ -89,7 +89,7 @@ public static class AlertDialog
                 AppHost.Main.Notice = $"{Loc.Get("NewAlert")}: {sym.Name} {Fixed.Price(entered, sym.Digits)}";
                 // window is assigned before ShowDialog, so it is set by the time any click
                 // arrives. DialogResult true closes the modal dialog.
-                window!.DialogResult = true;
+                if (window!.IsVisible) window.DialogResult = true;
             }
             else error.Text = Loc.Reject(code);
         };
