@@ -33,9 +33,10 @@ public static class AlertToast
         // keeps focus in the main window while trading.
         toast.ShowActivated = false;
         toast.WindowStartupLocation = WindowStartupLocation.Manual;
-        // slot index is taken before this toast is added, so it counts only toasts already open; 0
+        // slot index is the lowest one that no open toast holds; 0
         // sits lowest.
-        int at = Open.Count;
+        int at = 0;
+        while (Slots.ContainsValue(at)) at++;
         // placed on Loaded because ActualWidth and ActualHeight are only known after layout.
         toast.Loaded += (_, _) =>
         {
@@ -49,7 +50,11 @@ public static class AlertToast
             toast.Top = bottom - (toast.ActualHeight + 8) * (at + 1) - 40;
         };
         // keeps the four-toast cap counting only live windows.
-        toast.Closed += (_, _) => Open.Remove(toast);
+        toast.Closed += (_, _) =>
+        {
+            Open.Remove(toast);
+            Slots.Remove(toast);
+        };
         open.Click += (_, _) =>
         {
             AppHost.Main.ShowOnActiveChart(symbol);
@@ -58,10 +63,13 @@ public static class AlertToast
         };
         ok.Click += (_, _) => toast.Close();
         Open.Add(toast);
+        Slots[toast] = at;
         toast.Show();
     }
 
     private static readonly List<Window> Open = [];
+
+    private static readonly Dictionary<Window, int> Slots = new();
 
     private struct FlashInfo
     {
