@@ -479,11 +479,30 @@ public static class IconKit
 			&& BindingOperations.IsDataBound(button, ContentControl.ContentProperty))
 		{
 			button.SetValue(WatchedProperty, true);
-			ContentDescriptor.AddValueChanged(button, (_, _) => Apply(button));
+			ContentDescriptor.AddValueChanged(button, OnContentChanged);
+			button.Unloaded -= OnButtonUnloaded;
+			button.Unloaded += OnButtonUnloaded;
 		}
 		// Runs on every load, so plain content changed while unloaded is picked up on the next
 		// load.
 		Apply(button);
+	}
+
+	static void OnContentChanged(object? sender, EventArgs e)
+	{
+		if (sender is ButtonBase button)
+		{
+			Apply(button);
+		}
+	}
+
+	static void OnButtonUnloaded(object sender, RoutedEventArgs e)
+	{
+		if (sender is ButtonBase button)
+		{
+			ContentDescriptor.RemoveValueChanged(button, OnContentChanged);
+			button.SetValue(WatchedProperty, false);
+		}
 	}
 
 	/// Whether the button shows an icon: content that is not text, the
