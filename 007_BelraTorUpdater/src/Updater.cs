@@ -166,9 +166,13 @@ internal static class Updater
             // file.
             var destination = Path.Combine(bank, file.Sha256);
             if (File.Exists(destination)) continue; // content-addressed: unchanged files cost nothing
+            // The copy is written under a temporary name and moved into place only once it is
+            // complete, so an interrupted copy never carries the hash name.
+            var partial = destination + ".tmp";
             // Manifest paths use '/', and they are converted so the source file is found on any
             // platform.
-            File.Copy(Path.Combine(input, file.Path.Replace('/', Path.DirectorySeparatorChar)), destination);
+            File.Copy(Path.Combine(input, file.Path.Replace('/', Path.DirectorySeparatorChar)), partial, overwrite: true);
+            File.Move(partial, destination, overwrite: true);
             added++;
         }
 
