@@ -691,6 +691,8 @@ public sealed class AppSettings
                 AccountLayouts[account.Key] = layout;
             if (AccountPrefs.Remove(oldKey, out var prefs))
                 AccountPrefs[account.Key] = prefs;
+            if (CurrentAccountKey == oldKey)
+                CurrentAccountKey = account.Key;
         }
 
         // Accounts already at the home address take its current logo.
