@@ -454,6 +454,12 @@ public sealed class TradingSession
         Requests.Clear();
         Dealer.Clear();
         FailHistory();
+        // A sign-in or signup still being awaited completes now rather than hanging.
+        _pendingSignup = null;
+        _firstSignIn?.TrySetResult("signed_out");
+        _firstSignIn = null;
+        _signupAnswer?.TrySetResult(new DemoSignupResp { Ok = false, Error = "signed_out" });
+        _signupAnswer = null;
         SetState(LinkState.Offline, string.Empty);
     }
 
@@ -1264,7 +1270,10 @@ public sealed class TradingSession
             _password = string.Empty;
             _keepTrying = false;
             _sessionToken = string.Empty;
-            if (Server is { } cut)
+            _assistTicket = string.Empty;
+            if (_assistMode)
+                AssistEnded?.Invoke(SessionEndedCode);
+            else if (Server is { } cut)
             {
                 SessionTokenChanged?.Invoke(cut, Login, string.Empty, 0);
                 SessionEnded?.Invoke(cut, Login, SessionEndedCode);
