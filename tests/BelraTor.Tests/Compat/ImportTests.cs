@@ -249,7 +249,13 @@ public class ImportTests
     {
         var broker = new Broker();
         var engine = Load("""
-            int ma;
+            int ma; // the average's handle
+            struct Size { double lots; double steps[2]; };
+            class Sizer
+            {
+            public:
+               void Fill(MqlTradeRequest &request, double lots) { request.volume = lots; }
+            };
             int OnInit()
             {
                ma = iMA(_Symbol, _Period, 2, 0, MODE_SMA, PRICE_CLOSE);
@@ -262,7 +268,10 @@ public class ImportTests
                MqlTradeResult result={};
                request.action = TRADE_ACTION_DEAL;
                request.symbol = _Symbol;
-               request.volume = 0.1;
+               Size size;
+               size.lots = 0.1;
+               Sizer sizer;
+               sizer.Fill(request, size.lots);
                request.type = ORDER_TYPE_BUY;
                request.sl = SymbolInfoDouble(_Symbol, SYMBOL_ASK) - 100 * _Point;
                if (OrderSend(request, result)) Print("Bought ", result.volume, " at ", result.price);
