@@ -61,6 +61,11 @@ public class AlgoEngineTests
         var next = engine.Bars(new BarsMsg(2, [Bar(2, 30000), Bar(3, 35000)], 0, 0, 0));
         Assert.Equal(2, next.From);
         Assert.Equal([2.25, 3.25], next.Values[0]);
+
+        // An update from past the end appends its bar, which is calculated too.
+        var appended = engine.Bars(new BarsMsg(9, [Bar(4, 40000)], 0, 0, 0));
+        Assert.Equal(4, appended.From);
+        Assert.Equal([3.75], appended.Values[0]);
     }
 
     [Fact]
