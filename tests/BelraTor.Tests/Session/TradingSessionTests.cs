@@ -166,6 +166,12 @@ public sealed class TradingSessionTests : IDisposable
         Assert.True(await TradingSession.EndTokenAsync(Server, 1001, session.SessionToken, false, Device, Wait));
         await UntilAsync(() => ended.Length > 0);
         Assert.Equal(LinkState.Rejected, session.State);
+
+        // A sign-out while a sign-in is still connecting ends that sign-in's wait.
+        var connecting = new TradingSession(_ui, Device);
+        var pending = connecting.SignInAsync(Server, 1001, "demo-1001");
+        await connecting.SignOutAsync();
+        Assert.Equal("signed_out", await pending.WaitAsync(Wait));
     });
 
     [Fact]
