@@ -79,7 +79,7 @@ public class DirectoryTests
         using var server = BelraTor.Stubs.TradingServer.Start(0);
         var folder = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(folder, "BelraTor.slnx"))) folder = Path.GetDirectoryName(folder)!;
-        var keys = DirectoryKeys.Parse(File.ReadAllText(Path.Combine(folder, "006_BelraTorTraderWindows", "Assets", "directory-public-keys.json")));
+        var keys = DirectoryKeys.Parse(File.ReadAllText(Path.Combine(folder, "BelraTor.Trader.Windows", "Assets", "directory-public-keys.json")));
         var directory = new BrokerDirectory(new Uri(server.DirectoryUrl), keys);
         var home = (await HomeServer.WithBrokerAsync(directory))!.Value;
         Assert.Equal((server.Url, server.Kitchen.ServerId, true), (home.Server.Url, home.Server.ServerId, home.Server.FromDirectory));

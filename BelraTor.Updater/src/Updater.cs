@@ -113,7 +113,7 @@ internal static class Updater
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         File.WriteAllText(path, signer.ToPem());
         Console.WriteLine("private key: " + path + " (keep it on this computer only, and a copy offline)");
-        Console.WriteLine("entry for 004_BelraTorUpdates/src/update-public-keys.json:");
+        Console.WriteLine("entry for BelraTor.Updates/src/update-public-keys.json:");
         Console.WriteLine(signer.PublicEntryJson());
         return 0;
     }
