@@ -60,13 +60,13 @@ public static class Ta
     /// Warm-up counts from the first non-NaN value: with the first value at 2 and p=3, output
     /// starts at index 4.
     /// </summary>
-    public static void Sma(double[] src, int p, double[] dst, int from, int n) { var f_ = First(src, n); for (var i = from; i < n; i++) { if (i < f_ + p - 1) { dst[i] = double.NaN; continue; } var s = 0.0; for (var k = i - p + 1; k <= i; k++) s += src[k]; dst[i] = s / p; } }
-    public static void Sum(double[] src, int p, double[] dst, int from, int n) { var f_ = First(src, n); for (var i = from; i < n; i++) { if (i < f_ + p - 1) { dst[i] = double.NaN; continue; } var s = 0.0; for (var k = i - p + 1; k <= i; k++) s += src[k]; dst[i] = s; } }
+    public static void Sma(double[] src, int p, double[] dst, int from, int n) { var first = First(src, n); for (var i = from; i < n; i++) { if (i < first + p - 1) { dst[i] = double.NaN; continue; } var s = 0.0; for (var k = i - p + 1; k <= i; k++) s += src[k]; dst[i] = s / p; } }
+    public static void Sum(double[] src, int p, double[] dst, int from, int n) { var first = First(src, n); for (var i = from; i < n; i++) { if (i < first + p - 1) { dst[i] = double.NaN; continue; } var s = 0.0; for (var k = i - p + 1; k <= i; k++) s += src[k]; dst[i] = s; } }
     /// <summary>
     /// Seeded with the mean of the first p values. Later bars read dst[i-1], so when from is past
     /// the seed, dst must already hold earlier results.
     /// </summary>
-    public static void Ema(double[] src, int p, double[] dst, int from, int n, double alpha) { var f_ = First(src, n); var seed = f_ + p - 1; for (var i = from; i < n; i++) { if (i < seed) { dst[i] = double.NaN; continue; } if (i == seed) { var s = 0.0; for (var k = f_; k <= seed; k++) s += src[k]; dst[i] = s / p; continue; } dst[i] = dst[i - 1] + alpha * (src[i] - dst[i - 1]); } }
+    public static void Ema(double[] src, int p, double[] dst, int from, int n, double alpha) { var first = First(src, n); var seed = first + p - 1; for (var i = from; i < n; i++) { if (i < seed) { dst[i] = double.NaN; continue; } if (i == seed) { var s = 0.0; for (var k = first; k <= seed; k++) s += src[k]; dst[i] = s / p; continue; } dst[i] = dst[i - 1] + alpha * (src[i] - dst[i - 1]); } }
     public static void Ema(double[] src, int p, double[] dst, int from, int n) { Ema(src, p, dst, from, n, 2.0 / (p + 1)); }
     /// <summary>
     /// Wilder smoothing: alpha is 1/p, so p=14 gives about 0.0714, against 0.1333 from the standard
@@ -76,14 +76,14 @@ public static class Ta
     /// <summary>
     /// Weights run 1..p with the newest bar heaviest. For p=4 the divisor is 10.
     /// </summary>
-    public static void Wma(double[] src, int p, double[] dst, int from, int n) { var f_ = First(src, n); var w = p * (p + 1) / 2.0; for (var i = from; i < n; i++) { if (i < f_ + p - 1) { dst[i] = double.NaN; continue; } var s = 0.0; for (var k = 0; k < p; k++) s += src[i - p + 1 + k] * (k + 1); dst[i] = s / w; } }
+    public static void Wma(double[] src, int p, double[] dst, int from, int n) { var first = First(src, n); var w = p * (p + 1) / 2.0; for (var i = from; i < n; i++) { if (i < first + p - 1) { dst[i] = double.NaN; continue; } var s = 0.0; for (var k = 0; k < p; k++) s += src[i - p + 1 + k] * (k + 1); dst[i] = s / w; } }
     /// <summary>
     /// Population deviation: divides by p, not p-1.
     /// </summary>
-    public static void StdDev(double[] src, int p, double[] dst, int from, int n) { var f_ = First(src, n); for (var i = from; i < n; i++) { if (i < f_ + p - 1) { dst[i] = double.NaN; continue; } var s = 0.0; for (var k = i - p + 1; k <= i; k++) s += src[k]; var m = s / p; var v = 0.0; for (var k = i - p + 1; k <= i; k++) { var d = src[k] - m; v += d * d; } dst[i] = Math.Sqrt(v / p); } }
+    public static void StdDev(double[] src, int p, double[] dst, int from, int n) { var first = First(src, n); for (var i = from; i < n; i++) { if (i < first + p - 1) { dst[i] = double.NaN; continue; } var s = 0.0; for (var k = i - p + 1; k <= i; k++) s += src[k]; var m = s / p; var v = 0.0; for (var k = i - p + 1; k <= i; k++) { var d = src[k] - m; v += d * d; } dst[i] = Math.Sqrt(v / p); } }
     public static void Highest(double[] src, int p, double[] dst, int from, int n) { Extreme(src, p, dst, from, n, true); }
     public static void Lowest(double[] src, int p, double[] dst, int from, int n) { Extreme(src, p, dst, from, n, false); }
-    private static void Extreme(double[] src, int p, double[] dst, int from, int n, bool max) { var f_ = First(src, n); for (var i = from; i < n; i++) { if (i < f_ + p - 1) { dst[i] = double.NaN; continue; } var e = src[i - p + 1]; for (var k = i - p + 2; k <= i; k++) e = max ? Math.Max(e, src[k]) : Math.Min(e, src[k]); dst[i] = e; } }
+    private static void Extreme(double[] src, int p, double[] dst, int from, int n, bool max) { var first = First(src, n); for (var i = from; i < n; i++) { if (i < first + p - 1) { dst[i] = double.NaN; continue; } var e = src[i - p + 1]; for (var k = i - p + 2; k <= i; k++) e = max ? Math.Max(e, src[k]) : Math.Min(e, src[k]); dst[i] = e; } }
     /// <summary>
     /// Scans p+1 bars, so i must be at least p. A strict compare keeps the most recent bar on ties,
     /// and 0 means bar i itself is the extreme.
