@@ -139,9 +139,9 @@ public static partial class BelraTorTrend
         ],
         Outputs =
         [
-            new("Up", Plot.Line, "#2F86EB")
+            new("Up", Plot.Line, Blue)
                 { Width = p => p[14] },
-            new("Down", Plot.Line, "#E5483D")
+            new("Down", Plot.Line, Red)
                 { Width = p => p[14] },
         ],
         Formula =
