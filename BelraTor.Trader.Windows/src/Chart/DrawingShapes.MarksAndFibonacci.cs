@@ -258,8 +258,8 @@ public static partial class DrawingShapes
 
         private void Retracement(Point a, Point b)
         {
-            // −20000 and Far push ray ends well past the visible plot.
-            double from = d.RayLeft ? -20000 : Math.Min(a.X, b.X);
+            // −Far and Far push ray ends well past the visible plot.
+            double from = d.RayLeft ? -Far : Math.Min(a.X, b.X);
             double to = d.RayRight ? Far : Math.Max(a.X, b.X);
             FibTrendLine(a, b);
             (long fromPrice, long toPrice) = d.OptionOn("reverse", false) ? (d.Price1, d.Price2) : (d.Price2, d.Price1);
@@ -284,7 +284,7 @@ public static partial class DrawingShapes
         private void Expansion(Point a, Point b, Point c)
         {
             FibTrendLine(a, b, c);
-            double from = d.RayLeft ? -20000 : c.X;
+            double from = d.RayLeft ? -Far : c.X;
             // The right end reaches at least 40 px, or the a–b width, past the farther of b and c.
             double to = d.RayRight ? Far : Math.Max(c.X, b.X) + Math.Max(40, Math.Abs(b.X - a.X));
             var levels = FibSorted();
