@@ -59,7 +59,7 @@ public static partial class DrawingShapes
             {
                 // Each ray runs from A through that level's price at B's bar. Unlike the other
                 // tools, level 0 is kept here.
-                long price = FibPrice((long)d.Price2, (long)d.Price1, shown[i]);
+                long price = FibPrice(d.Price2, d.Price1, shown[i]);
                 Point end = new(b.X, mapper.Y(price));
                 double dx = end.X - a.X, dy = end.Y - a.Y;
                 double len = Math.Max(0.001, Math.Sqrt((dx * dx) + (dy * dy)));
@@ -279,7 +279,7 @@ public static partial class DrawingShapes
             Point[] prevArc = null;
             for (int i = 0; i < GannArcs.Length; i++)
             {
-                double r = Math.Sqrt((GannArcs[i].Item1 * GannArcs[i].Item1) + (GannArcs[i].Item2 * GannArcs[i].Item2));
+                double r = Math.Sqrt((GannArcs[i].X * GannArcs[i].X) + (GannArcs[i].Y * GannArcs[i].Y));
                 // 25 points from 0 to π/2, in 3.75° steps, trace a quarter circle.
                 Point[] circle = Enumerable.Range(0, 25)
                     .Select(k => k * Math.PI / 48)
