@@ -22,10 +22,8 @@ public static partial class DrawingShapes
         {
             var isLong = d.Kind == DrawingKind.LongPosition;
             PositionToolSettings settings = d.Position ?? new PositionToolSettings();
-            var settlement = mapper.XOfTimeExact(d.Time1);
-            var thenEnd = mapper.XOfTimeExact(Math.Max(d.Time2, d.Time3));
-            var x0 = settlement;
-            var x1 = thenEnd;
+            var x0 = mapper.XOfTimeExact(d.Time1);
+            var x1 = mapper.XOfTimeExact(Math.Max(d.Time2, d.Time3));
             // Keeps the zones at least 4 px wide, also when the later end time maps left of the
             // start.
             if (x1 - x0 < 4) x1 = x0 + 4;
