@@ -290,8 +290,8 @@ public static partial class DrawingShapes
             var view = new BarView(series);
             // A long closes at the bid and a short at the ask. Without a quote the trace gets
             // null.
-            var bid = vm.Symbol is { } sym && vm.Session.Quotes.TryGetValue(sym.Id, out var q) ? (long?)(isLong ? q.Bid : q.Ask) : null;
-            var trace = RiskPosition.Trace(view, start, consider, isLong, d.Price3, d.Price2, bid);
+            var closePrice = vm.Symbol is { } sym && vm.Session.Quotes.TryGetValue(sym.Id, out var q) ? (long?)(isLong ? q.Bid : q.Ask) : null;
+            var trace = RiskPosition.Trace(view, start, consider, isLong, d.Price3, d.Price2, closePrice);
             // While the trade is open and the window reaches the latest bar, the shade runs to the
             // plot's right edge instead of stopping at the exit bar.
             var x1 = trace.Kind == RiskPosition.OutcomeKind.Open && consider >= series.Count ? frame.PlotWidth : mapper.X(trace.ExitIndex);
@@ -299,15 +299,15 @@ public static partial class DrawingShapes
             if (x1 <= x0) return;
             // Failed outcomes use the loss color, and so do open ones whose current exit is on the
             // losing side of the entry.
-            var on = trace.Kind == RiskPosition.OutcomeKind.Failed ? palette.Down
+            var outcomeColor = trace.Kind == RiskPosition.OutcomeKind.Failed ? palette.Down
                 : trace.Kind == RiskPosition.OutcomeKind.Open && (isLong ? trace.ExitPrice < d.Price1 : trace.ExitPrice > d.Price1) ? palette.Down : palette.Up;
-            Paint([new(x0, yEntry), new(x1, yEntry), new(x1, yExit), new(x0, yExit)], true, Colors.Transparent, 0, FillOf(90, on));
+            Paint([new(x0, yEntry), new(x1, yEntry), new(x1, yExit), new(x0, yExit)], true, Colors.Transparent, 0, FillOf(90, outcomeColor));
             Paint([new(x0, yEntry), new(x1, yExit)], false, palette.Text, 1, null, LineStyle.Dashed);
             // The label needs a volume, a symbol and a non-null profit from Calc.
             if (figures?.Result.Volume is { } volume && vm.Symbol is { } symbol)
                 if (vm.Session.Calc.Profit(symbol, OrderRules.ProfitDistance(isLong, d.Price1, trace.ExitPrice), volume) is { } open)
                     ForecastLabel(x1 + 4, yExit + (yExit < yEntry ? 16 : -6),
-                        ForecastText(trace.Kind == RiskPosition.OutcomeKind.Open ? "Position_OpenPnl" : "Position_ClosedPnl", Fixed.Money(open, true) + " " + figures.Currency), on);
+                        ForecastText(trace.Kind == RiskPosition.OutcomeKind.Open ? "Position_OpenPnl" : "Position_ClosedPnl", Fixed.Money(open, true) + " " + figures.Currency), outcomeColor);
         }
 
         private static CardText ForecastText(string key, params object[] args) => new(key, args);
