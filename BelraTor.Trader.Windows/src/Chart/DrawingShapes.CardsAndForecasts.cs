@@ -127,13 +127,12 @@ public static partial class DrawingShapes
             Grab([.. rect, rect[0]]);
             var middle = (a.X + b.X) / 2;
             var divide = (a.Y + b.Y) / 2;
-            var mid = middle;
             if (d.Kind is DrawingKind.PriceRange or DrawingKind.DatePriceRange)
             {
                 Line(new(a.X, a.Y), new(b.X, a.Y), color: tint);
                 Line(new(a.X, b.Y), new(b.X, b.Y), color: tint);
-                Line(new(mid, a.Y), new(mid, b.Y), color: tint);
-                Arrowhead(new(mid, a.Y), new(mid, b.Y), tint);
+                Line(new(middle, a.Y), new(middle, b.Y), color: tint);
+                Arrowhead(new(middle, a.Y), new(middle, b.Y), tint);
             }
             if (d.Kind is DrawingKind.DateRange or DrawingKind.DatePriceRange)
             {
@@ -151,7 +150,7 @@ public static partial class DrawingShapes
             // A date-only card goes below the box. Otherwise the card goes above the box when
             // price rises, lifted 15 px for each extra card text, and below it when price falls.
             var top = d.Kind == DrawingKind.DateRange ? Math.Max(a.Y, b.Y) + 18 : up ? Math.Min(a.Y, b.Y) - 8 - ((texts.Count - 1) * 15) : Math.Max(a.Y, b.Y) + 18;
-            ForecastCard(mid, top, texts, tint);
+            ForecastCard(middle, top, texts, tint);
         }
 
         private long ForecastVolume(long t1, long t2)
