@@ -184,11 +184,11 @@ public static partial class DrawingShapes
             Arrowhead(a, b);
             var measure = DrawingMeasure.Of(d.Time1, d.Price1, d.Time2, d.Price2, digits, mapper.Series);
             Tag(a.X + 4, a.Y - 6, Price(d.Price1), _color, null, PanelIcon);
-            var horizon = mapper.Series;
+            var bars = mapper.Series;
             string status;
             Color tag;
             // The verdict is pending until the series has a bar at or past Time2.
-            if (horizon.Count == 0 || d.Time2 > horizon[^1].Time)
+            if (bars.Count == 0 || d.Time2 > bars[^1].Time)
             {
                 status = Loc.Get("Forecast_Pending");
                 tag = _color;
@@ -201,7 +201,7 @@ public static partial class DrawingShapes
                 // The start bar is skipped, so only bars after the anchor can count as reaching
                 // the target. A rising target needs a High at or above Price2, a falling one a Low
                 // at or below it.
-                for (int i = from + 1; i <= to && from >= 0; i++) reached |= up ? horizon[i].High >= d.Price2 : horizon[i].Low <= d.Price2;
+                for (int i = from + 1; i <= to && from >= 0; i++) reached |= up ? bars[i].High >= d.Price2 : bars[i].Low <= d.Price2;
                 (status, tag) = reached ? (Loc.Get("Forecast_Success"), palette.Up) : (Loc.Get("Forecast_Failure"), palette.Down);
             }
             ForecastCard(b.X, b.Y + (d.Price2 >= d.Price1 ? -10 : 22),
@@ -354,11 +354,11 @@ public static partial class DrawingShapes
                 // This is the volume-weighted standard deviation, sqrt(E[x²] − E[x]²), floored at
                 // 0 against rounding error. Example: typical prices 10 and 20 with equal volume
                 // give a VWAP of 15 and a deviation of 5.
-                var reliability = Math.Sqrt(Math.Max(0, (squared / total) - (value * value)));
+                var deviation = Math.Sqrt(Math.Max(0, (squared / total) - (value * value)));
                 var x = mapper.X(i);
                 center.Add(new(x, mapper.Y(value)));
-                upper.Add(new(x, mapper.Y(value + (multiplier * reliability))));
-                lower.Add(new(x, mapper.Y(value - (multiplier * reliability))));
+                upper.Add(new(x, mapper.Y(value + (multiplier * deviation))));
+                lower.Add(new(x, mapper.Y(value - (multiplier * deviation))));
             }
             // A single bar gets a 1 px segment so the path still has two points.
             Path(center.Count > 1 ? [.. center] : [center[0], new(center[0].X + 1, center[0].Y)]);
