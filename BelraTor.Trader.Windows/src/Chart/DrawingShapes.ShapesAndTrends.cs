@@ -28,19 +28,19 @@ public static partial class DrawingShapes
                 return new[] { a, b, c };
             }
             // Unit normal to AB, turned a quarter from it; with A (0,0) and B (10,0) it is (0,1).
-            var nxn = -(b.Y - a.Y) / longSide;
-            var nyn = (b.X - a.X) / longSide;
+            var normalX = -(b.Y - a.Y) / longSide;
+            var normalY = (b.X - a.X) / longSide;
             // Signed distance of C from the AB line along that normal, so C may sit on either
             // side; with C (3,5) above it is 5, giving far corners (0,5) and (10,5) and handle
             // (5,5).
-            var shortSide = ((c.X - a.X) * nxn) + ((c.Y - a.Y) * nyn);
-            var d3 = new Point(a.X + (nxn * shortSide), a.Y + (nyn * shortSide));
-            var d2 = new Point(b.X + (nxn * shortSide), b.Y + (nyn * shortSide));
-            Shape(new[] { a, b, d2, d3 });
+            var shortSide = ((c.X - a.X) * normalX) + ((c.Y - a.Y) * normalY);
+            var farA = new Point(a.X + (normalX * shortSide), a.Y + (normalY * shortSide));
+            var farB = new Point(b.X + (normalX * shortSide), b.Y + (normalY * shortSide));
+            Shape(new[] { a, b, farB, farA });
             // Centre of the rectangle, the midpoint of a diagonal, where the text goes.
-            var mid = new Point((a.X + d2.X) / 2, (a.Y + d2.Y) / 2);
+            var mid = new Point((a.X + farB.X) / 2, (a.Y + farB.Y) / 2);
             ShapeText(mid);
-            return new[] { a, b, new Point((d3.X + d2.X) / 2, (d3.Y + d2.Y) / 2) };
+            return new[] { a, b, new Point((farA.X + farB.X) / 2, (farA.Y + farB.Y) / 2) };
         }
 
         /// <summary>
@@ -74,14 +74,14 @@ public static partial class DrawingShapes
             var det = 2 * ((a.X * (c.Y - b.Y)) + (c.X * (b.Y - a.Y)) + (b.X * (a.Y - c.Y)));
             if (System.Math.Abs(det) < 1e-6)
                 return new[] { a, c, b };
-            var cex = ((Sq(a) * (c.Y - b.Y)) + (Sq(c) * (b.Y - a.Y)) + (Sq(b) * (a.Y - c.Y))) / det;
-            var cey = ((Sq(a) * (b.X - c.X)) + (Sq(c) * (a.X - b.X)) + (Sq(b) * (c.X - a.X))) / det;
-            double rad = System.Math.Sqrt(((a.X - cex) * (a.X - cex)) + ((a.Y - cey) * (a.Y - cey)));
+            var cx = ((Sq(a) * (c.Y - b.Y)) + (Sq(c) * (b.Y - a.Y)) + (Sq(b) * (a.Y - c.Y))) / det;
+            var cy = ((Sq(a) * (b.X - c.X)) + (Sq(c) * (a.X - b.X)) + (Sq(b) * (c.X - a.X))) / det;
+            double rad = System.Math.Sqrt(((a.X - cx) * (a.X - cx)) + ((a.Y - cy) * (a.Y - cy)));
             if (rad > Far)
                 return new[] { a, c, b };
             // Negated because screen Y grows downward, so angles increase counter-clockwise as
             // seen on screen; the sine is subtracted below to undo this.
-            double Angle(Point p) => -System.Math.Atan2(p.Y - cey, p.X - cex);
+            double Angle(Point p) => -System.Math.Atan2(p.Y - cy, p.X - cx);
             double ta = Angle(a), sweep = Norm(Angle(b) - ta);
             // If C lies farther counter-clockwise from A than B does, C is not on that path, and
             // the walk goes clockwise with a negative sweep.
@@ -90,7 +90,7 @@ public static partial class DrawingShapes
             // 64 steps give 65 points, so the first point is exactly A and the last is exactly B.
             return System.Linq.Enumerable.Range(0, 65)
                 .Select(k => ta + (sweep * k / 64))
-                .Select(t => new Point(cex + (rad * System.Math.Cos(t)), cey - (rad * System.Math.Sin(t))))
+                .Select(t => new Point(cx + (rad * System.Math.Cos(t)), cy - (rad * System.Math.Sin(t))))
                 .ToArray();
         }
 
