@@ -304,8 +304,8 @@ public static partial class DrawingShapes
             var span = b.X - a.X;
             // A span under 0.001 px would divide by almost zero, so the line's height is taken as
             // A's; e.g. A (0,100), B (100,0), C (50,80) finds the line at 50 and returns 30.
-            var slope = System.Math.Abs(span) < 0.001 ? a.Y : a.Y + (((b.Y - a.Y) * (c.X - a.X)) / span);
-            return c.Y - slope;
+            var lineY = System.Math.Abs(span) < 0.001 ? a.Y : a.Y + (((b.Y - a.Y) * (c.X - a.X)) / span);
+            return c.Y - lineY;
         }
 
         /// <summary>A <b>parallel trend</b>: the line itself, its copy shifted through C, the optional midline and the band.</summary>
@@ -352,7 +352,7 @@ public static partial class DrawingShapes
                 Line(anchors[0], anchors[1]);
                 return anchors;
             }
-            var (left, right, anchorLeft, anchorRight, slope, intercept, sigma, rest) = fit.Value;
+            var (left, right, anchorLeft, anchorRight, slope, intercept, sigma, correlation) = fit.Value;
             var end = d.RayRight ? right + 2000 : right;   // the right ray runs on 2000 bars past the fitted span
             var width = sigma * System.Math.Clamp(d.Deviation, 0.1, 10);
             // Fractional bar positions are rounded for the X mapping, but the price is taken on
@@ -380,7 +380,7 @@ public static partial class DrawingShapes
                 // Clamped on both ends, the upper bound at least 4 so Clamp never sees a minimum
                 // above its maximum; 80 px is left for the text.
                 var x = System.Math.Clamp(ul.X, 4, System.Math.Max(4, frame.PlotWidth - 80));
-                ForecastLabel(x, System.Math.Min(mapper.MainHeight - 4, System.Math.Max(ul.Y, ur.Y) + 16), ForecastText("Trend_Pearson", rest.ToString("0.000", CultureInfo.InvariantCulture)), _color, 10.5);
+                ForecastLabel(x, System.Math.Min(mapper.MainHeight - 4, System.Math.Max(ul.Y, ur.Y) + 16), ForecastText("Trend_Pearson", correlation.ToString("0.000", CultureInfo.InvariantCulture)), _color, 10.5);
             }
             return new[] { P(anchorLeft, 0), P(anchorRight, 0) };   // the line's own anchors, positioned on the fitted bars
         }
@@ -390,7 +390,7 @@ public static partial class DrawingShapes
         /// own bar indexes, slope and intercept in price per bar, the residuals' standard deviation and the Pearson
         /// correlation — null when the series or the span holds fewer than two bars.
         /// </summary>
-        private (int l, int r, int anchorLeft, int anchorRight, double slope, double intercept, double sigma, double rest)? TrendFit(long t1, long t2)
+        private (int l, int r, int anchorLeft, int anchorRight, double slope, double intercept, double sigma, double correlation)? TrendFit(long t1, long t2)
         {
             var s = mapper.Series;
             if (s.Count < 2)
@@ -430,9 +430,9 @@ public static partial class DrawingShapes
             var denominator = System.Math.Sqrt(System.Math.Max(0, (n * syy) - (sy * sy)));
             // Closes that are all equal have no spread, and the correlation is reported as 0
             // instead of dividing by zero.
-            var rest = denominator < 1e-9 ? 0 : ((n * sxy) - (sx * sy)) / (System.Math.Sqrt((n * sxx) - (sx * sx)) * denominator);
+            var correlation = denominator < 1e-9 ? 0 : ((n * sxy) - (sx * sy)) / (System.Math.Sqrt((n * sxx) - (sx * sx)) * denominator);
             // Sigma divides by n, the population form, not n − 1.
-            return (l, r, l0, r0, slope, intercept, System.Math.Sqrt(rss / n), rest);
+            return (l, r, l0, r0, slope, intercept, System.Math.Sqrt(rss / n), correlation);
         }
 
         /// <summary>A <b>flat trend</b>: the line and a level line at C's height over the same span, with the band between them.</summary>
