@@ -52,7 +52,7 @@ public static partial class DrawingShapes
             var points = DrawingShapes.Builder.ShapeArcPoints(a, b, c);
             if (d.Fill)
             {
-                Paint(points, true, Colors.Transparent, 0, FillOf((byte)38, null), LineStyle.Solid);
+                Paint(points, true, Colors.Transparent, 0, FillOf(38, null), LineStyle.Solid);
                 GrabInside(points);
             }
             Path(points, false);
