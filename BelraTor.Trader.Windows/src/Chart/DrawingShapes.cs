@@ -151,7 +151,7 @@ public static partial class DrawingShapes
             _closed = polygon;
         }
 
-        /// <summary>Core fill opacity 1-100 (line 238 --line-fill-opacity).</summary>
+        /// <summary>The drawing's fill opacity 1-100 when set, else the given alpha.</summary>
         private Color FillOf(int alpha = 38, Color? color = null) =>
             ChartColors.WithAlpha(color ?? _color,
                 d.FillOpacity is > 0 and <= 100
@@ -257,12 +257,12 @@ public static partial class DrawingShapes
         }
 
         /// <summary>Best ink/back-mark pair: white over the dark chart,
-        /// near-black over light fills (mark colour-consistency pass).</summary>
+        /// near-black over light fills.</summary>
         private static Color Contrast(Color c) =>
             c.R * 0.299 + c.G * 0.587 + c.B * 0.114 > 150
                 ? Color.FromRgb(18, 20, 23) : Colors.White;
 
-        // ===== Annotations (core fetchers_annot.js 95-824) =================
+        // ===== Annotations ==================================================
         // Every mark carries its own text and is measured first, then pushed
         // to the shared painter at its measured size.
 
@@ -270,7 +270,7 @@ public static partial class DrawingShapes
             string.IsNullOrEmpty(d.Text)
                 ? Loc.Get("Annot_Default_" + d.Kind) : d.Text;
 
-        /// <summary>core annotSize 171: a +/- resize caps 6..72.</summary>
+        /// <summary>A +/- resize caps 6..72.</summary>
         private double AnnotSize => Math.Clamp(d.FontSize, 6, 72);
 
         /// <summary>The text block's size at the current font size.</summary>
@@ -357,7 +357,7 @@ public static partial class DrawingShapes
         }
 
         /// <summary>The note: a dog-ear sheet mark, or a map pin
-        /// for the anchored pin tool (core 107-121).</summary>
+        /// for the anchored pin tool.</summary>
         private void AnnotNote(Point p, bool pin)
         {
             Rect card;
@@ -380,8 +380,7 @@ public static partial class DrawingShapes
             }
             else
             {
-                // Dog-ear mark (annot_tools.js mk_note), not a sticky
-                // rectangle.
+                // Dog-ear mark, not a sticky rectangle.
                 Rect sheet = new(p.X, p.Y - 18, 16, 18);
                 // The top-right corner is clipped 5 px to form the dog-ear.
                 Point[] sheetOutline =
@@ -401,7 +400,7 @@ public static partial class DrawingShapes
                 card = sheet;
             }
             GrabBox(card);
-            // Core line 109: note marks start with a blank text, so the
+            // Note marks start with a blank text, so the
             // visible text card belongs to the entered note; the dot/pin
             // and dog-ear mark remain the pre-edit anchor.
             if (selected || d.OptionOn("always"))
@@ -411,8 +410,7 @@ public static partial class DrawingShapes
         }
 
         /// <summary>The anchored price note: leader + head dot + text
-        /// right of the drag end, or left of it when dragged leftwards
-        /// (fetchers_annot.js m_priceNote).</summary>
+        /// right of the drag end, or left of it when dragged leftwards.</summary>
         private void AnnotPriceNote(Point a, Point b)
         {
             Paint(new[] { a, b }, false, _color, 1);
@@ -428,8 +426,7 @@ public static partial class DrawingShapes
         }
 
         /// <summary>The text table: a grid of cells in reading order, the
-        /// first row in the line colour, grid lines between (core
-        /// fetchers_annot.js m_table).</summary>
+        /// first row in the line colour, grid lines between.</summary>
         private void AnnotTable(Point p)
         {
             List<string[]> rows = AnnotText().Replace("\r", "")
@@ -486,8 +483,7 @@ public static partial class DrawingShapes
             GrabBox(grid);
         }
 
-        /// <summary>Callout: text box + leader to the near-edge tail point
-        /// (fetchers_annot.js m_callout).</summary>
+        /// <summary>Callout: text box + leader to the near-edge tail point.</summary>
         private void AnnotCallout(Point target, Point at)
         {
             string text = AnnotText();
@@ -500,7 +496,7 @@ public static partial class DrawingShapes
         }
 
         /// <summary>A callout's leader, from the box's near edge to its
-        /// point (core m_callout's triangle pair).</summary>
+        /// point.</summary>
         private void AnnotTail(Rect box, Point target)
         {
             Point c = new(box.X + box.Width / 2, box.Y + box.Height / 2);
@@ -520,8 +516,7 @@ public static partial class DrawingShapes
             Grab([c, target]);
         }
 
-        /// <summary>Comment: rounded box + downward tail from its base
-        /// (core m_callout's comment variant, 276-282).</summary>
+        /// <summary>Comment: rounded box + downward tail from its base.</summary>
         private void AnnotComment(Point p)
         {
             string text = AnnotText();
@@ -535,7 +530,7 @@ public static partial class DrawingShapes
             AnnotBox(box.TopLeft, text, AnnotSize);
         }
 
-        /// <summary>Price label plate + leader (core m_callout).</summary>
+        /// <summary>Price label plate + leader.</summary>
         private void AnnotPriceLabel(Point p)
         {
             // Whitespace-only text also falls back to the price alone.
@@ -549,8 +544,7 @@ public static partial class DrawingShapes
             AnnotBox(box.TopLeft, text, AnnotSize);
         }
 
-        /// <summary>Signpost: vertical pole + dot + text above (or below)
-        /// (core m_signpost).</summary>
+        /// <summary>Signpost: vertical pole + dot + text above (or below).</summary>
         private void AnnotSignpost(Point p)
         {
             string text = AnnotText();
@@ -566,8 +560,7 @@ public static partial class DrawingShapes
             AnnotBox(new(p.X - (card.Width + 12) / 2, top), text, AnnotSize);
         }
 
-        /// <summary>Flag mark: pole + pennant anchored at its base
-        /// (fetchers_annot.js m_flag).</summary>
+        /// <summary>Flag mark: pole + pennant anchored at its base.</summary>
         private void AnnotFlag(Point p)
         {
             Path([p, new Point(p.X, p.Y - 26)], width: 1.6);
