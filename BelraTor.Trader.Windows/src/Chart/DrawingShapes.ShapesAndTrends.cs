@@ -28,19 +28,19 @@ public static partial class DrawingShapes
                 return new[] { a, b, c };
             }
             // Unit normal to AB, turned a quarter from it; with A (0,0) and B (10,0) it is (0,1).
-            var nxn = -(b.Y - a.Y) / longSide;
-            var nyn = (b.X - a.X) / longSide;
+            var normalX = -(b.Y - a.Y) / longSide;
+            var normalY = (b.X - a.X) / longSide;
             // Signed distance of C from the AB line along that normal, so C may sit on either
             // side; with C (3,5) above it is 5, giving far corners (0,5) and (10,5) and handle
             // (5,5).
-            var shortSide = ((c.X - a.X) * nxn) + ((c.Y - a.Y) * nyn);
-            var d3 = new Point(a.X + (nxn * shortSide), a.Y + (nyn * shortSide));
-            var d2 = new Point(b.X + (nxn * shortSide), b.Y + (nyn * shortSide));
-            Shape(new[] { a, b, d2, d3 });
+            var shortSide = ((c.X - a.X) * normalX) + ((c.Y - a.Y) * normalY);
+            var farA = new Point(a.X + (normalX * shortSide), a.Y + (normalY * shortSide));
+            var farB = new Point(b.X + (normalX * shortSide), b.Y + (normalY * shortSide));
+            Shape(new[] { a, b, farB, farA });
             // Centre of the rectangle, the midpoint of a diagonal, where the text goes.
-            var mid = new Point((a.X + d2.X) / 2, (a.Y + d2.Y) / 2);
+            var mid = new Point((a.X + farB.X) / 2, (a.Y + farB.Y) / 2);
             ShapeText(mid);
-            return new[] { a, b, new Point((d3.X + d2.X) / 2, (d3.Y + d2.Y) / 2) };
+            return new[] { a, b, new Point((farA.X + farB.X) / 2, (farA.Y + farB.Y) / 2) };
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ public static partial class DrawingShapes
             var points = DrawingShapes.Builder.ShapeArcPoints(a, b, c);
             if (d.Fill)
             {
-                Paint(points, true, Colors.Transparent, 0, FillOf((byte)38, null), LineStyle.Solid);
+                Paint(points, true, Colors.Transparent, 0, FillOf(38, null), LineStyle.Solid);
                 GrabInside(points);
             }
             Path(points, false);
@@ -74,14 +74,14 @@ public static partial class DrawingShapes
             var det = 2 * ((a.X * (c.Y - b.Y)) + (c.X * (b.Y - a.Y)) + (b.X * (a.Y - c.Y)));
             if (System.Math.Abs(det) < 1e-6)
                 return new[] { a, c, b };
-            var cex = ((Sq(a) * (c.Y - b.Y)) + (Sq(c) * (b.Y - a.Y)) + (Sq(b) * (a.Y - c.Y))) / det;
-            var cey = ((Sq(a) * (b.X - c.X)) + (Sq(c) * (a.X - b.X)) + (Sq(b) * (c.X - a.X))) / det;
-            double rad = System.Math.Sqrt(((a.X - cex) * (a.X - cex)) + ((a.Y - cey) * (a.Y - cey)));
+            var cx = ((Sq(a) * (c.Y - b.Y)) + (Sq(c) * (b.Y - a.Y)) + (Sq(b) * (a.Y - c.Y))) / det;
+            var cy = ((Sq(a) * (b.X - c.X)) + (Sq(c) * (a.X - b.X)) + (Sq(b) * (c.X - a.X))) / det;
+            double rad = System.Math.Sqrt(((a.X - cx) * (a.X - cx)) + ((a.Y - cy) * (a.Y - cy)));
             if (rad > Far)
                 return new[] { a, c, b };
             // Negated because screen Y grows downward, so angles increase counter-clockwise as
             // seen on screen; the sine is subtracted below to undo this.
-            double Angle(Point p) => -System.Math.Atan2(p.Y - cey, p.X - cex);
+            double Angle(Point p) => -System.Math.Atan2(p.Y - cy, p.X - cx);
             double ta = Angle(a), sweep = Norm(Angle(b) - ta);
             // If C lies farther counter-clockwise from A than B does, C is not on that path, and
             // the walk goes clockwise with a negative sweep.
@@ -90,7 +90,7 @@ public static partial class DrawingShapes
             // 64 steps give 65 points, so the first point is exactly A and the last is exactly B.
             return System.Linq.Enumerable.Range(0, 65)
                 .Select(k => ta + (sweep * k / 64))
-                .Select(t => new Point(cex + (rad * System.Math.Cos(t)), cey - (rad * System.Math.Sin(t))))
+                .Select(t => new Point(cx + (rad * System.Math.Cos(t)), cy - (rad * System.Math.Sin(t))))
                 .ToArray();
         }
 
@@ -304,8 +304,8 @@ public static partial class DrawingShapes
             var span = b.X - a.X;
             // A span under 0.001 px would divide by almost zero, so the line's height is taken as
             // A's; e.g. A (0,100), B (100,0), C (50,80) finds the line at 50 and returns 30.
-            var slope = System.Math.Abs(span) < 0.001 ? a.Y : a.Y + (((b.Y - a.Y) * (c.X - a.X)) / span);
-            return c.Y - slope;
+            var lineY = System.Math.Abs(span) < 0.001 ? a.Y : a.Y + (((b.Y - a.Y) * (c.X - a.X)) / span);
+            return c.Y - lineY;
         }
 
         /// <summary>A <b>parallel trend</b>: the line itself, its copy shifted through C, the optional midline and the band.</summary>
@@ -352,7 +352,7 @@ public static partial class DrawingShapes
                 Line(anchors[0], anchors[1]);
                 return anchors;
             }
-            var (left, right, anchorLeft, anchorRight, slope, intercept, sigma, rest) = fit.Value;
+            var (left, right, anchorLeft, anchorRight, slope, intercept, sigma, correlation) = fit.Value;
             var end = d.RayRight ? right + 2000 : right;   // the right ray runs on 2000 bars past the fitted span
             var width = sigma * System.Math.Clamp(d.Deviation, 0.1, 10);
             // Fractional bar positions are rounded for the X mapping, but the price is taken on
@@ -380,7 +380,7 @@ public static partial class DrawingShapes
                 // Clamped on both ends, the upper bound at least 4 so Clamp never sees a minimum
                 // above its maximum; 80 px is left for the text.
                 var x = System.Math.Clamp(ul.X, 4, System.Math.Max(4, frame.PlotWidth - 80));
-                ForecastLabel(x, System.Math.Min(mapper.MainHeight - 4, System.Math.Max(ul.Y, ur.Y) + 16), ForecastText("Trend_Pearson", rest.ToString("0.000", CultureInfo.InvariantCulture)), _color, 10.5);
+                ForecastLabel(x, System.Math.Min(mapper.MainHeight - 4, System.Math.Max(ul.Y, ur.Y) + 16), ForecastText("Trend_Pearson", correlation.ToString("0.000", CultureInfo.InvariantCulture)), _color, 10.5);
             }
             return new[] { P(anchorLeft, 0), P(anchorRight, 0) };   // the line's own anchors, positioned on the fitted bars
         }
@@ -390,7 +390,7 @@ public static partial class DrawingShapes
         /// own bar indexes, slope and intercept in price per bar, the residuals' standard deviation and the Pearson
         /// correlation — null when the series or the span holds fewer than two bars.
         /// </summary>
-        private (int l, int r, int anchorLeft, int anchorRight, double slope, double intercept, double sigma, double rest)? TrendFit(long t1, long t2)
+        private (int l, int r, int anchorLeft, int anchorRight, double slope, double intercept, double sigma, double correlation)? TrendFit(long t1, long t2)
         {
             var s = mapper.Series;
             if (s.Count < 2)
@@ -430,9 +430,9 @@ public static partial class DrawingShapes
             var denominator = System.Math.Sqrt(System.Math.Max(0, (n * syy) - (sy * sy)));
             // Closes that are all equal have no spread, and the correlation is reported as 0
             // instead of dividing by zero.
-            var rest = denominator < 1e-9 ? 0 : ((n * sxy) - (sx * sy)) / (System.Math.Sqrt((n * sxx) - (sx * sx)) * denominator);
+            var correlation = denominator < 1e-9 ? 0 : ((n * sxy) - (sx * sy)) / (System.Math.Sqrt((n * sxx) - (sx * sx)) * denominator);
             // Sigma divides by n, the population form, not n − 1.
-            return (l, r, l0, r0, slope, intercept, System.Math.Sqrt(rss / n), rest);
+            return (l, r, l0, r0, slope, intercept, System.Math.Sqrt(rss / n), correlation);
         }
 
         /// <summary>A <b>flat trend</b>: the line and a level line at C's height over the same span, with the band between them.</summary>
