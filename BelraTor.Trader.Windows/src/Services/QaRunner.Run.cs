@@ -18,7 +18,7 @@ namespace BelraTor.Trader.Windows.Services;
 /// </summary>
 public sealed partial class QaRunner
 {
-    // The UAT run's symbols and the latency of each of its orders, which QaRunner.9's order helpers add to.
+    // The UAT run's symbols and the latency of each of its orders, which the order helpers in QaRunner.UatOrders.cs add to.
     private List<SymbolInfo> symbols = [];
     private List<(string Label, int Ms, long Shown)> latencies = [];
 
