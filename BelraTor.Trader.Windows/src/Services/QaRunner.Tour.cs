@@ -25,7 +25,7 @@ public sealed partial class QaRunner
         var started = Process.GetCurrentProcess().StartTime;
         var settings = AppHost.Settings;
         // Arabic, dark, four charts and a fixed window size are the baseline every screenshot is
-        // taken in. One-click stays off until step 9 turns it on.
+        // taken in. One-click stays off until the one-click step turns it on.
         settings.Language = "ar";
         settings.Theme = "Dark";
         settings.ChartGrid = 4;
@@ -73,7 +73,7 @@ public sealed partial class QaRunner
         // earlier run.
         await CloseEverythingAsync();
         var chart = Main.Charts[0];
-        // 1 every timeframe
+        // every timeframe
         foreach (var tf in Timeframe.All)
         {
             chart.SetTimeframe(tf.Name);
@@ -84,7 +84,7 @@ public sealed partial class QaRunner
         // read for drawings.
         chart.SetTimeframe("M15");
         await Until(() => !chart.IsLoading && chart.Series.Count > 0, 6_000);
-        // 2 every style
+        // every style
         foreach (var style in new[] { ChartStyle.Line, ChartStyle.Bar, ChartStyle.HollowCandles,
             ChartStyle.CandleSticks, ChartStyle.Candles })
         {
@@ -92,7 +92,7 @@ public sealed partial class QaRunner
             await Frames(3);
             Step($"chart style {style}", chart.Style == style);
         }
-        // 3 indicators, including two that add a panel
+        // indicators, including two that add a panel
         chart.AddIndicator(IndicatorSpec.Of("sma", "#F5A623"));
         chart.AddIndicator(IndicatorSpec.Of("bbands"));
         chart.AddIndicator(IndicatorSpec.Of("rsi"));
@@ -106,7 +106,7 @@ public sealed partial class QaRunner
             overlays.Count == 7
             && overlays.All(i => Enumerable.Range(0, i.Item2.Count).Any(k => !double.IsNaN(i.Item2.Output(0)[k]))),
             string.Join(", ", overlays.Select(i => i.Item2.Label)));
-        // 4 drawings anchored to time and price
+        // drawings anchored to time and price
         await CatalogOnLiveDataAsync(chart);
         chart.DeleteAllDrawings();
         var bars = chart.Series;
@@ -152,7 +152,7 @@ public sealed partial class QaRunner
         // -1 records that no answer came back.
         _numbers["order_round_trip_ms"] = outcome?.RoundTripMs ?? -1;
         await Until(() => Session.Positions.Count == positionsBefore + 1, 3000);
-        // H double click with one id sends one order
+        // double click with one id sends one order
         var positionsNow = Session.Positions.Count;
         // Both calls share one id, so the session must hand back the same task and only one sell
         // may reach the server. The half-second delay gives a duplicate fill time to appear in the
@@ -181,7 +181,7 @@ public sealed partial class QaRunner
         Step("buy limit with SL and TP from the ticket", ticket.LastOutcome?.Accepted == true
             && Session.Orders.Count == ordersBefore + 1, ticket.ResultText);
         Main.Ticket?.Close();
-        // 7 drag a line and confirm: from the position, its TP, and the pending order
+        // drag a line and confirm: from the position, its TP, and the pending order
         chart.SetSymbol("EURUSD");
         chart.SetTimeframe("M5");
         await Until(() => !chart.IsLoading && chart.Series.Count > 0, 6_000);
@@ -211,7 +211,7 @@ public sealed partial class QaRunner
         Main.ActiveChart = chart;
         await Frames(3);
         await Shot("03-chart-trade-lines.png");
-        // 8 partial close, keeps the chart rule
+        // partial close, keeps the chart rule
         var volumeBefore = Session.Positions[position.Id].Volume;
         // The same half, volumeBefore / 2, is used in the wait and in the check, so all three must
         // stay in step.
@@ -220,7 +220,7 @@ public sealed partial class QaRunner
             && p.Volume == volumeBefore / 2, 3000);
         Step("partial close half", partial.Accepted && Session.Positions[position.Id].Volume == volumeBefore / 2,
             $"{Fixed.Lots(volumeBefore)} → {Fixed.Lots(Session.Positions[position.Id].Volume)}");
-        // 5 + J drop the wire mid edit, then read state and portfolio again after reconnecting
+        // drop the wire mid edit, then read state and portfolio again after reconnecting
         var beforeDrop = Session.Positions.Count;
         var seqBefore = Session.LastSeq;
         // The order is started without awaiting, and the link is dropped right after, so the order
@@ -248,7 +248,7 @@ public sealed partial class QaRunner
             && Session.Positions.Count == beforeDrop + 1,
             $"result {(resumed is null ? "none" : resumed.Accepted ? "accepted" : resumed.Reason)}, "
             + $"positions {beforeDrop} → {Session.Positions.Count}");
-        // 9 one-click sell writes nothing until on
+        // one-click sell writes nothing until on
         settings.OneClickTrading = true;
         // The charts read the setting only on refresh, so each one is refreshed after the flag
         // changes.
@@ -262,7 +262,7 @@ public sealed partial class QaRunner
         // Turned off again so later chart clicks cannot trade.
         settings.OneClickTrading = false;
         foreach (var c in Main.Charts) c.RefreshOneClick();
-        // 6 double click on a position shows its chart; 10 tools without switching apps
+        // double click on a position shows its chart; tools without switching apps
         var open = Session.Positions.Values.FirstOrDefault();
         if (open is not null)
         {
@@ -301,7 +301,7 @@ public sealed partial class QaRunner
         {
             Step("columns: Swap hidden from Trade and shown again", false, "no trade table");
         }
-        // 8 close all
+        // close all
         await CloseEverythingAsync();
         Step("close all positions and delete pending orders",
             Session.Positions.Count == 0 && Session.Orders.Count == 0,
@@ -319,7 +319,7 @@ public sealed partial class QaRunner
         await Frames(3);
         await Shot("09-journal.png");
         await RedesignAsync(chart, eurusd);
-        // 10 light theme and English left to right
+        // light theme and English left to right
         settings.Theme = "Light";
         settings.Language = "en";
         App.ApplyTheme("Light");
@@ -347,7 +347,7 @@ public sealed partial class QaRunner
         AppHost.Window.Height = 960;
         Step("back to Arabic (right to left)",
             AppHost.Window.FlowDirection == FlowDirection.RightToLeft);
-        // N measurements
+        // measurements
         if (Options.PerfSeconds > 0) await PerfAsync(Options.PerfSeconds);
     }
 }

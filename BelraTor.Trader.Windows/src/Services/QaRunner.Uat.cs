@@ -9,7 +9,7 @@ using BelraTor.Trader.Windows.ViewModels;
 namespace BelraTor.Trader.Windows.Services;
 
 /// <summary>
-/// elvaVia UAT (charter rule 41). Drives the real application against the real
+/// elvaVia UAT. Drives the real application against the real
 /// cTrader Open API kitchen of elvaVia: sign in, the account and its symbols, four
 /// charts with the live candle redone on every price, the order flow every chart
 /// verifies first (the live group), a buy limit, SL and TP on a position, the positions
@@ -31,7 +31,7 @@ public sealed partial class QaRunner
             return;
         }
 
-        // One language, one theme, one layout -- named in the charter and the memory.
+        // One language, one theme, one layout.
         var settings = AppHost.Settings;
         settings.Language = "ar";
         settings.Theme = "Dark";
@@ -182,7 +182,7 @@ public sealed partial class QaRunner
         await TicketAsync(symbols[Math.Min(3, symbols.Count - 1)], false, "0.03", 300, 600);
         await TicketAsync(symbols[0], false, "0.10", 25, 50);
 
-        // The buy limit (charter rule 41.c): never a price already passed, so the server
+        // The buy limit: never a price already passed, so the server
         // placed it where IT is asked.
         await PaceAsync();
         Main.OpenTicket(symbols[0].Name);
@@ -206,7 +206,7 @@ public sealed partial class QaRunner
             orderId != 0, pending.ResultText);
         Main.Ticket?.Close();
 
-        // Modifications: SL and TP on the first position (allowed at once, charter 41.k).
+        // Modifications: SL and TP on the first position (allowed at once).
         if (eurId is long firstId && Session.Positions.TryGetValue(firstId, out var firstPosition))
         {
             await PaceAsync();
@@ -244,7 +244,7 @@ public sealed partial class QaRunner
             !tiny.Accepted, _rejections[^1]);
 
         // A sell whose stop loss is on the wrong side: refused with a clear text, no click
-        // to break (precondition-gated; the charter's negative walk).
+        // to break (precondition-gated).
         if (gbpId is long secondId && Session.Positions.TryGetValue(secondId, out var wrong))
         {
             await PaceAsync();
@@ -260,7 +260,7 @@ public sealed partial class QaRunner
                 !bad.Accepted, _rejections[^1]);
         }
 
-        // Partial close, asked for once (charter rule 41.l): half of the sell.
+        // Partial close, asked for once: half of the sell.
         if (gbpId is long partialId && Session.Positions.TryGetValue(partialId, out var partial))
         {
             await PaceAsync();
@@ -292,7 +292,7 @@ public sealed partial class QaRunner
             Step("pending order deleted", !Session.Orders.ContainsKey(orderId), Main.Notice);
         }
 
-        // A dropped connection, recovered by itself (rule 41.n): break the connection under
+        // A dropped connection, recovered by itself: break the connection under
         // the open positions and watch it come back by itself with the same state.
         var held = Session.Positions.Keys.Order().ToList();
         var drop = Stopwatch.StartNew();
