@@ -11,7 +11,7 @@ public sealed partial class QaRunner
 {
 	async Task RedesignAsync(ChartViewModel chart, SymbolInfo eurusd)
 	{
-		var app = AppHost.Settings;
+		var settings = AppHost.Settings;
 		foreach (var number in new[] { 1, 2, 3, 5, 6 })
 		{
 			Main.SetGridCommand.Execute(number);
@@ -27,7 +27,7 @@ public sealed partial class QaRunner
 		await Frames();
 
 		Step("quick panel on every chart while one click trading is off",
-			!app.OneClickTrading && Main.Charts.All(c => c.OneClickVisible), string.Empty);
+			!settings.OneClickTrading && Main.Charts.All(c => c.OneClickVisible), string.Empty);
 		// Old questions are cleared so that a count of one belongs to this buy alone.
 		_questions.Clear();
 		var beforeQuick = Session.Positions.Count;
@@ -36,9 +36,9 @@ public sealed partial class QaRunner
 		Step("quick buy asks first when one click trading is off",
 			_questions.Count == 1 && Session.Positions.Count == beforeQuick + 1, _questions.FirstOrDefault() ?? "no question");
 		Main.Toolbox.RebuildExposure();
-		var gold = Main.Toolbox.ExposureRows.FirstOrDefault(r => r.Asset == "EUR");
+		var euro = Main.Toolbox.ExposureRows.FirstOrDefault(r => r.Asset == "EUR");
 		Step("exposure tab: the buy holds EUR and owes USD",
-			gold is { IsGain: true } && Main.Toolbox.ExposureRows.Any(r => r.Asset == "USD" && r.IsLoss),
+			euro is { IsGain: true } && Main.Toolbox.ExposureRows.Any(r => r.Asset == "USD" && r.IsLoss),
 			string.Join(", ", Main.Toolbox.ExposureRows.Select(r => $"{r.Asset} {r.Amount} ({r.InAccount})")));
 		Main.Toolbox.SelectedTab = 4;
 		await Frames();
@@ -61,32 +61,32 @@ public sealed partial class QaRunner
 		// The risk calculator: the ticket opened on EURUSD, one click on SL+ and one on TP-
 		Main.OpenTicket("EURUSD");
 		await Frames();
-		var measurements = Main.Ticket.ViewModel;
+		var ticket = Main.Ticket.ViewModel;
 		// Both texts are emptied so the first step seeds a price from the quote.
-		measurements.ExecutionIndex = 0;
-		measurements.SlText = string.Empty;
-		measurements.StepPriceCommand.Execute("sl+");
-		measurements.TpText = string.Empty;
-		measurements.StepPriceCommand.Execute("tp-");
+		ticket.ExecutionIndex = 0;
+		ticket.SlText = string.Empty;
+		ticket.StepPriceCommand.Execute("sl+");
+		ticket.TpText = string.Empty;
+		ticket.StepPriceCommand.Execute("tp-");
 		await Frames();
 		// Five digits are used for EURUSD. Text that cannot be parsed gives 0, which fails the
 		// check against the ask.
-		var seeded = Fixed.ParsePrice(measurements.SlText, 5) ?? 0;
+		var seeded = Fixed.ParsePrice(ticket.SlText, 5) ?? 0;
 		// The quote is read again here because the ask may have moved since it was first read.
 		Step("first + on an empty stop: ten pips over the ask (a sell's stop loss)",
-			seeded > (quote = Session.Quotes[eurusd.Id]).Ask && measurements.SlMoneyText.StartsWith('-'), $"SL {measurements.SlText}: {measurements.SlMoneyText}; TP {measurements.TpText}: {measurements.TpMoneyText}");
+			seeded > (quote = Session.Quotes[eurusd.Id]).Ask && ticket.SlMoneyText.StartsWith('-'), $"SL {ticket.SlText}: {ticket.SlMoneyText}; TP {ticket.TpText}: {ticket.TpMoneyText}");
 
 		// Size by risk: 1 % of the balance, at the stop loss typed
-		measurements.RiskText = "1";
-		await measurements.SizeByRiskCommand.ExecuteAsync(null);
+		ticket.RiskText = "1";
+		await ticket.SizeByRiskCommand.ExecuteAsync(null);
 		await Frames();
 		// Side is Sell because the seeded stop lies above the ask. 100 bps is the same 1 % typed
 		// in the ticket.
 		var sized = await Session.RiskSizeAsync(new RiskSizeReq { SymbolId = eurusd.Id, Side = Side.Sell, StopLoss = seeded, RiskBps = 100 });
 		Step("volume by 1 % risk at the stop loss",
 			sized.Volume > 0 && sized.EstimatedLoss <= sized.RiskBudget
-			&& Fixed.ParseLots(measurements.VolumeText) is { } sizedLots && Math.Abs(sizedLots - sized.Volume) <= eurusd.VolumeStep,
-			$"volume {measurements.VolumeText}, expected {Fixed.Lots(sized.Volume)}, loss {Fixed.Money(sized.EstimatedLoss)}");
+			&& Fixed.ParseLots(ticket.VolumeText) is { } sizedLots && Math.Abs(sizedLots - sized.Volume) <= eurusd.VolumeStep,
+			$"volume {ticket.VolumeText}, expected {Fixed.Lots(sized.Volume)}, loss {Fixed.Money(sized.EstimatedLoss)}");
 		await ShotWindow(Main.Ticket, "02-order-ticket.png");
 		Main.Ticket?.Close();
 
@@ -101,22 +101,22 @@ public sealed partial class QaRunner
 		Main.Toolbox.HistoryPeriod = 5;
 
 		// Chart templates: save this chart's look, apply it to another
-		app.Templates["QA"] = ChartTemplate.From(chart.Layout);
+		settings.Templates["QA"] = ChartTemplate.From(chart.Layout);
 		var other = Main.Charts.First(c => !ReferenceEquals(c, chart));
-		other.ApplyTemplate(app.Templates["QA"]);
+		other.ApplyTemplate(settings.Templates["QA"]);
 		Step("template applied to another chart",
 			other.Indicators.Select(i => i.Id).SequenceEqual(chart.Indicators.Select(i => i.Id)) && other.Style == chart.Style,
 			string.Join(", ", other.Indicators.Select(i => i.Id)));
 
 		// Chart profiles: save two charts under a name, open it again
-		app.Profiles["QA"] = new() { Charts = Main.Charts.Take(2).Select(c => c.Layout.Clone()).ToList(), ChartGrid = 2 };
+		settings.Profiles["QA"] = new() { Charts = Main.Charts.Take(2).Select(c => c.Layout.Clone()).ToList(), ChartGrid = 2 };
 		Main.LoadProfile("QA");
 		await Until(() => Main.Charts.All(c => !c.IsLoading), 8000);
 		Step("profile opens its charts", Main.Charts.Count == 2 && Main.VisibleCharts.Count == 2, string.Join(", ", Main.Charts.Select(c => c.Title)));
 		Main.SetGridCommand.Execute(4);
 		// The QA entries are removed so they do not stay in the settings.
-		app.Templates.Remove("QA");
-		app.Profiles.Remove("QA");
+		settings.Templates.Remove("QA");
+		settings.Profiles.Remove("QA");
 
 		// Backspace and the undo
 		chart = Main.Charts[0];
@@ -128,15 +128,15 @@ public sealed partial class QaRunner
 		Step("Backspace deletes the last drawing, Ctrl+Z brings it back", undone && chart.Drawings.Count == drawings, $"{drawings} drawings");
 
 		// Themes, rose and the green-red candles
-		app.Theme = "Midnight"; app.Accent = "Rose"; app.CandleColors = "GreenRed";
-		App.ApplyTheme(app.Theme);
+		settings.Theme = "Midnight"; settings.Accent = "Rose"; settings.CandleColors = "GreenRed";
+		App.ApplyTheme(settings.Theme);
 		foreach (var c in Main.Charts) c.Invalidate();
 		await Frames(6);
 		await Shot("16-midnight-rose.png");
 		Step("theme choices: Midnight, rose accent, green and red candles",
 			ThemeKit.Chart.Background == System.Windows.Media.Colors.Black, string.Empty);
-		app.Theme = "Dark"; app.Accent = "Teal"; app.CandleColors = "BlueRed";
-		App.ApplyTheme(app.Theme);
+		settings.Theme = "Dark"; settings.Accent = "Teal"; settings.CandleColors = "BlueRed";
+		App.ApplyTheme(settings.Theme);
 		foreach (var c in Main.Charts) c.Invalidate();
 
 		// Market Watch: a symbol with nothing is hidden, and the hidden ones are shown again
