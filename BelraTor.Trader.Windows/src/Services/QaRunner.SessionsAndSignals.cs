@@ -64,8 +64,8 @@ public sealed partial class QaRunner
             _questions.Count == 1 && settings.SignedOut && PasswordVault.LoadToken(server.Name, login) is null
             && PasswordVault.Load(server.Name, login) is null && PasswordVault.PendingSignOuts().Count == 0, $"«{Main.Notice}»");
         // The token was taken before the sign-out, which erases it from the session and the vault.
-        var onDifferentToken = await TokenRefusedAsync(server, login, heldToken);
-        Step("the server refuses the old token of this device", onDifferentToken == "session_ended", onDifferentToken ?? "accepted");
+        var oldTokenError = await TokenRefusedAsync(server, login, heldToken);
+        Step("the server refuses the old token of this device", oldTokenError == "session_ended", oldTokenError ?? "accepted");
         // A null error means the probe was accepted, so the other device's token still works.
         Step("the other device stays signed in", other.State == LinkState.Connected
             && await TokenRefusedAsync(server, login, otherToken) is null, other.State.ToString());
@@ -229,19 +229,19 @@ public sealed partial class QaRunner
         await Frames(4);
 
         Main.TileCharts = false;
-        var open = await SignalChartAsync("XAUUSD", "M30", gold, "signals-01-xauusd-m30.png");
-        if (open.Item1 is not null)
+        var goldM30 = await SignalChartAsync("XAUUSD", "M30", gold, "signals-01-xauusd-m30.png");
+        if (goldM30.Item1 is not null)
         {
-            await Signals(open.Item1);
+            await Signals(goldM30.Item1);
         }
-        var euroH1 = await SignalChartAsync("EURUSD", "M30", euro, "signals-02-eurusd-m30.png");
+        var euroM30 = await SignalChartAsync("EURUSD", "M30", euro, "signals-02-eurusd-m30.png");
         // M5 is expected to show no signals; see the check in SignalChartAsync.
         await SignalChartAsync("XAUUSD", "M5", gold, "signals-09-xauusd-m5-no-signals.png");
 
         // The newest signal of each chart, its window over the live chart.
         foreach (var attempt in new System.Func<Task<(ChartViewModel?, TrendState?, SymbolInfo)>>[]
         {
-            () => Task.FromResult(euroH1), () => Task.FromResult(open), () => SignalChartAsync("XAUUSD", "M15", gold, "signals-04-xauusd-m15.png"),
+            () => Task.FromResult(euroM30), () => Task.FromResult(goldM30), () => SignalChartAsync("XAUUSD", "M15", gold, "signals-04-xauusd-m15.png"),
             () => SignalChartAsync("EURUSD", "H1", euro, "signals-05-eurusd-h1.png"), () => SignalChartAsync("XAUUSD", "M5", gold, "signals-06-xauusd-m5.png"),
             () => SignalChartAsync("EURUSD", "M15", euro, "signals-07-eurusd-m15.png")
         })
@@ -325,11 +325,11 @@ public sealed partial class QaRunner
         // The same bars with the script's tables, then with the ATR set by hand, for comparison.
         foreach (var (tables, label) in new[] { (1, "the script's tables"), (2, "ATR by hand") })
         {
-            var captain = BelraTorTrend.Def.Defaults;
-            captain[6] = tables;
+            var parameters = BelraTorTrend.Def.Defaults;
+            parameters[6] = tables;
             // A standalone instance over the chart's bars, so the chart's own indicator and its
             // state stay as they are.
-            var instance = new IndicatorInstance(BelraTorTrend.Def, captain);
+            var instance = new IndicatorInstance(BelraTorTrend.Def, parameters);
             instance.Update(chart.PreviewBars());
             if (instance.Annotations(chart.SignatureContext())?.State is TrendState flat)
             {
