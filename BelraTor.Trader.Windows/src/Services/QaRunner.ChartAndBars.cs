@@ -45,8 +45,8 @@ public sealed partial class QaRunner
         if (eurusd == null) { Step("EURUSD on this server", false, "missing"); return; }
 
         // Orders are placed only while NT_QA_NOTRADE is unset.
-        var noTrade = Environment.GetEnvironmentVariable("NT_QA_NOTRADE") == null;
-        if (Session.CanTrade(eurusd.Id) && noTrade)
+        var mayTrade = Environment.GetEnvironmentVariable("NT_QA_NOTRADE") == null;
+        if (Session.CanTrade(eurusd.Id) && mayTrade)
         {
             var buy = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, eurusd.MinVolume, 0, 0, 0);
             var sell = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Sell, eurusd.MinVolume, 0, 0, 0);
@@ -68,7 +68,7 @@ public sealed partial class QaRunner
                              && !Session.Positions.ContainsKey(buy.PositionId)
                              && !Session.Positions.ContainsKey(sell.PositionId), 10000);
         }
-        else if (noTrade)
+        else if (mayTrade)
             Step("EURUSD trades now", false, $"{Loc.Market(Session.Closed(eurusd.Id), false)}: the trade history is drawn from earlier deals only");
 
         Main.ShowTradeChart("EURUSD");
