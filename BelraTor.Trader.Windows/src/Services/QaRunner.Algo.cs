@@ -128,7 +128,7 @@ public sealed partial class QaRunner
         var algo = computed.FirstOrDefault(i => i.Spec == spec).Instance;
         var reference = computed.FirstOrDefault(i => i.Spec == builtin).Instance;
         // compare with a tolerance instead of asking for identical bits
-        var differencing = 0; var maximum = 0.0;
+        var compared = 0; var maximum = 0.0;
         if (algo != null && reference != null)
         {
             for (var i = 0; i < Math.Min(algo.Count, reference.Count); i++)
@@ -140,16 +140,16 @@ public sealed partial class QaRunner
                 // Bars where both sides are NaN are skipped and not counted as compared.
                 if (double.IsNaN(a)) continue;
                 maximum = Math.Max(maximum, Math.Abs(a - b));
-                differencing++;
+                compared++;
             }
         }
         // The step needs more than 50 compared bars and every difference below 1e-12.
         Step("the indicator template runs in its sandbox and equals the chart's MA(20)",
-            algo != null && differencing > 50 && maximum < 1e-12,
+            algo != null && compared > 50 && maximum < 1e-12,
             algo == null
                 ? chart.AlgoRun(spec!)?.Error ?? "no answer"
-                : $"{differencing} bars compared, largest difference {maximum:G3}");
-        _numbers["indicator_bars_compared"] = differencing;
+                : $"{compared} bars compared, largest difference {maximum:G3}");
+        _numbers["indicator_bars_compared"] = compared;
         await Shot("algo-01-indicator-on-chart.png");
         await ShotWindow(editor, "algo-02-editor.png");
 
@@ -239,8 +239,8 @@ public sealed partial class QaRunner
                 string.Join(" | ", log.Take(2)));
             Step("the robot bought 0.01 lot through the kitchen",
                 log.Any(l => l.EndsWith("bought", StringComparison.Ordinal)), string.Join(" | ", log));
-            var opened = log.FirstOrDefault(l => l.Contains("closed #", StringComparison.Ordinal));
-            Step("the robot closed its own position a few ticks later", opened != null, opened ?? "no close");
+            var closedLine = log.FirstOrDefault(l => l.Contains("closed #", StringComparison.Ordinal));
+            Step("the robot closed its own position a few ticks later", closedLine != null, closedLine ?? "no close");
 
             // At least two new deals are expected: one for the open and one for the close.
             await Until(() => Session.Deals.Skip(dealsBefore).Count() >= 2, 10000);
