@@ -22,9 +22,9 @@ public sealed partial class QaRunner
             return;
         }
 
-        var set = AppHost.Settings;
-        set.Language = "ar";
-        set.Theme = "Dark";
+        var settings = AppHost.Settings;
+        settings.Language = "ar";
+        settings.Theme = "Dark";
         // WPF ignores Width and Height while the window is maximized, so the state is set back to
         // Normal first. The fixed size, Arabic and Dark keep the screenshots comparable.
         AppHost.Window.WindowState = System.Windows.WindowState.Normal;
@@ -35,7 +35,7 @@ public sealed partial class QaRunner
         // A trailing slash is ignored, and an empty DirectoryUrl setting means the built-in
         // address.
         Step("the app uses the published directory", !AppHost.DirectoryIsMock
-            && directory.BaseUrl.ToString().TrimEnd('/') == (set.DirectoryUrl.Length > 0 ? set.DirectoryUrl : "https://directory.example").TrimEnd('/'),
+            && directory.BaseUrl.ToString().TrimEnd('/') == (settings.DirectoryUrl.Length > 0 ? settings.DirectoryUrl : "https://directory.example").TrimEnd('/'),
             $"{directory.BaseUrl} (built in: https://directory.example)");
 
         ServerProfile? listed;
@@ -44,21 +44,21 @@ public sealed partial class QaRunner
             var brokers = await directory.SearchAsync("BelraTor");
             // The name match is exact and case-sensitive, so a differently spelled entry leaves
             // listed null.
-            var theirs = brokers.FirstOrDefault(b => b.DisplayName == "BelraTor");
-            listed = theirs == null ? null : HomeServer.Pick(theirs)?.Profile(theirs);
+            var broker = brokers.FirstOrDefault(b => b.DisplayName == "BelraTor");
+            listed = broker == null ? null : HomeServer.Pick(broker)?.Profile(broker);
             Step("the directory's signed answer lists BelraTor and its server", listed != null,
-                listed != null ? $"{theirs!.DisplayName} ({theirs.LegalName}) · {listed.Name} · {listed.Url}" : $"{brokers.Count} result(s): {string.Join(", ", brokers.Select(b => b.DisplayName))}");
+                listed != null ? $"{broker!.DisplayName} ({broker.LegalName}) · {listed.Name} · {listed.Url}" : $"{brokers.Count} result(s): {string.Join(", ", brokers.Select(b => b.DisplayName))}");
 
             // The logo: one request, a file kept on this computer, and the same picture read back.
             var stopwatch = Stopwatch.StartNew();
-            var logoBytes = theirs == null ? null : await AppHost.Logos.GetAsync(directory, theirs);
+            var logoBytes = broker == null ? null : await AppHost.Logos.GetAsync(directory, broker);
             Step("the company's logo comes from the directory and matches its signed SHA-256",
-                logoBytes != null && theirs!.LogoUrl!.StartsWith("/v1/brokers/logo/", StringComparison.Ordinal),
-                logoBytes != null ? $"{logoBytes.Length} bytes, sha {theirs!.LogoSha256![..12]}…, {stopwatch.ElapsedMilliseconds} ms, kept in {AppHost.Logos.Folder}" : $"none (logoSha256 \"{theirs?.LogoSha256}\", logoUrl \"{theirs?.LogoUrl}\")");
+                logoBytes != null && broker!.LogoUrl!.StartsWith("/v1/brokers/logo/", StringComparison.Ordinal),
+                logoBytes != null ? $"{logoBytes.Length} bytes, sha {broker!.LogoSha256![..12]}…, {stopwatch.ElapsedMilliseconds} ms, kept in {AppHost.Logos.Folder}" : $"none (logoSha256 \"{broker?.LogoSha256}\", logoUrl \"{broker?.LogoUrl}\")");
             stopwatch.Restart();
             // Load reads only the local copy by its SHA-256, so matching the downloaded bytes
             // shows the cache was written.
-            var again = theirs == null ? null : AppHost.Logos.Load(theirs.LogoSha256);
+            var again = broker == null ? null : AppHost.Logos.Load(broker.LogoSha256);
             Step("the second time it comes from this computer", again != null && again.SequenceEqual(logoBytes ?? System.Array.Empty<byte>()), $"{stopwatch.ElapsedMilliseconds} ms, no download");
 
             // CertSha256 must be empty, not null, to pass this pattern, and each pin must be 64
