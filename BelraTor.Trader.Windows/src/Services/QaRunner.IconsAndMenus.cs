@@ -19,10 +19,10 @@ namespace BelraTor.Trader.Windows.Services
         /// </summary>
         async Task IconsAsync()
         {
-            var main = AppHost.Window;
+            var window = AppHost.Window;
             // The headers are listed before any menu opens, so the set walked is fixed at the
             // start.
-            foreach (var top in Find<MenuItem>(main).Where(m => m.Role == MenuItemRole.TopLevelHeader).ToList())
+            foreach (var top in Find<MenuItem>(window).Where(m => m.Role == MenuItemRole.TopLevelHeader).ToList())
             {
                 top.IsSubmenuOpen = true;
                 await Frames(3);
@@ -48,7 +48,7 @@ namespace BelraTor.Trader.Windows.Services
                 top.IsSubmenuOpen = false;
             }
 
-            var fibonacci = Find<WpfButton>(main).FirstOrDefault(b => b.Tag as string == "Fibonacci");
+            var fibonacci = Find<WpfButton>(window).FirstOrDefault(b => b.Tag as string == "Fibonacci");
             Step("drawing strip on the toolbar", fibonacci is not null,
                 fibonacci is null ? "no Fibonacci button" : "Fibonacci and the other groups");
             if (fibonacci is not null)
