@@ -10,7 +10,7 @@ namespace BelraTor.Trader.Windows.Services;
 
 public sealed partial class QaRunner
 {
-    private async Task Drawings()
+    private async Task DrawingsAsync()
     {
         var settings = AppHost.Settings;
 

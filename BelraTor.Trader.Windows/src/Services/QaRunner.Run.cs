@@ -56,7 +56,7 @@ public sealed partial class QaRunner
                 { Sessions: true } => SessionsAsync(),
                 { AlgoImport: true } => AlgoImportAsync(),
                 { Bars: true } => BarsAsync(),
-                { Drawings: true } => Drawings(),
+                { Drawings: true } => DrawingsAsync(),
                 { Chart: true } => ChartAsync(),
                 { Reopen: true } => ReopenAsync(),
                 { Demo: true } => DemoAsync(),

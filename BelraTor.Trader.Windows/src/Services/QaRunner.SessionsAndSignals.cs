@@ -232,7 +232,7 @@ public sealed partial class QaRunner
         var goldM30 = await SignalChartAsync("XAUUSD", "M30", gold, "signals-01-xauusd-m30.png");
         if (goldM30.Item1 is not null)
         {
-            await Signals(goldM30.Item1);
+            await SignalPanelAsync(goldM30.Item1);
         }
         var euroM30 = await SignalChartAsync("EURUSD", "M30", euro, "signals-02-eurusd-m30.png");
         // M5 is expected to show no signals; see the check in SignalChartAsync.

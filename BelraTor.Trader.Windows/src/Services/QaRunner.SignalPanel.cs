@@ -14,7 +14,7 @@ namespace BelraTor.Trader.Windows.Services;
 /// </summary>
 public sealed partial class QaRunner
 {
-  public async Task Signals(ChartViewModel chart)
+  public async Task SignalPanelAsync(ChartViewModel chart)
   {
     AppSettings settings = AppHost.Settings;
     // Both languages meet both themes, and the run ends on English dark before the reset below
