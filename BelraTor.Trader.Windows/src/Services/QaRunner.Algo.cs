@@ -345,7 +345,7 @@ public sealed partial class QaRunner
     /// Trade deals (kind 0 in, 1 out) show side and volume. Of the others, kind 5 is a dividend, and "balance" is the
     /// fallback.
     /// </summary>
-    private static string FormatDeal(Deal d) => d.Kind is 0 or 1
+    private static string FormatDeal(Deal d) => d.Kind is DealKind.In or DealKind.Out
         ? $"{Enum.GetName(d.Side)} {Fixed.Lots(d.Volume)}"
-        : d.Kind == 5 ? "dividend" : "balance";
+        : d.Kind == DealKind.Dividend ? "dividend" : "balance";
 }

@@ -190,7 +190,7 @@ public sealed partial class QaRunner
         TradeHistoryPager pager = Main.Toolbox.HistoryPager;
         await Until(() => pager.Done && pager.Deals.Count > 0, 10000);
         // A single page of exactly 200 deals shows that the pager stopped after the first page.
-        Step("the first page only when the tab opens", pager.Pages == 1 && pager.Deals.Count == 200,
+        Step("the first page only when the tab opens", pager.Pages == 1 && pager.Deals.Count == TradeHistoryPager.PageSize,
              $"{pager.Deals.Count} deals in {pager.Pages} page");
 
         // keep scrolling the grid until its pager has loaded every page
@@ -208,8 +208,8 @@ public sealed partial class QaRunner
         }
         // Distinct ids show that no page was loaded twice while scrolling.
         Step("after scrolling: more than 200 deals, each once",
-             pager.Deals.Count > 200 && pager.Deals.Select(d => d.Id).Distinct().Count() == pager.Deals.Count
-             && Main.Toolbox.History.Count > 200,
+             pager.Deals.Count > TradeHistoryPager.PageSize && pager.Deals.Select(d => d.Id).Distinct().Count() == pager.Deals.Count
+             && Main.Toolbox.History.Count > TradeHistoryPager.PageSize,
              $"{pager.Deals.Count} deals in {pager.Pages} pages, {Main.Toolbox.History.Count} rows, done {pager.Done}");
         await Shot("orders-08-history-after-scroll.png");
         await Main.Toolbox.PeriodTotalsCommand.ExecuteAsync(null);
@@ -241,14 +241,14 @@ public sealed partial class QaRunner
             await Until(() => Session.Quotes.TryGetValue(eurusd.Id, out var quote) && quote.Bid > 0 && quote.Ask > 0, 3000);
             // Equity is divided by 100,000,000 to turn the fixed-point value into money before it
             // is compared with the margin from Calc.
-            decimal money = (decimal)Session.Metrics.Equity / 100_000_000m;
+            decimal money = (decimal)Session.Metrics.Equity / Fixed.MoneyScale;
             // The margin is asked for a volume of 10000, which is why the lot count below is
             // multiplied back by 10_000.
-            decimal perLot = Session.Calc.Margin(eurusd, Side.Buy, 10000) ?? 540m;
+            decimal perLot = Session.Calc.Margin(eurusd, Side.Buy, Fixed.LotScale) ?? 540m;
             // This is the largest volume the chosen share of equity carries, rounded down to a
             // whole VolumeStep. For example, money 50,000, perLot 500 and percent 99 give 99 lots,
             // or 990,000. With VolumeStep 1000, a raw 995,500 becomes 995,000.
-            long bigLots = (long)(money * percent / (100 * perLot) * 10_000m) / eurusd.VolumeStep * eurusd.VolumeStep;
+            long bigLots = (long)(money * percent / (100 * perLot) * Fixed.LotScale) / eurusd.VolumeStep * eurusd.VolumeStep;
             OrderOutcome big = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market,
                 Side.Buy, bigLots, 0, 0, 0);
             if (!big.Accepted)

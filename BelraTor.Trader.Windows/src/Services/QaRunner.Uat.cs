@@ -382,14 +382,14 @@ public sealed partial class QaRunner
                 continue;
             }
             var appFloating = profits.Sum(p => p!.Value)
-                + Session.Positions.Values.Sum(p => p.Swap) / 100_000_000m;
+                + (decimal)Session.Positions.Values.Sum(p => p.Swap) / Fixed.MoneyScale;
             // Floating profit is equity minus balance minus credit, scaled down: 12_345_000_000
             // raw is 123.45.
-            var kitchenFloating = (decimal)(metrics.Equity - metrics.Balance - Session.Credit) / 100_000_000m;
+            var kitchenFloating = (decimal)(metrics.Equity - metrics.Balance - Session.Credit) / Fixed.MoneyScale;
             // -1 stands for a margin that could not be computed, which fails the tolerance unless
             // the server margin is near -1.
             var appMargin = calc.AccountMargin(Session.Positions.Values) ?? -1m;
-            var kitchenMargin = (decimal)metrics.Margin / 100_000_000m;
+            var kitchenMargin = (decimal)metrics.Margin / Fixed.MoneyScale;
             // The margin gap is taken from the same read-out as the best profit gap, not from its
             // own best.
             if (Math.Abs(appFloating - kitchenFloating) < bestProfit)
