@@ -208,7 +208,6 @@ public sealed partial class QaRunner
         var handle = new System.Windows.Interop.WindowInteropHelper(AppHost.Window).Handle;
         var point = control.PointToScreen(new Point(plot * 0.45, control.LastFrame.Mapper.MainHeight * 0.55));
         var origin = AppHost.Window.PointToScreen(new Point(0, 0));
-        var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(AppHost.Window);
         // Packs client coordinates as Win32 expects for mouse messages: y in the high word, x in
         // the low 16 bits, both measured from the window's own origin. A point 500 px right and
         // 300 px down gives (300 << 16) | 500.

@@ -156,8 +156,7 @@ public sealed partial class QaRunner
             first = Session.Positions.TryGetValue(open.PositionId, out start) ? start.Sl : 0;
             long id = open.PositionId;
             await Until(() => Session.Positions.TryGetValue(id, out Position? p) && p.Sl > first, 120000);
-            Position? p2 = null;
-            moved = Session.Positions.TryGetValue(open.PositionId, out p2) ? p2.Sl : 0;
+            moved = Session.Positions.TryGetValue(open.PositionId, out Position? p2) ? p2.Sl : 0;
         }
         Step("a buy with a 100 point trailing stop: the kitchen set its first stop",
              first > 0 && start?.TrailingPoints == 100,

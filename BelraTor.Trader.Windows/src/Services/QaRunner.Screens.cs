@@ -110,7 +110,7 @@ public sealed partial class QaRunner
     /// afterwards, from the same pixels.</summary>
     private void Record(string name, string file, List<string> problems)
     {
-        _screens.Add(new(name, _theme!, Loc.Language, file, problems));
+        _screens.Add(new(name, _theme, Loc.Language, file, problems));
         // A screen passes only with no problems. Details list at most six, e.g. nine problems show
         // six and " (+3)".
         Step($"{Loc.Language} {_theme}: {name}", problems.Count == 0,
@@ -292,7 +292,7 @@ public sealed partial class QaRunner
         }
 
         // The divider strip: its tool buttons and the magnet.
-        if (((FrameworkElement)AppHost.Window).FindName("DrawStrip") is Panel strip)
+        if (AppHost.Window.FindName("DrawStrip") is Panel strip)
         {
             // The list is taken up front because clicks change the visual tree. The magnet has no
             // string Tag and is found by its tooltip.
