@@ -101,11 +101,11 @@ public sealed partial class QaRunner
         chart2.AddIndicator(IndicatorSpec.Of("ema", "#B57EDC"));
         chart2.AddIndicator(IndicatorSpec.Of("stoch"));
         chart2.AddIndicator(IndicatorSpec.Of("atr"));
-        var overlays = chart.ComputedIndicators().Concat(chart2.ComputedIndicators()).ToList();
+        var indicators = chart.ComputedIndicators().Concat(chart2.ComputedIndicators()).ToList();
         Step("indicators MA, EMA, Bollinger, RSI, MACD, ATR, Stochastic",
-            overlays.Count == 7
-            && overlays.All(i => Enumerable.Range(0, i.Item2.Count).Any(k => !double.IsNaN(i.Item2.Output(0)[k]))),
-            string.Join(", ", overlays.Select(i => i.Item2.Label)));
+            indicators.Count == 7
+            && indicators.All(i => Enumerable.Range(0, i.Item2.Count).Any(k => !double.IsNaN(i.Item2.Output(0)[k]))),
+            string.Join(", ", indicators.Select(i => i.Item2.Label)));
         // drawings anchored to time and price
         await CatalogOnLiveDataAsync(chart);
         chart.DeleteAllDrawings();

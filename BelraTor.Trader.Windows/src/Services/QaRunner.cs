@@ -181,9 +181,9 @@ public sealed partial class QaRunner
             Step(theirs.Label + ": the same numbers as the chart's MA(20)", n > 50 && worst < 1e-9, $"{n} bars compared, largest difference {worst:G3}");
         }
         // The MQL4 one is not a price overlay: it draws in a pane of its own.
-        var second = chart.ComputedIndicators()
+        var momentum = chart.ComputedIndicators()
             .Where(c => c.Spec.IsAlgo).Skip(2).FirstOrDefault();
-        var m = second.Instance;
+        var m = momentum.Instance;
         Step("the MQL4 momentum draws in its own pane", m is not null && !m.Def.Overlay && Enumerable.Range(0, m.Count).Any(i => !double.IsNaN(m.Output(0)[i])),
             m is null ? "missing" : $"{m.Label}, {Enumerable.Range(0, m.Count).Count(i => !double.IsNaN(m.Output(0)[i]))} bars with a value");
         chart.RemoveIndicator(builtin);
