@@ -18,7 +18,7 @@ namespace BelraTor.Trader.Windows.Services;
 /// </summary>
 public sealed partial class QaRunner
 {
-    // The UAT run's symbols and the latency of each of its orders, which QaRunner.9's order helpers add to.
+    // The UAT run's symbols and the latency of each of its orders, which the order helpers in QaRunner.UatOrders.cs add to.
     private List<SymbolInfo> symbols = [];
     private List<(string Label, int Ms, long Shown)> latencies = [];
 
@@ -56,7 +56,7 @@ public sealed partial class QaRunner
                 { Sessions: true } => SessionsAsync(),
                 { AlgoImport: true } => AlgoImportAsync(),
                 { Bars: true } => BarsAsync(),
-                { Drawings: true } => Drawings(),
+                { Drawings: true } => DrawingsAsync(),
                 { Chart: true } => ChartAsync(),
                 { Reopen: true } => ReopenAsync(),
                 { Demo: true } => DemoAsync(),

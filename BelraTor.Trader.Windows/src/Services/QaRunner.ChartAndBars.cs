@@ -45,8 +45,8 @@ public sealed partial class QaRunner
         if (eurusd == null) { Step("EURUSD on this server", false, "missing"); return; }
 
         // Orders are placed only while NT_QA_NOTRADE is unset.
-        var noTrade = Environment.GetEnvironmentVariable("NT_QA_NOTRADE") == null;
-        if (Session.CanTrade(eurusd.Id) && noTrade)
+        var mayTrade = Environment.GetEnvironmentVariable("NT_QA_NOTRADE") == null;
+        if (Session.CanTrade(eurusd.Id) && mayTrade)
         {
             var buy = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Buy, eurusd.MinVolume, 0, 0, 0);
             var sell = await Session.PlaceOrderAsync(Ids.New(), eurusd.Id, OrderType.Market, Side.Sell, eurusd.MinVolume, 0, 0, 0);
@@ -68,7 +68,7 @@ public sealed partial class QaRunner
                              && !Session.Positions.ContainsKey(buy.PositionId)
                              && !Session.Positions.ContainsKey(sell.PositionId), 10000);
         }
-        else if (noTrade)
+        else if (mayTrade)
             Step("EURUSD trades now", false, $"{Loc.Market(Session.Closed(eurusd.Id), false)}: the trade history is drawn from earlier deals only");
 
         Main.ShowTradeChart("EURUSD");
@@ -208,7 +208,6 @@ public sealed partial class QaRunner
         var handle = new System.Windows.Interop.WindowInteropHelper(AppHost.Window).Handle;
         var point = control.PointToScreen(new Point(plot * 0.45, control.LastFrame.Mapper.MainHeight * 0.55));
         var origin = AppHost.Window.PointToScreen(new Point(0, 0));
-        var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(AppHost.Window);
         // Packs client coordinates as Win32 expects for mouse messages: y in the high word, x in
         // the low 16 bits, both measured from the window's own origin. A point 500 px right and
         // 300 px down gives (300 << 16) | 500.
