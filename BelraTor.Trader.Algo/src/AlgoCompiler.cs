@@ -17,11 +17,11 @@ public static class AlgoCompiler
 {
     public const string ForbiddenCode = "NTA100";
 
-    private static readonly CSharpParseOptions Parse = new(LanguageVersion.Preview);
+    private static readonly CSharpParseOptions ParseOptions = new(LanguageVersion.Preview);
 
     private static readonly SyntaxTree Usings = CSharpSyntaxTree.ParseText(
         "global using System;\nglobal using System.Collections.Generic;\nglobal using System.Linq;\nglobal using BelraTor.Algo;\n",
-        Parse, path: "Usings.cs", encoding: Encoding.UTF8);
+        ParseOptions, path: "Usings.cs", encoding: Encoding.UTF8);
 
     /// <summary>The runtime's core assemblies and the SDK, as files: the same set the sandbox loads.</summary>
     private static readonly Lazy<MetadataReference[]> References = new(() =>
@@ -46,7 +46,7 @@ public static class AlgoCompiler
 
     /// <summary>The user's file, as a tree whose line numbers are the ones typed.</summary>
     public static SyntaxTree ParseUser(string source) =>
-        CSharpSyntaxTree.ParseText(SourceText.From(source ?? string.Empty, Encoding.UTF8), Parse, path: "Algo.cs");
+        CSharpSyntaxTree.ParseText(SourceText.From(source ?? string.Empty, Encoding.UTF8), ParseOptions, path: "Algo.cs");
 
     /// <summary>Unoptimised, so that an exception's stack frame names the user's line it came from.</summary>
     public static CSharpCompilation CompilationFor(SyntaxTree tree, string assemblyName = "BelraTorAlgo") =>
