@@ -152,12 +152,12 @@ public static class MqlImport
         }
 
         // 4. The file.
-        var source2 = new StringBuilder();
+        var header = new StringBuilder();
         // In the header, "MQL" becomes the detected language, as in "// Imported from MQL4 by
         // BelraTor."
-        source2.Append(Marker.Replace("MQL", language)).Append('\n');
-        source2.Append("// MQL's names (SetIndexBuffer, iMA, CopyBuffer, OrderSend, CTrade...) come from BelraTor's own layer and run in\n");
-        source2.Append("// BelraTor's sandbox: no files, no network, no DLLs, the chart's own symbol (docs/algo, section 8).\n");
+        header.Append(Marker.Replace("MQL", language)).Append('\n');
+        header.Append("// MQL's names (SetIndexBuffer, iMA, CopyBuffer, OrderSend, CTrade...) come from BelraTor's own layer and run in\n");
+        header.Append("// BelraTor's sandbox: no files, no network, no DLLs, the chart's own symbol (docs/algo, section 8).\n");
         // Each platform ENUM_ name used here is aliased to int, so `ENUM_TIMEFRAMES tf` compiles.
         // A sorted set writes each alias once, in a fixed order.
         var enumConstants = new SortedSet<string>(
@@ -207,7 +207,7 @@ public static class MqlImport
         host.Append("    }\n}\n");
 
         // The notes go under the header. Whatever the converter misses is for the compiler to catch and repair.
-        var converted = string.Concat(source2.ToString(), string.Concat(notes.Select(n => "// - " + n + "\n")), "\n",
+        var converted = string.Concat(header.ToString(), string.Concat(notes.Select(n => "// - " + n + "\n")), "\n",
                                       usings.ToString(), "\n", host.ToString());
         // The notes were already written into the header, so anything Mend adds reaches the
         // ImportResult only.
@@ -276,12 +276,12 @@ public static class MqlImport
             }
             else
             {
-                var length = i + 1 < text.Length ? text.Substring(i, 2) : string.Empty;
+                var two = i + 1 < text.Length ? text.Substring(i, 2) : string.Empty;
                 var three = i + 2 < text.Length ? text.Substring(i, 3) : string.Empty;
                 // The longest operator wins: `<<=` is one token, `<<` two characters, anything
                 // else one. Near the end of the text the longer lookaheads are empty.
                 i += three is "<<=" or ">>=" ? 3 :
-                     length is "==" or "!=" or "<=" or "<<" or ">=" or ">>" or "&&" or "&=" or "||" or "|=" or
+                     two is "==" or "!=" or "<=" or "<<" or ">=" or ">>" or "&&" or "&=" or "||" or "|=" or
                                "++" or "+=" or "--" or "-=" or "->" or "*=" or "/=" or "%=" or "^=" or "::" ? 2 : 1;
                 tokens.Add(new Token(TokenKind.Punct, text[start..i]));
             }
@@ -679,8 +679,8 @@ public static class MqlImport
         var output = new StringBuilder();
         // Comments before the declaration stay in front of it.
         var lead = string.Concat(tokens.TakeWhile(t => t.Blank).Where(t => t.Kind == TokenKind.Comment).Select(t => t.Text + "\n    "));
-        var static_ = caps.TakeWhile(t => t.Text is "static" or "const").Select(t => t.Text).ToList();
-        var rest = caps.Skip(static_.Count).ToList();
+        var modifiers = caps.TakeWhile(t => t.Text is "static" or "const").Select(t => t.Text).ToList();
+        var rest = caps.Skip(modifiers.Count).ToList();
         // Anything that is not `type names;` is copied as code, with comments dropped and spacing
         // kept.
         if (rest.Count < 2 || rest[^1].Text != ";") return lead + Code(tokens.Where(t => !t.Blank || t.Kind == TokenKind.Space).ToList(), refs);
@@ -882,8 +882,8 @@ public static class MqlImport
                 var name = member[Previous(member, call)].Text;
                 // A constructor bears the type's name and is written without a return type.
                 var isCtor = name == part.Name;
-                var params_ = Parameters(member.GetRange(call + 1, Matching(member, call) - call - 1));
-                var ps = string.Join(", ", params_.Select(p => p.Array ? "MqlArray<" + p.Type + "> " + p.Name
+                var parameters = Parameters(member.GetRange(call + 1, Matching(member, call) - call - 1));
+                var ps = string.Join(", ", parameters.Select(p => p.Array ? "MqlArray<" + p.Type + "> " + p.Name
                     : (p.ByRef && !MqlClasses.Contains(p.Type) ? "ref " : string.Empty) + p.Type + " " + p.Name + (p.Default.Length > 0 ? " = " + p.Default : string.Empty)));
                 var specifiers = member.Take(Previous(member, call)).Where(t => !t.Blank).Select(t => t.Text).Where(w => w is not ("static" or "const")).ToList();
                 members.Append("    ").Append(access).Append(' ').Append(isCtor ? string.Empty : string.Join(" ", specifiers) + " ")
