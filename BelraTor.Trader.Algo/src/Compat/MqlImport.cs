@@ -676,7 +676,6 @@ public static class MqlImport
                                       Dictionary<string, List<int>> refs, bool field)
     {
         var caps = tokens.Where(t => !t.Blank).ToList();
-        var output = new StringBuilder();
         // Comments before the declaration stay in front of it.
         var lead = string.Concat(tokens.TakeWhile(t => t.Blank).Where(t => t.Kind == TokenKind.Comment).Select(t => t.Text + "\n    "));
         var modifiers = caps.TakeWhile(t => t.Text is "static" or "const").Select(t => t.Text).ToList();
