@@ -998,7 +998,7 @@ public static class MqlImport
             {
                 var unary = node.AncestorsAndSelf().OfType<PrefixUnaryExpressionSyntax>().FirstOrDefault(p => p.IsKind(SyntaxKind.LogicalNotExpression));
                 // `!count` on an int becomes `((count) == 0)`.
-                return unary != null ? ((TextSpan, string)?)(unary.Span, $"(({unary.Operand}) == 0)") : null;
+                return unary != null ? (unary.Span, $"(({unary.Operand}) == 0)") : null;
             }
             case "CS0019":
             {
@@ -1020,14 +1020,14 @@ public static class MqlImport
                 // The error points at a use: the declaration in the same member gets the default value.
                 var declarator = (node.AncestorsAndSelf().OfType<MemberDeclarationSyntax>().FirstOrDefault())
                     ?.DescendantNodes().OfType<VariableDeclaratorSyntax>().FirstOrDefault(v => v.Identifier.Text == name && v.Initializer == null);
-                return declarator != null ? ((TextSpan, string)?)(declarator.Span, name + " = default") : null;
+                return declarator != null ? (declarator.Span, name + " = default") : null;
             }
             case "CS0161":
             {
                 var method = node.AncestorsAndSelf().OfType<BaseMethodDeclarationSyntax>().FirstOrDefault();
                 // The closing brace is replaced by `return default;` and a brace, so every path
                 // that runs off the end returns the type's default.
-                return method?.Body is { } body ? ((TextSpan, string)?)(body.CloseBraceToken.Span, "return default;\n}") : null;
+                return method?.Body is { } body ? (body.CloseBraceToken.Span, "return default;\n}") : null;
             }
             case "CS0236":
             {
@@ -1055,7 +1055,7 @@ public static class MqlImport
             }
             case "CS0664":
                 // `float f = 1.5;` becomes `float f = (float)(1.5);`.
-                return node is ExpressionSyntax { } literal ? ((TextSpan, string)?)(literal.Span, $"(float)({literal})") : null;
+                return node is ExpressionSyntax { } literal ? (literal.Span, $"(float)({literal})") : null;
             case "CS0031" or "CS0221":
             {
                 // A constant that does not fit the declared type is cast to it unchecked, so it wraps as it does in MQL.
@@ -1063,7 +1063,7 @@ public static class MqlImport
                 var to = Regex.Match(message, @"to a '([^']+)'").Groups[1].Value;
                 // `int mask = 0xFFFFFFFF;` becomes `int mask = unchecked((int)(0xFFFFFFFF));`,
                 // which is -1.
-                return to.Length > 0 ? ((TextSpan, string)?)(expression.Span, $"unchecked(({to})({expression}))") : null;
+                return to.Length > 0 ? (expression.Span, $"unchecked(({to})({expression}))") : null;
             }
         }
         return null;
