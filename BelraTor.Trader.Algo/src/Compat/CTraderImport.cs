@@ -59,7 +59,7 @@ public static class CTraderImport
         if (declarations.Count > 0)
         {
             var wrapper = SyntaxFactory.NamespaceDeclaration(SyntaxFactory.ParseName("cAlgo")).WithUsings(usingList).WithMembers(SyntaxFactory.List(declarations));
-            root = root.WithMembers(SyntaxFactory.List(root.Members.Where(m => m is BaseNamespaceDeclarationSyntax).Prepend((MemberDeclarationSyntax) wrapper)));
+            root = root.WithMembers(SyntaxFactory.List(root.Members.Where(m => m is BaseNamespaceDeclarationSyntax).Prepend(wrapper)));
         }
 
         var header = new List<string>
@@ -139,7 +139,7 @@ public static class CTraderImport
         private IEnumerable<MemberDeclarationSyntax> Parameter(string className, PropertyDeclarationSyntax property, AttributeSyntax attribute)
         {
             var name = Positional(attribute) ?? property.Identifier.Text;
-            var type = ((BasePropertyDeclarationSyntax) property).Type.ToString();
+            var type = property.Type.ToString();
             var kept = WithoutAttribute(property, "Parameter");
             var initial = Named(attribute, "DefaultValue");
 
@@ -148,8 +148,8 @@ public static class CTraderImport
                 notes.Add("The source " + property.Identifier.Text + " of " + className + " is the closes (Bars.ClosePrices); BelraTor does not choose a source series in the settings.");
                 // The new property keeps only the type, name and modifiers. Its accessors and
                 // attributes are dropped because it always returns the closes.
-                yield return SyntaxFactory.PropertyDeclaration(((BasePropertyDeclarationSyntax) property).Type, property.Identifier)
-                    .WithModifiers(((MemberDeclarationSyntax) property).Modifiers)
+                yield return SyntaxFactory.PropertyDeclaration(property.Type, property.Identifier)
+                    .WithModifiers(property.Modifiers)
                     .WithExpressionBody(SyntaxFactory.ArrowExpressionClause(SyntaxFactory.ParseExpression("Bars.ClosePrices")))
                     .WithSemicolonToken(SyntaxFactory.Token(SyntaxKind.SemicolonToken));
                 yield break;
