@@ -169,10 +169,10 @@ public sealed class BacktestBroker : IAlgoBroker
         var id = _nextId++;
         if (type == Con.OrderType.Market)
         {
-            var autoReason = TryOpen(id, side, volume, sl, tp);
-            return Task.FromResult(autoReason == null
+            var reason = TryOpen(id, side, volume, sl, tp);
+            return Task.FromResult(reason == null
                 ? new OrderOutcome(true, "", side == Con.Side.Buy ? ask : bid, id, 0, id, 0, 0, "")
-                : OrderOutcome.Failed(autoReason));
+                : OrderOutcome.Failed(reason));
         }
         // An explicit expiry time is accepted only with Gtd expiration. Day is resolved to the
         // end of the current simulated day.
@@ -252,9 +252,9 @@ public sealed class BacktestBroker : IAlgoBroker
         if (calc.AccountMarginUnits(positions) is not { } required)
             return "NoPrice";
         Int128 currentEquity = Balance;
-        foreach (var someone in positions)
+        foreach (var p in positions)
         {
-            if (calc.ProfitUnits(someone) is not { } profit) return "NoPrice";
+            if (calc.ProfitUnits(p) is not { } profit) return "NoPrice";
             currentEquity += profit;
         }
         // Requires total equity to cover total margin, unlike PlaceAsync, which compares against
