@@ -282,9 +282,9 @@ public sealed class RobotRunner : IAsyncDisposable
         {
             // The account snapshot is awaited first, so each tick carries the state current when
             // it was sent.
-            var gone = await _process.TickAsync(new TickMsg(timeMs, bid, ask,
+            var stopRequested = await _process.TickAsync(new TickMsg(timeMs, bid, ask,
                 await Bridge.SnapshotAsync().ConfigureAwait(true))).ConfigureAwait(true);
-            if (!gone) return true;
+            if (!stopRequested) return true;
             // The algorithm stopped itself; the process is stopped and tick delivery ends.
             await _process.StopAsync().ConfigureAwait(true);
             return false;
