@@ -244,8 +244,8 @@ public sealed class AlgoProcess : IAsyncDisposable
             null => new AlgoStoppedException(AlgoEnd.Crash, "The sandbox stopped answering.", 0),
             0 => new AlgoStoppedException(AlgoEnd.Stopped, "Stopped.", 0),
             5 => new AlgoStoppedException(AlgoEnd.Protocol, "The sandbox broke the protocol.", 0),
-            unchecked((int)0xC00000FD) or 4 => new AlgoStoppedException(AlgoEnd.Stack, "The algo's recursion went too deep and it was stopped.", 0),
-            unchecked((int)0xC0000017) or 3 => new AlgoStoppedException(AlgoEnd.Memory, "The algo used more memory than allowed and was stopped.", 0),
+            SandboxProcess.StackOverflow or 4 => new AlgoStoppedException(AlgoEnd.Stack, "The algo's recursion went too deep and it was stopped.", 0),
+            SandboxProcess.OutOfMemory or 3 => new AlgoStoppedException(AlgoEnd.Memory, "The algo used more memory than allowed and was stopped.", 0),
             _ => new AlgoStoppedException(AlgoEnd.Crash, $"The sandbox ended (code 0x{code:X8}).", 0),
         };
         // If another cause was recorded first, that one is returned instead of this one.

@@ -11,9 +11,9 @@ namespace BelraTor.Trader.Algo;
 public sealed class SandboxProcess : IDisposable
 {
     /// <summary>The exit code a process ended for lack of memory gets on Windows; AlgoProcess reads it as Memory.</summary>
-    private const int OutOfMemory = unchecked((int)0xC0000017);
+    internal const int OutOfMemory = unchecked((int)0xC0000017);
     /// <summary>The same for a stack overflow, which the runtime reports on standard error on every OS.</summary>
-    private const int StackOverflow = unchecked((int)0xC00000FD);
+    internal const int StackOverflow = unchecked((int)0xC00000FD);
 
     private readonly Process _process;
     private readonly SandboxLimits _limits;
