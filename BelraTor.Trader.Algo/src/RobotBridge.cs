@@ -171,7 +171,7 @@ public sealed class RobotBridge
       // A nonzero ExpiresUs is allowed only with expiration 2. The clock is turned from ms into
       // µs.
       if (!Enum.IsDefined((OrderExpiration)r.Expiration) ||
-          (r.Expiration != 2 && r.ExpiresUs != 0) ||
+          ((OrderExpiration)r.Expiration != OrderExpiration.Gtd && r.ExpiresUs != 0) ||
           OrderExpiry.Check((OrderExpiration)r.Expiration, r.ExpiresUs, Broker.NowMs * 1000L)
             != ExpiryProblem.None)
         return "Invalid or expired pending order lifetime.";
