@@ -73,12 +73,12 @@ internal sealed class MqlProgram(Algo algo)
     /// <summary>MQL5's applied price.</summary>
     public DataSeries Price(int applied) => applied switch
     {
-        1 => Bars.Close,
-        2 => Bars.Open,
-        3 => Bars.High,
-        4 => Bars.Low,
-        5 => Bars.Median,
-        6 => Bars.Typical,
+        Mql5Prices.PRICE_CLOSE => Bars.Close,
+        Mql5Prices.PRICE_OPEN => Bars.Open,
+        Mql5Prices.PRICE_HIGH => Bars.High,
+        Mql5Prices.PRICE_LOW => Bars.Low,
+        Mql5Prices.PRICE_MEDIAN => Bars.Median,
+        Mql5Prices.PRICE_TYPICAL => Bars.Typical,
         _ => throw new NotSupportedException($"Applied price {applied} is not available."),
     };
 
