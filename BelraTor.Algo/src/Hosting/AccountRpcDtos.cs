@@ -22,7 +22,7 @@ public sealed record PositionDto(
         // Explicit PriceDigits wins; the empty check stops an empty Symbol matching an empty
         // chartName. Match is case-sensitive.
         int? digits = PriceDigits
-            ?? (!string.IsNullOrEmpty(Symbol) && Symbol == chartName ? chartDigits : (int?)null);
+            ?? (!string.IsNullOrEmpty(Symbol) && Symbol == chartName ? chartDigits : null);
         // Out-of-range gives null with no fallback: PriceDigits 15 on the chart's symbol yields
         // null.
         return digits is >= 0 and <= 12 ? digits : null;
