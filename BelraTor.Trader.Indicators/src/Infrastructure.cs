@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace BelraTor.Trader.Indicators;
 
-/// <summary>One adjustable parameter (FR2065).</summary>
+/// <summary>One adjustable parameter.</summary>
 /// <param name="Id">Invariant key — what presets and the formula save use ("fast").</param>
 /// <param name="NameAr">Arabic label ("البُعد").</param>
 /// <param name="NameEn">English label ("Period").</param>
@@ -11,16 +11,16 @@ namespace BelraTor.Trader.Indicators;
 /// <param name="Integer">Round to a whole number — period lengths, ZigZag depth.</param>
 public sealed record ParamDef(string Id, string NameAr, string NameEn, double Default, double Min, double Max, bool Integer = true)
 {
-    /// <summary>The values this is chosen from (FR2067). Null for a continuous range.</summary>
+    /// <summary>The values this is chosen from. Null for a continuous range.</summary>
     public string[]? ChoicesAr { get; init; }
 
     /// <summary>The Arabic choices in English, position for position.</summary>
     public string[]? ChoicesEn { get; init; }
 }
 
-/// <summary>One drawable output line (FR2065).</summary>
+/// <summary>One drawable output line.</summary>
 /// <param name="Id">Invariant key.</param>
-/// <param name="Shift">How many bars the line sits away from the candle (FR2063). Null: no shift.</param>
+/// <param name="Shift">How many bars the line sits away from the candle. Null: no shift.</param>
 /// <param name="Color">Default color; the user may override.</param>
 public sealed record OutputDef(string Id, Plot Plot = Plot.Line, string Color = "#4AA3EF",
     Func<double[], int>? Shift = null)
@@ -29,15 +29,15 @@ public sealed record OutputDef(string Id, Plot Plot = Plot.Line, string Color = 
     public Func<double[], double>? Width { get; init; }
 }
 
-/// <summary>One indicator definition: pure data + a pure evaluation function (FR2629 — no framework dependency).</summary>
+/// <summary>One indicator definition: pure data + a pure evaluation function (no framework dependency).</summary>
 public sealed class IndicatorDef
 {
-    /// <summary>Invariant key ("sma") — what a synchronized template's <c>indicatorIds</c> names (FR2055).</summary>
+    /// <summary>Invariant key ("sma") — what a synchronized template's <c>indicatorIds</c> names.</summary>
     public required string Id { get; init; }
     public required IndicatorGroup Group { get; init; }
     public required string NameAr { get; init; }
     public required string NameEn { get; init; }
-    /// <summary>Drawn over the candles rather than below them — decided by the author (FR2068), never inferred at runtime.</summary>
+    /// <summary>Drawn over the candles rather than below them — decided by the author, never inferred at runtime.</summary>
     public bool Overlay { get; init; }
     public ParamDef[] Params { get; init; } = [];
     public required OutputDef[] Outputs { get; init; }
@@ -45,11 +45,11 @@ public sealed class IndicatorDef
     /// <summary>A fixed vertical range, e.g. 0–100 for RSI; null auto-ranges.</summary>
     public (double Min, double Max)? Range { get; init; }
 
-    /// <summary>The indicator's defining equation, in plain mathematical notation (FR2069).</summary>
+    /// <summary>The indicator's defining equation, in plain mathematical notation.</summary>
     public required string Formula { get; init; }
 
     /// <summary>
-    /// How many bars before the last computed one an incremental evaluation restarts (FR2072). Zero — every value depends
+    /// How many bars before the last computed one an incremental evaluation restarts. Zero — every value depends
     /// on at most the bars already known.
     /// </summary>
     public int Lookahead { get; init; }
@@ -62,18 +62,18 @@ public sealed class IndicatorDef
     /// <summary>Evaluate over all bars from the first new one. New output rows are NaN until the evaluation assigns a value.</summary>
     public required Action<Calc, int> Run { get; init; }
 
-    /// <summary>Include the parameters in the indicator's label — <c>CPF(5, 20, 3)</c>, <c>ZigZag(21)</c> (FR2065).</summary>
+    /// <summary>Include the parameters in the indicator's label — <c>CPF(5, 20, 3)</c>, <c>ZigZag(21)</c>.</summary>
     public bool Signature { get; init; }
 
     /// <summary>
-    /// How many leading parameters the label itself shows (FR2065) — zero, and the bare name alone; negative, all of them.
+    /// How many leading parameters the label itself shows — zero, and the bare name alone; negative, all of them.
     /// </summary>
     public int LabelParams { get; init; } = -1;
 
     /// <summary>The short name the label is built from.</summary>
     public string Short { get; init; } = "";
 
-    /// <summary>The marks an indicator draws on the chart (FR2384). Null: none.</summary>
+    /// <summary>The marks an indicator draws on the chart. Null: none.</summary>
     public Func<Calc, IndicatorContext, Annotations>? Annotate { get; init; }
     public double[] Defaults => [.. Params.Select(p => p.Default)];
 
@@ -156,8 +156,8 @@ public sealed class BarData
 }
 
 /// <summary>
-/// A per-bar calculation buffer. Evaluation writes from <c>from</c>; source data stays ready (FR2494)
-/// and an instance is not shared between concurrent computations (§7.12).
+/// A per-bar calculation buffer. Evaluation writes from <c>from</c>; source data stays ready
+/// and an instance is not shared between concurrent computations.
 /// </summary>
 public sealed class Calc
 {
@@ -190,7 +190,7 @@ public sealed class Calc
     /// <summary>Parameter rounded to an integer ≥1.</summary>
     public int I(int index) => Math.Max(1, (int)Math.Round(P[index]));
 
-    /// <summary>The working buffer at <paramref name="index"/>, grown on the full record (FR2501).</summary>
+    /// <summary>The working buffer at <paramref name="index"/>, grown on the full record.</summary>
     public double[] W(int index)
     {
         // Missing buffers up to index are created, NaN-filled. Buffers persist across updates, so
@@ -275,7 +275,7 @@ public sealed class IndicatorInstance
     /// <summary>The bars the last update evaluated — zero while nothing changed.</summary>
     public int LastComputed { get; private set; }
 
-    /// <summary>How far the output's line moves away from the candle, in bars (FR2063) — zero without a shift.</summary>
+    /// <summary>How far the output's line moves away from the candle, in bars — zero without a shift.</summary>
     public int Shift(int output) => Def.Outputs[output].Shift?.Invoke(Parameters) ?? 0;
 
     /// <summary>Its annotations on <paramref name="context"/> — computed once per revision of the bars and the context.</summary>
@@ -295,7 +295,7 @@ public sealed class IndicatorInstance
 
     /// <summary>
     /// Compute into the buffer; evaluation resumes past the bars already done when the definition allows it and the same
-    /// history load is known (§5.2), from <c>max(0, done - 1 - lookahead)</c>; new outputs start NaN and evaluation writes values.
+    /// history load is known, from <c>max(0, done - 1 - lookahead)</c>; new outputs start NaN and evaluation writes values.
     /// </summary>
     public void Update(BarData bars)
     {
@@ -326,7 +326,7 @@ public sealed class IndicatorInstance
     }
 }
 
-/// <summary>One trend signal (FR2656), with its entry, stop and three targets.</summary>
+/// <summary>One trend signal, with its entry, stop and three targets.</summary>
 public sealed class TrendSignal
 {
     public required int Bar { get; init; }
@@ -340,7 +340,7 @@ public sealed class TrendSignal
     public required long Target3 { get; init; }
     public bool IsBuy => Side == SignalSide.Buy;
 
-    /// <summary>Consecutive targets passed (FR2664) — 0–3.</summary>
+    /// <summary>Consecutive targets passed — 0–3.</summary>
     public int Reached { get; internal set; }
 
     /// <summary>How the signal ended, or whether it is still open.</summary>
@@ -349,7 +349,7 @@ public sealed class TrendSignal
     /// <summary>The price the signal closed at.</summary>
     public long ExitPrice { get; internal set; }
 
-    /// <summary>The current Stop Loss (FR2665).</summary>
+    /// <summary>The current Stop Loss.</summary>
     public long StopNow { get; internal set; }
 
     /// <summary>Nominal Target <paramref name="k"/> (1–3).</summary>
@@ -387,7 +387,7 @@ public sealed class TrendSignal
     private long Move(long price) => IsBuy ? price - Entry : Entry - price;
 }
 
-/// <summary>The column's counts over its signals — each percent beside its own figure (Figure 1086).</summary>
+/// <summary>The column's counts over its signals — each percent beside its own figure.</summary>
 public sealed record TrendStats(int Signals, int Decided, int Target1, int Target2, int Target3, int Stopped, int Open,
     long NetPoints, int Reversed = 0)
 {
