@@ -4,18 +4,18 @@ using System.Text;
 
 namespace BelraTor.Trader.Core;
 
-/// <summary>The trader keeps every quantity in the protocol's fixed-point form
-/// (architecture §1, §10): money in 1e-8 units, lots in μlots, stops and positions
+/// <summary>The trader keeps every quantity in the protocol's fixed-point form:
+/// money in 1e-8 units, lots in μlots, stops and positions
 /// in price points at the instrument's fixed digits. This file is the only place
 /// those integers meet human text: formatting shows what was asked for (the digits
-/// come from the broker's symbol contract, never the platform — §5), and parsing accepts
+/// come from the broker's symbol contract, never the platform), and parsing accepts
 /// exactly the shape a field would show back.
 ///
-/// Arithmetic stays integer throughout: no float anywhere (§0), rounding is the one
+/// Arithmetic stays integer throughout: no float anywhere, rounding is the one
 /// explicit, centralised half-even in <see cref="RoundHalfEven"/>.</summary>
 public static class Fixed
 {
-    /// <summary>One currency unit in fixed form (architecture §10).</summary>
+    /// <summary>One currency unit in fixed form.</summary>
     public const long MoneyScale = 100_000_000L;
 
     /// <summary>Fixed lot units in one lot, the volume step of every market symbol.</summary>
@@ -28,7 +28,7 @@ public static class Fixed
     public static long Pow10(int digits) { long r = 1; for (var i = 0; i < digits; i++) r *= 10; return r; }
 
     /// <summary>A price as the broker would show it: the fixed integer at the
-    /// instrument's own digits, sign included, no digits invented or truncated (§10).</summary>
+    /// instrument's own digits, sign included, no digits invented or truncated.</summary>
     public static string Price(long value, int digits)
     {
         // At zero or negative digits the integer is already whole price units, so no point is
@@ -45,13 +45,13 @@ public static class Fixed
     }
 
     /// <summary>A money amount in the account's fixed unit (1e-8, two decimals
-    /// shown), grouped, optionally with an explicit plus (§10). The trader's money
+    /// shown), grouped, optionally with an explicit plus. The trader's money
     /// cell never shows fractions of a cent.</summary>
     public static string Money(long value, bool showPlus = false)
         => Cents(RoundHalfEven(value, MoneyScale / 100), showPlus);
 
     /// <summary>A per-lot decimal money rate (commission per lot, swap per lot) as
-    /// whole cents — the broker's money format, negatives shown with a minus (§10).
+    /// whole cents — the broker's money format, negatives shown with a minus.
     /// Server-computed decimals pass through as money, never as fixed units.</summary>
     public static string Money(decimal value, bool showPlus = false)
         => Cents((long)decimal.Round(value * 100m, 0, MidpointRounding.ToEven), showPlus);
@@ -67,7 +67,7 @@ public static class Fixed
     }
 
     /// <summary>Volume in fixed lot units at the volume step's four decimals, trailing
-    /// zeros dropped (architecture §1: volume is lots × 1e4).</summary>
+    /// zeros dropped (volume is lots × 1e4).</summary>
     public static string Lots(long volume)
     {
         // Division truncates toward zero, so -5000 gives a whole part of 0 and loses its sign.
@@ -80,7 +80,7 @@ public static class Fixed
     }
 
     /// <summary>A ratio in its shown form: basis points carry two decimals, so
-    /// 5000 → "50.00%" (architecture §10, margin level).</summary>
+    /// 5000 → "50.00%" (margin level).</summary>
     public static string Percent(long basisPoints)
     {
         // Negative basis points are clamped, so they show as "0.00%".
@@ -90,7 +90,7 @@ public static class Fixed
 
     /// <summary>Text in, fixed price ints out: only the shape a field can show back —
     /// no interior spaces, groupings, or second points, at most the symbol's digits
-    /// after the one point (§10). Non-null means non-negative.</summary>
+    /// after the one point. Non-null means non-negative.</summary>
     public static long? ParsePrice(string text, int digits) => ParseScaled(text, digits);
 
     /// <summary>A lot volume at the symbol's four step decimals, same shape rules as
@@ -120,7 +120,7 @@ public static class Fixed
     }
 
     /// <summary>A field money amount in currency units: positive, at most two
-    /// decimals (the cent, the smallest payout the platform makes — §10).</summary>
+    /// decimals (the cent, the smallest payout the platform makes).</summary>
     public static decimal? ParseMoney(string text)
     {
         var cents = ParseScaled(text, 2);
@@ -154,7 +154,7 @@ public static class Fixed
 
     /// <summary>Banker's rounding of a signed fixed quantity: exact halves round
     /// toward the even quotient, every other remainder to the nearer value — the one
-    /// rounding the whole client uses (architecture §1, the gRPC money contract).</summary>
+    /// rounding the whole client uses (the gRPC money contract).</summary>
     public static long RoundHalfEven(long value, long divisor)
     {
         // C# division truncates toward zero, so the remainder carries the value's sign; its
@@ -167,7 +167,7 @@ public static class Fixed
         return q;
     }
 
-    /// <summary>Integer division by rules of arithmetic (engine rule 5): the product
+    /// <summary>Integer division by rules of arithmetic: the product
     /// is taken in 128 bits, rounded half-even into a signed 64-bit result. Throws
     /// when the quotient does not fit, or the denominator is zero.</summary>
     public static long DivRound(Int128 numerator, Int128 denominator)
@@ -192,7 +192,7 @@ public static class Fixed
 
     /// <summary>One pip in price points at a symbol's digits: five-digit forms quote
     /// a pip as ten points, three-digit forms as ten points, two- and four-digit
-    /// forms as their decimal (architecture §11; the engine's own computation, §0).</summary>
+    /// forms as their decimal (the engine's own computation).</summary>
     public static long PipPoints(int digits) => digits is 3 or 5 ? 10 : 1;
 
     /// <summary>A per-symbol point count in decimal (balance state's overridden-point
@@ -216,7 +216,7 @@ public static class Fixed
     }
 
     /// <summary>A server instant (unix microseconds, UTC) as the wall clock the
-    /// statement speaks (architecture §1: server time is UTC and never printed as
+    /// statement speaks (server time is UTC and never printed as
     /// anything else).</summary>
     public static string Time(long us, bool seconds = true)
     {

@@ -3,8 +3,8 @@ using BelraTor.Trader.Core;
 
 namespace BelraTor.Trader.Core;
 
-/// <summary>A visible range's money sums, _fixed money scale_ throughout (architecture
-/// §1) — one fold over the deal list, so the statement surfaces (spec DES §12) read
+/// <summary>A visible range's money sums, _fixed money scale_ throughout — one
+/// fold over the deal list, so the statement surfaces read
 /// from the same pinned deals their login picture does.</summary>
 public readonly record struct HistorySums(
     long Profit, long Swap, long Commission, long Deposits, long Withdrawals,

@@ -1,6 +1,6 @@
 namespace BelraTor.Trader.Core;
 
-/// <summary>The hardcoded broker this build connects through (architecture §11: "the
+/// <summary>The hardcoded broker this build connects through ("the
 /// broker's site with its one display name", no web-based configuration — retires
 /// when release builds bake the server in). Servers are data from /v1/brokers;
 /// BelraTor-Demo is the broker's live exam bed, pinned by name because the profile
@@ -16,7 +16,7 @@ public static class HomeServer
         => (await WithBrokerAsync(directory, cancel: cancel).ConfigureAwait(false))?.Server;
 
     /// <summary>The home server with the broker whose row it came from — the profile
-    /// page validates against that broker's policy (§11). A saved login for the same
+    /// page validates against that broker's policy. A saved login for the same
     /// home (a restored session) pins its own server so those presets keep selecting.</summary>
     public static async Task<(ServerProfile Server, Broker Broker)?> WithBrokerAsync(BrokerDirectory directory, ServerProfile? known = null, CancellationToken cancel = default)
     {

@@ -9,9 +9,9 @@ using BelraTor.Contracts.Client.V1;
 namespace BelraTor.Trader.Core;
 
 /// <summary>The trader's connection to the kitchen: its own WebSocket client over
-/// the one protocol (architecture §1, §2, §11) — the same envelope stream every
-/// other client speaks, with the kitchen's platform certificate pinned (§11:
-/// transport trust is the platform certificate, rotation puts both on the board).
+/// the one protocol — the same envelope stream every
+/// other client speaks, with the kitchen's platform certificate pinned
+/// (transport trust is the platform certificate, rotation puts both on the board).
 ///
 /// This half is the transport: deliver frames one at a time without interpreting
 /// them, or close with a reason; the client core that sits above it logs in,
@@ -44,7 +44,7 @@ public sealed class KitchenConnection : IAsyncDisposable
     public event Action<string>? Closed;
 
     /// <summary>True when the handshake ended because the presented certificate did
-    /// not match the pinned hash — the operator's rotation moment (architecture §11),
+    /// not match the pinned hash — the operator's rotation moment,
     /// told apart from an ordinary connection failure (refused, timed out): login's
     /// failure surface names the board on a mismatch and the host on anything else.</summary>
     public bool CertMismatch { get; private set; }
@@ -100,7 +100,7 @@ public sealed class KitchenConnection : IAsyncDisposable
 
     /// <summary>The SHA-256 of a certificate's SubjectPublicKeyInfo, lower-case hex —
     /// the broker directory sign's pin language: rotation reissues the certificate
-    /// while its SPKI hash stays the same (architecture §11).</summary>
+    /// while its SPKI hash stays the same.</summary>
     public static string SpkiOf(byte[] certificate)
     {
         using var loaded = X509CertificateLoader.LoadCertificate(certificate);

@@ -1,14 +1,14 @@
 namespace BelraTor.Trader.Core;
 
-/// <summary>The persistent trading-terminal margin-call warning (architecture §5,
-/// contracts MarginCallNotice) — one shared rule for every informed surface, the
+/// <summary>The persistent trading-terminal margin-call warning (contracts
+/// MarginCallNotice) — one shared rule for every informed surface, the
 /// trader now and the mobile terminal when it rebases: show while a notice is
 /// latched and not dismissed; ◆DISMISS silences until the next one.</summary>
 public sealed class MarginCallBar
 {
     public BelraTor.Contracts.Client.V1.MarginCallNotice? Notice { get; private set; }
 
-    /// <summary>The persistent bar is DISMISSABLE (architecture §5: "the
+    /// <summary>The persistent bar is DISMISSABLE ("the
     /// trading-terminal client may offer the known ◆DISMISS (TermDismiss) that
     /// silences the bar until the next MarginCall"): a human who has read the
     /// warning must get the screen back. A new notice brings the bar back.</summary>

@@ -36,7 +36,7 @@ public sealed class PendingRequest
 	/// <summary>
 	/// True once the engine reported this instruction Unknown. A conditional order
 	/// that verifiably rested is then still decided by observation — it stays on the
-	/// ladder, pending, so Cancel works and nothing leaks (ADR-0004). A market order
+	/// ladder, pending, so Cancel works and nothing leaks. A market order
 	/// cannot rest, so <c>Apply</c> rejects it.
 	/// </summary>
 	public bool Unknown { get; set; }
