@@ -53,7 +53,7 @@ public static class OrderRules {
 		if (riskMoney <= 0 || lossPerLot <= 0) return null;
 		// Volume is counted in 0.0001 lot. Risk 50 over a loss of 200 per lot gives 0.25 lot, so
 		// raw is 2500; with step 1000 that floors to 2000.
-		var raw = (long)Math.Floor(riskMoney / lossPerLot * 10000m);
+		var raw = (long)Math.Floor(riskMoney / lossPerLot * Fixed.LotScale);
 		var snapped = step > 0 ? raw / step * step : raw;
 		// Below the minimum gives null instead of rounding up to the minimum.
 		return snapped >= min ? Math.Min(snapped, max) : null;
@@ -63,7 +63,7 @@ public static class OrderRules {
 		if (riskUnits <= 0 || lossPerLotUnits <= 0) return null;
 		// Int128 keeps riskUnits * 10000 from overflowing before the division. The result is then
 		// capped to fit a long.
-		var raw = (long)Int128.Min((Int128)riskUnits * 10000 / lossPerLotUnits, long.MaxValue);
+		var raw = (long)Int128.Min((Int128)riskUnits * Fixed.LotScale / lossPerLotUnits, long.MaxValue);
 		var snapped = step > 0 ? raw / step * step : raw;
 		return snapped >= min ? Math.Min(snapped, max) : null;
 	}

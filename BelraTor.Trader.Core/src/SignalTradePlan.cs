@@ -28,14 +28,14 @@ public sealed record SignalTradePlan(bool IsBuy, long Entry, long StopLoss, long
         // 10_000 basis points is 100%. Int128 keeps equity times points from overflowing:
         // 1_000_000 at 150 gives 15_000.
         var risk = (long)((System.Int128)equityUnits * riskBasisPoints / 10_000);
-        if (calc.ProfitUnits(symbol, OrderRules.ProfitDistance(isBuy, entry, stopLoss), 10_000) is not { } per1)
+        if (calc.ProfitUnits(symbol, OrderRules.ProfitDistance(isBuy, entry, stopLoss), Fixed.LotScale) is not { } per1)
             return Bad(SignalTradeProblem.NoConversion, entry, risk);
         // Volume 10_000 is one lot, and commission is charged on open and close: −2_000 at the
         // stop plus 50 gives 2_100.
         var lossPerLot = -per1 + 2 * (commissionPerLotUnits ?? 0);
         var volume = OrderRules.VolumeForRiskUnits(risk, lossPerLot, symbol.MinVolume, symbol.MaxVolume, symbol.VolumeStep);
         if (volume is not { } v) return Bad(SignalTradeProblem.RiskTooSmall, entry, risk, lossPerLot);
-        var commission = 2 * (commissionPerLotUnits ?? 0) * v / 10_000;
+        var commission = 2 * (commissionPerLotUnits ?? 0) * v / Fixed.LotScale;
         var lossUnits = (calc.ProfitUnits(symbol, OrderRules.ProfitDistance(isBuy, entry, stopLoss), v) ?? 0) - commission;
         var profitUnits = takeProfit <= 0 ? 0
             : (calc.ProfitUnits(symbol, OrderRules.ProfitDistance(isBuy, entry, takeProfit), v) ?? 0) - commission;

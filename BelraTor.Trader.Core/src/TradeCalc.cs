@@ -70,8 +70,8 @@ namespace BelraTor.Trader.Core
             // at 5 digits, contract 100,000, volume 10,000 (one lot on this scale) gives 10^19 /
             // 10^9 = 10^10 units, which is 100.00.
             var pending = Fixed.DivRound(
-                priceDiff * (Int128)symbol.ContractSize * volume * 100_000_000L,
-                (Int128)Fixed.Pow10(symbol.Digits) * 10_000L);
+                priceDiff * (Int128)symbol.ContractSize * volume * Fixed.MoneyScale,
+                (Int128)Fixed.Pow10(symbol.Digits) * Fixed.LotScale);
             return ConvertProfit(pending, symbol.ProfitCcy);
         }
 
@@ -81,7 +81,7 @@ namespace BelraTor.Trader.Core
         public static decimal RawValue(long points, int digits,
             long contractSize, long volume)
             => points / (decimal)Fixed.Pow10(digits)
-               * contractSize * volume / 10_000m;
+               * contractSize * volume / Fixed.LotScale;
 
         /// <summary>Margin held for an open position, account currency.</summary>
         public decimal? Margin(SymbolInfo symbol, Side side, long volume)
@@ -111,14 +111,14 @@ namespace BelraTor.Trader.Core
                 if (entry <= 0)
                     return null;
                 units = Fixed.DivRound(volume * (Int128)symbol.ContractSize
-                        * entry * 100_000_000L,
-                    10_000L * (Int128)effective * Fixed.Pow10(symbol.Digits));
+                        * entry * Fixed.MoneyScale,
+                    Fixed.LotScale * (Int128)effective * Fixed.Pow10(symbol.Digits));
             }
             else
             {
                 units = Fixed.DivRound(volume * (Int128)symbol.ContractSize
-                        * 100_000_000L,
-                    10_000L * (Int128)effective);
+                        * Fixed.MoneyScale,
+                    Fixed.LotScale * (Int128)effective);
             }
             return ConvertMargin(units, symbol.MarginCcy, side);
         }
@@ -172,7 +172,7 @@ namespace BelraTor.Trader.Core
         /// <summary>Converts an amount in <paramref name="currency"/> to
         /// account currency (rounded to nearest, ties to even).</summary>
         public decimal? ToAccount(decimal amount, string currency)
-            => Money(ConvertProfit((long)Math.Round(amount * 100_000_000m,
+            => Money(ConvertProfit((long)Math.Round(amount * Fixed.MoneyScale,
                 MidpointRounding.ToEven), currency));
 
         private static decimal? Money(long? units)
@@ -291,7 +291,7 @@ namespace BelraTor.Trader.Core
             // volume 5,000 gives 700.
             return latest is null
                 ? null
-                : Math.Abs(latest.Commission) * 10_000L / latest.Volume;
+                : Math.Abs(latest.Commission) * Fixed.LotScale / latest.Volume;
         }
     }
 }

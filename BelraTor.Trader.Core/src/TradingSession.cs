@@ -1744,7 +1744,7 @@ public sealed class TradingSession
             0 => $"Deal #{deal.Id}: {(deal.Side == Side.Buy ? "buy" : "sell")} {Fixed.Lots(deal.Volume)} {DealExecution.BookedSymbol(deal)} at {DealExecution.BookedPrice(deal)} (position #{deal.PositionId})",
             1 => $"Deal #{deal.Id}: close {Fixed.Lots(deal.Volume)} {DealExecution.BookedSymbol(deal)} at {DealExecution.BookedPrice(deal)}, profit {Fixed.Money(deal.Profit, false)}",
             4 => $"Deal #{deal.Id}: credit {Fixed.Money(deal.Profit, true)}",
-            5 => $"Deal #{deal.Id}: dividend {Fixed.Money(deal.Profit, true)} on position #{deal.PositionId} ({(deal.Side == Side.Buy ? "buy" : "sell")} {Fixed.Lots(deal.Volume)} {(deal.ExecutionSymbol.Length > 0 ? deal.ExecutionSymbol : SymbolName(deal.SymbolId))})",
+            HistorySums.DividendKind => $"Deal #{deal.Id}: dividend {Fixed.Money(deal.Profit, true)} on position #{deal.PositionId} ({(deal.Side == Side.Buy ? "buy" : "sell")} {Fixed.Lots(deal.Volume)} {(deal.ExecutionSymbol.Length > 0 ? deal.ExecutionSymbol : SymbolName(deal.SymbolId))})",
             _ => $"Deal #{deal.Id}: balance {Fixed.Money(deal.Profit, true)}",
         };
     }
