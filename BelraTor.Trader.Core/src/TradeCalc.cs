@@ -200,9 +200,9 @@ namespace BelraTor.Trader.Core
             // larger magnitude.
             return dividing
                 ? Fixed.DivRound(amount * (Int128)(amount >= 0 ? quote.Bid : quote.Ask),
-                    (Int128)unit)
+                    unit)
                 : Fixed.DivRound(amount * (Int128)unit,
-                    (Int128)(amount >= 0 ? quote.Ask : quote.Bid));
+                    amount >= 0 ? quote.Ask : quote.Bid);
         }
 
         private long? ConvertMargin(long amount, string currency, Side side)
@@ -217,9 +217,9 @@ namespace BelraTor.Trader.Core
             // whichever rate gives more margin, a sell leg at the one giving less.
             return dividing
                 ? Fixed.DivRound(amount * (Int128)(side == Side.Buy ? quote.Ask : quote.Bid),
-                    (Int128)unit)
+                    unit)
                 : Fixed.DivRound(amount * (Int128)unit,
-                    (Int128)(side == Side.Buy ? quote.Bid : quote.Ask));
+                    side == Side.Buy ? quote.Bid : quote.Ask);
         }
 
         private (SymbolInfo Info, bool Dividing, Quote Quote)? Conversion(

@@ -36,7 +36,7 @@ public sealed class UpdateService : IDisposable
 	{
 		Current = current;
 		_client = new UpdateClient(channel, keys, http);
-		_log = log ?? ((Action<string>)(_ => { }));
+		_log = log ?? (_ => { });
 		ReadLastResult();
 	}
 
