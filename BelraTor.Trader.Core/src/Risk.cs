@@ -179,7 +179,7 @@ public static class RiskPosition
         long margin = input.MarginPerLot > 0 ? Scale(volumeValue, input.MarginPerLot) : 0;
 
         // RiskPercent example: risk 495 on an account of 10000 gives 495, which is 4.95%.
-        RiskResult outcome = result with
+        return result with
         {
             Volume = volumeValue,
             Limit = limit,
@@ -191,8 +191,6 @@ public static class RiskPosition
             Margin = margin,
             FreeMarginAfter = input.FreeMargin is { } available ? available - margin : null,
         };
-
-        return outcome;
     }
 
     /// <summary>

@@ -939,8 +939,7 @@ public sealed class TradingSession
     public async Task<IReadOnlyList<Bar>> HistoryAsync(int symbolId, int timeframeSec, int count,
         long beforeSec = 0, bool watchRevisions = false)
     {
-        var page = await HistoryPageAsync(symbolId, timeframeSec, count, beforeSec, watchRevisions);
-        return page ?? Array.Empty<Bar>();
+        return await HistoryPageAsync(symbolId, timeframeSec, count, beforeSec, watchRevisions) ?? Array.Empty<Bar>();
     }
 
     public Task<IReadOnlyList<Bar>?> HistoryPageAsync(int symbolId, int timeframeSec, int count,

@@ -395,7 +395,7 @@ public static class DrawingCatalog
         var spec = Spec(kind);
         // A spec without a colour gets a dark ink on a light background and a light ink on a dark
         // one. For example, TrendLine, Text and ArrowLine start in one of those two inks.
-        var d = new DrawingObject
+        return new DrawingObject
         {
             Kind = kind,
             Color = spec.Color ?? (lightBackground ? "#1B1F24" : "#E6E8EB"),
@@ -411,6 +411,5 @@ public static class DrawingCatalog
             ? spec.Anchors : 0,
             Degree = spec.Group == "Elliott" ? IntermediateDegree : 0,
         };
-        return d;
     }
 }
