@@ -38,23 +38,23 @@ internal sealed class ProcessRunner : IAppRunner
         }
     }
 
-    public int Start(string exe, IReadOnlyList<string> args, string readyEvent)
+    public int Start(string exe, IReadOnlyList<string> args, string readyFile)
     {
         var info = new ProcessStartInfo(exe) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(exe)! };
         foreach (var arg in args) info.ArgumentList.Add(arg);
-        info.Environment[UpdateReady.Variable] = readyEvent;
+        info.Environment[UpdateReady.Variable] = readyFile;
         var process = Process.Start(info) ?? throw new UpdateException("start_failed", exe);
         _started[process.Id] = process;
         return process.Id;
     }
 
     /// <summary>A copy that exits before it signals will never signal.</summary>
-    public bool WaitReady(int pid, string readyEvent, TimeSpan timeout)
+    public bool WaitReady(int pid, string readyFile, TimeSpan timeout)
     {
         var until = DateTime.UtcNow + timeout;
-        while (!UpdateReady.Signalled(readyEvent))
+        while (!UpdateReady.Signalled(readyFile))
         {
-            if (DateTime.UtcNow >= until || _started[pid].WaitForExit(200)) return UpdateReady.Signalled(readyEvent);
+            if (DateTime.UtcNow >= until || _started[pid].WaitForExit(200)) return UpdateReady.Signalled(readyFile);
         }
         return true;
     }

@@ -31,12 +31,12 @@ public interface IAppRunner
 	string? ProgramOf(int pid);
 
 	/// <summary>Starts the app and returns its process id.</summary>
-	int Start(string exe, IReadOnlyList<string> args, string readyEvent);
+	int Start(string exe, IReadOnlyList<string> args, string readyFile);
 
 	/// <summary>
-	/// Waits for the started copy to signal <paramref name="readyEvent"/>; true only if it did.
+	/// Waits for the started copy to signal <paramref name="readyFile"/>; true only if it did.
 	/// </summary>
-	bool WaitReady(int pid, string readyEvent, TimeSpan timeout);
+	bool WaitReady(int pid, string readyFile, TimeSpan timeout);
 
 	/// <summary>Ends the process.</summary>
 	void Kill(int pid);

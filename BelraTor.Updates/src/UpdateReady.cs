@@ -20,7 +20,7 @@ public static class UpdateReady
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
     }
 
-    public static bool Signalled(string readyEvent) => File.Exists(readyEvent);
+    public static bool Signalled(string readyFile) => File.Exists(readyFile);
 
     /// <summary>Lets that process bring a window to the front (Windows only; nothing elsewhere).</summary>
     public static void AllowForeground(int pid)
