@@ -200,16 +200,16 @@ internal static class Updater
         var keys = Arg(args, "--keys") is { } keysPath ? UpdateKeys.Parse(File.ReadAllText(keysPath)) : UpdateKeys.BuiltIn();
         var latest = Path.Combine(root, product, "latest.json");
         byte[] envelopeBytes = File.ReadAllBytes(latest);
-        var manifestAndKey = UpdateEnvelope.Open(envelopeBytes, keys);
+        var manifest = UpdateEnvelope.Open(envelopeBytes, keys);
         // The product must match exactly, including case. The version is compared only when
         // --version is given.
-        if (!string.Equals(manifestAndKey.Product, product, StringComparison.Ordinal)
-            || (Arg(args, "--version") is { } requiredVersion && manifestAndKey.Version != requiredVersion))
+        if (!string.Equals(manifest.Product, product, StringComparison.Ordinal)
+            || (Arg(args, "--version") is { } requiredVersion && manifest.Version != requiredVersion))
         {
             Console.Error.WriteLine("The signed release does not match the requested product or version.");
             return 1;
         }
-        foreach (var file in manifestAndKey.Files)
+        foreach (var file in manifest.Files)
         {
             var copy = Path.Combine(root, product, "files", file.Sha256);
             // The hash is recomputed from the stored bytes, so a file with the right name but
@@ -225,11 +225,11 @@ internal static class Updater
         string envelope = Convert.ToHexString(SHA256.HashData(envelopeBytes));
         Console.WriteLine(JsonSerializer.Serialize(new
         {
-            manifestAndKey.Product,
-            manifestAndKey.Version,
-            manifestAndKey.Mandatory,
-            manifestAndKey.MinVersion,
-            files = manifestAndKey.Files.Count,
+            manifest.Product,
+            manifest.Version,
+            manifest.Mandatory,
+            manifest.MinVersion,
+            files = manifest.Files.Count,
             envelope
         }));
         return 0;
