@@ -8,9 +8,9 @@ public sealed class MarketReceiptStore(string root) {
 	/// The folder name hashes server id, URL and login together, so the same login on two servers
 	/// never shares receipts. Invariant culture keeps the name the same on every machine.
 	/// </summary>
-	private string Account(ServerProfile server, long login) => Path.Combine(root, Hash($"{server.ServerId}\n{server.Url}\n{login.ToString(System.Globalization.CultureInfo.InvariantCulture)}"));
+	private string AccountFolder(ServerProfile server, long login) => Path.Combine(root, Hash($"{server.ServerId}\n{server.Url}\n{login.ToString(System.Globalization.CultureInfo.InvariantCulture)}"));
 	public void Save(ServerProfile server, long login, MarketReceiptReference entry) {
-		var directory = Account(server, login);
+		var directory = AccountFolder(server, login);
 		Directory.CreateDirectory(directory);
 		var path = Path.Combine(directory, Hash(entry.Id) + ".json");
 		// Writing to a unique temporary file and then moving it means readers never see a
@@ -27,7 +27,7 @@ public sealed class MarketReceiptStore(string root) {
 		} finally { File.Delete(temporary); }
 	}
 	public IEnumerable<MarketReceiptReference> Read(ServerProfile server, long login) {
-		var directory = Account(server, login);
+		var directory = AccountFolder(server, login);
 		if (!Directory.Exists(directory)) yield break;
 		foreach (var path in Directory.EnumerateFiles(directory, "*.json")) {
 			var entry = System.Text.Json.JsonSerializer.Deserialize<MarketReceiptReference>(File.ReadAllText(path));
@@ -37,7 +37,7 @@ public sealed class MarketReceiptStore(string root) {
 		}
 	}
 	public void Forget(ServerProfile server, long login, string id) {
-		var directory = Account(server, login);
+		var directory = AccountFolder(server, login);
 		if (Directory.Exists(directory)) File.Delete(Path.Combine(directory, Hash(id) + ".json"));
 	}
 }
