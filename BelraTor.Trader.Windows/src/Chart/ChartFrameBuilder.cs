@@ -409,7 +409,7 @@ public static class ChartFrameBuilder
         if (mapper.Count == 0) return;
         // Only deals of kind 0 and kind 1 are used. Kind 0 is treated as opening a position and
         // kind 1 as closing it.
-        var deals = session.Deals.Where(d => d.SymbolId == symbol.Id && d.Kind is 0 or 1).ToList();
+        var deals = session.Deals.Where(d => d.SymbolId == symbol.Id && d.Kind is DealKind.In or DealKind.Out).ToList();
         if (deals.Count == 0) return;
 
         long firstTime = mapper.Series[0].Time;
@@ -418,7 +418,7 @@ public static class ChartFrameBuilder
         // Open time by position, from its Opened deal.
         var opens = new Dictionary<long, Deal>();
         // TryAdd keeps the first opening deal met for each position.
-        foreach (var o in deals.Where(d => d.Kind == 0)) opens.TryAdd(o.PositionId, o);
+        foreach (var o in deals.Where(d => d.Kind == DealKind.In)) opens.TryAdd(o.PositionId, o);
 
         var lines = frame.TradeLines;
         foreach (var d in opens.Values)
@@ -437,7 +437,7 @@ public static class ChartFrameBuilder
         bool InPlot(double x) => x >= -12 && x <= plotRight + 12;
         string Money(long price) => Fixed.Price(price, symbol.Digits);
 
-        foreach (var d in deals.Where(d => d.Kind == 1))
+        foreach (var d in deals.Where(d => d.Kind == DealKind.Out))
         {
             if (d.TimeUs / 1_000_000 < firstTime) continue;
             var open = opens.GetValueOrDefault(d.PositionId);

@@ -1226,14 +1226,14 @@ public sealed partial class MainViewModel : ObservableObject
         foreach (var deal in _session.Deals.Where(d => d.Id > _lastDealSeen && nowUs - d.TimeUs < 15_000_000).OrderBy(d => d.Id))
         {
             Services.TradeSounds.PlayFor(deal);
-            if (deal.Kind == DealKind.Out && deal.Reason is 1 or 2 or 3)
+            if (deal.Kind == DealKind.Out && deal.Reason is DealReason.Sl or DealReason.Tp or DealReason.StopOut)
             {
                 // Reason 0 (manual) was reported by the ticket; the rest were silent.
                 Notice = Loc.Format("ClosedBy", Loc.Get("Reason_" + deal.Reason), deal.PositionId,
                     _session.SymbolName(deal.SymbolId), Fixed.Money(deal.Profit, true) + " " + _session.Currency);
                 // The reason 3 close is logged at error level; the other two at warning level.
                 _session.Log("Trade", $"Position #{deal.PositionId} closed by reason {deal.Reason}, profit {Fixed.Money(deal.Profit, false)}",
-                    deal.Reason == 3 ? JournalLevel.Error : JournalLevel.Warn);
+                    deal.Reason == DealReason.StopOut ? JournalLevel.Error : JournalLevel.Warn);
             }
             else if (deal.Kind == DealKind.Dividend)
                 Notice = Loc.Format("DividendBooked", deal.PositionId, _session.SymbolName(deal.SymbolId), Fixed.Money(deal.Profit, true) + " " + _session.Currency);

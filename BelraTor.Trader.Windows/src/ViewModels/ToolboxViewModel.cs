@@ -602,8 +602,8 @@ public sealed partial class ToolboxViewModel : ObservableObject
   /// </summary>
   private static string MoneyKind(Deal deal) => deal.Kind switch
   {
-    2 => Loc.Get(deal.Profit >= 0 ? "Deposit" : "Withdrawal"),
-    4 => Loc.Get(deal.Profit >= 0 ? "CreditIn" : "CreditOut"),
+    DealKind.Deposit => Loc.Get(deal.Profit >= 0 ? "Deposit" : "Withdrawal"),
+    DealKind.Credit => Loc.Get(deal.Profit >= 0 ? "CreditIn" : "CreditOut"),
     _ => Loc.Get("Kind_" + deal.Kind),
   };
 
@@ -678,7 +678,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
     {
       // Kinds 0 and 1 are the fills, read as entry and exit the same way PositionHistory reads
       // them.
-      var isDeal = deal.Kind <= 1;
+      var isDeal = deal.Kind <= DealKind.Out;
       // Only fills (and kind 5) have a symbol, volume and price to show; balance movements leave
       // those columns empty.
       yield return new HistoryRow
@@ -687,11 +687,11 @@ public sealed partial class ToolboxViewModel : ObservableObject
         SortUs = deal.TimeUs,
         Time = Fixed.Time(deal.TimeUs, true),
         Ticket = deal.Id.ToString(CultureInfo.InvariantCulture),
-        Symbol = isDeal || deal.Kind == 5 ? DealExecution.BookedSymbol(deal) : string.Empty,
+        Symbol = isDeal || deal.Kind == DealKind.Dividend ? DealExecution.BookedSymbol(deal) : string.Empty,
         Type = isDeal ? deal.Side == Side.Buy ? Loc.Get("Buy") : Loc.Get("Sell") : MoneyKind(deal),
         Direction = isDeal ? Loc.Get("Kind_" + deal.Kind)
-          : deal.Kind == 5 ? deal.Side == Side.Buy ? Loc.Get("Buy") : Loc.Get("Sell") : string.Empty,
-        Volume = isDeal || deal.Kind == 5 ? Fixed.Lots(deal.Volume) : string.Empty,
+          : deal.Kind == DealKind.Dividend ? deal.Side == Side.Buy ? Loc.Get("Buy") : Loc.Get("Sell") : string.Empty,
+        Volume = isDeal || deal.Kind == DealKind.Dividend ? Fixed.Lots(deal.Volume) : string.Empty,
         Price = isDeal ? DealExecution.BookedPrice(deal) : string.Empty,
         Second = deal.PositionId == 0 ? string.Empty : deal.PositionId.ToString(CultureInfo.InvariantCulture),
         // A coded reason reads as its localized sentence; one without a text is left out.
@@ -708,13 +708,13 @@ public sealed partial class ToolboxViewModel : ObservableObject
   private IEnumerable<HistoryRow> PositionHistory(IEnumerable<Deal> deals)
   {
     // Balance movements carry position id zero and belong to the deal history, not to any position.
-    var positions = deals.Where(d => d.Kind is 0 or 1).GroupBy(d => d.PositionId);
+    var positions = deals.Where(d => d.Kind is DealKind.In or DealKind.Out).GroupBy(d => d.PositionId);
     foreach (var group in positions)
     {
       // The entry can be missing when only the exits fall in the deals given. Open time and price
       // are then left empty, and the side is taken as the opposite of the last exit.
-      var entry = group.FirstOrDefault(d => d.Kind == 0);
-      var exits = group.Where(d => d.Kind == 1).ToList();
+      var entry = group.FirstOrDefault(d => d.Kind == DealKind.In);
+      var exits = group.Where(d => d.Kind == DealKind.Out).ToList();
       if (exits.Count == 0) continue;   // still open
       // The last exit in input order supplies the symbol, sort time and close price.
       var last = exits[^1];
@@ -748,7 +748,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
   {
     // Fills come from deals and are always labelled filled. Cancelled and expired orders come from
     // the closed-order list, sorted by removal time.
-    foreach (var deal in _session.Deals.Where(d => d.Kind <= 1))
+    foreach (var deal in _session.Deals.Where(d => d.Kind <= DealKind.Out))
     {
       yield return new HistoryRow
       {
@@ -1211,7 +1211,7 @@ public sealed partial class ToolboxViewModel : ObservableObject
         // A position is built from all of its deals, so every page is gathered before rows are written.
         var deals = new List<Deal>();
         (_, error) = await TradeHistoryPager.ScanAsync(_session.TradeHistoryAsync, TradeHistoryKind.TradeHistoryDeals, from, to,
-          page => deals.AddRange(page.Deals.Where(d => d.Kind is 0 or 1 && (symbol == 0 || d.SymbolId == symbol))), symbolId: symbol);
+          page => deals.AddRange(page.Deals.Where(d => d.Kind is DealKind.In or DealKind.Out && (symbol == 0 || d.SymbolId == symbol))), symbolId: symbol);
         // Sorted newest first, as the grid is.
         Write(PositionHistory(deals).OrderByDescending(r => r.SortUs));
       }
