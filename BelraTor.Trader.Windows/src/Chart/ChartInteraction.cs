@@ -47,7 +47,7 @@ public sealed class ChartInteraction(ChartViewModel vm, Func<ChartFrame?> frame)
         if (point.X > current.PlotWidth) return current.Panes.Count > 0 && point.Y < current.Panes[0].Height
             ? ChartArea.PriceAxis : ChartArea.None;
         // The bottom 18 px of the frame is the time axis.
-        return point.Y > current.Height - 18 ? ChartArea.TimeAxis : ChartArea.Plot;
+        return point.Y > current.Height - ChartFrameBuilder.TimeAxisHeight ? ChartArea.TimeAxis : ChartArea.Plot;
     }
     public string? PressedDrawing { get; private set; }
     public bool Ctrl { get; set; }

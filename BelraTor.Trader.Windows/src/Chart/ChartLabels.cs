@@ -16,7 +16,7 @@ public static class ChartLabels
     /// <summary>Room a label leaves at its end with and without a close button.</summary>
     public const double CloseRoom = 34, PlainRoom = 16;
 
-    public static double MainHeight(ChartFrame frame) => frame.Panes.Count > 0 ? frame.Panes[0].Height : frame.Height - 18;
+    public static double MainHeight(ChartFrame frame) => frame.Panes.Count > 0 ? frame.Panes[0].Height : frame.Height - ChartFrameBuilder.TimeAxisHeight;
 
     /// <summary>Where each level's label goes, by level index: labelled levels are unstacked within the
     /// main pane and, when asked, moved clear of the chart's other elements.</summary>
@@ -122,7 +122,7 @@ public static class ChartLabels
         var tags = frame.PriceTags;
         // FindIndex gives -1 when no tag is pinned, which selects the plain fitted unstacking.
         return Unstack(tags.Select(t => t.Position).ToList(), AxisGap, tags.FindIndex(t => t.Pinned),
-            8, frame.Height - 18 - 8);
+            8, frame.Height - ChartFrameBuilder.TimeAxisHeight - 8);
     }
 
     /// <summary>A sorted, fitted version of the chart's own unstacking, or one around a pinned position.</summary>

@@ -21,7 +21,7 @@ public static partial class ChartRenderer
         var p = frame.Palette;
         // The bottom 18 DIPs are the time strip. Time tags fill it from axisBottom + 1 with height
         // 17.
-        double axisBottom = frame.Height - 18; // oscillator panes stack above, so only the last row carries it
+        double axisBottom = frame.Height - ChartFrameBuilder.TimeAxisHeight; // oscillator panes stack above, so only the last row carries it
         double mainH = frame.Panes[0].Height;
         crisp.DrawRectangle(Brush(p.Background), null, new Rect(0, 0, frame.Width, frame.Height));
 
@@ -126,7 +126,7 @@ public static partial class ChartRenderer
             bool closable = ChartFrameBuilder.IsClosable(level);
             // 16 is the label box's 10 of padding plus a 6 margin to `right`. Closable levels
             // reserve 18 more for the close box.
-            double boxLeft = right - text.Width - (closable ? 34 : 16);
+            double boxLeft = right - text.Width - (closable ? ChartLabels.CloseRoom : ChartLabels.PlainRoom);
             if (Math.Abs(y - level.Y) > 0.5 || levelLabelSpots[li].Shift > 0) // a leader line where the label couldn't stay next to its own line
                 smooth.DrawLine(Pen(level.Color), new Point(boxLeft - 1, y - 8), new Point(boxLeft - 12, level.Y));
             // The close cross is its own dark box, butting against the label: ✕ white on the label's
@@ -139,8 +139,8 @@ public static partial class ChartRenderer
                 smooth.DrawText(glyph, new Point(cross.X + (cross.Width - glyph.Width) / 2, cross.Y + (cross.Height - glyph.Height) / 2));
             }
             // Labels always read left to right.
-            smooth.DrawRoundedRectangle(Brush(ChartColors.WithAlpha(level.Color, level.Ghost ? (byte)255 : (byte)215)), null, new Rect(boxLeft, y - 15, text.Width + 10, 14), 2, 2);
-            smooth.DrawText(text, new Point(boxLeft + 5, y - 15 + (14 - text.Height) / 2));
+            smooth.DrawRoundedRectangle(Brush(ChartColors.WithAlpha(level.Color, level.Ghost ? (byte)255 : (byte)215)), null, new Rect(boxLeft, y - 15, text.Width + 10, ChartLabels.LevelLabelHeight), 2, 2);
+            smooth.DrawText(text, new Point(boxLeft + 5, y - 15 + (ChartLabels.LevelLabelHeight - text.Height) / 2));
         }
         // Everything below this is drawn unclipped, so handles, boxes, texts and axis tags can
         // extend into the axis strips.
@@ -186,7 +186,7 @@ public static partial class ChartRenderer
             // which would happen if the plot were narrower than the tag.
             var left = Math.Clamp(tag.Position - boxWidth / 2, 0.0, Math.Max(0, frame.PlotWidth - boxWidth));
             smooth.DrawRectangle(Brush(tag.Background), null, new Rect(left, axisBottom + 1, boxWidth, 17));
-            smooth.DrawText(text, new Point(left + 5, axisBottom + (18 - text.Height) / 2));
+            smooth.DrawText(text, new Point(left + 5, axisBottom + (ChartFrameBuilder.TimeAxisHeight - text.Height) / 2));
         }
         if (frame.Tooltip is { } tip)
         {
