@@ -1488,7 +1488,7 @@ public sealed partial class ChartViewModel : ObservableObject
         long? PerLot(long level)
         {
             var points = (isLong ? level - entry : entry - level) ;
-            return calc.ProfitUnits(symbol, points, 10000) is { } u ? Math.Abs(u) : null;
+            return calc.ProfitUnits(symbol, points, Fixed.LotScale) is { } u ? Math.Abs(u) : null;
         }
         if (PerLot(d.Price3) is not { } lossPerLot || PerLot(d.Price2) is not { } profitPerLot)
             return null;
@@ -1500,7 +1500,7 @@ public sealed partial class ChartViewModel : ObservableObject
             _ => 0L,
         };
         var side = isLong ? Side.Buy : Side.Sell;
-        var marginPerLot = calc.MarginUnits(symbol, side, 10000, entry);
+        var marginPerLot = calc.MarginUnits(symbol, side, Fixed.LotScale, entry);
         // A live figure needs margin, so a missing conversion rate gives no figures instead of a
         // zero margin.
         if (live && marginPerLot is null)

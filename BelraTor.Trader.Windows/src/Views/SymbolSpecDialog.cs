@@ -47,7 +47,7 @@ public static class SymbolSpecDialog
         {
             rows.Add((Loc.Get("Spread"), Value(Fixed.Points(q.Ask - q.Bid))));
             // A null result from PipValue drops only the pip row.
-            if (session.Calc.PipValue(s, 10_000) is decimal pip)
+            if (session.Calc.PipValue(s, Fixed.LotScale) is decimal pip)
                 rows.Add((Loc.Get("Spec_Pip"), Value(Fixed.Money(pip, false) + " " + session.Currency)));
         }
         var ok = Dialogs.Button(Loc.Get("OK"), true, true, true);
