@@ -313,7 +313,7 @@ public sealed partial class ChartViewModel : ObservableObject
             return;
         var series = Series;
         var connection = _session.ConnectionGeneration;
-        var bars = await _session.HistoryAsync(symbol.Id, Timeframe.SourceSeconds, Timeframe.SourceCount(3), 0, false);
+        var bars = await _session.HistoryAsync(symbol.Id, Timeframe.SourceSeconds, Timeframe.SourceCount(RecentBars), 0, false);
         if (connection != _session.ConnectionGeneration || _session.State != LinkState.Online)
             return;
         KitchenRefreshes++;
