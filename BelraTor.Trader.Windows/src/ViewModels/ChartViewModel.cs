@@ -440,7 +440,7 @@ public sealed partial class ChartViewModel : ObservableObject
     async Task RefreshSoonAsync()
     {
         // Task.Delay takes milliseconds, so this waits 1.5 s before refreshing the recent bars.
-        await Task.Delay(FirstPage);
+        await Task.Delay(1500);
         await RefreshRecentAsync();
         EnsureFrames();
     }
