@@ -230,7 +230,7 @@ public static class DrawingPropertiesDialog
             // The account size is stored scaled by 100,000,000, so 1000.5 becomes 100,050,000,000.
             // The null-forgiving operator relies on the position check having passed before Apply
             // runs.
-            tool.AccountSize = (long)(BelraTor.Trader.Core.Fixed.ParseMoney(size.Text)!.Value * 100_000_000m);
+            tool.AccountSize = (long)(BelraTor.Trader.Core.Fixed.ParseMoney(size.Text)!.Value * BelraTor.Trader.Core.Fixed.MoneyScale);
             tool.RiskMode = modes[Math.Max(0, mode.SelectedIndex)];
             // Parse() is non-null here because the check registered above ran first with the same
             // control values.
@@ -262,7 +262,7 @@ public static class DrawingPropertiesDialog
             PositionRiskMode m = modes[Math.Max(0, mode.SelectedIndex)];
             long? value = m switch
             {
-                PositionRiskMode.Money => BelraTor.Trader.Core.Fixed.ParseMoney(risk.Text) is { } money && money > 0 ? (long)(money * 100_000_000m) : null,
+                PositionRiskMode.Money => BelraTor.Trader.Core.Fixed.ParseMoney(risk.Text) is { } money && money > 0 ? (long)(money * BelraTor.Trader.Core.Fixed.MoneyScale) : null,
                 PositionRiskMode.FixedLots => BelraTor.Trader.Core.Fixed.ParseLots(risk.Text) is { } lots && lots > 0 ? lots : null,
                 _ => BelraTor.Trader.Core.Fixed.ParseScaled(risk.Text, 2) is { } percent && percent > 0 && percent <= 10000 ? percent : null
             };
