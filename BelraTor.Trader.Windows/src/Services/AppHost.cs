@@ -118,7 +118,7 @@ public static class AppHost
         var mock = new MockDirectoryHandler(brokers);
         // The mock signs the list with its own key, so that key is registered under "mock-local"
         // for the list to verify.
-        keys.Add("mock-local", mock.PublicKey);
+        keys.Add(MockDirectoryHandler.KeyId, mock.PublicKey);
         DirectoryIsMock = true;
         return new BrokerDirectory(MockDirectoryHandler.BaseUrl, keys, mock);
     }
