@@ -58,7 +58,7 @@ public static class RobotStartDialog
 		var form = Views.Dialogs.Form(fields.Select((f, i) => (i < meta.Params.Length ? "\uE8EF" : null!, f.Label, f.Input)).ToArray());
 		UiAudit.SetSameIconOk(form, true);
 		var body = new StackPanel { Children = { summary, note, form, Views.Dialogs.Buttons(start, cancel) } };
-		((Panel)body).Children[1].SetValue(FrameworkElement.MarginProperty, new Thickness(0, 6, 0, 10));
+		body.Children[1].SetValue(FrameworkElement.MarginProperty, new Thickness(0, 6, 0, 10));
 		var window = Views.Dialogs.Make(Loc.Get("Algo_StartRobot"), body, 460);
 
 		// Stays null when the dialog is cancelled or closed.

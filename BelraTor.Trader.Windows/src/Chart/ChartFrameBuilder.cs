@@ -836,7 +836,7 @@ public static class ChartFrameBuilder
             var profit = session.Calc.Profit(p);
             // The swap is added after dividing by 100,000,000. Without a profit value, the label
             // shows no amount.
-            string profitText = profit is null ? string.Empty : "  " + Fixed.Money(profit.Value + (decimal)p.Swap / 100_000_000m, true);
+            string profitText = profit is null ? string.Empty : "  " + Fixed.Money(profit.Value + p.Swap / 100_000_000m, true);
             Level(frame, mapper, p.OpenPrice, buy ? palette.Buy : palette.Sell, false,
                   $"#{p.Id} {Localization.Loc.Get(buy ? "Buy" : "Sell")} {Fixed.Lots(p.Volume)}{profitText}", Label(p.OpenPrice),
                   Drag(LineTarget.PositionEntry, session.ReadOnly), p.Id, width: 1.4f);

@@ -245,7 +245,7 @@ public static class AppHost
             : Settings.DirectoryUrl.Length > 0 ? Settings.DirectoryUrl : "https://dir.example", IsQa ? options.Server : null);
         // A non-empty language option overrides the saved one before Loc.Use, so everything built
         // afterwards uses it.
-        if ((string?)options.Language is { Length: > 0 } language) Settings.Language = language;
+        if (options.Language is { Length: > 0 } language) Settings.Language = language;
         Loc.Use(Settings.Language);
         App.ApplyTheme(Settings.Theme);
 

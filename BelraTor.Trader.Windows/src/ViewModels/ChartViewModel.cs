@@ -1543,7 +1543,7 @@ public sealed partial class ChartViewModel : ObservableObject
             return OrderType.Market;
         // The tolerance is the spread, never less than one pip; an entry that close to the market
         // price goes as a market order.
-        var spread = Math.Max((long)(quote.Ask - quote.Bid), Fixed.PipPoints(symbol.Digits));
+        var spread = Math.Max(quote.Ask - quote.Bid, Fixed.PipPoints(symbol.Digits));
         var market = buy ? quote.Ask : quote.Bid;
         if (Math.Abs(d.Price1 - market) <= spread)
             return OrderType.Market;

@@ -194,7 +194,7 @@ public partial class ChartHost : UserControl
         // Walks up from the Thumb, because the margin must go on the tagged panel Border and not
         // on the thumb.
         while (node is not null
-               && (node as Border is not { Tag: "QuickPanel" }))
+               && node is not Border { Tag: "QuickPanel" })
             node = VisualTreeHelper.GetParent(node);
         if (node is not Border panel) return;
 

@@ -378,7 +378,7 @@ public static class Dialogs
         summary.Margin = new Thickness(0, 0, 0, 10);
         var window = Make(title, new StackPanel { Children = { summary, Form(rows.ToArray()), error, Buttons(modify, cancel) } });
 
-        var result = null as ModifyResult;
+        ModifyResult? result = null;
         long Read(TextBox box, out bool valid)
         {
             valid = true;

@@ -362,7 +362,7 @@ public sealed class IndicatorPreview : FrameworkElement
     public static ImageSource? Thumb(IndicatorDef def, FrameworkElement themed)
     {
         // The key carries the theme's up colour, so a theme switch yields a fresh thumbnail.
-        string key = def.Id + "|" + (themed.TryFindResource("UpBrush") as Brush ?? (Brush)Brushes.SeaGreen);
+        string key = def.Id + "|" + (themed.TryFindResource("UpBrush") as Brush ?? Brushes.SeaGreen);
         // The lock covers only dictionary access. Two callers may render the same key at once, and
         // the last write stays.
         lock (Thumbs)

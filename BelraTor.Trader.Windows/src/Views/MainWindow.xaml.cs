@@ -354,7 +354,7 @@ public partial class MainWindow : Window
         {
             return;
         }
-        var menu = new ContextMenu { PlacementTarget = (UIElement)anchor, Placement = PlacementMode.Bottom };
+        var menu = new ContextMenu { PlacementTarget = anchor, Placement = PlacementMode.Bottom };
         menu.FlowDirection = FlowDirection;
         Dialogs.LatinDigits(menu);
         // The strings are compared with MagnetMode. A mode other than these three leaves no row
