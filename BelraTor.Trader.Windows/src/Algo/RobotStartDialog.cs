@@ -34,8 +34,7 @@ public static class RobotStartDialog
 		var boxes = new Dictionary<string, TextBox>();
 		foreach (var p in meta.Params)
 		{
-			var def = p.Default;
-			var box = Views.Dialogs.NumberBox(def.ToString(p.Type == "double" ? "0.#####" : "0", CultureInfo.InvariantCulture));
+			var box = Views.Dialogs.NumberBox(p.Default.ToString(p.Type == "double" ? "0.#####" : "0", CultureInfo.InvariantCulture));
 			boxes[p.Id] = box;
 			fields.Add((p.Name, box));
 		}

@@ -219,12 +219,9 @@ public static class AppHost
         // Moves the credentials the settings still list under the main app's name, then saves the settings.
         if (!IsAssist && Settings.MainKitchenMoves.Count > 0)
         {
-            // Item1 is the server and Item2 the login. The settings are saved only when there was
-            // something to move.
-            foreach (var account in Settings.MainKitchenMoves)
+            // The settings are saved only when there was something to move.
+            foreach (var (server, login) in Settings.MainKitchenMoves)
             {
-                var login = account.Item2;
-                var server = account.Item1;
                 PasswordVault.Move(server, "BelraTor-Main", login);
             }
             Settings.Save();

@@ -563,8 +563,7 @@ public sealed partial class MainViewModel : ObservableObject
         var saved = _session.Server is { } server && _session.Login > 0
             ? _settings.Accounts.FirstOrDefault(a => a.Login == _session.Login && a.ServerUrl == server.Url) : null;
         // Offline, the saved mark keeps the account restricted.
-        var readOnly = _session.ReadOnly || (saved?.ReadOnly == true && _session.State != LinkState.Online && !_session.IsAssist);
-        IsReadOnly = readOnly;
+        IsReadOnly = _session.ReadOnly || (saved?.ReadOnly == true && _session.State != LinkState.Online && !_session.IsAssist);
     }
 
     public IReadOnlyCollection<string> TemplateNames =>
