@@ -101,7 +101,7 @@ public static class Loc
     /// <summary>Its text of a key in the chosen language, the English text for one it does not hold and the key when neither has it.</summary>
     public static string GetIn(string key, string language) =>
         Files.TryGetValue(language, out var texts) && texts.TryGetValue(key, out var text) ? text
-        : Files[Fallback].TryGetValue(key, out var British) ? British
+        : Files[Fallback].TryGetValue(key, out var english) ? english
         : key;
 
     /// <summary>All the texts of a language, for holding it up against another.</summary>
