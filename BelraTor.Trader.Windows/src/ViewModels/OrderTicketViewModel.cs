@@ -235,8 +235,8 @@ public sealed partial class OrderTicketViewModel : ObservableObject
     {
         // The server's estimate is only valid for the connection and group it was computed on. A
         // reconnect, a group change or a dropped link discards the sized volume.
-        if (_sizedEstimate is { } pull &&
-            (_session.State != LinkState.Connected || pull.Generation != _session.ConnectionGeneration || pull.Group != _session.Group))
+        if (_sizedEstimate is { } sized &&
+            (_session.State != LinkState.Connected || sized.Generation != _session.ConnectionGeneration || sized.Group != _session.Group))
         {
             InvalidateRiskSize();
             ResultText = Loc.Get("RiskEstimateUnavailable");
@@ -284,8 +284,8 @@ public sealed partial class OrderTicketViewModel : ObservableObject
         {
             problems.Add(Loc.Get("Invalid_Offline"));
         }
-        var trailingText = TrailingStops.Parse(TrailingText);
-        if (trailingText is { } tu)
+        var trailing = TrailingStops.Parse(TrailingText);
+        if (trailing is { } tu)
         {
             if (tu < 0)
             {
@@ -541,8 +541,8 @@ public sealed partial class OrderTicketViewModel : ObservableObject
         }
         // A market stop is checked against the closing-side price and a pending stop against the
         // entry, the same rule Refresh applies.
-        var pullPoints = IsMarket ? buy ? quote.Bid : quote.Ask : entry;
-        if (!OrderRules.StopsValid(buy, pullPoints, sl, 0))
+        var reference = IsMarket ? buy ? quote.Bid : quote.Ask : entry;
+        if (!OrderRules.StopsValid(buy, reference, sl, 0))
         {
             ResultText = Loc.Get("Invalid_Stops");
             return;
