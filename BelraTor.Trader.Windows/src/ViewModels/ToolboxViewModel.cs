@@ -453,20 +453,20 @@ public sealed partial class ToolboxViewModel : ObservableObject
     };
     // A breakeven the market has already passed would be rejected by the server; it is caught here
     // with a message instead of a rejection a second later.
-    if (what == "breakeven" && _session.Quotes.TryGetValue(symbol.Id, out var dragQuote)
-      && !OrderRules.StopsValid(position.Side == Side.Buy, position.Side == Side.Buy ? dragQuote.Bid : dragQuote.Ask, sl, 0))
+    if (what == "breakeven" && _session.Quotes.TryGetValue(symbol.Id, out var quote)
+      && !OrderRules.StopsValid(position.Side == Side.Buy, position.Side == Side.Buy ? quote.Bid : quote.Ask, sl, 0))
     {
       AppHostNotice(Loc.Get("BreakevenNotYet"));
       return;
     }
-    var verb = what switch
+    var question = what switch
     {
       "nosl" => Loc.Format("ConfirmRemoveSl", position.Id),
       "notp" => Loc.Format("ConfirmRemoveTp", position.Id),
       _ => Loc.Format("ConfirmBreakeven", position.Id, Fixed.Price(position.OpenPrice, symbol.Digits)),
     };
     // The same setting that governs close confirmation governs this question.
-    bool confirmed = !AppHost.Settings.ConfirmClose || await Dialogs.ConfirmAsync(verb);
+    bool confirmed = !AppHost.Settings.ConfirmClose || await Dialogs.ConfirmAsync(question);
     if (confirmed)
       AppNotice(await _session.ModifyPositionAsync(position.Id, sl, tp, null));
   }
@@ -809,9 +809,9 @@ public sealed partial class ToolboxViewModel : ObservableObject
   {
     row ??= SelectedAlert;
     if (row is null) return;
-    var changed = await _session.DeleteAlertAsync(row.Id);
+    var refusal = await _session.DeleteAlertAsync(row.Id);
     // A null result means success; any string returned is the refusal's code.
-    AppHostNotice(changed is null ? Loc.Get("Done") : Loc.Reject(changed));
+    AppHostNotice(refusal is null ? Loc.Get("Done") : Loc.Reject(refusal));
   }
 
   [RelayCommand]
