@@ -1136,12 +1136,12 @@ public sealed partial class ChartViewModel : ObservableObject
     {
         if (!Future.TryGetValue(Layout.Symbol, out var stack) || stack.Count == 0)
             return false;
-        var mine = stack[^1];
+        var snapshot = stack[^1];
         stack.RemoveAt(stack.Count - 1);
         // The current state goes back where the next plain undo will find it.
         (History.TryGetValue(Layout.Symbol, out var past) ? past : History[Layout.Symbol] = []).Add(CopyOfDrawings());
         Drawings.Clear();
-        Drawings.AddRange(mine);
+        Drawings.AddRange(snapshot);
         // Selection is cleared when the restored set no longer has that drawing.
         if (SelectedDrawingId is { } stale && Drawings.All(d => d.Id != stale))
             SelectedDrawingId = null;
@@ -1173,11 +1173,11 @@ public sealed partial class ChartViewModel : ObservableObject
     {
         if (!History.TryGetValue(Layout.Symbol, out var stack) || stack.Count == 0)
             return false;
-        var mine = stack[^1];
+        var snapshot = stack[^1];
         stack.RemoveAt(stack.Count - 1);
         (Future.TryGetValue(Layout.Symbol, out var next) ? next : Future[Layout.Symbol] = []).Add(CopyOfDrawings());
         Drawings.Clear();
-        Drawings.AddRange(mine);
+        Drawings.AddRange(snapshot);
         if (SelectedDrawingId is { } stale && Drawings.All(d => d.Id != stale))
             SelectedDrawingId = null;
         Invalidate();
