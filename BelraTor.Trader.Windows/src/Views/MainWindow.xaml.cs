@@ -532,15 +532,15 @@ public partial class MainWindow : Window
         {
             // Never persist an empty or undersized placement; that could make
             // the window reopen invisibly small.
-            var restoreWithinWorkArea = WindowState == WindowState.Normal
+            var bounds = WindowState == WindowState.Normal
                 ? new Rect(Left, Top, Width, Height)
                 : RestoreBounds;
-            if (!restoreWithinWorkArea.IsEmpty && restoreWithinWorkArea.Width >= 600)
+            if (!bounds.IsEmpty && bounds.Width >= 600)
             {
-                _vm.Settings.WindowLeft = restoreWithinWorkArea.Left;
-                _vm.Settings.WindowTop = restoreWithinWorkArea.Top;
-                _vm.Settings.WindowWidth = restoreWithinWorkArea.Width;
-                _vm.Settings.WindowHeight = restoreWithinWorkArea.Height;
+                _vm.Settings.WindowLeft = bounds.Left;
+                _vm.Settings.WindowTop = bounds.Top;
+                _vm.Settings.WindowWidth = bounds.Width;
+                _vm.Settings.WindowHeight = bounds.Height;
             }
             // Stored separately from the rectangle, so a reopened window can take its normal
             // bounds and then maximize.
