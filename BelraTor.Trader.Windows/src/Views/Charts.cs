@@ -232,12 +232,12 @@ namespace BelraTor.Trader.Windows.Views
                 var stop = signal.StopNow;
                 // Risk must parse to 1..10000 and a target must exist. Otherwise the server isn't
                 // asked and the local invalid_request error is shown.
-                var riskText = Fixed.ParseScaled(risks.Text, 2);
+                var risk = Fixed.ParseScaled(risks.Text, 2);
                 var current = origin == (session.ConnectionGeneration, session.Login, session.Group, session.Currency, chart.SymbolName);
                 loading = true;
                 var response = !current
                     ? new RiskSizeResp { Error = "context_changed" }
-                    : riskText is null or <= 0 or > 10000 || target <= 0
+                    : risk is null or <= 0 or > 10000 || target <= 0
                         ? new RiskSizeResp { Error = "invalid_request" }
                         : await session.RiskSizeAsync(new RiskSizeReq
                         {
@@ -245,7 +245,7 @@ namespace BelraTor.Trader.Windows.Views
                             Side = signal.IsBuy ? Side.Buy : Side.Sell,
                             StopLoss = stop,
                             TakeProfit = target,
-                            RiskBps = (uint)riskText.Value,
+                            RiskBps = (uint)risk.Value,
                         });
                 // Any estimate that finishes after the window closed, or after a newer Refresh or
                 // Clear bumped revision, is dropped. An old answer never replaces a newer one or
