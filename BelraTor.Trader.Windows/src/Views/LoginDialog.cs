@@ -26,8 +26,8 @@ public static class LoginDialog {
   /// </summary>
   internal static ServerProfile? ResolveManualServer(IReadOnlyList<ServerProfile> servers, string url, Uri address) {
     List<ServerProfile> exact = servers.Where(s => s.Url == url).ToList();
-    List<ServerProfile> local = exact.Where(s => s.FromDirectory).ToList();
-    List<ServerProfile> matches = local.Count > 0 ? local : exact;
+    List<ServerProfile> fromDirectory = exact.Where(s => s.FromDirectory).ToList();
+    List<ServerProfile> matches = fromDirectory.Count > 0 ? fromDirectory : exact;
     if (matches.Count > 1)
       return null;
     return matches.FirstOrDefault() ?? new ServerProfile(address.Host + ":" + address.Port + (address.AbsolutePath == "/" ? string.Empty
@@ -209,7 +209,7 @@ public static class LoginDialog {
     var header = Dialogs.Label(account.Name.Length > 0 ? $"{account.Login}  ·  {account.Name}" : account.Login.ToString(
       System.Globalization.CultureInfo.InvariantCulture), "TextBrush", 13);
     header.FontWeight = FontWeights.SemiBold;
-    var direction = Dialogs.Label((account.BrokerName is { Length: > 0 } broker ? broker + "  ·  " : string.Empty) + account.ServerName,
+    var details = Dialogs.Label((account.BrokerName is { Length: > 0 } broker ? broker + "  ·  " : string.Empty) + account.ServerName,
       "MutedBrush", 12);
     var kind = new TextBlock { Text = Loc.Get(account.IsDemo ? "DemoShort" : "LiveShort"), FontWeight = FontWeights.SemiBold, FontSize = 12 };
     kind.SetResourceReference(TextBlock.ForegroundProperty, "LiveBadgeTextBrush");
@@ -225,7 +225,7 @@ public static class LoginDialog {
     // With no logo, the Auto first column stays empty and takes no width.
     if (mark != null)
       grid.Children.Add(new Image { Source = mark, Width = 28, Height = 28, Margin = new Thickness(0, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center });
-    var stack = new StackPanel { Children = { header, direction } };
+    var stack = new StackPanel { Children = { header, details } };
     Grid.SetColumn(stack, 1);
     Grid.SetColumn(badge, 2);
     grid.Children.Add(stack);
