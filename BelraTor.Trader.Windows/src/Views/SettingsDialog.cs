@@ -26,14 +26,14 @@ public static class SettingsDialog
             return false;
         }
         var before = (settings.Theme, settings.Accent, settings.CandleColors);
-        var (window, shown) = Build(settings);
+        var (window, saved) = Build(settings);
 
         window.ShowDialog();
 
         // Any close other than OK (Cancel, Escape, the title bar) leaves the flag false, so the
         // live preview is rolled back here. The theme is reapplied and charts redrawn only when
         // one of the three values actually moved.
-        if (!shown())
+        if (!saved())
         {
             var (theme, accent, candles) = before;
             if (theme != settings.Theme || accent != settings.Accent || candles != settings.CandleColors)
@@ -47,7 +47,7 @@ public static class SettingsDialog
             }
         }
 
-        return shown();
+        return saved();
     }
 
     public static (Window Window, Func<bool> Saved) Build(AppSettings settings)
@@ -232,13 +232,13 @@ public static class SettingsDialog
             return rowGrid;
         }
 
-        foreach (var (big, control) in labelRows)
+        foreach (var (row, control) in labelRows)
         {
             // Dropping the shared group gives every caption column the fixed width set below.
             // Rounding up matters because captions wrap: if the widest caption measures 131.4, it
             // gets 132, so its last word is never pushed onto a second line.
-            big.ColumnDefinitions[0].SharedSizeGroup = null;
-            big.ColumnDefinitions[0].Width = new GridLength(Math.Ceiling(labelWidth));
+            row.ColumnDefinitions[0].SharedSizeGroup = null;
+            row.ColumnDefinitions[0].Width = new GridLength(Math.Ceiling(labelWidth));
         }
 
         ok.Click += async (_, _) =>
