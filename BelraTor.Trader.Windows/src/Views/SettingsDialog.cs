@@ -199,7 +199,7 @@ public static class SettingsDialog
         {
             var box = new CheckBox
             {
-                Content = Localized(glyph, Loc.Get(key)),
+                Content = Caption(glyph, Loc.Get(key)),
                 IsChecked = value,
                 Margin = new Thickness(0, 2, 0, 10),
                 VerticalContentAlignment = VerticalAlignment.Center,
@@ -223,7 +223,7 @@ public static class SettingsDialog
             // the caption column shares its size with every other labelled row, so all the captions end under one wall
             rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto, SharedSizeGroup = "SettingsLabel" });
             rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            var caption = Localized(glyph, Loc.Get(key));
+            var caption = Caption(glyph, Loc.Get(key));
             labelRows.Add((rowGrid, caption));
             caption.Margin = new Thickness(0, 0, 16, 0);
             Grid.SetColumn(field, 1);
@@ -381,7 +381,7 @@ public static class SettingsDialog
         return element;
     }
 
-    internal static StackPanel Localized(string glyph, string text, string brush = "TextBrush")
+    internal static StackPanel Caption(string glyph, string text, string brush = "TextBrush")
     {
         var icon = IconKit.Make(glyph, 14);
         icon.Width = 16;
