@@ -299,8 +299,8 @@ public static class AddAccountDialog
         var directory = AppHost.Directory;
         // No fetch is made unless the broker's logo hash passes validation.
         if (directory == null || !BrokerLogos.ValidSha(broker.LogoSha256)) return;
-        var path = await AppHost.Logos.GetAsync(directory, broker);
-        if (AppHost.LogoImage(path, 96) is not {} logo) return;
+        var bytes = await AppHost.Logos.GetAsync(directory, broker);
+        if (AppHost.LogoImage(bytes, 96) is not {} logo) return;
         badge.Child = new Image { Source = logo, Stretch = Stretch.Uniform };
         badge.Background = Brushes.Transparent;
         badge.ClipToBounds = true;
