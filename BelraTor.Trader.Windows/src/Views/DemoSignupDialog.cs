@@ -134,9 +134,9 @@ public static class DemoSignupDialog
             Margin            = new Thickness(0, 12, 0, 0),
             HorizontalAlignment = HorizontalAlignment.Left
         };
-        var letter = new System.Windows.Documents.Hyperlink(new System.Windows.Documents.Run(Loc.Get("Demo_HaveAccount")));
-        letter.SetResourceReference(System.Windows.Documents.TextElement.ForegroundProperty, "AccentBrush");
-        haveOne.Inlines.Add(letter);
+        var link = new System.Windows.Documents.Hyperlink(new System.Windows.Documents.Run(Loc.Get("Demo_HaveAccount")));
+        link.SetResourceReference(System.Windows.Documents.TextElement.ForegroundProperty, "AccentBrush");
+        haveOne.Inlines.Add(link);
 
         var note = Dialogs.Label(Loc.Get("Demo_Note"), "FaintBrush", 12);
         note.Margin = new Thickness(0, 8, 0, 0);
@@ -164,7 +164,7 @@ public static class DemoSignupDialog
         var opened    = false;
         var toSignIn  = false;
         // Only flags the choice here; the sign-in dialog opens after this window has closed.
-        letter.Click += (_, __) => { toSignIn = true; window.Close(); };
+        link.Click += (_, __) => { toSignIn = true; window.Close(); };
         cancel.Click += (_, __) => window.Close();
         open.Click += async (_, __) =>
         {
@@ -172,14 +172,14 @@ public static class DemoSignupDialog
             // With no selection, the default country's dial code and code are used.
             var c = country.SelectedIndex >= 0 ? countries[country.SelectedIndex] : chosen;
             // Null when the number does not pass for the dial code.
-            var nine = Countries.Phone(c.Dial, phone.Text);
+            var phoneNumber = Countries.Phone(c.Dial, phone.Text);
             // The first failing check wins, top to bottom. Names must be 1–64 characters after
             // trimming, a tighter limit than the box allows.
             var problem =
                 first.Text.Trim().Length is < 1 or > 64 ? "Demo_NeedFirstName"
               : last.Text.Trim().Length  is < 1 or > 64 ? "Demo_NeedLastName"
               : !LooksLikeEmail(email.Text)             ? "Demo_NeedEmail"
-              : nine is null                            ? "Demo_NeedPhone"
+              : phoneNumber is null                     ? "Demo_NeedPhone"
               : birth.SelectedDate is null              ? "Demo_NeedBirthDate"
               : Countries.Age(DateOnly.FromDateTime(birth.SelectedDate.Value), DateOnly.FromDateTime(today)) < 18
                     ? "Demo_TooYoung"
@@ -195,7 +195,7 @@ public static class DemoSignupDialog
             open.Content = Loc.Get("Demo_Opening");
             var req = new DemoSignupReq {
                 FirstName = first.Text.Trim(), LastName = last.Text.Trim(),
-                Email = email.Text.Trim(), Phone = nine!, Country = c.Code,
+                Email = email.Text.Trim(), Phone = phoneNumber!, Country = c.Code,
                 // String, invariant: the wire carries ISO, whatever the screen reads.
                 BirthDate = birth.SelectedDate!.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 Lang = ar ? "ar" : "en"
