@@ -79,24 +79,24 @@ public static class DrawingPropertiesDialog
                 CheckBox arrowStart = CheckFor("Trend_ArrowStart", d.ArrowStart);
                 CheckBox arrowEnd = CheckFor("Trend_ArrowEnd", d.ArrowEnd);
                 fields.Extras.Add(trendStats); fields.Extras.Add(alwaysStats); fields.Extras.Add(arrowStart); fields.Extras.Add(arrowEnd);
-                TrendOption(fields, "middle", "Trend_Middle", false);
-                TrendOption(fields, "prices", "Trend_Prices", false);
+                CheckOption(fields, "middle", "Trend_Middle", false);
+                CheckOption(fields, "prices", "Trend_Prices", false);
                 fields.Apply.Add(() => { d.ShowStats = trendStats.IsChecked == true; d.SetOption("alwaysStats", alwaysStats.IsChecked == true); d.ArrowStart = arrowStart.IsChecked == true; d.ArrowEnd = arrowEnd.IsChecked == true; });
                 break;
             case DrawingKind.HorizontalLine or DrawingKind.HorizontalRay:
-                TrendOption(fields, "priceLabel", "Trend_PriceLabel", true); break;
+                CheckOption(fields, "priceLabel", "Trend_PriceLabel", true); break;
             case DrawingKind.VerticalLine:
-                TrendOption(fields, "timeLabel", "Trend_TimeLabel", true); break;
+                CheckOption(fields, "timeLabel", "Trend_TimeLabel", true); break;
             case DrawingKind.CrossLine:
-                TrendOption(fields, "priceLabel", "Trend_PriceLabel", true); TrendOption(fields, "timeLabel", "Trend_TimeLabel", true); break;
+                CheckOption(fields, "priceLabel", "Trend_PriceLabel", true); CheckOption(fields, "timeLabel", "Trend_TimeLabel", true); break;
             case DrawingKind.RegressionChannel:
-                TrendOption(fields, "midline", "Trend_Midline", true); break;
+                CheckOption(fields, "midline", "Trend_Midline", true); break;
             case DrawingKind.StdDevChannel:
-                TrendOption(fields, "pearson", "Trend_ShowPearson", true); break;
+                CheckOption(fields, "pearson", "Trend_ShowPearson", true); break;
             case DrawingKind.GannFan or DrawingKind.Pitchfork or DrawingKind.SchiffPitchfork or DrawingKind.InsidePitchfork:
-                TrendOption(fields, "oneColor", "Trend_OneColor", false); break;
+                CheckOption(fields, "oneColor", "Trend_OneColor", false); break;
             case DrawingKind.ParallelChannel or DrawingKind.DisjointChannel:
-                TrendOption(fields, "prices", "Trend_Prices", false); break;
+                CheckOption(fields, "prices", "Trend_Prices", false); break;
         }
     }
 
@@ -109,26 +109,26 @@ public static class DrawingPropertiesDialog
             || kind is DrawingKind.FibonacciTimeZones or DrawingKind.FibonacciSpiral)
             return;
         if (kind is not DrawingKind.FibonacciArcs)
-            TrendOption(fields, "oneColor", "Fib_OneColor", false);
+            CheckOption(fields, "oneColor", "Fib_OneColor", false);
         // The Fibonacci channel has levels but no percent switch, since its levels are shown in
         // bars.
         if (DrawingCatalog.HasLevels(kind) && kind != DrawingKind.FibonacciChannel)
-            TrendOption(fields, "percent", "Fib_Percent", false);
+            CheckOption(fields, "percent", "Fib_Percent", false);
         if (kind is DrawingKind.FibonacciRetracement or DrawingKind.FibonacciSpeedFan or DrawingKind.FibonacciFan)
         {
-            TrendOption(fields, "levels", "Fib_ShowLevels", true);
-            TrendOption(fields, "prices", "Fib_ShowPrices", true);
+            CheckOption(fields, "levels", "Fib_ShowLevels", true);
+            CheckOption(fields, "prices", "Fib_ShowPrices", true);
         }
         if (kind is DrawingKind.FibonacciRetracement or DrawingKind.GannSquareFixed)
-            TrendOption(fields, "reverse", "Fib_Reverse", false);
+            CheckOption(fields, "reverse", "Fib_Reverse", false);
         if (kind is DrawingKind.FibonacciRetracement or DrawingKind.FibonacciExpansion or DrawingKind.FibonacciCircles or DrawingKind.FibonacciFan or DrawingKind.GannBox or DrawingKind.GannSquare or DrawingKind.FibonacciArcs)
-            TrendOption(fields, "trendline", "Fib_TrendLine", true);
+            CheckOption(fields, "trendline", "Fib_TrendLine", true);
         switch (kind)
         {
-            case DrawingKind.GannGrid: TrendOption(fields, "grid", "Fib_Grid", true); break;
-            case DrawingKind.FibonacciCircles: TrendOption(fields, "fullCircles", "Fib_FullCircles", false); break;
-            case DrawingKind.FibonacciArcs: TrendOption(fields, "counterclockwise", "Fib_Counterclockwise", false); break;
-            case DrawingKind.GannSquareFixed: TrendOption(fields, "angles", "Gann_Angles", false); break;
+            case DrawingKind.GannGrid: CheckOption(fields, "grid", "Fib_Grid", true); break;
+            case DrawingKind.FibonacciCircles: CheckOption(fields, "fullCircles", "Fib_FullCircles", false); break;
+            case DrawingKind.FibonacciArcs: CheckOption(fields, "counterclockwise", "Fib_Counterclockwise", false); break;
+            case DrawingKind.GannSquareFixed: CheckOption(fields, "angles", "Gann_Angles", false); break;
         }
     }
 
@@ -146,12 +146,12 @@ public static class DrawingPropertiesDialog
                 // an unselected box applies as 0.
                 ComboBox degree = ChoiceFor(Enumerable.Range(0, 9).Select(i => "Elliott_Degree" + i), Math.Clamp(d.Degree, 0, 8));
                 fields.Rows.Add((Loc.Get("Elliott_Degree"), degree));
-                TrendOption(fields, "lines", "Elliott_Lines", true);
+                CheckOption(fields, "lines", "Elliott_Lines", true);
                 fields.Apply.Add(() => d.Degree = Math.Max(0, degree.SelectedIndex));
                 break;
             }
             case DrawingKind.XabcdPattern or DrawingKind.Abcd or DrawingKind.Head_and_shoulders or DrawingKind.TriangleXabc:
-                TrendOption(fields, "ratios", "Pattern_Ratios", true); break;
+                CheckOption(fields, "ratios", "Pattern_Ratios", true); break;
         }
     }
 
@@ -283,7 +283,7 @@ public static class DrawingPropertiesDialog
         switch (d.Kind)
         {
             case DrawingKind.FlatPartialChannel:
-                TrendOption(fields, "midline", "Shape_Midline", false); break;
+                CheckOption(fields, "midline", "Shape_Midline", false); break;
             case DrawingKind.ArrowLine or DrawingKind.ArrowPolygon:
             {
                 CheckBox start = CheckFor("Trend_ArrowStart", d.ArrowStart);
@@ -302,15 +302,15 @@ public static class DrawingPropertiesDialog
         switch (d.Kind)
         {
             case DrawingKind.TextLabel or DrawingKind.DrawText:
-                TrendOption(fields, "background", "Annot_Background", false);
-                TrendOption(fields, "border", "Annot_Border", false);
-                TrendOption(fields, "bold", "Annot_Bold", false);
+                CheckOption(fields, "background", "Annot_Background", false);
+                CheckOption(fields, "border", "Annot_Border", false);
+                CheckOption(fields, "bold", "Annot_Bold", false);
                 break;
             case DrawingKind.PriceNote or DrawingKind.PriceLabel:
-                TrendOption(fields, "always", "Annot_Always", false);
+                CheckOption(fields, "always", "Annot_Always", false);
                 break;
             case DrawingKind.Flag:
-                TrendOption(fields, "below", "Annot_Below", false); break;
+                CheckOption(fields, "below", "Annot_Below", false); break;
             case DrawingKind.PictureObject:
             {
                 TextBox file = new TextBox { Text = d.Option("file") ?? "", FlowDirection = System.Windows.FlowDirection.LeftToRight };
@@ -335,7 +335,7 @@ public static class DrawingPropertiesDialog
     }
 
     /// <summary>A checkbox bound to one of the drawing's on/off options.</summary>
-    private static CheckBox TrendOption(SectionFields f, string name, string key, bool fallback)
+    private static CheckBox CheckOption(SectionFields f, string name, string key, bool fallback)
     {
         // The fallback is used when the drawing has no stored value for this option. Apply always
         // writes the value back, so a default becomes explicit after OK.
