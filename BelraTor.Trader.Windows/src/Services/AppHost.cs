@@ -118,7 +118,7 @@ public static class AppHost
         var mock = new MockDirectoryHandler(brokers);
         // The mock signs the list with its own key, so that key is registered under "mock-local"
         // for the list to verify.
-        keys.Add("mock-local", mock.PublicKey);
+        keys.Add(MockDirectoryHandler.KeyId, mock.PublicKey);
         DirectoryIsMock = true;
         return new BrokerDirectory(MockDirectoryHandler.BaseUrl, keys, mock);
     }
@@ -219,12 +219,9 @@ public static class AppHost
         // Moves the credentials the settings still list under the main app's name, then saves the settings.
         if (!IsAssist && Settings.MainKitchenMoves.Count > 0)
         {
-            // Item1 is the server and Item2 the login. The settings are saved only when there was
-            // something to move.
-            foreach (var account in Settings.MainKitchenMoves)
+            // The settings are saved only when there was something to move.
+            foreach (var (server, login) in Settings.MainKitchenMoves)
             {
-                var login = account.Item2;
-                var server = account.Item1;
                 PasswordVault.Move(server, "BelraTor-Main", login);
             }
             Settings.Save();
@@ -245,7 +242,7 @@ public static class AppHost
             : Settings.DirectoryUrl.Length > 0 ? Settings.DirectoryUrl : "https://dir.example", IsQa ? options.Server : null);
         // A non-empty language option overrides the saved one before Loc.Use, so everything built
         // afterwards uses it.
-        if ((string?)options.Language is { Length: > 0 } language) Settings.Language = language;
+        if (options.Language is { Length: > 0 } language) Settings.Language = language;
         Loc.Use(Settings.Language);
         App.ApplyTheme(Settings.Theme);
 

@@ -313,7 +313,7 @@ public sealed partial class ChartViewModel : ObservableObject
             return;
         var series = Series;
         var connection = _session.ConnectionGeneration;
-        var bars = await _session.HistoryAsync(symbol.Id, Timeframe.SourceSeconds, Timeframe.SourceCount(3), 0, false);
+        var bars = await _session.HistoryAsync(symbol.Id, Timeframe.SourceSeconds, Timeframe.SourceCount(RecentBars), 0, false);
         if (connection != _session.ConnectionGeneration || _session.State != LinkState.Online)
             return;
         KitchenRefreshes++;
@@ -440,7 +440,7 @@ public sealed partial class ChartViewModel : ObservableObject
     async Task RefreshSoonAsync()
     {
         // Task.Delay takes milliseconds, so this waits 1.5 s before refreshing the recent bars.
-        await Task.Delay(FirstPage);
+        await Task.Delay(1500);
         await RefreshRecentAsync();
         EnsureFrames();
     }
@@ -1136,12 +1136,12 @@ public sealed partial class ChartViewModel : ObservableObject
     {
         if (!Future.TryGetValue(Layout.Symbol, out var stack) || stack.Count == 0)
             return false;
-        var mine = stack[^1];
+        var snapshot = stack[^1];
         stack.RemoveAt(stack.Count - 1);
         // The current state goes back where the next plain undo will find it.
         (History.TryGetValue(Layout.Symbol, out var past) ? past : History[Layout.Symbol] = []).Add(CopyOfDrawings());
         Drawings.Clear();
-        Drawings.AddRange(mine);
+        Drawings.AddRange(snapshot);
         // Selection is cleared when the restored set no longer has that drawing.
         if (SelectedDrawingId is { } stale && Drawings.All(d => d.Id != stale))
             SelectedDrawingId = null;
@@ -1173,11 +1173,11 @@ public sealed partial class ChartViewModel : ObservableObject
     {
         if (!History.TryGetValue(Layout.Symbol, out var stack) || stack.Count == 0)
             return false;
-        var mine = stack[^1];
+        var snapshot = stack[^1];
         stack.RemoveAt(stack.Count - 1);
         (Future.TryGetValue(Layout.Symbol, out var next) ? next : Future[Layout.Symbol] = []).Add(CopyOfDrawings());
         Drawings.Clear();
-        Drawings.AddRange(mine);
+        Drawings.AddRange(snapshot);
         if (SelectedDrawingId is { } stale && Drawings.All(d => d.Id != stale))
             SelectedDrawingId = null;
         Invalidate();
@@ -1488,7 +1488,7 @@ public sealed partial class ChartViewModel : ObservableObject
         long? PerLot(long level)
         {
             var points = (isLong ? level - entry : entry - level) ;
-            return calc.ProfitUnits(symbol, points, 10000) is { } u ? Math.Abs(u) : null;
+            return calc.ProfitUnits(symbol, points, Fixed.LotScale) is { } u ? Math.Abs(u) : null;
         }
         if (PerLot(d.Price3) is not { } lossPerLot || PerLot(d.Price2) is not { } profitPerLot)
             return null;
@@ -1500,7 +1500,7 @@ public sealed partial class ChartViewModel : ObservableObject
             _ => 0L,
         };
         var side = isLong ? Side.Buy : Side.Sell;
-        var marginPerLot = calc.MarginUnits(symbol, side, 10000, entry);
+        var marginPerLot = calc.MarginUnits(symbol, side, Fixed.LotScale, entry);
         // A live figure needs margin, so a missing conversion rate gives no figures instead of a
         // zero margin.
         if (live && marginPerLot is null)
@@ -1543,7 +1543,7 @@ public sealed partial class ChartViewModel : ObservableObject
             return OrderType.Market;
         // The tolerance is the spread, never less than one pip; an entry that close to the market
         // price goes as a market order.
-        var spread = Math.Max((long)(quote.Ask - quote.Bid), Fixed.PipPoints(symbol.Digits));
+        var spread = Math.Max(quote.Ask - quote.Bid, Fixed.PipPoints(symbol.Digits));
         var market = buy ? quote.Ask : quote.Bid;
         if (Math.Abs(d.Price1 - market) <= spread)
             return OrderType.Market;

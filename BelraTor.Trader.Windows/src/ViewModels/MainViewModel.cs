@@ -563,8 +563,7 @@ public sealed partial class MainViewModel : ObservableObject
         var saved = _session.Server is { } server && _session.Login > 0
             ? _settings.Accounts.FirstOrDefault(a => a.Login == _session.Login && a.ServerUrl == server.Url) : null;
         // Offline, the saved mark keeps the account restricted.
-        var readOnly = _session.ReadOnly || (saved?.ReadOnly == true && _session.State != LinkState.Online && !_session.IsAssist);
-        IsReadOnly = readOnly;
+        IsReadOnly = _session.ReadOnly || (saved?.ReadOnly == true && _session.State != LinkState.Online && !_session.IsAssist);
     }
 
     public IReadOnlyCollection<string> TemplateNames =>
@@ -1226,14 +1225,14 @@ public sealed partial class MainViewModel : ObservableObject
         foreach (var deal in _session.Deals.Where(d => d.Id > _lastDealSeen && nowUs - d.TimeUs < 15_000_000).OrderBy(d => d.Id))
         {
             Services.TradeSounds.PlayFor(deal);
-            if (deal.Kind == DealKind.Out && deal.Reason is 1 or 2 or 3)
+            if (deal.Kind == DealKind.Out && deal.Reason is DealReason.Sl or DealReason.Tp or DealReason.StopOut)
             {
                 // Reason 0 (manual) was reported by the ticket; the rest were silent.
                 Notice = Loc.Format("ClosedBy", Loc.Get("Reason_" + deal.Reason), deal.PositionId,
                     _session.SymbolName(deal.SymbolId), Fixed.Money(deal.Profit, true) + " " + _session.Currency);
                 // The reason 3 close is logged at error level; the other two at warning level.
                 _session.Log("Trade", $"Position #{deal.PositionId} closed by reason {deal.Reason}, profit {Fixed.Money(deal.Profit, false)}",
-                    deal.Reason == 3 ? JournalLevel.Error : JournalLevel.Warn);
+                    deal.Reason == DealReason.StopOut ? JournalLevel.Error : JournalLevel.Warn);
             }
             else if (deal.Kind == DealKind.Dividend)
                 Notice = Loc.Format("DividendBooked", deal.PositionId, _session.SymbolName(deal.SymbolId), Fixed.Money(deal.Profit, true) + " " + _session.Currency);

@@ -354,7 +354,7 @@ public partial class MainWindow : Window
         {
             return;
         }
-        var menu = new ContextMenu { PlacementTarget = (UIElement)anchor, Placement = PlacementMode.Bottom };
+        var menu = new ContextMenu { PlacementTarget = anchor, Placement = PlacementMode.Bottom };
         menu.FlowDirection = FlowDirection;
         Dialogs.LatinDigits(menu);
         // The strings are compared with MagnetMode. A mode other than these three leaves no row
@@ -532,15 +532,15 @@ public partial class MainWindow : Window
         {
             // Never persist an empty or undersized placement; that could make
             // the window reopen invisibly small.
-            var restoreWithinWorkArea = WindowState == WindowState.Normal
+            var bounds = WindowState == WindowState.Normal
                 ? new Rect(Left, Top, Width, Height)
                 : RestoreBounds;
-            if (!restoreWithinWorkArea.IsEmpty && restoreWithinWorkArea.Width >= 600)
+            if (!bounds.IsEmpty && bounds.Width >= 600)
             {
-                _vm.Settings.WindowLeft = restoreWithinWorkArea.Left;
-                _vm.Settings.WindowTop = restoreWithinWorkArea.Top;
-                _vm.Settings.WindowWidth = restoreWithinWorkArea.Width;
-                _vm.Settings.WindowHeight = restoreWithinWorkArea.Height;
+                _vm.Settings.WindowLeft = bounds.Left;
+                _vm.Settings.WindowTop = bounds.Top;
+                _vm.Settings.WindowWidth = bounds.Width;
+                _vm.Settings.WindowHeight = bounds.Height;
             }
             // Stored separately from the rectangle, so a reopened window can take its normal
             // bounds and then maximize.
