@@ -459,7 +459,8 @@ public static partial class ChartRenderer
                 }
             }
             catch (Exception ex) when (ex is IOException or NotSupportedException or UriFormatException
-                                           or UnauthorizedAccessException or ArgumentException or InvalidOperationException)
+                                           or UnauthorizedAccessException or ArgumentException or InvalidOperationException
+                                           or FormatException)
             {
                 // an unreadable file is cached as a miss below
             }
