@@ -374,7 +374,10 @@ public static class MqlImport
                 if (At(tokens, next) == "*" && tokens.ElementAtOrDefault(Next(tokens, next)) is { Kind: TokenKind.Ident } &&
                     !TypeWords.Contains(token.Text) &&
                     Previous(tokens, i) is var before2 &&
-                    (before2 < 0 || At(tokens, before2) is "const" or "static" or "(" or "," or ";" or "{" or "}"))
+                    (before2 < 0 || At(tokens, before2) is "const" or "static" or ";" or "{" or "}" ||
+                     // After `(` or `,` it may be a product `a * b`: there the name must be MQL's or the file's class.
+                     At(tokens, before2) is "(" or "," && (MqlClasses.Contains(token.Text) ||
+                         tokens.Where((t, k) => t.Text is "class" or "struct" && At(tokens, Next(tokens, k)) == token.Text).Any())))
                 {
                     output.Add(token);
                     i = next;

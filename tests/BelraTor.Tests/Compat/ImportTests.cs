@@ -234,14 +234,14 @@ public class ImportTests
             int start()
             {
                for (int i = Bars - IndicatorCounted() - 1; i >= 0; i--) Range[i] = (High[i] - Low[i]) / Point;
-               Print("Bars ", Bars, " from ", Time[Bars - 1], " to ", Time[0], ", last ", Open[0], " ", Volume[0], ", digits ", Digits);
+               Print("Bars ", Bars, " from ", Time[Bars - 1], " to ", Time[0], ", last ", Open[0], " ", Volume[0], ", digits ", Digits, " squared ", Digits * Digits);
                return(0);
             }
             """, "range.mq4", "MQL4", out _, broker);
         // The bar at hour i spans 5 + i points and has a volume of i + 1.
         var bars = Enumerable.Range(0, 6).Select(i => new BarDto(i * 3_600_000L, 109_998, 110_000 + i, 109_995, 110_000, i + 1)).ToArray();
         Assert.Equal([5, 6, 7, 8, 9, 10], engine.Start(Start(bars, broker.Account())).Values[0], (a, b) => Math.Abs(a - b) < 1e-9);
-        Assert.Equal("Bars 6 from 0 to 18000, last 1.09998 6, digits 5", Assert.Single(broker.Logs));
+        Assert.Equal("Bars 6 from 0 to 18000, last 1.09998 6, digits 5 squared 25", Assert.Single(broker.Logs));
     }
 
     [Fact]
