@@ -51,7 +51,7 @@ public sealed partial class QaRunner
         ChartFrame? frame = chartView?.LastFrame;
         // With no reserved area labelled "indicator panel" the box is Rect.Empty, and the step
         // fails.
-        Rect box = frame?.Reserved.FirstOrDefault(r => r.Who == "indicator panel").Rect ?? Rect.Empty;
+        Rect box = frame?.Reserved.FirstOrDefault(r => r.Who == "indicator panel", (Who: string.Empty, Rect: Rect.Empty)).Rect ?? Rect.Empty;
         // Only candles between the panel's left and right edges are tested against it.
         bool onACandle = frame != null && !box.IsEmpty
             && ChartLabels.CandleBoxes(frame.Mapper, box.Left, box.Right).Any(c => c.IntersectsWith(box));
