@@ -423,8 +423,9 @@ public partial class MainWindow : Window
         }
         vm.PropertyChanged += OnVmChanged;
         // Paints the layout for the new view-model's current flags straight away, without waiting
-        // for a change event.
+        // for a change event, and fills the pinned bar, which was built before any view-model.
         ApplyPanels();
+        FillFavorites();
     }
 
     /// <summary>
